@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using Newtonsoft.Json;
+
+namespace VallaNix
+{
+	public class EndpointHazMatPackingTypes
+	{
+		/// <summary>
+		/// The key hazMatPackingTypes must match the backend response.
+		/// </summary>
+		public static string Uri => "https://mobile.example/mob/" + Constants.EndpointHazMatPackingTypes;
+
+		[JsonObject(MemberSerialization = MemberSerialization.OptIn)]
+		public class ResponseDto : ResponseDtoBase
+		{
+			[JsonProperty("hazMatPackingTypes")]
+			public List<JsonHazMatPackingType> HazMatPackingTypes { get; set; }
+		}
+	}
+}

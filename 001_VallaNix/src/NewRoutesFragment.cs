@@ -1,0 +1,44 @@
+using Android.OS;
+
+using VallaNix.UI.Fragments;
+
+using R2MSApp;
+
+namespace VallaNix
+{
+	/// <summary>
+	/// Fragment for new routes into view.
+	/// </summary>
+	class NewRoutesFragment : 
+		RouteListFragment,
+		INewRoutesFragment
+	{
+		/// <summary>
+		/// Binds this fragment to its own layout and the NewRoutes list type; the base class uses
+		/// both to build the list.
+		/// </summary>
+		public NewRoutesFragment() : base(Resource.Layout.fragmentNewRoutes, RouteListType.NewRoutes) { }
+
+		public override void OnCreate(Bundle savedInstanceState)
+		{
+			base.OnCreate(savedInstanceState);
+		}
+
+		public override void OnActivityCreated(Bundle savedInstanceState)
+		{
+			// The base call must run first, so the label and swipe control it sets up exist before
+			// they are changed here.
+			base.OnActivityCreated(savedInstanceState);
+
+			// if there are no orders, show the "No Routes loaded" message
+			if (R2MSApp.NewRouteCount == 0)
+			{
+				ShowNoRoutesLabel(true);
+
+				// since there are no routes, keep the swipe enabled
+				if (this.swipeToRefreshAllRoutes != null)
+					this.swipeToRefreshAllRoutes.Enabled = true;
+			}
+		}
+	}
+}

@@ -1,0 +1,27 @@
+using Android.OS;
+
+using R2MSApp;
+
+using VallaNix.UI.Fragments;
+
+namespace VallaNix
+{
+	/// <summary>
+	/// Fragment for Old routes
+	/// </summary>
+	class OldRoutesFragment :
+		RouteListFragment,
+		IOldRoutesFragment
+	{
+		/// <summary>
+		/// Binds this fragment to its own layout and the FinishedRoutes list type for the shared
+		/// base list logic.
+		/// </summary>
+		public OldRoutesFragment() : base(Resource.Layout.fragmentOldRoutes, RouteListType.FinishedRoutes) { }
+
+		public override void OnCreate(Bundle savedInstanceState)
+		{
+			base.OnCreate(savedInstanceState);
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace VallaNix
+{
+    /// <summary>
+    /// Shared base for request payloads.
+    /// </summary>
+    public class RequestDtoBase : JsonBase
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Newtonsoft.Json;
+
+namespace VallaNix
+{
+    /// <summary>
+    /// Shared base for response payloads.
+    /// </summary>
+    public class ResponseDtoBase : JsonBase
+    {
+    }
+}

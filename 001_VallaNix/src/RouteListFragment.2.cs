@@ -1,0 +1,69 @@
+using System;
+
+using Android.App;
+using Android.OS;
+using Android.Views;
+using Android.Support.V4.Widget;
+using Android.Widget;
+
+using Autofac;
+
+using R2MSApp;
+using R2MSApp.BackgroundServices;
+using R2MSApp.MobileApp;
+using R2MSApp.Realm;
+using R2MSApp.Utility;
+
+using R2Mobile.BAL.ApiMessages;
+
+using VallaNix.UI.Fragments;
+using R2MSApp.Tasking;
+using Android.Content;
+using VallaNix.Utility;
+
+using Realms;
+
+namespace VallaNix
+{
+	/// <summary>
+	/// Event data for an order row created on a route. RouteID stays null when the one-argument
+	/// constructor is used.
+	/// </summary>
+	public class OrderRowCreatedEventArgs : EventArgs
+	{
+		public RealmTaskPair TaskPair { get; private set; }
+		public long? RouteID { get; private set; }
+
+		public OrderRowCreatedEventArgs(RealmTaskPair pair)
+		{
+			this.TaskPair = pair;
+		}
+
+		public OrderRowCreatedEventArgs(RealmTaskPair pair, long? routeID)
+		{
+			this.TaskPair = pair;
+			this.RouteID = routeID;
+		}
+	}
+
+	/// <summary>
+	/// Event data for an order row that changed. RouteID stays null unless the two-argument
+	/// constructor supplies it.
+	/// </summary>
+	public class OrderRowModifiedEventArgs : EventArgs
+	{
+		public RealmTaskPair TaskPair { get; private set; }
+		public long? RouteID { get; private set; }
+
+		public OrderRowModifiedEventArgs(RealmTaskPair pair)
+		{
+			this.TaskPair = pair;
+		}
+
+		public OrderRowModifiedEventArgs(RealmTaskPair pair, long? routeID)
+		{
+			this.TaskPair = pair;
+			this.RouteID = routeID;
+		}
+	}
+}

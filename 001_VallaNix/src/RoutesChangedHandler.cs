@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Android.Runtime;
+using Autofac;
+using VallaNix;
+using VallaNix.Configuration;
+using VallaNix.NLog;
+using Realms;
+using System.Linq;
+
+namespace VallaNix
+{
+	/// <summary>
+	/// Lazily created single instance that listens for changes on all stored routes, updates the
+	/// route cache from them and notifies one subscriber.
+	/// </summary>
+	public class RoutesChangedHandler
+	{
+		public static RealmConfiguration Config { get; set; }
+
+		static RoutesChangedHandler Instance;
+		public IDisposable mSubscription { get; private set; }
+		bool waiting1 = false;
+		List<ISubscriber> Subscribers = new List<ISubscriber>();
+
+
+		private RoutesChangedHandler()
+		{
+			Config = DatabaseManager.GetDatabaseManager().RealmConfiguration;
+			SetupRouteNotifs();
+		}
+
+		public static RoutesChangedHandler GetNotificationHandler()
+		{
+			Instance = Instance != null ? Instance : new RoutesChangedHandler();
+			return Instance;
+		}
+
+
+		public void Subscribe(ISubscriber subs)
+		{
+			// Only one subscriber is kept at a time; subscribing replaces any earlier one.
+			Subscribers.Clear();
+			Subscribers.Add(subs);
+		}
+
+		public void UnSubscribe(ISubscriber subs)
+		{
+			Subscribers.Remove(subs);
+		}
+
+
+
+
+
+		private void SetupRouteNotifs()
+		{
+			var realmInst = Realm.GetInstance(Config);
+
+			// The subscription must stay referenced, or Realm stops delivering change
+			// notifications for this collection.
+			mSubscription = realmInst.All<RealmRoute>().SubscribeForNotifications((sender, changes, errors) =>
+			{
+				try
+				{
+					if (changes != null)
+					{
+						var modcount = changes.ModifiedIndices.Count();
+						var delCount = changes.DeletedIndices.Count();
+						var insCount = changes.InsertedIndices.Count();
+
+						var routes = realmInst.All<RealmRoute>();
+
+						// Changed indices are mapped to route ids here, while the notification's
+						// collection is current, because the cache update runs later on a worker
+						// thread.
+						List<long?> modifiedIds = changes.ModifiedIndices.Select(i => routes.ElementAt(i).Id).ToList();
+						List<long?> delIds = changes.DeletedIndices.Select(i => routes.ElementAt(i).Id).ToList();
+						List<long?> insIds = changes.InsertedIndices.Select(i => routes.ElementAt(i).Id).ToList();
+
+						// A notification with no inserted, deleted or modified indices leaves the
+						// cache as it is and notifies nobody.
+						if (modcount == 0 && delCount == 0 && insCount == 0)
+						{
+							return;
+						}
+
+						Task.Run(() => HandleChangedRoutes(modifiedIds,delIds,insIds));
+					}
+				}
+				catch (Exception ex)
+				{
+				}
+			});
+		}
+
+		private async void HandleChangedRoutes(IEnumerable<long?> modifiedIds, IEnumerable<long?> delIds, IEnumerable<long?> insIds)
+		{
+			
+			// Deletions are applied before inserts and updates, so the cache holds no stale ids
+			// while it is being refilled.
+			R2MSApp.DeleteFromRoutesCache(delIds);
+			R2MSApp.InsertRoutesCacheFromDatase(insIds);
+			R2MSApp.UpdateRoutesCacheFromDatase(modifiedIds);
+
+			Notify();
+		}
+
+		private async void HandleChangedRoutes()
+		{	
+			R2MSApp.UpdateRoutesCacheFromDatase();
+
+			Notify();
+		}
+
+		/// <summary>
+		/// Debounces bursts of changes: calls within the one-second wait are dropped, and
+		/// subscribers are told once after it ends.
+		/// </summary>
+		private async void Notify()
+		{
+			if (waiting1)
+			{
+				return;
+			}
+			waiting1 = true;
+			await Task.Delay(1000);
+			waiting1 = false;
+
+			foreach (var subscriber in Subscribers)
+			{
+				subscriber.RoutesChanged();
+			}
+		}
+
+
+		~RoutesChangedHandler()
+		{
+			mSubscription.Dispose();
+		}
+	}
+}
