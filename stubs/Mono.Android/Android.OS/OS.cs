@@ -1,0 +1,369 @@
+// Stand-in for Xamarin.Android's Android.OS: bundles, the UI thread's looper and handlers, build
+// information, the environment's folders and file descriptors.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Android.Runtime;
+
+namespace Android.OS
+{
+    public interface IParcelable : IJavaObject
+    {
+    }
+
+    public interface IBinder : IJavaObject
+    {
+    }
+
+    public class Binder : Java.Lang.Object, IBinder
+    {
+    }
+
+    /// <summary>Key-value state kept in memory, as activities, fragments and intents pass it.</summary>
+    public sealed class Bundle : Java.Lang.Object, IParcelable
+    {
+        readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+
+        public Bundle()
+        {
+        }
+
+        public Bundle(Bundle other)
+        {
+            if (other != null)
+                PutAll(other);
+        }
+
+        public ICollection<string> KeySet() => _values.Keys.ToList();
+        public int Size() => _values.Count;
+        public bool IsEmpty => _values.Count == 0;
+        public bool ContainsKey(string key) => key != null && _values.ContainsKey(key);
+        public void Remove(string key) => _values.Remove(key);
+        public void Clear() => _values.Clear();
+        public void PutAll(Bundle other)
+        {
+            foreach (var entry in other._values)
+                _values[entry.Key] = entry.Value;
+        }
+
+        public object Get(string key) => key != null && _values.TryGetValue(key, out var value) ? value : null;
+
+        T Get<T>(string key, T defaultValue) => key != null && _values.TryGetValue(key, out var value) && value is T t ? t : defaultValue;
+
+        internal void Put(string key, object value) => _values[key] = value;
+
+        public void PutBoolean(string key, bool value) => Put(key, value);
+        public void PutBooleanArray(string key, bool[] value) => Put(key, value);
+        public void PutInt(string key, int value) => Put(key, value);
+        public void PutIntArray(string key, int[] value) => Put(key, value);
+        public void PutLong(string key, long value) => Put(key, value);
+        public void PutLongArray(string key, long[] value) => Put(key, value);
+        public void PutDouble(string key, double value) => Put(key, value);
+        public void PutFloat(string key, float value) => Put(key, value);
+        public void PutString(string key, string value) => Put(key, value);
+        public void PutStringArray(string key, string[] value) => Put(key, value);
+        public void PutStringArrayList(string key, IList<string> value) => Put(key, value);
+        public void PutParcelable(string key, IParcelable value) => Put(key, value);
+        public void PutParcelableArray(string key, IParcelable[] value) => Put(key, value);
+        public void PutBundle(string key, Bundle value) => Put(key, value);
+        public void PutSerializable(string key, Java.IO.ISerializable value) => Put(key, value);
+
+        public bool GetBoolean(string key) => Get(key, false);
+        public bool GetBoolean(string key, bool defaultValue) => Get(key, defaultValue);
+        public bool[] GetBooleanArray(string key) => Get<bool[]>(key, null);
+        public int GetInt(string key) => Get(key, 0);
+        public int GetInt(string key, int defaultValue) => Get(key, defaultValue);
+        public int[] GetIntArray(string key) => Get<int[]>(key, null);
+        public long GetLong(string key) => Get(key, 0L);
+        public long GetLong(string key, long defaultValue) => Get(key, defaultValue);
+        public long[] GetLongArray(string key) => Get<long[]>(key, null);
+        public double GetDouble(string key) => Get(key, 0d);
+        public double GetDouble(string key, double defaultValue) => Get(key, defaultValue);
+        public float GetFloat(string key) => Get(key, 0f);
+        public string GetString(string key) => Get<string>(key, null);
+        public string GetString(string key, string defaultValue) => Get(key, defaultValue);
+        public string[] GetStringArray(string key) => Get<string[]>(key, null);
+        public IList<string> GetStringArrayList(string key) => Get<IList<string>>(key, null);
+        public Java.Lang.Object GetParcelable(string key) => Java.Lang.Object.FromObject(Get(key));
+        public IParcelable[] GetParcelableArray(string key) => Get<IParcelable[]>(key, null);
+        public Bundle GetBundle(string key) => Get<Bundle>(key, null);
+        public Java.IO.ISerializable GetSerializable(string key) => Get<Java.IO.ISerializable>(key, null);
+
+        public override string ToString() => "Bundle[" + string.Join(", ", _values.Select(v => v.Key + "=" + v.Value)) + "]";
+    }
+
+    /// <summary>
+    /// A thread's message queue. The main looper is the UI thread that the device stand-in
+    /// (<see cref="AndroidDevice"/>) runs; a <see cref="HandlerThread"/> runs one of its own.
+    /// </summary>
+    public sealed class Looper : Java.Lang.Object
+    {
+        [ThreadStatic]
+        static Looper _current;
+        static Looper _main;
+
+        sealed class Message
+        {
+            public long Due;
+            public long Seq;
+            public Action Action;
+            public object Token;
+        }
+
+        readonly List<Message> _queue = new List<Message>();
+        long _seq;
+        bool _quit;
+        bool _busy;
+
+        Looper()
+        {
+        }
+
+        public static Looper MainLooper => _main;
+
+        public static Looper MyLooper() => _current;
+
+        public Thread Thread { get; private set; }
+
+        public bool IsCurrentThread => Thread == System.Threading.Thread.CurrentThread;
+
+        /// <summary>Makes a looper for the calling thread; the main one when <paramref name="main"/>.</summary>
+        internal static Looper Prepare(bool main)
+        {
+            var looper = new Looper { Thread = System.Threading.Thread.CurrentThread };
+            _current = looper;
+            if (main)
+                _main = looper;
+            return looper;
+        }
+
+        static long Now => System.Environment.TickCount64;
+
+        internal void Post(Action action, long delayMillis, object token)
+        {
+            lock (_queue)
+            {
+                var message = new Message { Due = Now + Math.Max(0, delayMillis), Seq = _seq++, Action = action, Token = token };
+                int index = _queue.FindIndex(m => m.Due > message.Due);
+                _queue.Insert(index < 0 ? _queue.Count : index, message);
+                Monitor.PulseAll(_queue);
+            }
+        }
+
+        internal void RemoveMessages(object token)
+        {
+            lock (_queue)
+                _queue.RemoveAll(m => ReferenceEquals(m.Token, token) || (m.Token is Handler.Tagged t && ReferenceEquals(t.Handler, token)));
+        }
+
+        internal void RemoveMessages(Func<object, bool> match)
+        {
+            lock (_queue)
+                _queue.RemoveAll(m => match(m.Token));
+        }
+
+        /// <summary>True while a message is due now or one is running.</summary>
+        internal bool IsBusy
+        {
+            get
+            {
+                lock (_queue)
+                    return _busy || (_queue.Count > 0 && _queue[0].Due <= Now);
+            }
+        }
+
+        /// <summary>Milliseconds until the next queued message is due, or -1 with none queued.</summary>
+        internal long NextDueIn
+        {
+            get
+            {
+                lock (_queue)
+                    return _queue.Count == 0 ? -1 : Math.Max(0, _queue[0].Due - Now);
+            }
+        }
+
+        public void Quit()
+        {
+            lock (_queue)
+            {
+                _quit = true;
+                Monitor.PulseAll(_queue);
+            }
+        }
+
+        /// <summary>Runs the queue on the calling thread until <see cref="Quit"/>.</summary>
+        public static void Loop()
+        {
+            var looper = _current ?? throw new InvalidOperationException("No Looper; Looper.Prepare() wasn't called on this thread.");
+            while (true)
+            {
+                Message next;
+                lock (looper._queue)
+                {
+                    while (true)
+                    {
+                        if (looper._quit)
+                            return;
+                        if (looper._queue.Count > 0 && looper._queue[0].Due <= Now)
+                            break;
+                        int wait = looper._queue.Count == 0 ? Timeout.Infinite : (int)Math.Max(1, looper._queue[0].Due - Now);
+                        Monitor.Wait(looper._queue, wait);
+                    }
+                    next = looper._queue[0];
+                    looper._queue.RemoveAt(0);
+                    looper._busy = true;
+                }
+                try
+                {
+                    next.Action();
+                }
+                catch (Exception ex)
+                {
+                    AndroidDevice.ReportUncaught(ex);
+                }
+                finally
+                {
+                    lock (looper._queue)
+                        looper._busy = false;
+                }
+            }
+        }
+    }
+
+    /// <summary>Posts work to a looper's queue: the UI thread's unless another looper is given.</summary>
+    public class Handler : Java.Lang.Object
+    {
+        internal sealed class Tagged
+        {
+            public Handler Handler;
+            public object Token;
+        }
+
+        public Handler() : this(Looper.MyLooper() ?? Looper.MainLooper)
+        {
+        }
+
+        public Handler(Looper looper)
+        {
+            Looper = looper ?? Looper.MainLooper;
+        }
+
+        public Looper Looper { get; }
+
+        public bool Post(Action action) => PostDelayed(action, 0);
+
+        public bool Post(Java.Lang.IRunnable runnable) => PostDelayed(runnable.Run, 0);
+
+        public bool PostDelayed(Action action, long delayMillis)
+        {
+            Looper.Post(action, delayMillis, new Tagged { Handler = this, Token = action });
+            return true;
+        }
+
+        public bool PostDelayed(Java.Lang.IRunnable runnable, long delayMillis) => PostDelayed(runnable.Run, delayMillis);
+
+        public void RemoveCallbacks(Action action) => Looper.RemoveMessages(t => t is Tagged tagged && tagged.Handler == this && Equals(tagged.Token, action));
+
+        /// <summary>Removes this handler's queued work; all of it when <paramref name="token"/> is null.</summary>
+        public void RemoveCallbacksAndMessages(Java.Lang.Object token) => Looper.RemoveMessages(t => t is Tagged tagged && tagged.Handler == this && (token == null || Equals(tagged.Token, token)));
+    }
+
+    /// <summary>A thread with a looper of its own.</summary>
+    public class HandlerThread : Java.Lang.Thread
+    {
+        readonly ManualResetEventSlim _ready = new ManualResetEventSlim();
+        Looper _looper;
+
+        public HandlerThread(string name) : base(name)
+        {
+        }
+
+        public Looper Looper
+        {
+            get
+            {
+                _ready.Wait();
+                return _looper;
+            }
+        }
+
+        public override void Run()
+        {
+            _looper = Looper.Prepare(false);
+            _ready.Set();
+            Looper.Loop();
+        }
+
+        public bool Quit()
+        {
+            Looper.Quit();
+            return true;
+        }
+
+        public bool QuitSafely() => Quit();
+    }
+
+    public enum BuildVersionCodes
+    {
+        Base = 1,
+        Lollipop = 21,
+        LollipopMr1 = 22,
+        M = 23,
+        N = 24,
+        NMr1 = 25,
+        O = 26,
+        OMr1 = 27,
+        P = 28,
+        Q = 29,
+    }
+
+    public static class Build
+    {
+        public static string Manufacturer => "StandIn";
+        public static string Model => "AndroidHost";
+        public static string Device => "host";
+        public static string Brand => "StandIn";
+        public static string Product => "host";
+        public static string Serial => "0";
+
+        public static class VERSION
+        {
+            public static BuildVersionCodes SdkInt => BuildVersionCodes.P;
+            public static string Release => "9";
+            public static int Sdk => 28;
+        }
+    }
+
+    /// <summary>The shared storage folders, under the app's data folder.</summary>
+    public static class Environment
+    {
+        public const string DirectoryPictures = "Pictures";
+        public const string DirectoryDownloads = "Download";
+        public const string DirectoryDocuments = "Documents";
+        public const string DirectoryDcim = "DCIM";
+        public const string MediaMounted = "mounted";
+
+        public static Java.IO.File ExternalStorageDirectory => new Java.IO.File(System.IO.Path.Combine(AndroidDevice.DataDir, "external"));
+
+        public static string ExternalStorageState => MediaMounted;
+
+        public static Java.IO.File GetExternalStoragePublicDirectory(string type) => new Java.IO.File(ExternalStorageDirectory, type);
+    }
+
+    /// <summary>An open file, as the content resolver hands it out.</summary>
+    public class ParcelFileDescriptor : Java.Lang.Object
+    {
+        internal ParcelFileDescriptor(string path)
+        {
+            FileDescriptor = new Java.IO.FileDescriptor(path);
+        }
+
+        public Java.IO.FileDescriptor FileDescriptor { get; }
+
+        public void Close()
+        {
+        }
+    }
+
+}
