@@ -318,9 +318,13 @@ namespace Android.OS
         Q = 29,
     }
 
+    /// <summary>
+    /// The stand-in device is a Zebra handheld, the kind the app is made for: its built-in scanner
+    /// and serial port are the EMDK stand-in's (stubs/Symbol.XamarinEMDK).
+    /// </summary>
     public static class Build
     {
-        public static string Manufacturer => "StandIn";
+        public static string Manufacturer => "Zebra Technologies";
         public static string Model => "AndroidHost";
         public static string Device => "host";
         public static string Brand => "StandIn";

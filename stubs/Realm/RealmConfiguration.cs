@@ -1,0 +1,43 @@
+// Stand-in for Realm .NET's RealmConfiguration, Migration and MigrationCallbackDelegate (Realms).
+// The path only names the in-memory store; nothing is written to it, so a Realm always starts
+// empty and the migration callback is never called.
+using System;
+using System.IO;
+
+namespace Realms
+{
+    public delegate void MigrationCallbackDelegate(Migration migration, ulong oldSchemaVersion);
+
+    public class RealmConfiguration
+    {
+        /// <summary>
+        /// A relative path or file name is taken under the personal folder, as on a device; null
+        /// gives "default.realm" there.
+        /// </summary>
+        public RealmConfiguration(string optionalPath = null)
+        {
+            var folder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            DatabasePath = Path.GetFullPath(Path.Combine(folder, optionalPath ?? "default.realm"));
+        }
+
+        public static RealmConfiguration DefaultConfiguration { get; set; } = new RealmConfiguration();
+
+        public string DatabasePath { get; }
+
+        public ulong SchemaVersion { get; set; }
+
+        public MigrationCallbackDelegate MigrationCallback { get; set; }
+
+        public bool ShouldDeleteIfMigrationNeeded { get; set; }
+    }
+
+    /// <summary>
+    /// Handed to the migration callback when a stored schema is older than the configuration's.
+    /// </summary>
+    public class Migration
+    {
+        internal Migration()
+        {
+        }
+    }
+}

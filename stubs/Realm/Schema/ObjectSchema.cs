@@ -1,0 +1,16 @@
+// Stand-in for Realm .NET's Realms.Schema.ObjectSchema: the schema of a managed object's class.
+namespace Realms.Schema
+{
+    public class ObjectSchema
+    {
+        internal ObjectSchema(string name)
+        {
+            Name = name;
+        }
+
+        /// <summary>
+        /// The class name.
+        /// </summary>
+        public string Name { get; }
+    }
+}

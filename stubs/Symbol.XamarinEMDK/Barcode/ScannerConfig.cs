@@ -1,0 +1,42 @@
+// Stand-in for the Zebra EMDK binding's Symbol.XamarinEMDK.Barcode.ScannerConfig: a scanner's settings (kept, not acted on).
+namespace Symbol.XamarinEMDK.Barcode
+{
+    public class ScannerConfig : Java.Lang.Object
+    {
+        /// <summary>
+        /// Which sounds a good decode makes (Java enum).
+        /// </summary>
+        public sealed class DecodeAudioFeedbackMode : Java.Lang.Object
+        {
+            private readonly string _name;
+
+            private DecodeAudioFeedbackMode(string name)
+            {
+                _name = name;
+            }
+
+            public static DecodeAudioFeedbackMode Both { get; } = new DecodeAudioFeedbackMode("BOTH");
+
+            public override string ToString()
+            {
+                return _name;
+            }
+        }
+
+        /// <summary>
+        /// The feedback a good decode gives.
+        /// </summary>
+        public class ScanParameters : Java.Lang.Object
+        {
+            public ScannerConfig.DecodeAudioFeedbackMode DecodeAudioFeedbackMode { get; set; }
+            public bool DecodeHapticFeedback { get; set; }
+            public bool DecodeLEDFeedback { get; set; }
+        }
+
+        internal ScannerConfig()
+        {
+        }
+
+        public ScanParameters ScanParams { get; } = new ScanParameters();
+    }
+}
