@@ -12,24 +12,19 @@ namespace Realms
     {
         private Realm(RealmConfiguration config)
         {
-            Config = config;
             Store = RealmStore.Get(config.DatabasePath);
         }
 
         internal RealmStore Store { get; }
-
-        public RealmConfiguration Config { get; }
-
-        public bool IsClosed { get; private set; }
 
         /// <summary>
         /// True while this thread has a write transaction open on the Realm.
         /// </summary>
         public bool IsInTransaction => Store.IsInTransaction;
 
-        public static Realm GetInstance(RealmConfiguration config = null)
+        public static Realm GetInstance(RealmConfiguration config)
         {
-            return new Realm(config ?? RealmConfiguration.DefaultConfiguration);
+            return new Realm(config);
         }
 
         /// <summary>
@@ -271,9 +266,11 @@ namespace Realms
             }
         }
 
+        /// <summary>
+        /// Closes this instance; the store and its objects stay for the other instances.
+        /// </summary>
         public void Dispose()
         {
-            IsClosed = true;
         }
     }
 

@@ -20,15 +20,11 @@ namespace Realms
             DatabasePath = Path.GetFullPath(Path.Combine(folder, optionalPath ?? "default.realm"));
         }
 
-        public static RealmConfiguration DefaultConfiguration { get; set; } = new RealmConfiguration();
-
         public string DatabasePath { get; }
 
         public ulong SchemaVersion { get; set; }
 
         public MigrationCallbackDelegate MigrationCallback { get; set; }
-
-        public bool ShouldDeleteIfMigrationNeeded { get; set; }
     }
 
     /// <summary>

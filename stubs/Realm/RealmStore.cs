@@ -65,9 +65,12 @@ namespace Realms
 
         public void RequireUnique(RealmObject obj, PersistedProperty property, object value)
         {
-            if (Table(obj.Metadata.Type).Any(row => row != obj.ManagedRow && KeyEquals(property.GetValue(row.Owner), value)))
+            lock (Sync)
             {
-                throw new InvalidOperationException($"A {obj.Metadata.Type.Name} with {property.Name} {value} already exists.");
+                if (Table(obj.Metadata.Type).Any(row => row != obj.ManagedRow && KeyEquals(property.GetValue(row.Owner), value)))
+                {
+                    throw new InvalidOperationException($"A {obj.Metadata.Type.Name} with {property.Name} {value} already exists.");
+                }
             }
         }
 
