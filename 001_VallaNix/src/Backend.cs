@@ -16,7 +16,6 @@ using System.Net.Http.Headers;
 using System.Net.NetworkInformation;
 using System.Text;
 using System.Threading.Tasks;
-using static VallaNix.Route;
 
 namespace VallaNix
 {
@@ -964,11 +963,11 @@ namespace VallaNix
 
         public async static Task<RealmRoute> SendNewRouteAsync(RealmRoute route)
         {
-            var requestDto = EndpointRouteNew.CreatePostRequestDto(route);
+            var requestDto = EndpointRouteNew.CreateRequestDto(route);
             try
             {
 
-                var endpointRouteNewResponse = await Backend.PostWithPathAsync<EndpointRouteNew.RequestDto, EndpointRouteNew.ResponseDto>(Constants.EndpointNewRoute, requestDto);
+                var endpointRouteNewResponse = await Backend.PostWithPathAsync<EndpointRouteNew.RequestDto, EndpointRoute.ResponseDto>(Constants.EndpointNewRoute, requestDto);
 
                 // The route is converted only on 201 Created. Any other status returns the
                 // original route unchanged.
@@ -977,7 +976,7 @@ namespace VallaNix
                     var sentRoute = ObjectMapper.EndpointRouteResponseDtoToRoute(endpointRouteNewResponse);
                     // The start time comes from the local route because the server response does
                     // not carry it into the mapped route.
-                    sentRoute.Started = route.Started;
+                    sentRoute.StartedDT = route.StartedDT;
 
                     // Careful, this replaces the route given
                     var routeTask = new RouteConversionAcceptTask(route.Id, sentRoute);
@@ -1311,7 +1310,7 @@ namespace VallaNix
         {
             // The relative path is appended to the fixed mobile API base address. addrPath should
             // not start with a slash, or the result has a double slash.
-            var addr = "https://transport-mob.example/mob/" + addrPath;
+            var addr = Constants.RemoteAddress + addrPath;
             O ret = await Backend.PostAsync<I, O>(addr, inputJsonModel);
             return ret;
         }
@@ -1373,7 +1372,7 @@ namespace VallaNix
         private static async Task<O> GetWithPathAsync<O>(string addrPath) where O : ResponseDtoBase, new()
         {
             // Uses the same base address rule as PostWithPathAsync.
-            var addr = "https://transport-mob.example/mob/" + addrPath;
+            var addr = Constants.RemoteAddress + addrPath;
             O ret = await Backend.GetAsync<O>(addr);
             return ret;
         }

@@ -18,6 +18,12 @@ namespace VallaNix {
 		public string ProblemDetail { get => (Problem?.ContainsKey("detail") ?? false) ? Problem["detail"] : null; }
 
 		/// <summary>
+		/// The problem as one value: its title, and as Description the detail, or the title when
+		/// there is no detail.
+		/// </summary>
+		public (string Title, string Description) Dictionary { get => (ProblemTitle, ProblemDetail ?? ProblemTitle); }
+
+		/// <summary>
 		/// Mutates the caller's dictionary: the status code is added under a key outside the
 		/// problem fields unless already present; a null dictionary throws here.
 		/// </summary>

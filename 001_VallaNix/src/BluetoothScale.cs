@@ -7,7 +7,6 @@ using Android.Bluetooth;
 
 using Java.Util;
 using Newtonsoft.Json.Linq;
-using VallaNix.Forms;
 
 namespace VallaNix
 {

@@ -45,7 +45,7 @@ namespace VallaNix
             return new Color(ContextCompat.GetColor(context, resourceId));
         }
 
-        public static ColorStateList TextColorPrimary(Context context)
+        public static ColorStateList TextColorPrimary(this Context context)
         {
             return ColorStateListFromAttribute(context, Android.Resource.Attribute.TextColorPrimary);
         }

@@ -10,9 +10,11 @@ namespace VallaNix
 	{
         /// <summary>
         /// Base address the relative endpoint paths below are resolved against; it ends in a slash
-        /// so paths without a leading slash append to it.
+        /// so paths without a leading slash append to it. The environment variable
+        /// VALLANIX_REMOTE_ADDRESS overrides the value written here.
         /// </summary>
-        public const  string RemoteAddress = "https://driver-mob.example/mob/";
+        public static readonly string RemoteAddress = Environment.GetEnvironmentVariable("VALLANIX_REMOTE_ADDRESS") ?? "https://driver-mob.example/mob/";
+        public static readonly string ServerUrl = RemoteAddress;
 		public const string ApplicationName = "Example Transport - Kuljettajan sovellus";
 		public const bool LoadingRequestsEnabled = true;
 		public const bool LoaderModeEnabled = true;
@@ -93,6 +95,7 @@ namespace VallaNix
 		/// </summary>
 		public static readonly string EndpointCargos2 = "/" + DriverAPIUri + "/cargos";
 		public static readonly string EndpointRouteNew = "/route/new";
+		public static readonly string EndpointNewRoute = DriverAPIUri + EndpointRouteNew;
 		/// <summary>
 		/// Three ordered placeholders: route id, user ident, working time guid.
 		/// </summary>
@@ -143,6 +146,7 @@ namespace VallaNix
 		public const string EndpointLoadingRequestPlace = LoaderApiUri + "/loadingRequestPlace?loaderIdent={0}";
 		public const string EndpointLoaderLoadingRequest = LoaderApiUri + "/loadingRequest?guid={0}";
 		public const string EndpointLoaderLoadingRequests = LoaderApiUri + "/loadingRequests?placeId={0}";
+		public const string EndpointLoadingRequests = LoaderApiUri + "/loadingRequests";
 
 		// To simulate a backend OK responses for development purposes. Handy when there is no backend access.
 		// So at the moment only HTTP GET requests to driver ping ja poll and HTTP PUT requests where client

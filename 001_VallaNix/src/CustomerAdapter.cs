@@ -1,7 +1,6 @@
 using Android.Content;
 using Android.Views;
 using Android.Widget;
-using R2MS.DOM.LocalEntities;
 using VallaNix.Utilities;
 using System.Collections;
 

@@ -4,7 +4,6 @@ using Android.Content;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using R2MS.DOM.LocalEntities;
 using System.Collections.Generic;
 
 namespace VallaNix

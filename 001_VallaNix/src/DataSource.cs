@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 
 using Newtonsoft.Json.Linq;
 
-using VallaNix.Forms;
 using VallaNix.Utilities;
 
 namespace VallaNix

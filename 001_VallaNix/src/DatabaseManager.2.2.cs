@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using VallaNix.NLog;
 using VallaNix.Utilities;
 using Realms;
 
@@ -9,6 +10,20 @@ namespace VallaNix
     // found by a criteria or added as a new automapped record
     public partial class DatabaseManager 
     {
+        public bool StoreObjectIfDoesNotExist<T>(T realmObject, Func<T, bool> findCriteria) where T : RealmObject
+        {
+            try
+            {
+                _realm.Write(() => MergeWithExistingRealmObject(findCriteria, realmObject));
+                return true;
+            }
+            catch (Exception e)
+            {
+                Log(Level.ERROR, "StoreObjectIfDoesNotExist() - Exception: {0}", e.ToString());
+            }
+            return false;
+        }
+
         private void MergeWithExistingRealmObject<T>(
             System.Func<T, bool> findCriteria,
             T realmObject)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using VallaNix.Utilities;
-using VallaNix.Todo;
 
 namespace VallaNix
 {
@@ -17,6 +16,58 @@ namespace VallaNix
 
     public partial class DatabaseManager : LoggerClass, IDisposable, IDatabaseManager, IHandlerAccess
     { 
+        /// <summary>
+        /// Id pairs (temporary id, permanent id) waiting to be handled for routes being merged.
+        /// </summary>
+        private List<EndPointIdMap> epIdMap = new List<EndPointIdMap>();
+
+        /// <summary>
+        /// Stores the route from the backend, merged with the stored route of the same id, so
+        /// what was recorded on the device stays.
+        /// </summary>
+        public bool StoreRouteAndMergeWithExisting(RealmRoute realmRoute, out bool routeUpdated, out bool routeInserted)
+        {
+            routeUpdated = false;
+            routeInserted = false;
+            try
+            {
+                bool routeExists = _realm.Find<RealmRoute>(realmRoute.Id) != null;
+                MergeRoute(realmRoute);
+                routeUpdated = routeExists;
+                routeInserted = !routeExists;
+                return true;
+            }
+            catch (Exception e)
+            {
+                Log(Level.ERROR, "StoreRouteAndMergeWithExisting() - Exception: {0}", e.ToString());
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Stores the items created on the device into the stored route; the temporary ids in
+        /// oldTempIds are of items stored before.
+        /// </summary>
+        public bool StoreNewOrdersInRoute(RealmRoute realmRoute, out bool routeUpdated, out bool routeInserted,
+            List<long> oldTempIds = null)
+        {
+            routeUpdated = false;
+            routeInserted = false;
+            try
+            {
+                bool routeExists = _realm.Find<RealmRoute>(realmRoute.Id) != null;
+                MergeRouteTemporaryAdded(realmRoute, oldTempIds);
+                routeUpdated = routeExists;
+                routeInserted = !routeExists;
+                return true;
+            }
+            catch (Exception e)
+            {
+                Log(Level.ERROR, "StoreNewOrdersInRoute() - Exception: {0}", e.ToString());
+            }
+            return false;
+        }
+
         public void MergeRoute(RealmRoute routeFromRestApi)
         {
             // Checking if the route is in database
@@ -427,8 +478,8 @@ namespace VallaNix
                         }
                     }
 
-                    // handling of newly added orders
-                    foreach (var dbOrder in newOrders)
+                    // handling of newly added orders; orders stored before are left out
+                    foreach (var dbOrder in MergeLst(newOrders, (o) => o.Id))
                     {
                         // copying attributes from no persisted order to the persisted one
                         var dbOrderToSave = UtilsReflection.GetAutoFilledRealmDBRec<RealmOrder>(dbOrder);
@@ -449,8 +500,8 @@ namespace VallaNix
                         routeFromDb.Orders.Add(dbOrderToSave);
                     }
 
-                    // handling of added pairs
-                    foreach (var taskPair in newTaskPairs)
+                    // handling of added pairs; pairs stored before are left out
+                    foreach (var taskPair in MergeLst(newTaskPairs, (tp) => tp.PickupTaskId))
                     {
                         // Each pair is copied into a fresh record before being added to the stored
                         // route.
@@ -571,7 +622,7 @@ namespace VallaNix
                     var itpLst = restapiTaskPairParent.SelectMany(tp => routeFromRestApi.TaskPairs.Where(tpp => tpp.PickupTaskId == tp.PickupTaskId)).ToList();
                     foreach (var itp in itpLst)
                     {
-                        RealmTaskPair rtp = UtilsReflection.GetAutoFilledRealmDBRec<RealmTaskPair>(n);
+                        RealmTaskPair rtp = UtilsReflection.GetAutoFilledRealmDBRec<RealmTaskPair>(n as RealmTaskPair);
                     }
                 }
             });
@@ -645,7 +696,7 @@ namespace VallaNix
                             epMapping.ClassTypeParentProperty = fromDbPair.Item3.Name;
 
                             // handling additional info which are intended to be added to be related to newly created task and they are added before the task was saved
-                            if (realmRouteObjFromDb.GetType().Equals(typeof(AdditionalInfo)))
+                            if (realmRouteObjFromDb.GetType().Equals(typeof(RealmAdditionalInfo)))
                             {
                                 if (epMapping.ClassTypeParent.GetType().Name.Equals(nameof(RealmTask)))
                                 {
@@ -689,6 +740,71 @@ namespace VallaNix
             }
 
             SendDatabaseToLogImmediately();
+        }
+
+        /// <summary>
+        /// Finds the object with the id anywhere in the route: the object, its parent, the
+        /// parent's property that holds it, its index there and whether that property is a list.
+        /// </summary>
+        private (RealmObject, RealmObject, PropertyInfo, int, bool) ReflectionTraversal(long id, RealmRoute route)
+        {
+            return UtilsReflection.FindObjectByIdFromRoute(route, id, null);
+        }
+
+        /// <summary>
+        /// Removes from the stored route the visits and tasks the backend has stored before
+        /// (permanent ids) that its latest route no longer has. A visit still holding tasks made
+        /// on the device stays.
+        /// </summary>
+        private void RemoveSavedVisitsAndTasksNotInApi(RealmRoute routeFromDb, RealmRoute routeFromRestApi)
+        {
+            foreach (var visitInDb in routeFromDb.Visits.Where(v => v.Id >= 0).ToList())
+            {
+                var restApiVisit = routeFromRestApi.Visits.FirstOrDefault(v => v.Id == visitInDb.Id);
+                foreach (var taskInDb in visitInDb.Tasks.Where(t => t.Id >= 0 && (restApiVisit == null || !restApiVisit.Tasks.Any(rt => rt.Id == t.Id))).ToList())
+                {
+                    _realm.Remove(taskInDb);
+                }
+                if (restApiVisit == null && !visitInDb.Tasks.Any())
+                {
+                    _realm.Remove(visitInDb);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Keeps in the incoming order the stored order's rows that it lacks, the rows made on the
+        /// device.
+        /// </summary>
+        private void OrderMergeOnStoreAndMerge(RealmOrder order)
+        {
+            var orderInDb = _realm.Find<RealmOrder>(order.Id);
+            if (orderInDb == null)
+            {
+                return;
+            }
+
+            foreach (var orderRowInDb in orderInDb.OrderRows.Where(r => !order.OrderRows.Any(or => or.Id == r.Id)))
+            {
+                order.OrderRows.Add(orderRowInDb);
+            }
+        }
+
+        /// <summary>
+        /// Writes what the database holds to the log: each route with its temporary ids, and the
+        /// stored id mappings.
+        /// </summary>
+        private void SendDatabaseToLogImmediately()
+        {
+            foreach (var route in _realm.All<RealmRoute>().ToList())
+            {
+                Log(Level.TRACE, "Database: route {0} with {1} visits, {2} orders, {3} task pairs; temporary ids: {4}",
+                    route.Id, route.Visits.Count, route.Orders.Count, route.TaskPairs.Count, string.Join(", ", UtilsReflection.GetNegativeIds(route)));
+            }
+            foreach (var map in _realm.All<EndPointIdMap>().ToList())
+            {
+                Log(Level.TRACE, "Database: id map {0} -> {1} ({2})", map.TemporaryId, map.PermanentId, map.ClassTypeNameAffected);
+            }
         }
           
         /// <summary>

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using VallaNix.NLog;
 using VallaNix.Utilities;
 
 namespace VallaNix
@@ -8,6 +9,28 @@ namespace VallaNix
     // because realm db possibilities
     public partial class DatabaseManager
     {
+        public IList<RealmOdometer> GetOdometers(string vehicle)
+        {
+            return _realm.All<RealmOdometer>().ToList().Where(o => o.Vehicle == vehicle).ToList();
+        }
+
+        /// <summary>
+        /// The odometers carry their vehicle; the stored list becomes the given one.
+        /// </summary>
+        public bool SaveOdometers(string vehicle, IEnumerable<RealmOdometer> odometers)
+        {
+            try
+            {
+                _realm.Write(() => CollectOdometersForDb(odometers));
+                return true;
+            }
+            catch (System.Exception e)
+            {
+                Log(Level.ERROR, "SaveOdometers() - Exception: {0}", e.ToString());
+            }
+            return false;
+        }
+
         private void CollectOdometersForDb(IEnumerable<RealmOdometer> odometers)
         {
             // The stored list is loaded once before the loop, so odometers added during the loop

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Android.Widget;
 using VallaNix.NLog;
-using VallaNix.RestApi;
 using VallaNix.Utilities;
 using Realms;
 using static VallaNix.EndpointRouteNew;
@@ -33,8 +32,11 @@ namespace VallaNix
         }
 
         // update the changed records for every type with received id from the server
-        public void UpdateCommonIdsAfterSave(EpIdPair epIdPair, RealmObject obj, RealmObject parent)
+        public void UpdateCommonIdsAfterSave(EndPointIdMap epIdPair, RealmObject obj, RealmObject parent)
         {
+            // The route that holds the object; its task pairs and tasks refer to the temporary id.
+            var routeFromDb = _realm.All<RealmRoute>().ToList().FirstOrDefault(r =>
+                UtilsReflection.FindObjectByIdFromRoute(r, epIdPair.TemporaryId, new List<Type> { obj.GetType() }).obj == obj);
             // Each matching branch sets this; an object of none of the three handled types ends in
             // the exception below.
             var handled = false;
@@ -148,11 +150,11 @@ namespace VallaNix
                 newOrder.Id = epIdPair.PermanentId;
 
                 var addTempOrderRows = tempOrder.OrderRows;
-                foreach (var orderRow in addTempOrderRows)
+                foreach (var tempOrderRow in addTempOrderRows)
                 {
                     // The existing order rows are linked again rather than copied, so their ids
                     // are kept as they are.
-                    newOrder.OrderRows.Add(orderRow);
+                    newOrder.OrderRows.Add(tempOrderRow);
                 }
 
                 foreach (var addInfo in tempOrder.AdditionalInfos)
@@ -174,6 +176,24 @@ namespace VallaNix
             {
                 throw new Exception("Not handled");
             }
+        }
+
+        /// <summary>
+        /// The route sent as a new route takes the backend's permanent ids; returns the route's
+        /// permanent id, or null when that failed.
+        /// </summary>
+        public long? StorePermanentIds(EndpointRouteNew.ResponseDto response, long routeId)
+        {
+            try
+            {
+                _realm.Write(() => RefreshRouteTasks(response));
+                return response.IdMap.FirstOrDefault(item => item.TemporaryId == routeId)?.PermanentId;
+            }
+            catch (Exception e)
+            {
+                Log(Level.ERROR, "StorePermanentIds() - Exception: {0}", e.ToString());
+            }
+            return null;
         }
 
         // refresh the main route with changes that effect multiple objects of data, like reorder tasks/additional info's

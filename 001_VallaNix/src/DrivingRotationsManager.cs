@@ -11,8 +11,8 @@ namespace VallaNix
 {
     public class EndpointDrivingRotations
     {
-        public static string Uri => $"https://mobile-backend.example/mob/{Constants.EndpointDrivingRotations}";
-        public static string RemoveUri => $"https://mobile-backend.example/mob/{Constants.EndpointDrivingRotationsRemove}";
+        public static string Uri => Constants.RemoteAddress + Constants.EndpointDrivingRotations;
+        public static string RemoveUri => Constants.RemoteAddress + Constants.EndpointDrivingRotationsRemove;
 
         [JsonObject(MemberSerialization.OptIn)]
         public class RequestDto : RequestDtoBase

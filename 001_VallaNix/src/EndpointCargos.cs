@@ -12,8 +12,8 @@ namespace VallaNix
         /// here is expected to start with its own separator.
         /// </summary>
         public static string Uri => (
-                "https://transport-mob.example/mob/"
-                .Remove("https://transport-mob.example/mob/".Length - 1)) 
+                Constants.RemoteAddress
+                .Remove(Constants.RemoteAddress.Length - 1)) 
                 + VallaNix.Constants.EndpointCargos2;
 
         [Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.OptIn)]

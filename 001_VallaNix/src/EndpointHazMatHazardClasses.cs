@@ -8,7 +8,7 @@ namespace VallaNix
 		/// <summary>
 		/// The key hazMatHazardClasses must match the backend response.
 		/// </summary>
-		public static string Uri => "https://mobile.example/mob/" + Constants.EndpointHazMatHazardClasses;
+		public static string Uri => Constants.RemoteAddress + Constants.EndpointHazMatHazardClasses;
 
 		[JsonObject(MemberSerialization = MemberSerialization.OptIn)]
 		public class ResponseDto : ResponseDtoBase

@@ -9,7 +9,7 @@ namespace VallaNix
         /// The key hazMatPackingGroups must match the backend response. The list is null when it is
         /// missing.
         /// </summary>
-        public static string Uri => "https://mobile.example/mob/" + Constants.EndpointHazMatPackingGroups;
+        public static string Uri => Constants.RemoteAddress + Constants.EndpointHazMatPackingGroups;
 
         [JsonObject(MemberSerialization = MemberSerialization.OptIn)]
         public class ResponseDto : ResponseDtoBase

@@ -8,7 +8,7 @@ namespace VallaNix
 		/// <summary>
 		/// The key hazMatPackingTypes must match the backend response.
 		/// </summary>
-		public static string Uri => "https://mobile.example/mob/" + Constants.EndpointHazMatPackingTypes;
+		public static string Uri => Constants.RemoteAddress + Constants.EndpointHazMatPackingTypes;
 
 		[JsonObject(MemberSerialization = MemberSerialization.OptIn)]
 		public class ResponseDto : ResponseDtoBase

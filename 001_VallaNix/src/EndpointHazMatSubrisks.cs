@@ -9,7 +9,7 @@ namespace VallaNix
 		/// Built on each access from Constants. Unlike the route endpoints, no DriverAPIUri segment
 		/// is inserted.
 		/// </summary>
-		public static string Uri => "https://mobile.example/mob/" + Constants.EndpointHazMatSubrisks;
+		public static string Uri => Constants.RemoteAddress + Constants.EndpointHazMatSubrisks;
 
 		[JsonObject(MemberSerialization = MemberSerialization.OptIn)]
 		public class ResponseDto : ResponseDtoBase

@@ -8,7 +8,7 @@ namespace VallaNix
 		/// <summary>
 		/// The key hazMatTransportTypes must match the backend response.
 		/// </summary>
-		public static string Uri => "https://mobile.example/mob/" + Constants.EndpointHazMatTransportTypes;
+		public static string Uri => Constants.RemoteAddress + Constants.EndpointHazMatTransportTypes;
 
 		[JsonObject(MemberSerialization = MemberSerialization.OptIn)]
 		public class ResponseDto : ResponseDtoBase

@@ -7,7 +7,7 @@ namespace VallaNix
     {
         public static bool UseTestData = false;
 
-        public static string Uri => "https://transport-mob.example/mob/" + VallaNix.Constants.EndpointLoaders;
+        public static string Uri => Constants.RemoteAddress + VallaNix.Constants.EndpointLoaders;
 
         /// <summary>
         /// OptIn means only members marked JsonProperty are read or written.

@@ -14,7 +14,7 @@ namespace VallaNix
         /// </summary>
         public static string GetRouteUri(long routeId, string guid = null)
         {
-            string url = "https://mobile.example/mob/" + String.Format(CultureInfo.InvariantCulture, Constants.EndpointLoadingRequest, routeId);
+            string url = Constants.RemoteAddress + String.Format(CultureInfo.InvariantCulture, Constants.EndpointLoadingRequest, routeId);
             if (guid != null)
             {
                 url += "?guid=" + Uri.EscapeDataString(guid);
@@ -28,7 +28,7 @@ namespace VallaNix
         /// </summary>
         public static string GetLoaderUri(string guid)
         {
-            return "https://mobile.example/mob/" + String.Format(CultureInfo.InvariantCulture, "/ldr/v2/loadingRequest?guid={0}", Uri.EscapeDataString(guid));
+            return Constants.RemoteAddress + String.Format(CultureInfo.InvariantCulture, "/ldr/v2/loadingRequest?guid={0}", Uri.EscapeDataString(guid));
         }
 
         /// <summary>

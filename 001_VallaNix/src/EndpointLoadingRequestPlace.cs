@@ -9,7 +9,7 @@ namespace VallaNix
         {
             // Loader ident is percent-escaped so spaces or symbols cannot break the query string;
             // a null ident makes EscapeDataString throw.
-            return Constants.ServerUrl + String.Format(System.Globalization.CultureInfo.InvariantCulture, Constants.EndpointLoadingRequestPlace + "?loaderIdent={0}", Uri.EscapeDataString(loaderIdent));
+            return Constants.ServerUrl + String.Format(System.Globalization.CultureInfo.InvariantCulture, Constants.EndpointLoadingRequestPlace, Uri.EscapeDataString(loaderIdent));
         }
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace VallaNix
         {
             get
             {
-                return "https://mobile.example/mob/" + Constants.DriverAPIUri + Constants.EndpointNewFile;
+                return Constants.RemoteAddress + Constants.DriverAPIUri + Constants.EndpointNewFile;
             }
         }
 

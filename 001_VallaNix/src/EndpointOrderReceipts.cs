@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using Newtonsoft.Json;
 
 namespace VallaNix
@@ -14,8 +15,19 @@ namespace VallaNix
         public static string GetUri(long orderId, long routeId)
         {
             var orderIDAndRouteID = String.Format(CultureInfo.InvariantCulture, Constants.EndpointOrderReceipts, orderId, routeId);
-            var uri = "https://mobile.example/mob/" + orderIDAndRouteID;
+            var uri = Constants.RemoteAddress + orderIDAndRouteID;
             return uri;
+        }
+
+        /// <summary>
+        /// The recipients to add, each with its name and e-mail address.
+        /// </summary>
+        public static RequestDto CreatePostRequest(IEnumerable<RealmReceiptRecipient> recipients)
+        {
+            return new RequestDto
+            {
+                AddRecipients = recipients.Select(r => R2MSApp.AutoObjectMapper.Map<RecipientDto>(r)).ToList()
+            };
         }
 
         /// <summary>

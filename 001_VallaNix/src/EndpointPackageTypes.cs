@@ -8,7 +8,7 @@ namespace VallaNix
     /// </summary>
     public class EndpointPackageTypes
     {
-        public static string PackageTypesUri => "https://mobile.example/mob/" + Constants.EndpointPackageTypes;
+        public static string PackageTypesUri => Constants.RemoteAddress + Constants.EndpointPackageTypes;
 
         [JsonObject(MemberSerialization.OptIn)]
         public class ResponseDto: ResponseDtoBase

@@ -4,7 +4,7 @@ namespace VallaNix
 {
     public class EndpointParcelStatus
     {
-        public static string Uri => "https://transport-mob.example/mob/" + VallaNix.Constants.EndpointParcelStatus;
+        public static string Uri => Constants.RemoteAddress + VallaNix.Constants.EndpointParcelStatus;
 
         /// <summary>
         /// Applies one status, and optional place, to every listed package in a single request.

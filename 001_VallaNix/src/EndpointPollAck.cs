@@ -8,7 +8,7 @@ namespace VallaNix
     {
         public static bool UseTestData = false;
 
-        public static string Uri => "https://transport-mob.example/mob/" + VallaNix.Constants.EndpointPollAck;
+        public static string Uri => Constants.RemoteAddress + VallaNix.Constants.EndpointPollAck;
 
         /// <summary>
         /// Builds the acknowledgement body from the given route IDs, one entry per ID in input

@@ -7,7 +7,7 @@ namespace VallaNix
     {
         public static bool UseTestData = false;
 
-        public static string Uri => "https://transport-mob.example/mob/" + VallaNix.Constants.EndpointPoll;
+        public static string Uri => Constants.RemoteAddress + VallaNix.Constants.EndpointPoll;
 
         /// <summary>
         /// Routes starts as an empty list, so a response that omits "routes" still gives an

@@ -15,7 +15,7 @@ namespace VallaNix
         /// locale-specific digit grouping or separators. The format string in the constant receives
         /// the id as its first argument, and the result is appended after the driver API path.
         /// </summary>
-        public static string Uri(long routeId) { return "https://driverapp.example/mob/" + Constants.DriverAPIUri + string.Format(CultureInfo.InvariantCulture, Constants.EndpointRoute, routeId);}
+        public static string Uri(long routeId) { return Constants.RemoteAddress + Constants.DriverAPIUri + string.Format(CultureInfo.InvariantCulture, Constants.EndpointRoute, routeId);}
 
 
         /// <summary>

@@ -13,7 +13,7 @@ namespace VallaNix
         /// </summary>
         public static string Uri(long routeId)
         {
-            string url = "https://mobile.example/mob/" + Constants.DriverAPIUri + String.Format(CultureInfo.InvariantCulture, Constants.EndpointRouteAck, routeId);
+            string url = Constants.RemoteAddress + Constants.DriverAPIUri + String.Format(CultureInfo.InvariantCulture, Constants.EndpointRouteAck, routeId);
             return url;
         }
 

@@ -11,7 +11,7 @@ namespace VallaNix
 		/// </summary>
 		public static string Uri(long routeId)
 		{
-			string uri = "https://mobile.example/mob/" + Constants.DriverAPIUri + string.Format(CultureInfo.InvariantCulture, Constants.EndpointRouteCancel, routeId);
+			string uri = Constants.RemoteAddress + Constants.DriverAPIUri + string.Format(CultureInfo.InvariantCulture, Constants.EndpointRouteCancel, routeId);
 			return uri;
 		}
 

@@ -9,7 +9,7 @@ namespace VallaNix
     {
         public static string GetUri(long routeId)
         {
-            return "https://mobile.example/mob/" + String.Format(CultureInfo.InvariantCulture, Constants.EndpointRouteDrop, routeId);
+            return Constants.RemoteAddress + String.Format(CultureInfo.InvariantCulture, Constants.EndpointRouteDrop, routeId);
         }
 
         public class RequestDto : RequestDtoBase

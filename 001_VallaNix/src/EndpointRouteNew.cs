@@ -11,7 +11,7 @@ namespace VallaNix
         {
             get
             {
-                return "https://mobile.example/mob/" + Constants.DriverAPIUri + Constants.EndpointRouteNew;
+                return Constants.RemoteAddress + Constants.DriverAPIUri + Constants.EndpointRouteNew;
             }
         }
 

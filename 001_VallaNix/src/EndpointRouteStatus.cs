@@ -8,7 +8,7 @@ namespace VallaNix
     {
         public static string Uri(long routeId)
         {
-            string url = "https://mobile.example/mob/" + Constants.DriverAPIUri + String.Format(CultureInfo.InvariantCulture, Constants.EndpointRouteStatus, routeId);
+            string url = Constants.RemoteAddress + Constants.DriverAPIUri + String.Format(CultureInfo.InvariantCulture, Constants.EndpointRouteStatus, routeId);
             return url;
         }
 

@@ -13,7 +13,7 @@ namespace VallaNix
 		/// </summary>
 		public static string Uri(long routeId)
 		{
-			return "https://mobile.example/mob/" + Constants.DriverAPIUri + string.Format(CultureInfo.InvariantCulture, Constants.EndpointRouteVisits, routeId);
+			return Constants.RemoteAddress + Constants.DriverAPIUri + string.Format(CultureInfo.InvariantCulture, Constants.EndpointRouteVisits, routeId);
 		}
 
 		/// <summary>

@@ -21,7 +21,7 @@ namespace VallaNix
         /// </summary>
         public static string Uri(long routeId)
         {
-            var url = "https://customer-mob.backend.example/mob/" + Constants.DriverAPIUri + string.Format(CultureInfo.InvariantCulture, Constants.EndpointRouteVisits, routeId);
+            var url = Constants.RemoteAddress + Constants.DriverAPIUri + string.Format(CultureInfo.InvariantCulture, Constants.EndpointRouteVisits, routeId);
             return url;
         }
 

@@ -15,7 +15,7 @@ namespace VallaNix
         /// Formats the route ID into the path template with the invariant culture so the number
         /// carries no locale-specific separators.
         /// </summary>
-        public static string Uri(long routeId) => "https://transport-mob.example/mob/" + string.Format(
+        public static string Uri(long routeId) => Constants.RemoteAddress + string.Format(
                 System.Globalization.CultureInfo.InvariantCulture,
                 VallaNix.Constants.EndpointRouteVisits3,
                 routeId);
@@ -202,13 +202,13 @@ namespace VallaNix
             // The ID checks rely on lifted comparison: a null ID is never below zero, so it gets
             // no mapping.
             var idmap1 = req.Orders.SelectMany(o => o.OrderRows).Where(or => or.Id < 0)
-                                .Select(orow => new EndPointIdMap() { TemporaryId = orow.Id, PermanentId = WelsaTia.DebugAutoIncrementId }).ToList();
+                                .Select(orow => new EndPointIdMap() { TemporaryId = orow.Id, PermanentId = R2MSApp.DebugAutoIncrementId }).ToList();
             var idmap2 = req.Route.Visits.Where(v => v.Id < 0)
-                        .Select(v => new EndPointIdMap() { TemporaryId = v.Id, PermanentId = WelsaTia.DebugAutoIncrementId }).ToList();
+                        .Select(v => new EndPointIdMap() { TemporaryId = v.Id, PermanentId = R2MSApp.DebugAutoIncrementId }).ToList();
             var idmap3 = req.Route.Visits.SelectMany(v => v.Tasks).Where(t => t.Id < 0)
-                        .Select(t => new EndPointIdMap() { TemporaryId = t.Id, PermanentId = WelsaTia.DebugAutoIncrementId }).ToList();
+                        .Select(t => new EndPointIdMap() { TemporaryId = t.Id, PermanentId = R2MSApp.DebugAutoIncrementId }).ToList();
             var idmap4 = req.Orders.Where(o => o.Id < 0)
-                        .Select(o => new EndPointIdMap() { TemporaryId = o.Id, PermanentId = WelsaTia.DebugAutoIncrementId }).ToList();
+                        .Select(o => new EndPointIdMap() { TemporaryId = o.Id, PermanentId = R2MSApp.DebugAutoIncrementId }).ToList();
             // The map is ordered order rows, visits, tasks, then orders, each group in request
             // order.
             var idmaps = new List<EndPointIdMap>(idmap1);

@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace VallaNix
 {
@@ -10,7 +11,16 @@ namespace VallaNix
         /// This URI has no DriverAPIUri segment, unlike the route and working-time endpoints. It is
         /// rebuilt on each access.
         /// </summary>
-        public static string Uri => "https://customer-mob.backend.example/mob/" + Constants.EndpointVehicleLocations;
+        public static string Uri => Constants.RemoteAddress + Constants.EndpointVehicleLocations;
+
+        public static RequestDto CreatePostRequest(string vehicleIdent, IEnumerable<RealmVehicleLocation> locations)
+        {
+            return new RequestDto
+            {
+                VehicleIdent = vehicleIdent,
+                Locations = locations.Select(l => R2MSApp.AutoObjectMapper.Map<LocationDto>(l)).ToList()
+            };
+        }
 
         #region JSON DTO
 

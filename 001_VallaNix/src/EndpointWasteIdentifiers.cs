@@ -8,7 +8,7 @@ namespace VallaNix
 		/// <summary>
 		/// Reference data list, read through ResponseDto.
 		/// </summary>
-		public static string Uri => "https://mobile.example/mob/" + Constants.EndpointWasteIdentifiers;
+		public static string Uri => Constants.RemoteAddress + Constants.EndpointWasteIdentifiers;
 
 		[JsonObject(MemberSerialization = MemberSerialization.OptIn)]
 		public class ResponseDto : ResponseDtoBase

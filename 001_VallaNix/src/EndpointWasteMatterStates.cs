@@ -8,7 +8,7 @@ namespace VallaNix
 		/// <summary>
 		/// Reference data list, read through ResponseDto.
 		/// </summary>
-		public static string Uri => "https://mobile.example/mob/" + Constants.EndpointWasteMatterStates;
+		public static string Uri => Constants.RemoteAddress + Constants.EndpointWasteMatterStates;
 
 		[JsonObject(MemberSerialization = MemberSerialization.OptIn)]
 		public class ResponseDto : ResponseDtoBase

@@ -8,7 +8,7 @@ namespace VallaNix
 		/// <summary>
 		/// The list in ResponseDto is null when the key is absent from the response.
 		/// </summary>
-		public static string Uri => "https://mobile.example/mob/" + Constants.EndpointWasteQualities;
+		public static string Uri => Constants.RemoteAddress + Constants.EndpointWasteQualities;
 
 		[JsonObject(MemberSerialization = MemberSerialization.OptIn)]
 		public class ResponseDto : ResponseDtoBase

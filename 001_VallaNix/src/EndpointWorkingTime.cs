@@ -14,7 +14,7 @@ namespace VallaNix
         {
             // userIdent and guid become path segments, so they are escaped, for example a space
             // becomes %20. EscapeDataString throws on null.
-            return "https://customer-mob.backend.example/mob/" + Constants.DriverAPIUri + string.Format(Constants.EndpointWorkingTime, routeId, System.Uri.EscapeDataString(userIdent), System.Uri.EscapeDataString(guid));
+            return Constants.RemoteAddress + Constants.DriverAPIUri + string.Format(Constants.EndpointWorkingTime, routeId, System.Uri.EscapeDataString(userIdent), System.Uri.EscapeDataString(guid));
         }
 
         public static RequestDto CreatePutRequestDto(RealmWorkingTime workingTime)

@@ -1,5 +1,4 @@
 using VallaNix;
-using VallaNix.RealmDataModels;
 using Realms;
 using System;
 

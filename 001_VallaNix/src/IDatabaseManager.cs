@@ -65,6 +65,7 @@ namespace VallaNix
         bool StorePermanentIds(List<EndpointRouteVisitsForNewVisits.IdMapItemDto> idMap, long routeId);
         bool StorePermanentIds(List<EndPointIdMap> idMap, long routeId);
         bool StorePermanentIdsNewOrder(List<EndPointIdMap> idMap, long routeId);
+        bool StorePermanentIdsOpenOrder(List<EndpointRouteVisitsForNewVisits.IdMapItemDto> idMap, long routeId);
 
         long? StorePermanentIds(EndpointRouteNew.ResponseDto response, long routeId);
         bool StorePlaces(List<RealmPlace> places);
@@ -83,6 +84,8 @@ namespace VallaNix
         bool SetVisitNOTSynchronizedWithBackend(long? visitId);
         bool SetAllVisitsAndTasksSynchronizedWithBackend(long? routeId);
         bool SetAllOrderRowsSynchronizedWithBackend(long? routeId);
+        bool SetAllOrderRowLoadingRequestsSynchronizedWithBackend(long? routeId);
+        bool SetAllCustomersSynchronizedWithBackend(long? routeId);
         bool MarkHazardousMaterialSigned(long? orderRowId);
 
         /// <summary>
@@ -133,6 +136,10 @@ namespace VallaNix
         void SetNeedToRouteForget(long routeId, bool value);
         bool SetRouteCanceledAndNeedToSendRouteForget(long? routeId);
         bool SetRouteCanceledAndCanBeDeleted(long? routeId);
+        /// <summary>
+        /// Returns the stored route as a memory clone, which the caller goes on with.
+        /// </summary>
+        RealmRoute SetRouteConversionFailed(RealmRoute route, bool value);
         void SetRouteCanBeDeleted(long routeId, bool value);
         void SetNeedToSynchronizeWorkingTime(string workingTimeGuid, bool value);
         RealmRoute GetRoute(long pkId);
@@ -152,6 +159,8 @@ namespace VallaNix
         /// primaryKey is the key used to reload obj when it is not managed by the database.
         /// </summary>
         T ReloadIfUnManaged<T>(T obj, long? primaryKey) where T : RealmObject;
+        T ReloadIfUnManaged<T>(T obj, long? primaryKey, RealmResidence residence) where T : RealmObject;
+        RealmResidence GetResidenceByCustomer(RealmCustomer customer, int monthsToLookBack, bool byCustomerId);
 
         void UpdateCustomer(long routeId, RealmOrder order, RealmCustomer customer,
             RealmProvisionalCustomer provisionalCustomer);
@@ -180,9 +189,10 @@ namespace VallaNix
         IList<RealmVehicleLocation> GetVehicleLoactionsAsMemoryClones();
         void RemoveVehicleLocations(IEnumerable<RealmVehicleLocation> locations);
         /// <summary>
-        /// isSynchronized is nullable; null presumably leaves the sync flag as it is.
+        /// newRequest is the backend's copy: updateChildren, when given, is also the stored
+        /// request's sync flag; null leaves the flag as it is.
         /// </summary>
-        void UpdateLoadingRequest(RealmLoadingRequest originalRequest, RealmLoadingRequest newRequest, bool? isSynchronized = null);
+        void UpdateLoadingRequest(RealmLoadingRequest originalRequest, RealmLoadingRequest newRequest, bool? updateChildren = null);
         bool UpdateLoadingRequest(RealmLoadingRequest request);
         bool UpdateLoadingRequestState(RealmLoadingRequest request, string newState, bool? isSynchronized = null);
         void SetLoadingRequestSynchronizedWithBackend(string requestId, bool val);

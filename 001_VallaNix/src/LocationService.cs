@@ -8,7 +8,6 @@ using System;
 using VallaNix;
 using VallaNix.Configuration;
 using System.Timers;
-using VallaNix.HelperClasses;
 
 namespace VallaNix
 {
@@ -224,9 +223,9 @@ namespace VallaNix
 			{
 				// Assumes the service has been started; Instance is null before then.
 				if (intent.Action == ActionPause)
-					LocationService.Instance.Pause();
+					VallaNix.LocationService.Instance.Pause();
 				else if (intent.Action == ActionContinue)
-					LocationService.Instance.Continue();
+					VallaNix.LocationService.Instance.Continue();
 			}
 		}
 

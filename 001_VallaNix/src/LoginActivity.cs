@@ -43,13 +43,13 @@ namespace VallaNix
                 Log(VallaNix.NLog.Level.DEBUG, "LoginActivity - OnCreate");
 
 
-                VELNEFENApp.OnLoginActivityCreated(this);
+                R2MSApp.OnLoginActivityCreated(this);
 
                 // Creates the app singleton only if it does not exist yet, so a repeated OnCreate
                 // does not reset it.
-                if(VELNEFENApp.Instance == null)
+                if(R2MSApp.Instance == null)
                 {
-                    VELNEFENApp.Init();
+                    R2MSApp.Init();
                 }
 
                 // The scanner needs the Application context before any scan screen opens.

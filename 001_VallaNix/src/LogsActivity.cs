@@ -4,7 +4,6 @@ using Android.OS;
 using Android.Support.V4.Content;
 using Android.Util;
 using Android.Widget;
-using VallaNix.Fragments;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -239,6 +239,14 @@ namespace VallaNix
             }
         }
 
+        /// <summary>
+        /// Shows a message that is already localized, from any thread, as ShowOnUiThread does.
+        /// </summary>
+        public static void ShowLocalized(string msg)
+        {
+            ShowOnUiThread(msg);
+        }
+
         public static void Show(Context context, string msg)
         {
             var dialog = new MessageDialog();

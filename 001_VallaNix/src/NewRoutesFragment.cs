@@ -2,7 +2,7 @@ using Android.OS;
 
 using VallaNix.UI.Fragments;
 
-using R2MSApp;
+using static VallaNix.R2MSApp;
 
 namespace VallaNix
 {
@@ -14,10 +14,10 @@ namespace VallaNix
 		INewRoutesFragment
 	{
 		/// <summary>
-		/// Binds this fragment to its own layout and the NewRoutes list type; the base class uses
+		/// Binds this fragment to its title and the NewRoutes list type; the base class uses
 		/// both to build the list.
 		/// </summary>
-		public NewRoutesFragment() : base(Resource.Layout.fragmentNewRoutes, RouteListType.NewRoutes) { }
+		public NewRoutesFragment() : base(Resource.String.new_routes, RouteListType.NewRoutes) { }
 
 		public override void OnCreate(Bundle savedInstanceState)
 		{

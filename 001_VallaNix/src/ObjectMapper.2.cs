@@ -267,7 +267,7 @@ namespace VallaNix
         /**
          * Map RealmRoute class route object so that sub objects like Visits and Orders are Mapped separately.
          * */
-        public static RealmRoute RouteToCloneRoute(RealmRoute r)
+        public static RealmRoute RouteToCloneRoute(this RealmRoute r)
         {
             // Copies the route-level values. The child collections are filled one item at a time
             // below.

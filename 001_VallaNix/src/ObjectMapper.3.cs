@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using R2MSApp;
+using static VallaNix.R2MSApp;
 using VallaNix.CommonManagers;
 
 namespace VallaNix
@@ -520,6 +520,31 @@ namespace VallaNix
                 }
             }
             return result;
+        }
+
+        /// <summary>
+        /// The route as a new-route request carries it, with its visits, tasks and task pairs.
+        /// </summary>
+        public static EndpointRouteNew.RouteDto RealmToDtoDefault(RealmRoute route)
+        {
+            return RouteToNewRouteRequest(route).Route;
+        }
+
+        /// <summary>
+        /// The loading requests of a loader's place; their unit names come from the response's
+        /// unit list.
+        /// </summary>
+        public static IList<RealmLoadingRequest> EndpointLoadingRequestsResponseToLoadingRequests(EndpointLoadingRequests.ReponseDto response)
+        {
+            return response.LoadingRequests.Select(lr =>
+            {
+                var request = AutoObjectMapper.Map<LoaderLoadingRequestDto, RealmLoadingRequest>(lr);
+                request.Unit1Name = response.Units.FirstOrDefault(u => u.Id == request.Unit1Id)?.Name;
+                request.Unit2Name = response.Units.FirstOrDefault(u => u.Id == request.Unit2Id)?.Name;
+                request.LoadedUnit1Name = response.Units.FirstOrDefault(u => u.Id == request.LoadedUnit1Id)?.Name;
+                request.LoadedUnit2Name = response.Units.FirstOrDefault(u => u.Id == request.LoadedUnit2Id)?.Name;
+                return request;
+            }).ToList();
         }
     }
 }

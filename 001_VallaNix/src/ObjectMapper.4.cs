@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using AutoMapper;
-using R2MSApp;
 using Object = Java.Lang.Object;
 using Realms;
 
@@ -418,6 +417,38 @@ namespace VallaNix
 
             return requestDto;
 	    }
+
+        /// <summary>
+        /// The acknowledgements of the route's order rows that are not yet synchronized, with
+        /// their signatures, by order and order row.
+        /// </summary>
+        internal static EndpointRouteVisitForOrderRowAcknowledgements.RequestDto RouteToRouteVisitDtoForOrderRowAcknowledgements(RealmRoute route)
+        {
+            var requestDto = new EndpointRouteVisitForOrderRowAcknowledgements.RequestDto();
+            foreach (var order in route.Orders)
+            {
+                var orderDto = new EndpointRouteVisitForOrderRowAcknowledgements.OrderDto { Id = order.Id };
+                foreach (var orderRow in order.OrderRows)
+                {
+                    var orderRowDto = new EndpointRouteVisitForOrderRowAcknowledgements.OrderRowDto { Id = orderRow.Id };
+                    foreach (var acknowledgement in orderRow.Acknowledgements.Where(a => !a.SynchronizedWithBackend))
+                    {
+                        var acknowledgementDto = R2MSApp.AutoObjectMapper.Map<RealmCustomerAcknowledgement, CustomerAcknowledgementDto>(acknowledgement);
+                        acknowledgementDto.Signature = R2MSApp.AutoObjectMapper.Map<RealmAttachment, AttachmentDto>(acknowledgement.Signature);
+                        orderRowDto.Acknowledgements.Add(acknowledgementDto);
+                    }
+                    if (orderRowDto.Acknowledgements.Any())
+                    {
+                        orderDto.OrderRows.Add(orderRowDto);
+                    }
+                }
+                if (orderDto.OrderRows.Any())
+                {
+                    requestDto.Orders.Add(orderDto);
+                }
+            }
+            return requestDto;
+        }
 
 	    //This method is to create AdditionalInfoDto with all of its Attachments
 	    static AdditionalInfoDto RealmAdditionalInfo2AdditionalInfoDto(RealmAdditionalInfo ai)

@@ -1,4 +1,5 @@
 using AutoMapper;
+using AutoMapper.Internal;
 using Realms;
 using System.Linq;
 
@@ -17,6 +18,11 @@ namespace VallaNix {
                 // would otherwise be copied or checked for destination members, so turning them
                 // off keeps each map limited to the public properties listed below.
                 cfg.ShouldMapField = fi => false;
+
+                // A list property without a setter (the lists of the Realm objects) is not
+                // mapped unless its map says how: the clone and request builders copy those
+                // lists item by item.
+                cfg.Internal().ForAllPropertyMaps(pm => !pm.CanBeSet && pm.CustomMapExpression == null, (pm, opt) => opt.Ignore());
 
                 // Self-maps copy one Realm object onto another of the same type, for example into
                 // a detached copy or onto a managed row. IsValid, IsManaged, ObjectSchema and
@@ -447,8 +453,8 @@ namespace VallaNix {
                 /// For loading cargo from backend
                 /// </summary>
                 cfg.CreateMap<EndpointCargos.CargoDto, RealmCargo>()
-                    .ForMember(x => x.UsualUnitIds, opt => opt.MapFrom(ecc => ecc.UnitIds))
-                    .ForMember(x => x.DefaultUnitId, opt => opt.MapFrom(ecc => ecc.DefaultUnitId));
+                    .ForMember(x => x.UsualUnitIds, opt => opt.MapFrom(ecc => ecc.UsualUnits.Select(u => u.Id)))
+                    .ForMember(x => x.DefaultUnitId, opt => opt.MapFrom(ecc => ecc.DefaultUnit != null ? ecc.DefaultUnit.Id : null));
 
                 /// <summary>
                 /// For loading unit from backend
@@ -610,7 +616,7 @@ namespace VallaNix {
                     .ForMember(x => x.Amount2, opt => opt.Ignore())
                     .ForMember(x => x.LoadedAmount1, opt => opt.Ignore())
                     .ForMember(x => x.LoadedAmount2, opt => opt.Ignore())
-                    .ForMember(x => x.Loader, opt => opt.Ignore());
+                    .ForMember(x => x.Loader, opt => opt.MapFrom(lr => new LoaderDto { Ident = lr.LoaderIdent }));
 
                 /// <summary>
                 /// For sending loading request data from realmloadingrequest to backend
@@ -620,8 +626,14 @@ namespace VallaNix {
                     .ForMember(x => x.Amount2, opt => opt.Ignore())
                     .ForMember(x => x.LoadedAmount1, opt => opt.Ignore())
                     .ForMember(x => x.LoadedAmount2, opt => opt.Ignore())
-                    .ForMember(x => x.Loader, opt => opt.Ignore())
-                    .ForMember(x => x.Vehicle, opt => opt.Ignore());
+                    .ForMember(x => x.Loader, opt => opt.MapFrom(lr => new LoaderDto { Ident = lr.LoaderIdent }))
+                    .ForMember(x => x.Vehicle, opt => opt.MapFrom(lr => new VehicleDto
+                    {
+                        Ident = lr.VehicleIdent,
+                        RegNr = lr.VehicleRegNo,
+                        Telephone = lr.VehiclePhone,
+                        Cotractor = new VehicleContractorDto { Name = lr.VehicleContractor }
+                    }));
 
                 // A self-copy of a loading request. Unlike the route map, it has no null-skipping
                 // condition.

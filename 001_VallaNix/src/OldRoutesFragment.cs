@@ -1,6 +1,6 @@
 using Android.OS;
 
-using R2MSApp;
+using static VallaNix.R2MSApp;
 
 using VallaNix.UI.Fragments;
 
@@ -14,10 +14,10 @@ namespace VallaNix
 		IOldRoutesFragment
 	{
 		/// <summary>
-		/// Binds this fragment to its own layout and the FinishedRoutes list type for the shared
+		/// Binds this fragment to its title and the FinishedRoutes list type for the shared
 		/// base list logic.
 		/// </summary>
-		public OldRoutesFragment() : base(Resource.Layout.fragmentOldRoutes, RouteListType.FinishedRoutes) { }
+		public OldRoutesFragment() : base(Resource.String.old_routes, RouteListType.FinishedRoutes) { }
 
 		public override void OnCreate(Bundle savedInstanceState)
 		{

@@ -1,10 +1,7 @@
 using Autofac;
 using VallaNix;
-using VallaNix.Localization;
 using VallaNix.NLog;
-using VallaNix.UI.Activities;
 using VallaNix.UI.Fragments;
-using VallaNix.UI.Views;
 using Android.App;
 using Android.Content;
 using Android.OS;
@@ -21,7 +18,7 @@ using Android.Views.InputMethods;
 
 namespace VallaNix
 {
-    public class OpenOrderCreateTaskPairFragment : ImageFragment<DefaultAttachmentImageAdapter, AttachmentImage>, IHazMatPageFragment
+    public class OpenOrderCreateTaskPairFragment : ImageFragment, IHazMatPageFragment
     {
         #region constants
 

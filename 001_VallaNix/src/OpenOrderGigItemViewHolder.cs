@@ -10,7 +10,7 @@ using Android.Text;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using VELNEFENApp;
+using static VallaNix.R2MSApp;
 using Realms;
 
 namespace VallaNix

@@ -4,7 +4,6 @@ using Android.OS;
 using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
-using R2MSApp.Shared.Services;
 
 namespace VallaNix
 {

@@ -8,7 +8,6 @@ using Android.Views;
 using Android.Widget;
 using VallaNix;
 using VallaNix.Utilities;
-using R2MSApp.Utilities;
 using Java.Net;
 using System.IO;
 using Java.IO;
@@ -20,7 +19,6 @@ using Newtonsoft.Json;
 using Android.Support.V4.Content;
 using Path = System.IO.Path;
 using Paths = System.IO.Path;
-using static VallaNix.ApiManager;
 
 namespace VallaNix
 {

@@ -81,7 +81,7 @@ namespace VallaNix
 
         private AlertDialog.Builder CreateDialog(string title, string message)
         {
-            AlertDialog.Builder alert = new AlertDialog.Builder(WelsaTia.CurrentActivity);
+            AlertDialog.Builder alert = new AlertDialog.Builder(R2MSApp.CurrentActivity);
             alert.SetTitle(title);
             alert.SetMessage(message);
 
@@ -111,7 +111,7 @@ namespace VallaNix
 
             if (Route.StartedDT == null)
             {
-                AlertDialog.Builder alert = CreateDialog(WelsaTia.CurrentActivity.GetString(Resource.String.StartRouteTitle), WelsaTia.CurrentActivity.GetString(Resource.String.StartRouteWithTaskPairAction));
+                AlertDialog.Builder alert = CreateDialog(R2MSApp.CurrentActivity.GetString(Resource.String.StartRouteTitle), R2MSApp.CurrentActivity.GetString(Resource.String.StartRouteWithTaskPairAction));
 
                 alert.SetPositiveButton(Resource.String.StartRouteAction, (senderAlert, args) =>
                 {
@@ -119,7 +119,7 @@ namespace VallaNix
                     {
                         // If the state change throws, creation is skipped and the error is only
                         // logged.
-                        WelsaTia.ChangeRouteState(Route.Id);
+                        R2MSApp.ChangeRouteState(Route.Id);
                         StartTaskPairCreation();
                     }
                     catch (Exception ex)

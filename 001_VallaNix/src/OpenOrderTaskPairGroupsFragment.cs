@@ -854,7 +854,7 @@ namespace VallaNix
 
         private void AddProductButton_Click(object sender, EventArgs e)
         {
-            OpenOrderCreateTaskPairFragment.Show(route);
+            OpenOrderCreateTaskPairFragment.Show(route, null);
         }
 
         public override void OnViewStateRestored(Bundle savedInstanceState)
@@ -956,6 +956,18 @@ namespace VallaNix
                     return true;
                 default:
                     return base.OnOptionsItemSelected(item);
+            }
+        }
+
+        /// <summary>
+        /// A cancelled route is no longer listed, so the screen is left; the continuation may run
+        /// off the UI thread.
+        /// </summary>
+        void AfterRouteCancel(System.Threading.Tasks.Task<bool> cancelTask)
+        {
+            if (cancelTask.Status == System.Threading.Tasks.TaskStatus.RanToCompletion && cancelTask.Result)
+            {
+                Activity?.RunOnUiThread(() => FragmentManager.PopBackStack());
             }
         }
 

@@ -1125,7 +1125,7 @@ namespace VallaNix
             {
                 try
                 {
-                    var allCargos = await DataSource.GetCargosAsync(hideDeleted: true, hideRestricted: true, hideUnlabeled: false);
+                    var allCargos = await DataSource.GetCargosAsync(cargosForOpenOrder: true, noGroups: true, forOrderRow: false);
                     var places = (await DataSource.GetPlacesAsync(false)).ToList();
                     
                     RealmPlace place = null;

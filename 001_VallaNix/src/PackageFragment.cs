@@ -200,7 +200,7 @@ namespace VallaNix
             try
             {
                 // Typed codes are limited to digits, up to 30 characters.
-                var result = await MessageDialog.AskTextAsync(Context, Resource.String.add_package_code, null, positiveId: Resource.String.button_ok, negativeId: Resource.String.button_cancel, inputType: InputTypes.ClassNumber, length: 30);
+                var result = await MessageDialog.AskTextAsync(Context, Resource.String.add_package_code, null, positiveButtonId: Resource.String.button_ok, negativeButtonId: Resource.String.button_cancel, inputTypes: InputTypes.ClassNumber, maxLength: 30);
                 if (!result.Cancelled)
                 {
                     BarCodeScanned(result.Text);

@@ -6,10 +6,8 @@ using Android.Support.V7.App;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using R2MSApp.Utilities;
 using VallaNix.Utilities;
 using Realms;
-using Shadow.Api.Model;
 
 namespace VallaNix
 {

@@ -10,10 +10,8 @@ using Android.Text;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using R2MSApp.Utilities;
 using VallaNix.Utilities;
 using Realms;
-using Shadow.Api.Model;
 
 namespace VallaNix
 {

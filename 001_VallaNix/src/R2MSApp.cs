@@ -6,13 +6,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
-using VallaNix.Managers;
 using VallaNix.CommonManagers;
 using VallaNix.UI.Fragments;
-using VallaNix.Types.Backend;
 using Android.App;
 using VallaNix.NLog;
-using VallaNix.Types;
 using Android.Support.V7.App;
 using Android.Widget;
 using Android.OS;
@@ -845,7 +842,7 @@ namespace VallaNix
         {
             if (Utils.CustomerIsEditable(route) && Utils.IsCustomerMissing(route))
             {
-                var fragment = new SelectCustomerFragment(route, forceSelection: true);
+                var fragment = new SelectCustomerFragment(route, endRoute: true);
                 MainActivity.ShowFragment(fragment);
                 return false;
             }

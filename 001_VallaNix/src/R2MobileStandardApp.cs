@@ -12,7 +12,11 @@ namespace VallaNix
         Break,
         Wait,
         Stop,
-        StopTyomaa
+        StopTyomaa,
+        /// <summary>
+        /// The break under the name the route actions use.
+        /// </summary>
+        Pause = Break
     } // Masiinan tilanäyttö-valikon tilat
 
     /// <summary>
@@ -51,13 +55,21 @@ namespace VallaNix
     public enum NetWorkState
     {
         NetworkOn,
-        NetworkOff
+        NetworkOff,
+        /// <summary>
+        /// The same state as NetworkOn, under the name the synchronization task compares with.
+        /// </summary>
+        CONNECTION_ON = NetworkOn
     }
 
     public enum UserMode
     {
         Driver,
-        Loader
+        Loader,
+        /// <summary>
+        /// The driver under the name the data source cache uses.
+        /// </summary>
+        Customer = Driver
     }
     #endregion
 }

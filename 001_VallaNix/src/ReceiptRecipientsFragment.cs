@@ -12,7 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
-using static EndpointOrderReceipts;
+using static VallaNix.EndpointOrderReceipts;
 using static VallaNix.CommonManagers.IDUpdateMngr;
 
 namespace VallaNix

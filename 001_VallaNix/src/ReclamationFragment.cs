@@ -9,7 +9,6 @@ using Android.Net;
 using Java.IO;
 using Android.Support.V4.Content;
 using System.Linq;
-using RealmXam;
 using System.Threading.Tasks;
 using Android.Database;
 using Android.Provider;

@@ -19,7 +19,7 @@ namespace VallaNix
         string deviceToken;
         string vehicleIdent;
 
-        string uri = "https://mob.portal.example/mob/user/v1/authenticateUser";
+        string uri = Constants.RemoteAddress + Constants.EndpointAuthenticateUser;
 
         public RequestAuthorizeUser(string userIdent, string userPass, string deviceToken, string vehicleIdent)
         { 

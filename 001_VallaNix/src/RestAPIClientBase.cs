@@ -3,11 +3,93 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
 
 namespace VallaNix
 {
+    /// <summary>
+    /// Base of the REST clients: an HttpClient that sends the stored bearer token, and the
+    /// handling of failed replies.
+    /// </summary>
+    class RestAPIClientBase
+    {
+        /// <summary>
+        /// One handler for all clients, so connections are pooled across the per-call clients.
+        /// </summary>
+        private static readonly HttpClientHandler sharedHandler = new HttpClientHandler();
+
+        protected HttpClient httpClient;
+
+        public RestAPIClientBase()
+        {
+            httpClient = InitalizeStatic();
+        }
+
+        /// <summary>
+        /// A client with the app's user agent, the timeout of Constants and the bearer token the
+        /// last login stored (none before the first login).
+        /// </summary>
+        public static HttpClient InitalizeStatic()
+        {
+            var client = new HttpClient(sharedHandler, false);
+            client.Timeout = TimeSpan.FromSeconds(Constants.HttpClientTimeoutInSeconds);
+            client.DefaultRequestHeaders.UserAgent.Add(new ProductInfoHeaderValue("R2MSApp", Utils.GetApplicationVersion()));
+
+            var prefs = Android.App.Application.Context.GetSharedPreferences("R2MS", Android.Content.FileCreationMode.Private);
+            string bearerToken = prefs.GetString("bearerToken", null);
+            if (!string.IsNullOrEmpty(bearerToken))
+            {
+                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", bearerToken);
+            }
+            return client;
+        }
+
+        /// <summary>
+        /// The backend no longer accepts the session: the user is taken back to the login screen.
+        /// </summary>
+        public static Task HandleUnauthorized()
+        {
+            ReLoginManager.Relogin();
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Puts the failed reply under the key "error" as a JsonProblem: the problem body when it
+        /// is JSON, else the reason phrase; the status is the reply's unless the body names one.
+        /// </summary>
+        protected async Task<Dictionary<string, object>> HandleFailure(HttpResponseMessage response)
+        {
+            JsonProblem problem = null;
+            string body = response.Content != null ? await response.Content.ReadAsStringAsync() : null;
+            string contentType = GenericRestAPIClient.GetContentType(response);
+
+            if (!string.IsNullOrWhiteSpace(body) && (contentType.Equals(Constants.PROBLEM, StringComparison.InvariantCultureIgnoreCase) || contentType.Equals(Constants.JSON, StringComparison.InvariantCultureIgnoreCase)))
+            {
+                try
+                {
+                    problem = Newtonsoft.Json.JsonConvert.DeserializeObject<JsonProblem>(body);
+                }
+                catch (Newtonsoft.Json.JsonException ex)
+                {
+                    Utils.AutoLog(ex);
+                }
+            }
+
+            problem = problem ?? new JsonProblem();
+            problem.Title = problem.Title ?? response.ReasonPhrase;
+            if (problem.Status == 0)
+            {
+                problem.Status = (int)response.StatusCode;
+            }
+
+            var result = new Dictionary<string, object>();
+            result.Add(Constants.ERROR, problem);
+            return result;
+        }
+    }
+
     /// <summary>
     /// Wraps a reply as its status, the deserialized DTO (null when none was built) and the address
     /// the request actually went to, which can differ from the one passed in after redirects.

@@ -3,7 +3,6 @@ using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
 using VallaNix.Utilities;
-using Shadow.Api.Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;

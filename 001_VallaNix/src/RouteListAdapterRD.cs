@@ -262,6 +262,9 @@ namespace VallaNix
                     routeViewHolder.VisitsAdapter.Visits = route.Visits;
                 }
                 routeViewHolder.VisitsAdapter.ShowVisits = true;
+                // The visits adapter reads its rows from the route that RouteId loads, so it is
+                // set after ShowVisits: setting it reloads the route and redraws.
+                routeViewHolder.VisitsAdapter.RouteId = route.Id;
             }
             else
             {

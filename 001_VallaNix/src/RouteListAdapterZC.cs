@@ -188,7 +188,7 @@ namespace VallaNix
                 var allroutes = realmInst.All<RealmRoute>().ToList();
                 // The counts include only routes with no driver or with the current user as
                 // driver, compared ignoring case; the lists themselves are not filtered this way.
-                var visroutes = allroutes.Where(r => (string.IsNullOrEmpty(r.DriverIdentification) || r.DriverIdentification.Equals(User.UserIdentification,StringComparison.OrdinalIgnoreCase))).ToList();
+                var visroutes = allroutes.Where(r => (string.IsNullOrEmpty(r.DriverIdentification) || r.DriverIdentification.Equals(R2MSApp.User.UserIdentification,StringComparison.OrdinalIgnoreCase))).ToList();
                 int nc = visroutes.Where(r => r.Cancel != true && r.StartedDT == null && r.FinishedDT == null).Count();            
                 int uc = visroutes.Where(r => r.Cancel != true && r.StartedDT != null && r.FinishedDT == null).Count(); 
                 int f = visroutes.Where(r => r.StartedDT != null && r.FinishedDT != null).Count();         

@@ -8,18 +8,10 @@ using Android.Widget;
 
 using Autofac;
 
-using R2MSApp;
-using R2MSApp.BackgroundServices;
-using R2MSApp.MobileApp;
-using R2MSApp.Realm;
-using R2MSApp.Utility;
 
-using R2Mobile.BAL.ApiMessages;
 
 using VallaNix.UI.Fragments;
-using R2MSApp.Tasking;
 using Android.Content;
-using VallaNix.Utility;
 
 using Realms;
 

@@ -88,7 +88,7 @@ namespace VallaNix
 			catch (Exception ex) { }
 
 		}
-		protected WelsaTia.RouteListType routeListType;
+		protected R2MSApp.RouteListType routeListType;
 		protected int title;
 		protected IRouteListAdapter adapter;
 		RealmRoute selectedRoute = null;
@@ -97,7 +97,7 @@ namespace VallaNix
 		private RelativeLayout noRoutesLabel;
 		private IMenu _menu;
 
-		public RouteListFragment(int titleId, WelsaTia.RouteListType routeListType)
+		public RouteListFragment(int titleId, R2MSApp.RouteListType routeListType)
 		{
 			this.routeListType = routeListType;
 			this.title = titleId;
@@ -352,9 +352,9 @@ namespace VallaNix
 					{
 						// This check keeps work from being started twice on a route that is
 						// already being worked.
-						if (!WelsaTia.Instance.IsWorkingForRoute(e.Route.Id.Value))
+						if (!R2MSApp.Instance.IsWorkingForRoute(e.Route.Id.Value))
 						{
-							WelsaTia.Instance.StartWorkForRoute(e.Route.Id.Value);
+							R2MSApp.Instance.StartWorkForRoute(e.Route.Id.Value);
 						}
 					}
 					((MainActivity)this.Activity).ShowFragment(new OpenOrderTaskPairGroupsFragment(e.Route), true, false, "OpenOrderTaskPairGroupsFragment");
@@ -393,7 +393,7 @@ namespace VallaNix
 				try
 				{
 					SetProgressBarVisibility(true);
-					await WelsaTia.RoutesManager.PollRoutes(false);
+					await R2MSApp.RoutesManager.PollRoutes(false);
 				}
 				catch (Exception ex)
 				{

@@ -5,7 +5,6 @@ namespace VallaNix
     using Android.Content;
     using Android.OS;
     using System;
-    using VallaNix.Dialogs;
     using Android.Support.V7.Widget;
     using Autofac;
 

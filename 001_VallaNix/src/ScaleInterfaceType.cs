@@ -7,6 +7,10 @@ namespace VallaNix
     {
         None,
         Serial,
-        Bluetooth
+        Bluetooth,
+        /// <summary>
+        /// Weights typed by hand, i.e. no scale; the default when no interface is saved.
+        /// </summary>
+        Manual = None
     }
 }

@@ -8,6 +8,11 @@ namespace VallaNix
         NotConnected,
         Connecting,
         Connected,
-        Error
+        Error,
+        /// <summary>
+        /// Names for NotConnected used by the scale manager and the loading request screen.
+        /// </summary>
+        Disconnected = NotConnected,
+        Inactive = NotConnected
     }
 }

@@ -7,7 +7,6 @@ using Android.Support.V4.App;
 using Android.Support.V4.View;
 using Android.Views;
 using Android.Widget;
-using R2MSApp;
 using VallaNix.Utilities;
 using System;
 using System.Linq;
@@ -50,7 +49,7 @@ namespace VallaNix
             RealmRoute route = null;
             if (routeId != null)
             {
-                route = R2MSApp.R2MSApp.Instance.GetRouteInMemoryByRouteId(routeId.Value);
+                route = R2MSApp.Instance.GetRouteInMemoryByRouteId(routeId.Value);
             }
             viewPager = view.FindViewById<ViewPager>(Resource.Id.customerSelectorPager);
             // The pager keeps no state of its own. The current page and the child selections are
@@ -96,7 +95,7 @@ namespace VallaNix
             {
                 // Reads a fresh copy of the route, so the comparisons below use the stored
                 // customer and not the one captured when the view was made.
-                var route = R2MSApp.R2MSApp.Db.GetRouteAsMemoryClone((long)routeId); //Get updated route.
+                var route = R2MSApp.Db.GetRouteAsMemoryClone((long)routeId); //Get updated route.
                 var order = route.Orders.First(); //Current order is the only order we operate with.
                 if (viewPager.CurrentItem == 0)
                 {
@@ -114,7 +113,7 @@ namespace VallaNix
                     // write anything.
                     if (selectedCustomer?.Id != order.CustomerId)
                     {
-                        await R2MSApp.R2MSApp.UpdateCustomer((long)routeId, order, selectedCustomer, null);
+                        await R2MSApp.UpdateCustomer((long)routeId, order, selectedCustomer, null);
                     }
                 }
                 else
@@ -131,7 +130,7 @@ namespace VallaNix
                     // clearing an already empty form, writes nothing.
                     if (!ProvisionalCustomersEqual(newCustomer, order.ProvisionalCustomer))
                     {
-                        await R2MSApp.R2MSApp.UpdateCustomer((long)routeId, order, null, newCustomer);
+                        await R2MSApp.UpdateCustomer((long)routeId, order, null, newCustomer);
                     }
                 }
 
@@ -140,7 +139,7 @@ namespace VallaNix
                 FragmentManager.PopBackStack();
                 if (endRoute)
                 {
-                    await R2MSApp.R2MSApp.EndRouteAsync(route);
+                    await R2MSApp.EndRouteAsync(route);
                 }
             }
             catch (Exception ex)

@@ -84,10 +84,10 @@ namespace VallaNix
                 }
                 // The backend is updated first. If the call throws, no preference, user state or
                 // manager init is changed.
-                await Backend.PutLoadingRequestPlaceAsync(R2MSApp.R2MSApp.User.VehicleIdentification, selectedPlace.Id.Value);
+                await Backend.PutLoadingRequestPlaceAsync(R2MSApp.User.VehicleIdentification, selectedPlace.Id.Value);
                 // Stored so the next time this screen opens, this place is checked in advance.
                 SavePreviousPlace(selectedPlace.Id.Value);
-                R2MSApp.R2MSApp.User.LoaderPlace = selectedPlace;
+                R2MSApp.User.LoaderPlace = selectedPlace;
                 LoadingRequestManager.Instance.Init();
 
                 Intent intent = new Intent(Activity, typeof(MainActivity));

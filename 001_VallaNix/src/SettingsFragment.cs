@@ -51,7 +51,7 @@ namespace VallaNix
             btScaleChooser = view.FindViewById<FrameLayout>(Resource.Id.scale_bluetooth_selector_fragment);
             scaleLoggingSwitch = view.FindViewById<Switch>(Resource.Id.scale_log_switch);
 
-            if (R2MSApp.R2MSApp.User?.Mode == UserMode.Loader)
+            if (R2MSApp.User?.Mode == UserMode.Loader)
             {
                 scaleGroup.Visibility = ViewStates.Visible;
 
@@ -86,9 +86,9 @@ namespace VallaNix
         {
 
             // The label reads as "enabled" or "not enabled" next to the switch state.
-            SetSwitch(keepScreenOnSwitch, R2MSApp.R2MSApp.KeepScreenOn);
+            SetSwitch(keepScreenOnSwitch, R2MSApp.KeepScreenOn);
 
-            if (R2MSApp.R2MSApp.User?.Mode == UserMode.Loader)
+            if (R2MSApp.User?.Mode == UserMode.Loader)
             {
                 var scaleMgr = ScaleManager.Current;
                 scaleInterfaceTypeGroup.Check(GetReourceId(scaleMgr.InterfaceType));
@@ -110,7 +110,7 @@ namespace VallaNix
 
         private void KeepScreenOnSwitch_CheckedChange(object sender, CompoundButton.CheckedChangeEventArgs e)
         {
-            R2MSApp.R2MSApp.KeepScreenOn = e.IsChecked;
+            R2MSApp.KeepScreenOn = e.IsChecked;
             RefreshUi();
         }
 

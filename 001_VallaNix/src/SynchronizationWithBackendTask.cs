@@ -3,14 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
-using R2MSAppDatabase;
-using R2MSApp.NetworkManagement;
 using VallaNix.CommonManagers;
-using static VallaNix.NLog;
+using VallaNix.NLog;
 using Newtonsoft.Json.Linq;
 using Exception = System.Exception;
 using Android.App;
-using R2MSApp.TaskScheduler;
 #pragma warning disable 1591
 
 namespace VallaNix
@@ -665,7 +662,7 @@ namespace VallaNix
             {
                 var dbManager = R2MSApp.Db;
 
-                Backend.EndpointRouteVisitsForOpenOrderResult idmaps = await Backend.PostVisitsOpenOrderAsync(route.Id.Value, route);
+                Backend.EndpointRouteVisitsForOpenOrderResult idmaps = await Backend.PostNewRouteVisitsAsync(route.Id.Value, route, true);
 
                 // Permanent ids must be stored before the synchronized flags are set. If storing
                 // fails, nothing is marked synchronized and the whole send is retried on the next
@@ -679,7 +676,7 @@ namespace VallaNix
                 }
 
                 IDUpdateMngr idmngr = IDUpdateMngr.GetIDUpdateMngr();
-                idmngr.CacheNewIds(idmaps.ResponseIdMap);
+                idmngr.CacheNewIds(idmaps.ResponseIdMap.Select(m => new EndPointIdMap { TemporaryId = m.TemporaryId, PermanentId = m.PermanentId }).ToList());
 
                 // The backend call and id storage have already succeeded, so visits, tasks,
                 // loading requests and customers of this route are all marked as sent together.

@@ -13,15 +13,10 @@ using Android.Text;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using VallaNix.DataSources;
-using VallaNix.Model;
 using VallaNix.Utilities;
 using ZXing.Mobile;
 using static Android.App.DatePickerDialog;
 using static Android.Views.View;
-using static VallaNix.EventTypes;
-using static VallaNix.TaskListItemHolder;
-using static VallaNix.TaskStatuses;
 using Math = System.Math;
 
 namespace VallaNix

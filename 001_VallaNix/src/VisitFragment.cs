@@ -4,7 +4,6 @@ using Android.Runtime;
 using Android.Support.V4.App;
 using Android.Views;
 using Android.Widget;
-using R2MobileStandardApp.Extensions;
 using System;
 using System.Threading.Tasks;
 using static Android.Support.V7.Widget.RecyclerView;
@@ -18,11 +17,9 @@ using System.Linq;
 using AlertDialog = Android.Support.V7.App.AlertDialog;
 using ZXing.Mobile;
 using ZXing;
-using R2MobileStandardApp.Barcodes;
 using Android.Graphics.Drawables;
 using Android.Support.V4.Content;
 using Android.Util;
-using R2MobileStandardApp.Events;
 using NLog;
 using Android.Support.V4.Widget;
 using Android.Runtime;
@@ -540,7 +537,7 @@ namespace VallaNix
                 // own additional info with a new Guid.
                 foreach (var task in Visit.Tasks.Where(t => t.PackageCodesNeedScanning()))
                 {
-                    task.SetTaskAdditionalInfos(new RealmAdditionalInfo { Guid = Guid.NewGuid().ToString(), InfoText = result.Text });
+                    task.SetTaskAdditionalInfos(new[] { new RealmAdditionalInfo { Guid = Guid.NewGuid().ToString(), InfoText = result.Text } });
                 }
             }
 

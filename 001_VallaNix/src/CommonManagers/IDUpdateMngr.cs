@@ -1,3 +1,4 @@
+using Android.Content;
 using Android.Preferences;
 using NLog;
 using Newtonsoft.Json;

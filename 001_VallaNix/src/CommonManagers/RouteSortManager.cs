@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Android.Content;
 using Android.Preferences;
-using Com.Symbol.Emdk;
-using Com.Symbol.Emdk.Barcode;
 using NLog;
 using System.Linq;
 

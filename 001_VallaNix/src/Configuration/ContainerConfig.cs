@@ -37,8 +37,8 @@ namespace VallaNix.Configuration
             mBuilder.RegisterType<ActiveRoutesFragment>().As<IActiveRoutesFragment>();
             mBuilder.RegisterType<NewRoutesFragment>().As<INewRoutesFragment>();
             mBuilder.RegisterType<OldRoutesFragment>().As<IOldRoutesFragment>();
-            mBuilder.RegisterType<RouteListAdapter>().As<IRouteListAdapter>();
-            mBuilder.RegisterType<RouteListVisitsAdapter>().As<IRouteListVisitsAdapter>();
+            mBuilder.RegisterType<RouteListAdapterRD>().As<IRouteListAdapter>();
+            mBuilder.RegisterType<RouteListVisitsAdapterC>().As<IRouteListVisitsAdapter>();
             mBuilder.RegisterType<TaskValidator>().As<ITaskValidator>();
         }
 
@@ -56,8 +56,8 @@ namespace VallaNix.Configuration
             mBuilder.RegisterType<ActiveRoutesFragment>().As<IActiveRoutesFragment>();
             mBuilder.RegisterType<NewRoutesFragment>().As<INewRoutesFragment>();
             mBuilder.RegisterType<OldRoutesFragment>().As<IOldRoutesFragment>();
-            mBuilder.RegisterType<RouteListAdapter>().As<IRouteListAdapter>();
-            mBuilder.RegisterType<RouteListVisitsAdapter>().As<IRouteListVisitsAdapter>();
+            mBuilder.RegisterType<RouteListAdapterRD>().As<IRouteListAdapter>();
+            mBuilder.RegisterType<RouteListVisitsAdapterC>().As<IRouteListVisitsAdapter>();
             mBuilder.RegisterType<TaskValidatorValbefen>().As<ITaskValidator>();
         }
 
@@ -98,8 +98,8 @@ namespace VallaNix.Configuration
             mBuilder.RegisterType<ActiveRoutesFragmentNorretec>().As<IActiveRoutesFragment>();
             mBuilder.RegisterType<NewRoutesFragmentNorretec>().As<INewRoutesFragment>();
             mBuilder.RegisterType<OldRoutesFragmentNorretec>().As<IOldRoutesFragment>();
-            mBuilder.RegisterType<RouteListAdapter>().As<IRouteListAdapter>();
-            mBuilder.RegisterType<RouteListVisitsAdapter>().As<IRouteListVisitsAdapter>();
+            mBuilder.RegisterType<RouteListAdapterRD>().As<IRouteListAdapter>();
+            mBuilder.RegisterType<RouteListVisitsAdapterC>().As<IRouteListVisitsAdapter>();
         }
 
         /// <summary>
@@ -117,7 +117,7 @@ namespace VallaNix.Configuration
             mBuilder.RegisterType<NewRoutesFragmentNorretec>().As<INewRoutesFragment>();
             mBuilder.RegisterType<OldRoutesFragmentNorretec>().As<IOldRoutesFragment>();
             mBuilder.RegisterType<RouteListAdapterRD>().As<IRouteListAdapter>();
-            mBuilder.RegisterType<RouteListVisitsAdapter>().As<IRouteListVisitsAdapter>();
+            mBuilder.RegisterType<RouteListVisitsAdapterC>().As<IRouteListVisitsAdapter>();
             mBuilder.RegisterType<RouteListVisitViewHolderNorretec>().As<IRouteListVisitViewHolder>();
         }
 

@@ -10,9 +10,6 @@ using Android.Content;
 using Android.Graphics;
 using VallaNix.RealmExtensions;
 using VallaNix.CommonManagers;
-using VallaNix.DAOs;
-using VallaNix.ExceptionHandling;
-using VallaNix.Utilities.LocalizationManagement;
 
 namespace VallaNix.UI.Fragments
 {

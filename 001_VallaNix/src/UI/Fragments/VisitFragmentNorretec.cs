@@ -12,7 +12,6 @@ using Android.Text.Style;
 using Android.Views;
 using Android.Widget;
 using VallaNix;
-using VallaNix.Common;
 using VallaNix.Database;
 using Realms;
 using Android.Support.V4.App;

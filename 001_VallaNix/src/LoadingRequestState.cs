@@ -1,0 +1,13 @@
+namespace VallaNix
+{
+    /// <summary>
+    /// States of a loading request; RealmLoadingRequest.State holds their names.
+    /// </summary>
+    public enum LoadingRequestState
+    {
+        REQUEST,
+        STARTED,
+        FINISHED,
+        CANCELED
+    }
+}

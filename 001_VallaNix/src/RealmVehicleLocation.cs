@@ -1,0 +1,29 @@
+using Realms;
+
+namespace VallaNix
+{
+    /// <summary>
+    /// One recorded location of the vehicle, waiting to be sent to the backend.
+    /// </summary>
+    [Preserve(AllMembers = true)]
+    public class RealmVehicleLocation : RealmObject
+    {
+        [Preserve]
+        public string VehicleIdent { get; set; }
+
+        [Preserve]
+        public string Dto { get; set; }
+
+        [Preserve]
+        public double Lat { get; set; }
+
+        [Preserve]
+        public double Lon { get; set; }
+
+        [Preserve]
+        public double? Heading { get; set; }
+
+        [Preserve]
+        public double? Speed { get; set; }
+    }
+}
