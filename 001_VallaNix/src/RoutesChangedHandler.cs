@@ -99,10 +99,14 @@ namespace VallaNix
 		{
 			
 			// Deletions are applied before inserts and updates, so the cache holds no stale ids
-			// while it is being refilled.
-			R2MSApp.DeleteFromRoutesCache(delIds);
-			R2MSApp.InsertRoutesCacheFromDatase(insIds);
-			R2MSApp.UpdateRoutesCacheFromDatase(modifiedIds);
+			// while it is being refilled. Each notification runs on its own worker thread, so the
+			// updates are made one at a time; two updates of one route at once would both add it.
+			lock (Subscribers)
+			{
+				R2MSApp.DeleteFromRoutesCache(delIds);
+				R2MSApp.InsertRoutesCacheFromDatase(insIds);
+				R2MSApp.UpdateRoutesCacheFromDatase(modifiedIds);
+			}
 
 			Notify();
 		}
