@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Android.App;
@@ -8,8 +9,9 @@ using VallaNix.NLog;
 namespace VallaNix
 {
     /// <summary>
-    /// Checks the backend's update file (Constants.UpdateUri, e.g. {"version": "1.2.0"}) for a
-    /// newer version of the app and tells the user when there is one.
+    /// Checks the backend's update file (Constants.UpdateUri, e.g. {"version": "1.2.0", "file":
+    /// "drv/v8/files/app-1.2.0.apk"}) for a newer version of the app, downloads its package and
+    /// hands it to UpdateStateFragment, which offers to install it.
     /// </summary>
     class AppUpdateManager
     {
@@ -19,6 +21,16 @@ namespace VallaNix
         private AppUpdateManager()
         {
         }
+
+        /// <summary>
+        /// The package of the newer version the last check downloaded; null before one is found.
+        /// </summary>
+        public string UpdateFilePath { get; private set; }
+
+        /// <summary>
+        /// Raised with the downloaded package's path.
+        /// </summary>
+        public event Action<string> UpdateReceived;
 
         public static AppUpdateManager GetAppUpdateManager()
         {
@@ -54,12 +66,23 @@ namespace VallaNix
                         return;
                     }
 
-                    var version = (string)JObject.Parse(await response.Content.ReadAsStringAsync())["version"];
+                    var update = JObject.Parse(await response.Content.ReadAsStringAsync());
+                    var version = (string)update["version"];
                     if (Version.TryParse(version, out Version available)
                         && Version.TryParse(Utils.GetApplicationVersion(), out Version current)
                         && available > current)
                     {
-                        activity.RunOnUiThread(() => MessageDialog.Show(activity, activity.GetString(Resource.String.update_available, version)));
+                        // The file is named relative to the backend's address; it is downloaded
+                        // with the session's token into the Download folder that the FileProvider
+                        // shares with the installer.
+                        using (var package = await GenericRestAPIClient.GetFileAsync(new Uri(new Uri(Constants.RemoteAddress), (string)update["file"])))
+                        {
+                            var directory = activity.GetExternalFilesDir(Android.OS.Environment.DirectoryDownloads);
+                            var path = Path.Combine(directory.Path, Path.GetFileName(package.RequestMessage.RequestUri.LocalPath));
+                            File.WriteAllBytes(path, await package.Content.ReadAsByteArrayAsync());
+                            UpdateFilePath = path;
+                        }
+                        UpdateReceived?.Invoke(UpdateFilePath);
                     }
                 }
             }

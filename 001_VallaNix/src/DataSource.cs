@@ -62,6 +62,7 @@ namespace VallaNix
                     new DataSourceCacheEntry<RealmCargo>(Backend.GetCargosAsync),
                     new DataSourceCacheEntry<RealmLoader>(Backend.GetLoadersAsync),
                     new DataSourceCacheEntry<RealmCustomer>(Backend.GetCustomersAsync),
+                    new DataSourceCacheEntry<RealmPackageType>(Backend.GetPackageTypesAsync),
                 };
                 CacheEntries = CacheEntries
                     .Append((new DataSourceCacheEntry<RealmHazMatHazardClass>(Backend.GetHazMatHazardClassesAsync)))
@@ -238,8 +239,6 @@ namespace VallaNix
         public static async Task<List<RealmPackageType>> GetReverseLogisticTypesAsync()
         {
             var items = await GetAllPackageTypesAsync();
-            // Package types have no entry in the cache here, so this returns an empty list unless
-            // one is added.
             return items.Where(pt => pt.VisibleAtReverseLogistics).ToList();
         }
         public static Task<List<RealmPackageType>> GetAllPackageTypesAsync()

@@ -1567,9 +1567,10 @@ namespace VallaNix
         }
 
         /// <summary>
-        /// The place's request list from the backend replaces the stored one: copies of the
-        /// requests are stored, over stored ones with the same guid, and the place's other
-        /// requests that belong to no task are removed.
+        /// The place's request list from the backend replaces the stored one: the requests, as
+        /// the backend has them, are synchronized with it; copies of them are stored, over stored
+        /// ones with the same guid, and the place's other requests that belong to no task are
+        /// removed.
         /// </summary>
         public bool UpdateLoadingRequests(long placeId, IList<RealmLoadingRequest> requests)
         {
@@ -1580,6 +1581,7 @@ namespace VallaNix
                     var requestsInDb = _realm.All<RealmLoadingRequest>().ToList().Where(r => r.PlaceId == placeId && r.Task == null).ToList();
                     foreach (var request in requests)
                     {
+                        request.SynchronizedWithBackend = true;
                         var requestInDb = requestsInDb.FirstOrDefault(r => r.Guid == request.Guid);
                         if (requestInDb == null)
                         {

@@ -624,7 +624,7 @@ namespace VallaNix {
                 cfg.CreateMap<RealmLoadingRequest, LoaderLoadingRequestDto>()
                     .ForMember(x => x.Amount1, opt => opt.Ignore())
                     .ForMember(x => x.Amount2, opt => opt.Ignore())
-                    .ForMember(x => x.LoadedAmount1, opt => opt.Ignore())
+                    .ForMember(x => x.LoadedAmount1, opt => opt.MapFrom(lr => lr.LoadedAmount1 != null ? new AmountDto { UnitId = lr.LoadedUnit1Id, Amount = (decimal?)lr.LoadedAmount1 } : null))
                     .ForMember(x => x.LoadedAmount2, opt => opt.Ignore())
                     .ForMember(x => x.Loader, opt => opt.MapFrom(lr => new LoaderDto { Ident = lr.LoaderIdent }))
                     .ForMember(x => x.Vehicle, opt => opt.MapFrom(lr => new VehicleDto

@@ -68,8 +68,8 @@ namespace VallaNix
             try
             {
                 base.OnCreateOptionsMenu(menu, inflater);
-                var takePhotoMenuItem = menu.FindItem(Resource.Id.takePhoto);
-                var choosePhotoMenuItem = menu.FindItem(Resource.Id.choosePhoto);
+                var takePhotoMenuItem = menu.FindItem(Resource.Id.action_capture_image);
+                var choosePhotoMenuItem = menu.FindItem(Resource.Id.action_attach_image);
                 // The same finished check as for the OK button hides the take and choose photo
                 // actions.
                 bool shouldBeVisible = task.Parent.Parent.IsFinished == false;
@@ -141,8 +141,8 @@ namespace VallaNix
                     additionalInfo.SynchronizedWithBackend = false;
                     // The editable info is added to the task only when no info with the same Guid
                     // is there yet, so no duplicate is stored.
-                    if (!task.AdditionalInfos.Any(t => t.Guid == additionalInfo.Guid))
-                        task.AdditionalInfos.Add(additionalInfo);
+                    if (!task.TaskAdditionalInfos.Any(t => t.Guid == additionalInfo.Guid))
+                        task.TaskAdditionalInfos.Add(additionalInfo);
                     var success = db.StoreVisitAndMergeWithExisting(task.Visit);
 
                     R2MSApp.SetRouteUpdatedFromDatabase(task.Visit.Parent, null);

@@ -385,8 +385,8 @@ namespace VallaNix
             }
         }
         /// <summary>
-        /// Adds without checking for an existing entry, so inserting an id that is already cached
-        /// leaves two entries.
+        /// An id that is already cached (a route whose new id an event has put in already) is
+        /// replaced, not added twice.
         /// </summary>
         public static void InsertRoutesCacheFromDatase(IEnumerable<long?> routeIds)
         {
@@ -395,6 +395,7 @@ namespace VallaNix
                 if (ri == null)
                     continue;
                 var insertedRoute = R2MSApp.Db.GetRouteAsMemoryClone((long)ri);
+                Instance.RouteCloneList.RemoveAll(r => r.Id == ri);
                 Instance.RouteCloneList.Add(insertedRoute);
             }
         }
@@ -449,9 +450,7 @@ namespace VallaNix
         {
             try
             {
-                RealmRoute routeToRemove = Instance.RouteCloneList.FirstOrDefault(r => r.Id == (oldRouteId ?? freshRouteCloneFromDatabase.Id));
-                if (routeToRemove != null)
-                    Instance.RouteCloneList.Remove(routeToRemove);
+                Instance.RouteCloneList.RemoveAll(r => r.Id == oldRouteId || r.Id == freshRouteCloneFromDatabase.Id);
 
                 Instance.RouteCloneList.Add(freshRouteCloneFromDatabase);
                 EventDispatcher.FireEvent(Instance, new RouteListUpdatedFromDatabaseEventInfo());

@@ -25,5 +25,13 @@ namespace VallaNix
 
         [Preserve]
         public bool? ReverseLogistics { get; set; }
+
+        /// <summary>
+        /// The text lists, spinners and pickers show for it.
+        /// </summary>
+        public override string ToString()
+        {
+            return Name;
+        }
     }
 }

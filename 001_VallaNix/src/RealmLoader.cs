@@ -13,5 +13,13 @@ namespace VallaNix
 
         [Preserve]
         public string Title { get; set; }
+
+        /// <summary>
+        /// The text lists, spinners and pickers show for it.
+        /// </summary>
+        public override string ToString()
+        {
+            return Title;
+        }
     }
 }

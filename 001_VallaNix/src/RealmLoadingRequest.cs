@@ -10,13 +10,17 @@ namespace VallaNix
     public class RealmLoadingRequest : RealmObject
     {
         /// <summary>
-        /// Local key; each new object gets a fresh GUID. Guid is the backend's key.
+        /// Local key; each new object gets a fresh GUID. Guid is the key shared with the backend.
         /// </summary>
         [PrimaryKey, Preserve]
         public string ID { get; set; } = System.Guid.NewGuid().ToString();
 
+        /// <summary>
+        /// A request made on the device has its own new GUID (sent as ?guid=); a request read
+        /// from the backend takes the backend's.
+        /// </summary>
         [Preserve]
-        public string Guid { get; set; }
+        public string Guid { get; set; } = System.Guid.NewGuid().ToString();
 
         /// <summary>
         /// REQUEST, STARTED, FINISHED or CANCELED.

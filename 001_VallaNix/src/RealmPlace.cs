@@ -50,5 +50,11 @@ namespace VallaNix
         {
             return AllowedCargoIds.Select(c => c.PlaceCargoId).ToList();
         }
+
+        public override string ToString()
+        {
+            // The name is the text shown in place pickers.
+            return Name;
+        }
     }
 }

@@ -282,12 +282,24 @@ namespace VallaNix
 
         public bool PackageCodesNeedScanning()
         {
-            return false;
+            // ALL needs every planned code read, COMBINED one code of the waybill; other modes none.
+            switch (MandatoryPackageRead)
+            {
+                case "ALL":
+                    return PackageCodesNeedScanningReadAll();
+                case "COMBINED":
+                    return PackageCodesNeedScanningCombined();
+                default:
+                    return false;
+            }
         }
 
         public IEnumerable<string> GetUnScannedPackageCodes()
         {
-            return new string[0];
+            if (!PackageCodesNeedScanning())
+                return new string[0];
+            var readCodes = ReadPackages.Select(p => p.IdentificationCode).ToList();
+            return GetPlannedPackages().Select(p => p.IdentificationCode).Where(c => !readCodes.Contains(c));
         }
 
         public IEnumerable<RealmPackage> GetPlannedPackages()

@@ -19,5 +19,13 @@ namespace VallaNix
 
         [Preserve]
         public bool? ForOpenOrderOrdered { get; set; }
+
+        /// <summary>
+        /// The text lists, spinners and pickers show for it.
+        /// </summary>
+        public override string ToString()
+        {
+            return Name;
+        }
     }
 }

@@ -196,9 +196,10 @@ namespace VallaNix
             {
                 try
                 {
-                    routes = R2MSApp.GetRoutesInMemory(routeListType, false);
+                    routes = VallaNix.CommonManagers.RouteSortManager.GetManager().Sort(R2MSApp.GetRoutesInMemory(routeListType, false));
                     if (selectedRoute != null)
                         selectedRoute = routes.FirstOrDefault(r => r.Id == selectedRoute.Id);
+                    NotifyDataSetChanged();
                 }
                 catch (Exception exc)
                 {

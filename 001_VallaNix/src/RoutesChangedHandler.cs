@@ -57,6 +57,9 @@ namespace VallaNix
 		private void SetupRouteNotifs()
 		{
 			var realmInst = Realm.GetInstance(Config);
+			// The route ids in collection order as of the last notification: deleted and modified
+			// indices are positions before the commit, inserted ones positions after it.
+			var routeIds = realmInst.All<RealmRoute>().Select(r => r.Id).ToList();
 
 			// The subscription must stay referenced, or Realm stops delivering change
 			// notifications for this collection.
@@ -72,12 +75,15 @@ namespace VallaNix
 
 						var routes = realmInst.All<RealmRoute>();
 
-						// Changed indices are mapped to route ids here, while the notification's
-						// collection is current, because the cache update runs later on a worker
-						// thread.
-						List<long?> modifiedIds = changes.ModifiedIndices.Select(i => routes.ElementAt(i).Id).ToList();
-						List<long?> delIds = changes.DeletedIndices.Select(i => routes.ElementAt(i).Id).ToList();
+						// Changed indices are mapped to route ids here, because the cache update
+						// runs later on a worker thread.
+						List<long?> modifiedIds = changes.ModifiedIndices.Select(i => routeIds[i]).ToList();
+						List<long?> delIds = changes.DeletedIndices.Select(i => routeIds[i]).ToList();
 						List<long?> insIds = changes.InsertedIndices.Select(i => routes.ElementAt(i).Id).ToList();
+						foreach (var i in changes.DeletedIndices.OrderByDescending(i => i))
+							routeIds.RemoveAt(i);
+						foreach (var i in changes.InsertedIndices)
+							routeIds.Insert(i, routes.ElementAt(i).Id);
 
 						// A notification with no inserted, deleted or modified indices leaves the
 						// cache as it is and notifies nobody.

@@ -87,7 +87,10 @@ namespace VallaNix
             }
 
             if (newRouteCount > 0)
+            {
                 R2MSApp.NotifyNewRoutesFromBackend(newRouteCount);
+                R2MSApp.ShowNoRoutesLabel(false);
+            }
             if (updatedRouteCount > 0)
                 R2MSApp.NotifyUpdatedRoutesFromBackend(updatedRouteCount);
 

@@ -28,7 +28,7 @@ namespace VallaNix
         public static void Show(FragmentManager manager)
         {
             var t = manager.BeginTransaction();
-            t.Replace(Resource.Id.fragment_container, new SelectLoadingRequestPlaceFragment());
+            t.Replace(Resource.Id.loginFragmentContainer, new SelectLoadingRequestPlaceFragment());
             t.AddToBackStack(null);
             t.Commit();
         }

@@ -184,7 +184,7 @@ namespace VallaNix
                 {
                     int pixel = img.GetPixel(x, y);
                     // A pixel of 0, fully transparent black, passes this test and is set to white.
-                    Color color = Color.Argb(pixel, pixel, pixel, pixel);
+                    Color color = new Color(pixel);
                     if (color.A == 0 && color.R == 0 && color.G == 0 && color.B == 0)
                     {
                         img.SetPixel(x, y, Color.White);

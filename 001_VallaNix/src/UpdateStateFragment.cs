@@ -36,6 +36,7 @@ namespace VallaNix
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            AppUpdateManager.GetAppUpdateManager().UpdateReceived += UpdateReceived;
         }
 
         void Refresh()
@@ -52,13 +53,14 @@ namespace VallaNix
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            View rootView = null;
-            // The status text is tapped to confirm installing; the field must be assigned before
-            // this line or it throws.
+            View rootView = inflater.Inflate(Resource.Layout.fragment_update_state, container, false);
+            mUpdateStatusTxt = rootView.FindViewById<TextView>(Resource.Id.update_status_txt);
+            // The status text is tapped to confirm installing.
             mUpdateStatusTxt.Click += (s, e) =>
             {
                 ShowChooseDialog(Activity, "Päivitys", "Asenna päivitys?", (s1, e1) =>
                 {
+                    InstallUpdate(AppUpdateManager.GetAppUpdateManager().UpdateFilePath);
                 }, (s1, e1) =>
                 {
                     // Do nothing!
@@ -133,6 +135,8 @@ namespace VallaNix
                 Android.Support.V7.App.AlertDialog.Builder builder = new Android.Support.V7.App.AlertDialog.Builder(act);
                 builder.SetTitle(title);
                 builder.SetMessage(message);
+                builder.SetPositiveButton(Resource.String.yes, (s, e) => yesAction(s, e));
+                builder.SetNegativeButton(Resource.String.no, (s, e) => noAction(s, e));
                 builder.Show();
             });
         }

@@ -177,9 +177,12 @@ namespace VallaNix
 		{
 			try
 			{
-				while (serialManager.IsEnabled)
+				// The thread keeps its own reference: Disconnect sets the field to null while a Read
+				// may be waiting, and the disabled port then ends the loop.
+				var serial = serialManager;
+				while (serial.IsEnabled)
 				{
-					byte[] buffer = serialManager.Read(readTimeOut);
+					byte[] buffer = serial.Read(readTimeOut);
 
 					if (buffer != null)
 					{

@@ -2,8 +2,8 @@
 // standard input, one command a line, and prints the screen as text after each.
 // usage: dotnet run --project stubs/AndroidHost -- [DATA-FOLDER]   (without one: a fresh temporary folder)
 // commands: tap ID | longtap ID | type ID TEXT | item ID N | menu ID | dialog BUTTON | back | scan CODE |
-//           location LAT LON | photo FILE | wait SECONDS | screen | quit
-// ID is a Resource.Id name; N counts from 0; BUTTON is a button's text, positive/negative/neutral, an item's
+//           notification ACTION-OR-TITLE | location LAT LON | photo FILE | wait SECONDS | screen | quit
+// ID is a Resource.Id name ("outer/inner": a view inside another, "list[N]": a list's N-th item); N counts from 0; BUTTON is a button's text, positive/negative/neutral, an item's
 // number or text, or a date (yyyy-MM-dd) or time (HH:mm) for a picker.
 using System;
 using System.Globalization;
@@ -116,6 +116,8 @@ static string Execute(string command, string arg, string third, string rest)
             AndroidDevice.FeedLocation(latitude, longitude);
             AndroidDevice.Idle();
             return null;
+        case "notification":
+            return rest.Length == 0 ? "usage: notification ACTION" : AndroidDevice.NotificationAction(rest);
         case "photo":
             return rest.Length == 0 ? "usage: photo FILE" : AndroidDevice.FeedPhoto(rest);
         case "wait":
@@ -129,6 +131,6 @@ static string Execute(string command, string arg, string third, string rest)
         case "screen":
             return null;
         default:
-            return "unknown command: " + command + " (tap, longtap, type, item, menu, dialog, back, scan, location, photo, wait, screen, quit)";
+            return "unknown command: " + command + " (tap, longtap, type, item, menu, dialog, back, scan, notification, location, photo, wait, screen, quit)";
     }
 }

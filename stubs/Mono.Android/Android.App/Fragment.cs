@@ -65,7 +65,7 @@ namespace Android.App
         public IList<Fragment> Fragments => Core.Added.OfType<Fragment>().ToList();
         public int BackStackEntryCount => Core.BackStack.Count;
         public bool ExecutePendingTransactions() => Core.ExecutePendingTransactions();
-        public void PopBackStack() => Android.OS.Looper.MainLooper.Post(() => Core.PopBackStack(), 0, Core);
+        public void PopBackStack() => Core.EnqueuePop(null, false, false);
         public bool PopBackStackImmediate() => Core.PopBackStack();
         public override bool Equals(object obj) => obj is FragmentManager other && other.Core == Core;
         public override int GetHashCode() => Core.GetHashCode();

@@ -4,19 +4,22 @@
 //   AndroidDevice.Start(appAssembly, dataFolder[, packageName])  starts the UI thread (a looper with
 //       a SynchronizationContext, so awaits in UI code come back on it), reads the app's resources
 //       and makes the Application; Context.FilesDir, shared_prefs and the personal folder
-//       (Environment.SpecialFolder.Personal, via HOME) are under dataFolder.
+//       (Environment.SpecialFolder.Personal, via HOME and XDG_DOCUMENTS_DIR) are under dataFolder.
 //   AndroidDevice.StartLauncher()   starts the [Activity(MainLauncher = true)] activity.
 //   AndroidDevice.Run(action) / Run(func)   runs code on the UI thread and waits for it.
 //   AndroidDevice.Idle()            waits until the UI thread's queue has nothing due.
 //   CurrentActivity, OpenDialog, OpenMenu, OptionsMenu, OutsideIntent: what is on the screen.
 //   TakeToasts(), TakeNotifications(), TakeErrors(): what was shown (or crashed) since last asked.
 //   Tap(id), LongTap(id), Type(id, text), Item(id, n), Menu(id), Dialog(button), Back(): the user's
-//       actions by id name (Resource.Id field name; "home" is the app bar's up button); each returns
+//       actions by id name (Resource.Id field name, "outer/inner" for a view inside another, "list[N]"
+//       for the N-th shown item of a list; "home" is the app bar's up button); each returns
 //       null when done, or a message saying why it could not be done.
+//   NotificationAction(title): taps that action button of a shown notification, else the notification
+//       with that title.
 //   FeedLocation(lat, lon): a GPS position for the registered location listeners.
 //   FeedPhoto(file): the picture the open camera (or gallery) activity returns to the app.
-//   Screen(): the screen as text (activity, fragments, views with id names, texts, states, list
-//       items, dialog and buttons, menus, toasts and notifications).
+//   Screen(): the screen as text (activity, the keep-screen-on window flag, fragments, views with id
+//       names, texts, states, list items, dialog and buttons, menus, toasts and notifications).
 // Bluetooth devices come from VALLANIX_BLUETOOTH_DEVICES (see Android.Bluetooth in Devices.cs).
 using System;
 using System.Collections.Generic;
@@ -62,6 +65,8 @@ namespace Android.Runtime
             PackageName = packageName ?? app.GetName().Name.ToLowerInvariant();
             // The personal folder (Environment.SpecialFolder.Personal) is the app's files folder.
             System.Environment.SetEnvironmentVariable("HOME", Path.Combine(DataDir, "files"));
+            // .NET 8+ on Linux takes the personal folder from XDG_DOCUMENTS_DIR (else HOME/Documents).
+            System.Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Path.Combine(DataDir, "files"));
             ResourceTable.Load(app);
             var ready = new ManualResetEventSlim();
             var thread = new Thread(() =>
@@ -224,9 +229,19 @@ namespace Android.Runtime
             return result;
         }
 
-        /// <summary>The shown view with that id name: in the open dialog first, then in the activity.</summary>
+        /// <summary>The shown view with that id name: in the open dialog first, then in the activity; "outer/inner" is the inner view inside the outer one, "list[N]" the N-th shown item of a list.</summary>
         public static View FindView(string idName)
         {
+            int bracket = idName.EndsWith("]") ? idName.LastIndexOf('[') : -1;
+            if (bracket > 0 && int.TryParse(idName.Substring(bracket + 1, idName.Length - bracket - 2), out int n))
+                return FindView(idName.Substring(0, bracket)) is ViewGroup list ? Run(() => VisibleChildren(list).ElementAtOrDefault(n)) : null;
+            int slash = idName.LastIndexOf('/');
+            if (slash > 0)
+            {
+                var outer = FindView(idName.Substring(0, slash));
+                int innerId = ResourceTable.IdOf("id", idName.Substring(slash + 1));
+                return outer == null || innerId == 0 ? null : Run(() => Shown(outer, innerId));
+            }
             return Run(() =>
             {
                 int id = ResourceTable.IdOf("id", idName);
@@ -508,6 +523,20 @@ namespace Android.Runtime
             return result;
         }
 
+        /// <summary>Taps the action button with that title on a shown notification, else the notification with that title: sends its pending intent.</summary>
+        public static string NotificationAction(string title)
+        {
+            PendingIntent intent;
+            lock (_notificationLog)
+                intent = _notifications.Values.SelectMany(n => n.Actions).LastOrDefault(a => a.Title == title)?.ActionIntent
+                    ?? _notifications.Values.LastOrDefault(n => n.ContentTitle == title)?.ContentIntent;
+            if (intent == null)
+                return "no notification shows an action " + title;
+            Run(() => intent.Send());
+            Idle();
+            return null;
+        }
+
         internal static void ReportUncaught(Exception ex)
         {
             lock (_errors)
@@ -597,6 +626,8 @@ namespace Android.Runtime
                 if (!string.IsNullOrEmpty(bar?.Subtitle))
                     text.Append(" / \"").Append(bar.Subtitle).Append('"');
                 text.AppendLine();
+                if ((activity.Window.Attributes.Flags & WindowManagerFlags.KeepScreenOn) != 0)
+                    text.AppendLine("window: keep screen on");
                 var fragments = activity.FragmentManagers.SelectMany(m => VisibleFragments(m)).ToList();
                 if (fragments.Count > 0)
                     text.AppendLine("fragments: " + string.Join(", ", fragments));
@@ -689,6 +720,9 @@ namespace Android.Runtime
                 case Android.Support.Design.Widget.TextInputLayout input:
                     if (!string.IsNullOrEmpty(input.Hint))
                         line.Append(" hint=\"").Append(input.Hint).Append('"');
+                    break;
+                case Android.Support.Design.Widget.NavigationView navigation:
+                    line.Append(" menu: ").Append(string.Join(", ", ((StandInMenu)navigation.Menu).Items.Where(i => i.IsVisible).Select(MenuItemText)));
                     break;
             }
             if (!view.Enabled)

@@ -290,6 +290,12 @@ namespace Android.Runtime
             Looper.MainLooper.Post(() => ExecutePendingTransactions(), 0, this);
         }
 
+        /// <summary>A posted pop: it runs after the transactions committed before it and before those committed after it.</summary>
+        internal void EnqueuePop(string name, bool inclusive, bool all)
+        {
+            Enqueue(new TransactionCore(this) { Pop = () => { if (all) PopBackStack(name, inclusive, false); else PopBackStack(false); } });
+        }
+
         internal bool ExecutePendingTransactions()
         {
             if (_executing)
@@ -299,7 +305,10 @@ namespace Android.Runtime
             {
                 var transaction = _pending[0];
                 _pending.RemoveAt(0);
-                Execute(transaction);
+                if (transaction.Pop != null)
+                    transaction.Pop();
+                else
+                    Execute(transaction);
                 any = true;
             }
             return any;
@@ -575,14 +584,25 @@ namespace Android.Runtime
             MoveToState(fragment, TargetState(fragment));
         }
 
-        internal bool PopBackStack()
+        internal bool PopBackStack(bool executePending = true)
         {
-            ExecutePendingTransactions();
+            var touched = new List<FragmentCore>();
+            if (executePending)
+                ExecutePendingTransactions();
+            if (!PopOne(touched))
+                return false;
+            MoveAll(touched);
+            InvalidateMenu();
+            return true;
+        }
+
+        /// <summary>Undoes the last back stack entry; the fragments it touched move to their state later (once for a pop of several entries, as Android does).</summary>
+        bool PopOne(List<FragmentCore> touched)
+        {
             if (BackStack.Count == 0)
                 return false;
             var transaction = BackStack[BackStack.Count - 1];
             BackStack.RemoveAt(BackStack.Count - 1);
-            var touched = new List<FragmentCore>();
             foreach (var op in Enumerable.Reverse(transaction.Ops))
             {
                 switch (op.Kind)
@@ -610,21 +630,24 @@ namespace Android.Runtime
                 }
                 touched.Add(op.Fragment);
             }
-            MoveAll(touched);
-            InvalidateMenu();
             return true;
         }
 
-        internal bool PopBackStack(string name, bool inclusive)
+        internal bool PopBackStack(string name, bool inclusive, bool executePending = true)
         {
-            ExecutePendingTransactions();
+            if (executePending)
+                ExecutePendingTransactions();
             int index = name == null ? -1 : BackStack.FindLastIndex(t => t.Name == name);
             if (name != null && index < 0)
                 return false;
             int keep = name == null ? (inclusive ? 0 : BackStack.Count - 1) : (inclusive ? index : index + 1);
+            var touched = new List<FragmentCore>();
             bool any = false;
-            while (BackStack.Count > keep && PopBackStack())
+            while (BackStack.Count > keep && PopOne(touched))
                 any = true;
+            MoveAll(touched);
+            if (any)
+                InvalidateMenu();
             return any;
         }
 
@@ -703,6 +726,7 @@ namespace Android.Runtime
         internal readonly List<Op> Ops = new List<Op>();
         internal bool AddToBackStack;
         internal string Name;
+        internal Action Pop;
         bool _committed;
 
         internal TransactionCore(FragmentManagerCore manager)

@@ -112,8 +112,8 @@ namespace Android.Support.V4.App
         public bool IsDestroyed => Core.Host.IsDestroyed;
         public bool IsStateSaved => false;
         public bool ExecutePendingTransactions() => Core.ExecutePendingTransactions();
-        public void PopBackStack() => Looper.MainLooper.Post(() => Core.PopBackStack(), 0, Core);
-        public void PopBackStack(string name, int flags) => Looper.MainLooper.Post(() => Core.PopBackStack(name, (flags & PopBackStackInclusive) != 0), 0, Core);
+        public void PopBackStack() => Core.EnqueuePop(null, false, false);
+        public void PopBackStack(string name, int flags) => Core.EnqueuePop(name, (flags & PopBackStackInclusive) != 0, true);
         public bool PopBackStackImmediate() => Core.PopBackStack();
         public bool PopBackStackImmediate(string name, int flags) => Core.PopBackStack(name, (flags & PopBackStackInclusive) != 0);
         public override bool Equals(object obj) => obj is FragmentManager other && other.Core == Core;

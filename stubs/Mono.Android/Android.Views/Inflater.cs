@@ -1,7 +1,7 @@
 // Stand-in for Xamarin.Android's LayoutInflater: builds the view objects a layout XML of the app
 // names (framework simple names from Android.Widget/Views/Webkit, dotted names as the .NET type of
 // the same full name, matched case-insensitively), applies the attributes views keep as state (id,
-// text, hint, visibility, enabled, checked, tag, orientation, entries), expands <include> and
+// text, hint, visibility, enabled, checked, tag, orientation, choiceMode, entries), expands <include> and
 // <merge>, and hosts <fragment> elements in the activity's fragment manager.
 using System;
 using System.Collections.Generic;
@@ -225,6 +225,10 @@ namespace Android.Views
                     case "minHeight":
                         if (int.TryParse(new string(value.TakeWhile(char.IsDigit).ToArray()), out var minHeight))
                             view.MinimumHeight = minHeight;
+                        break;
+                    case "choiceMode":
+                        if (view is AbsListView choices)
+                            choices.ChoiceMode = value == "singleChoice" ? ChoiceMode.Single : value == "multipleChoice" ? ChoiceMode.Multiple : ChoiceMode.None;
                         break;
                     case "entries":
                         var entries = ResourceTable.GetStringArray(ResourceTable.IdOf("array", value.Substring(value.IndexOf('/') + 1)));

@@ -96,7 +96,7 @@ namespace Android.Views
 
         public IMenuItem Add(int groupId, int itemId, int order, string title)
         {
-            var item = new StandInMenuItem(_context, groupId, itemId, order, title);
+            var item = new StandInMenuItem(_context, groupId, itemId, order, title) { Menu = this };
             int index = Items.FindIndex(i => i.Order > order);
             Items.Insert(index < 0 ? Items.Count : index, item);
             return item;
@@ -131,7 +131,7 @@ namespace Android.Views
         public void RemoveGroup(int groupId) => Items.RemoveAll(i => i.GroupId == groupId);
         public void SetGroupVisible(int group, bool visible) => Items.Where(i => i.GroupId == group).ToList().ForEach(i => i.SetVisible(visible));
         public void SetGroupEnabled(int group, bool enabled) => Items.Where(i => i.GroupId == group).ToList().ForEach(i => i.SetEnabled(enabled));
-        public void SetGroupCheckable(int group, bool checkable, bool exclusive) => Items.Where(i => i.GroupId == group).ToList().ForEach(i => i.SetCheckable(checkable));
+        public void SetGroupCheckable(int group, bool checkable, bool exclusive) => Items.Where(i => i.GroupId == group).ToList().ForEach(i => { i.SetCheckable(checkable); i.Exclusive = exclusive; });
     }
 
     internal sealed class StandInSubMenu : StandInMenu, ISubMenu
@@ -169,6 +169,9 @@ namespace Android.Views
         public bool HasSubMenu => SubMenu != null;
         public ISubMenu SubMenu { get; private set; }
         public View ActionView { get; private set; }
+        internal StandInMenu Menu;
+        // Checked alone in its group (checkableBehavior="single"): checking it unchecks the others.
+        internal bool Exclusive;
 
         internal StandInSubMenu MakeSubMenu()
         {
@@ -182,7 +185,13 @@ namespace Android.Views
         public IMenuItem SetTitle(Java.Lang.ICharSequence title) => SetTitle(title?.ToString());
         public IMenuItem SetVisible(bool visible) { IsVisible = visible; return this; }
         public IMenuItem SetEnabled(bool enabled) { IsEnabled = enabled; return this; }
-        public IMenuItem SetChecked(bool @checked) { IsChecked = @checked; return this; }
+        public IMenuItem SetChecked(bool @checked)
+        {
+            if (@checked && Exclusive)
+                Menu.Items.Where(i => i.GroupId == GroupId && i.Exclusive).ToList().ForEach(i => i.IsChecked = false);
+            IsChecked = @checked;
+            return this;
+        }
         public IMenuItem SetCheckable(bool checkable) { IsCheckable = checkable; return this; }
         public IMenuItem SetIcon(int iconRes) => this;
         public IMenuItem SetActionView(View view) { ActionView = view; return this; }
@@ -205,10 +214,10 @@ namespace Android.Views
         public void Inflate(int menuRes, IMenu menu)
         {
             var document = ResourceTable.LoadXml(menuRes) ?? throw new InflateException("Resource ID #0x" + menuRes.ToString("x") + " is not a menu of the app");
-            Fill(document.Root, menu, 0, true, true);
+            Fill(document.Root, menu, 0, true, true, false);
         }
 
-        void Fill(XElement parent, IMenu menu, int groupId, bool groupVisible, bool groupEnabled)
+        void Fill(XElement parent, IMenu menu, int groupId, bool groupVisible, bool groupEnabled, bool groupSingle)
         {
             var ns = ResourceTable.AndroidNs;
             foreach (var element in parent.Elements())
@@ -216,7 +225,7 @@ namespace Android.Views
                 if (element.Name.LocalName == "group")
                 {
                     var id = (string)element.Attribute(ns + "id");
-                    Fill(element, menu, id == null ? 0 : ResourceTable.ResolveIdReference(id), (string)element.Attribute(ns + "visible") != "false", (string)element.Attribute(ns + "enabled") != "false");
+                    Fill(element, menu, id == null ? 0 : ResourceTable.ResolveIdReference(id), (string)element.Attribute(ns + "visible") != "false", (string)element.Attribute(ns + "enabled") != "false", (string)element.Attribute(ns + "checkableBehavior") == "single");
                     continue;
                 }
                 if (element.Name.LocalName != "item")
@@ -227,11 +236,13 @@ namespace Android.Views
                 var item = menu.Add(groupId, itemId == null ? 0 : ResourceTable.ResolveIdReference(itemId), order, title);
                 item.SetVisible(groupVisible && (string)element.Attribute(ns + "visible") != "false");
                 item.SetEnabled(groupEnabled && (string)element.Attribute(ns + "enabled") != "false");
-                item.SetCheckable((string)element.Attribute(ns + "checkable") == "true");
+                item.SetCheckable(groupSingle || (string)element.Attribute(ns + "checkable") == "true");
+                if (item is StandInMenuItem single)
+                    single.Exclusive = groupSingle;
                 item.SetChecked((string)element.Attribute(ns + "checked") == "true");
                 var subMenu = element.Element("menu");
                 if (subMenu != null && item is StandInMenuItem standIn)
-                    Fill(subMenu, standIn.MakeSubMenu(), 0, true, true);
+                    Fill(subMenu, standIn.MakeSubMenu(), 0, true, true, false);
             }
         }
     }

@@ -406,7 +406,7 @@ namespace Android.Widget
         }
 
         /// <summary>What a tap on an item does: raises ItemClick.</summary>
-        public bool PerformItemClick(View view, int position, long id)
+        public virtual bool PerformItemClick(View view, int position, long id)
         {
             if (ItemClick == null)
                 return false;
@@ -498,6 +498,15 @@ namespace Android.Widget
         }
 
         public void ClearChoices() => _checked.Clear();
+
+        /// <summary>A tap on an item in a choice mode also checks it (Multiple: toggles it), as Android does.</summary>
+        public override bool PerformItemClick(View view, int position, long id)
+        {
+            if (ChoiceMode != ChoiceMode.None)
+                SetItemChecked(position, ChoiceMode == ChoiceMode.Single || !IsItemChecked(position));
+            return base.PerformItemClick(view, position, id) || ChoiceMode != ChoiceMode.None;
+        }
+
         public void SmoothScrollToPosition(int position) { }
         public void SetSelectionFromTop(int position, int y) { }
     }
