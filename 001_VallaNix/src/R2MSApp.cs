@@ -396,7 +396,10 @@ namespace VallaNix
                     continue;
                 var insertedRoute = R2MSApp.Db.GetRouteAsMemoryClone((long)ri);
                 Instance.RouteCloneList.RemoveAll(r => r.Id == ri);
-                Instance.RouteCloneList.Add(insertedRoute);
+                // A route removed again before this runs (a temporary route replaced by its
+                // permanent copy) is no longer stored and is not cached.
+                if (insertedRoute != null)
+                    Instance.RouteCloneList.Add(insertedRoute);
             }
         }
 

@@ -7,7 +7,8 @@
 //       (Environment.SpecialFolder.Personal, via HOME and XDG_DOCUMENTS_DIR) are under dataFolder.
 //   AndroidDevice.StartLauncher()   starts the [Activity(MainLauncher = true)] activity.
 //   AndroidDevice.Run(action) / Run(func)   runs code on the UI thread and waits for it.
-//   AndroidDevice.Idle()            waits until the UI thread's queue has nothing due.
+//   AndroidDevice.Idle()            waits until the UI thread's queue has nothing due and no HTTP
+//       request of the app is in flight.
 //   CurrentActivity, OpenDialog, OpenMenu, OptionsMenu, OutsideIntent: what is on the screen.
 //   TakeToasts(), TakeNotifications(), TakeErrors(): what was shown (or crashed) since last asked.
 //   Tap(id), LongTap(id), Type(id, text), Item(id, n), Menu(id), Dialog(button), Back(): the user's
@@ -132,14 +133,34 @@ namespace Android.Runtime
             return result;
         }
 
-        /// <summary>Waits until the UI thread has had nothing to do for <paramref name="settleMillis"/>; false on timeout.</summary>
+        static long _activeRequests;
+        static readonly System.Diagnostics.Metrics.MeterListener _requestListener = ListenToRequests();
+
+        /// <summary>Counts the app's HTTP requests in flight, from the runtime's own HTTP client metrics.</summary>
+        static System.Diagnostics.Metrics.MeterListener ListenToRequests()
+        {
+            var listener = new System.Diagnostics.Metrics.MeterListener();
+            listener.InstrumentPublished = (instrument, l) =>
+            {
+                if (instrument.Meter.Name == "System.Net.Http" && instrument.Name == "http.client.active_requests")
+                    l.EnableMeasurementEvents(instrument);
+            };
+            listener.SetMeasurementEventCallback<long>((instrument, value, tags, state) => Interlocked.Add(ref _activeRequests, value));
+            listener.Start();
+            return listener;
+        }
+
+        /// <summary>
+        /// Waits until the UI thread has had nothing to do, and the app no HTTP request in flight,
+        /// for <paramref name="settleMillis"/>; false on timeout.
+        /// </summary>
         public static bool Idle(int timeoutMillis = 10000, int settleMillis = 100)
         {
             var start = System.Environment.TickCount64;
             int quiet = 0;
             while (System.Environment.TickCount64 - start < timeoutMillis)
             {
-                if (_main.IsBusy)
+                if (_main.IsBusy || Interlocked.Read(ref _activeRequests) > 0)
                     quiet = 0;
                 else if ((quiet += 10) >= settleMillis)
                     return true;
