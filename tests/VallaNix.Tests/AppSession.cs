@@ -27,6 +27,9 @@ namespace VallaNix.Tests
         public BackendState State => BackendServer.GetState(Backend);
         public string DataFolder { get; } = Directory.CreateTempSubdirectory("vallanix-test-").FullName;
 
+        /// <summary>Device settings for the host beside the base address (a scale's address, say).</summary>
+        public Dictionary<string, string> Settings { get; } = new Dictionary<string, string>();
+
         public AppSession(string dataFile = null)
         {
             Backend = BackendServer.Start("http://127.0.0.1:0", dataFile ?? Path.Combine(AppContext.BaseDirectory, "sample-data.json"));
@@ -47,6 +50,10 @@ namespace VallaNix.Tests
             start.ArgumentList.Add(HostPath);
             start.ArgumentList.Add(DataFolder);
             start.Environment["VALLANIX_REMOTE_ADDRESS"] = Backend.Urls.First() + "/mob/";
+            foreach (var setting in Settings)
+            {
+                start.Environment[setting.Key] = setting.Value;
+            }
             using var host = Process.Start(start);
             var errors = host.StandardError.ReadToEndAsync();
             foreach (var command in commands.Append("quit"))

@@ -37,21 +37,18 @@ namespace VallaNix.Tests
         }
 
         /// <summary>
-        /// A scale on loopback: sends its weight line to each connection twice a second. AppSession
-        /// gives the host only VALLANIX_REMOTE_ADDRESS, so the device setting goes through this
-        /// process's environment, which the host inherits.
+        /// A scale on loopback: sends its weight line to each connection twice a second; the app's
+        /// device setting names its address.
         /// </summary>
         sealed class Scale : IDisposable
         {
             readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
-            readonly string _variable;
             public int Connections;
 
-            public Scale(string variable, string format, string weight)
+            public Scale(AppSession app, string variable, string format, string weight)
             {
                 _listener.Start();
-                _variable = variable;
-                Environment.SetEnvironmentVariable(variable, string.Format(format, "127.0.0.1:" + ((IPEndPoint)_listener.LocalEndpoint).Port));
+                app.Settings[variable] = string.Format(format, "127.0.0.1:" + ((IPEndPoint)_listener.LocalEndpoint).Port);
                 Task.Run(async () =>
                 {
                     while (true)
@@ -76,7 +73,6 @@ namespace VallaNix.Tests
 
             public void Dispose()
             {
-                Environment.SetEnvironmentVariable(_variable, null);
                 _listener.Stop();
             }
         }
@@ -139,7 +135,7 @@ namespace VallaNix.Tests
         public void J41_SerialScaleFillsTheAmountForEachRequest()
         {
             using var app = new AppSession();
-            using var scale = new Scale("VALLANIX_SERIAL_ADDRESS", "{0}", "31.25");
+            using var scale = new Scale(app, "VALLANIX_SERIAL_ADDRESS", "{0}", "31.25");
             var screens = app.Run(LoaderLogin.Concat(new[]
             {
                 "menu settings", "tap scale_interface_serial", "back", Sync,
@@ -160,7 +156,7 @@ namespace VallaNix.Tests
         public void J42_BluetoothScaleIsChosenLoggedAndKept()
         {
             using var app = new AppSession();
-            using var scale = new Scale("VALLANIX_BLUETOOTH_DEVICES", "LoadMaster 7|00:11:22:33:44:55|{0}", "27.40");
+            using var scale = new Scale(app, "VALLANIX_BLUETOOTH_DEVICES", "LoadMaster 7|00:11:22:33:44:55|{0}", "27.40");
             var screens = app.Run(LoaderLogin.Concat(new[]
             {
                 "menu settings", "tap scale_log_switch", "tap scale_interface_bluetooth", "item scaleList 0", "wait 1",
