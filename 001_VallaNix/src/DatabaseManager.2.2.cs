@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using VallaNix.NLog;
 using VallaNix.Utilities;
 using Realms;
 
@@ -12,16 +11,7 @@ namespace VallaNix
     {
         public bool StoreObjectIfDoesNotExist<T>(T realmObject, Func<T, bool> findCriteria) where T : RealmObject
         {
-            try
-            {
-                _realm.Write(() => MergeWithExistingRealmObject(findCriteria, realmObject));
-                return true;
-            }
-            catch (Exception e)
-            {
-                Log(Level.ERROR, "StoreObjectIfDoesNotExist() - Exception: {0}", e.ToString());
-            }
-            return false;
+            return RunLogged(nameof(StoreObjectIfDoesNotExist), () => _realm.Write(() => MergeWithExistingRealmObject(findCriteria, realmObject)));
         }
 
         private void MergeWithExistingRealmObject<T>(

@@ -27,21 +27,7 @@ namespace VallaNix
         /// </summary>
         public bool StoreRouteAndMergeWithExisting(RealmRoute realmRoute, out bool routeUpdated, out bool routeInserted)
         {
-            routeUpdated = false;
-            routeInserted = false;
-            try
-            {
-                bool routeExists = _realm.Find<RealmRoute>(realmRoute.Id) != null;
-                MergeRoute(realmRoute);
-                routeUpdated = routeExists;
-                routeInserted = !routeExists;
-                return true;
-            }
-            catch (Exception e)
-            {
-                Log(Level.ERROR, "StoreRouteAndMergeWithExisting() - Exception: {0}", e.ToString());
-            }
-            return false;
+            return StoreRoute(realmRoute, out routeUpdated, out routeInserted, nameof(StoreRouteAndMergeWithExisting), () => MergeRoute(realmRoute));
         }
 
         /// <summary>
@@ -51,21 +37,7 @@ namespace VallaNix
         public bool StoreNewOrdersInRoute(RealmRoute realmRoute, out bool routeUpdated, out bool routeInserted,
             List<long> oldTempIds = null)
         {
-            routeUpdated = false;
-            routeInserted = false;
-            try
-            {
-                bool routeExists = _realm.Find<RealmRoute>(realmRoute.Id) != null;
-                MergeRouteTemporaryAdded(realmRoute, oldTempIds);
-                routeUpdated = routeExists;
-                routeInserted = !routeExists;
-                return true;
-            }
-            catch (Exception e)
-            {
-                Log(Level.ERROR, "StoreNewOrdersInRoute() - Exception: {0}", e.ToString());
-            }
-            return false;
+            return StoreRoute(realmRoute, out routeUpdated, out routeInserted, nameof(StoreNewOrdersInRoute), () => MergeRouteTemporaryAdded(realmRoute, oldTempIds));
         }
 
         public void MergeRoute(RealmRoute routeFromRestApi)
@@ -478,8 +450,8 @@ namespace VallaNix
                         }
                     }
 
-                    // handling of newly added orders; orders stored before are left out
-                    foreach (var dbOrder in MergeLst(newOrders, (o) => o.Id))
+                    // handling of newly added orders
+                    foreach (var dbOrder in newOrders)
                     {
                         // copying attributes from no persisted order to the persisted one
                         var dbOrderToSave = UtilsReflection.GetAutoFilledRealmDBRec<RealmOrder>(dbOrder);
@@ -500,8 +472,8 @@ namespace VallaNix
                         routeFromDb.Orders.Add(dbOrderToSave);
                     }
 
-                    // handling of added pairs; pairs stored before are left out
-                    foreach (var taskPair in MergeLst(newTaskPairs, (tp) => tp.PickupTaskId))
+                    // handling of added pairs
+                    foreach (var taskPair in newTaskPairs)
                     {
                         // Each pair is copied into a fresh record before being added to the stored
                         // route.

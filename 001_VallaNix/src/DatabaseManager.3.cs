@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using VallaNix.NLog;
 using VallaNix.Utilities;
 
 namespace VallaNix
@@ -19,16 +18,7 @@ namespace VallaNix
         /// </summary>
         public bool SaveOdometers(string vehicle, IEnumerable<RealmOdometer> odometers)
         {
-            try
-            {
-                _realm.Write(() => CollectOdometersForDb(odometers));
-                return true;
-            }
-            catch (System.Exception e)
-            {
-                Log(Level.ERROR, "SaveOdometers() - Exception: {0}", e.ToString());
-            }
-            return false;
+            return RunLogged(nameof(SaveOdometers), () => _realm.Write(() => CollectOdometersForDb(odometers)));
         }
 
         private void CollectOdometersForDb(IEnumerable<RealmOdometer> odometers)

@@ -627,27 +627,18 @@ namespace VallaNix
         /// </summary>
         public bool StoreSettings(RealmSettings settings)
         {
-            try
+            return RunLogged(nameof(StoreSettings), () => _realm.Write(() =>
             {
-                _realm.Write(() =>
+                var settingsInDb = _realm.All<RealmSettings>().FirstOrDefault();
+                if (settingsInDb == null)
                 {
-                    var settingsInDb = _realm.All<RealmSettings>().FirstOrDefault();
-                    if (settingsInDb == null)
-                    {
-                        _realm.Add(AutoObjectMapper.Map<RealmSettings>(settings));
-                    }
-                    else
-                    {
-                        UtilsReflection.UpdateFields(settings, settingsInDb);
-                    }
-                });
-                return true;
-            }
-            catch (Exception e)
-            {
-                Log(Level.ERROR, "StoreSettings() - Exception: {0}", e.ToString());
-            }
-            return false;
+                    _realm.Add(AutoObjectMapper.Map<RealmSettings>(settings));
+                }
+                else
+                {
+                    UtilsReflection.UpdateFields(settings, settingsInDb);
+                }
+            }));
         }
 
         public IQueryable<RealmFailedVisit> GetAllFailedVisits()
@@ -796,22 +787,13 @@ namespace VallaNix
 
         public bool StoreObjects<T>(IList<T> objects) where T : RealmObject
         {
-            try
+            return RunLogged(nameof(StoreObjects), () => _realm.Write(() =>
             {
-                _realm.Write(() =>
+                foreach (var realmObject in objects)
                 {
-                    foreach (var realmObject in objects)
-                    {
-                        _realm.Add(realmObject, update: true);
-                    }
-                });
-                return true;
-            }
-            catch (Exception e)
-            {
-                Log(Level.ERROR, "StoreObjects() - Exception: {0}", e.ToString());
-            }
-            return false;
+                    _realm.Add(realmObject, update: true);
+                }
+            }));
         }
 
         public bool StorePlaces(List<RealmPlace> places)
@@ -839,6 +821,40 @@ namespace VallaNix
                 clone.Subtypes.Add(CloneCargo(subtype));
             }
             return clone;
+        }
+
+        /// <summary>
+        /// Runs the store; false, and logged under the caller's name, when it throws.
+        /// </summary>
+        private bool RunLogged(string caller, Action store)
+        {
+            try
+            {
+                store();
+                return true;
+            }
+            catch (Exception e)
+            {
+                Log(Level.ERROR, "{0}() - Exception: {1}", caller, e.ToString());
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Runs the store of the route and tells whether it updated a stored route with the
+        /// route's id or inserted a new one.
+        /// </summary>
+        private bool StoreRoute(RealmRoute realmRoute, out bool routeUpdated, out bool routeInserted, string caller, Action store)
+        {
+            bool routeExists = false;
+            bool stored = RunLogged(caller, () =>
+            {
+                routeExists = _realm.Find<RealmRoute>(realmRoute.Id) != null;
+                store();
+            });
+            routeUpdated = stored && routeExists;
+            routeInserted = stored && !routeExists;
+            return stored;
         }
 
         /// <summary>
@@ -886,21 +902,7 @@ namespace VallaNix
         /// </summary>
         public bool WriteRouteToDatabase(RealmRoute realmRoute, out bool routeUpdated, out bool routeInserted)
         {
-            routeUpdated = false;
-            routeInserted = false;
-            try
-            {
-                bool routeExists = _realm.Find<RealmRoute>(realmRoute.Id) != null;
-                _realm.Write(() => _realm.Add(realmRoute, update: true));
-                routeUpdated = routeExists;
-                routeInserted = !routeExists;
-                return true;
-            }
-            catch (Exception e)
-            {
-                Log(Level.ERROR, "WriteRouteToDatabase() - Exception: {0}", e.ToString());
-            }
-            return false;
+            return StoreRoute(realmRoute, out routeUpdated, out routeInserted, nameof(WriteRouteToDatabase), () => _realm.Write(() => _realm.Add(realmRoute, update: true)));
         }
 
         /// <summary>
@@ -949,16 +951,7 @@ namespace VallaNix
 
         public bool StoreVisit(RealmVisit visit)
         {
-            try
-            {
-                _realm.Write(() => _realm.Add(CopyForStore(visit), update: true));
-                return true;
-            }
-            catch (Exception e)
-            {
-                Log(Level.ERROR, "StoreVisit() - Exception: {0}", e.ToString());
-            }
-            return false;
+            return RunLogged(nameof(StoreVisit), () => _realm.Write(() => _realm.Add(CopyForStore(visit), update: true)));
         }
 
         /// <summary>
@@ -968,41 +961,32 @@ namespace VallaNix
         /// </summary>
         public bool StoreVisitAndMergeWithExisting(RealmVisit visit)
         {
-            try
+            return RunLogged(nameof(StoreVisitAndMergeWithExisting), () => _realm.Write(() =>
             {
-                _realm.Write(() =>
+                visit.NotSynchronizedWithBackend = true;
+                var visitToStore = CopyForStore(visit);
+                var visitInDb = _realm.Find<RealmVisit>(visit.Id);
+                if (visitInDb != null)
                 {
-                    visit.NotSynchronizedWithBackend = true;
-                    var visitToStore = CopyForStore(visit);
-                    var visitInDb = _realm.Find<RealmVisit>(visit.Id);
-                    if (visitInDb != null)
+                    foreach (var task in visitInDb.Tasks.Where(t => !visitToStore.Tasks.Any(vt => vt.Id == t.Id)))
                     {
-                        foreach (var task in visitInDb.Tasks.Where(t => !visitToStore.Tasks.Any(vt => vt.Id == t.Id)))
-                        {
-                            visitToStore.Tasks.Add(task);
-                        }
-                        foreach (var ack in visitInDb.CustomerAcknowledgements.Where(a => !visitToStore.CustomerAcknowledgements.Any(va => va.ID == a.ID)))
-                        {
-                            visitToStore.CustomerAcknowledgements.Add(ack);
-                        }
-                        foreach (var reclamation in visitInDb.Reclamations.Where(r => !visitToStore.Reclamations.Any(vr => vr.ID == r.ID)))
-                        {
-                            visitToStore.Reclamations.Add(reclamation);
-                        }
-                        foreach (var info in visitInDb.AdditionalInfos.Where(i => !visitToStore.AdditionalInfos.Any(vi => vi.ID == i.ID)))
-                        {
-                            visitToStore.AdditionalInfos.Add(info);
-                        }
+                        visitToStore.Tasks.Add(task);
                     }
-                    _realm.Add(visitToStore, update: true);
-                });
-                return true;
-            }
-            catch (Exception e)
-            {
-                Log(Level.ERROR, "StoreVisitAndMergeWithExisting() - Exception: {0}", e.ToString());
-            }
-            return false;
+                    foreach (var ack in visitInDb.CustomerAcknowledgements.Where(a => !visitToStore.CustomerAcknowledgements.Any(va => va.ID == a.ID)))
+                    {
+                        visitToStore.CustomerAcknowledgements.Add(ack);
+                    }
+                    foreach (var reclamation in visitInDb.Reclamations.Where(r => !visitToStore.Reclamations.Any(vr => vr.ID == r.ID)))
+                    {
+                        visitToStore.Reclamations.Add(reclamation);
+                    }
+                    foreach (var info in visitInDb.AdditionalInfos.Where(i => !visitToStore.AdditionalInfos.Any(vi => vi.ID == i.ID)))
+                    {
+                        visitToStore.AdditionalInfos.Add(info);
+                    }
+                }
+                _realm.Add(visitToStore, update: true);
+            }));
         }
 
         /// <summary>
@@ -1010,36 +994,27 @@ namespace VallaNix
         /// </summary>
         public bool StoreVisitsAndOrderRow(IEnumerable<RealmVisit> visits, RealmOrderRow orderRow)
         {
-            try
+            return RunLogged(nameof(StoreVisitsAndOrderRow), () => _realm.Write(() =>
             {
-                _realm.Write(() =>
+                foreach (var visit in visits)
                 {
-                    foreach (var visit in visits)
+                    _realm.Add(CopyForStore(visit), update: true);
+                }
+                if (orderRow != null)
+                {
+                    // A detached copy, with its lists, as for the visits.
+                    var orderRowToStore = AutoObjectMapper.Map<RealmOrderRow>(orderRow);
+                    foreach (var info in orderRow.AdditionalInfos)
                     {
-                        _realm.Add(CopyForStore(visit), update: true);
+                        orderRowToStore.AdditionalInfos.Add(ObjectMapper.CloneAdditionalInfo(info));
                     }
-                    if (orderRow != null)
+                    foreach (var ack in orderRow.Acknowledgements)
                     {
-                        // A detached copy, with its lists, as for the visits.
-                        var orderRowToStore = AutoObjectMapper.Map<RealmOrderRow>(orderRow);
-                        foreach (var info in orderRow.AdditionalInfos)
-                        {
-                            orderRowToStore.AdditionalInfos.Add(ObjectMapper.CloneAdditionalInfo(info));
-                        }
-                        foreach (var ack in orderRow.Acknowledgements)
-                        {
-                            orderRowToStore.Acknowledgements.Add(AutoObjectMapper.Map<RealmCustomerAcknowledgement>(ack));
-                        }
-                        _realm.Add(orderRowToStore, update: true);
+                        orderRowToStore.Acknowledgements.Add(AutoObjectMapper.Map<RealmCustomerAcknowledgement>(ack));
                     }
-                });
-                return true;
-            }
-            catch (Exception e)
-            {
-                Log(Level.ERROR, "StoreVisitsAndOrderRow() - Exception: {0}", e.ToString());
-            }
-            return false;
+                    _realm.Add(orderRowToStore, update: true);
+                }
+            }));
         }
 
         public void RemoveVisits(long routeId)
@@ -1574,36 +1549,27 @@ namespace VallaNix
         /// </summary>
         public bool UpdateLoadingRequests(long placeId, IList<RealmLoadingRequest> requests)
         {
-            try
+            return RunLogged(nameof(UpdateLoadingRequests), () => _realm.Write(() =>
             {
-                _realm.Write(() =>
+                var requestsInDb = _realm.All<RealmLoadingRequest>().ToList().Where(r => r.PlaceId == placeId && r.Task == null).ToList();
+                foreach (var request in requests)
                 {
-                    var requestsInDb = _realm.All<RealmLoadingRequest>().ToList().Where(r => r.PlaceId == placeId && r.Task == null).ToList();
-                    foreach (var request in requests)
+                    request.SynchronizedWithBackend = true;
+                    var requestInDb = requestsInDb.FirstOrDefault(r => r.Guid == request.Guid);
+                    if (requestInDb == null)
                     {
-                        request.SynchronizedWithBackend = true;
-                        var requestInDb = requestsInDb.FirstOrDefault(r => r.Guid == request.Guid);
-                        if (requestInDb == null)
-                        {
-                            _realm.Add(AutoObjectMapper.Map<RealmLoadingRequest>(request));
-                        }
-                        else
-                        {
-                            UtilsReflection.UpdateFields(request, requestInDb);
-                        }
+                        _realm.Add(AutoObjectMapper.Map<RealmLoadingRequest>(request));
                     }
-                    foreach (var requestInDb in requestsInDb.Where(r => !requests.Any(request => request.Guid == r.Guid)))
+                    else
                     {
-                        _realm.Remove(requestInDb);
+                        UtilsReflection.UpdateFields(request, requestInDb);
                     }
-                });
-                return true;
-            }
-            catch (Exception e)
-            {
-                Log(Level.ERROR, "UpdateLoadingRequests() - Exception: {0}", e.ToString());
-            }
-            return false;
+                }
+                foreach (var requestInDb in requestsInDb.Where(r => !requests.Any(request => request.Guid == r.Guid)))
+                {
+                    _realm.Remove(requestInDb);
+                }
+            }));
         }
 
         public void DebugPrintRoute(long? routeId)

@@ -39,11 +39,7 @@ namespace VallaNix
         /// The temporary id, under the names the id mapping code uses.
         /// </summary>
         [Ignored]
-        public long? OldId
-        {
-            get { return TemporaryId; }
-            set { TemporaryId = value; }
-        }
+        public long? OldId => TemporaryId;
 
         [Ignored]
         public long? OriginalEndPointId => TemporaryId;
@@ -52,11 +48,7 @@ namespace VallaNix
         /// The permanent id.
         /// </summary>
         [Ignored]
-        public long? Id
-        {
-            get { return PermanentId; }
-            set { PermanentId = value; }
-        }
+        public long? Id => PermanentId;
 
         /// <summary>
         /// Class name of the object whose id changes.

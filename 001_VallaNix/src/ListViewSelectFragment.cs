@@ -23,10 +23,6 @@ namespace VallaNix
         /// </summary>
         public IListAdapter Adapter { get; set; }
 
-        public ListViewSelectFragment()
-        {
-        }
-
         /// <summary>
         /// The list has no search field; every caller passes false for showSearch.
         /// </summary>

@@ -6,7 +6,6 @@ using Android.Content;
 using Android.OS;
 using Android.Runtime;
 using Android.Support.V7.Widget;
-using Android.Support.V7.Widget.Helper;
 using Android.Util;
 using Android.Views;
 using Android.Widget;

@@ -214,7 +214,7 @@ namespace VallaNix
 
 				// Only an inactive scale is connected; the task is not awaited and its failures
 				// are left to the Error event.
-				if (scale.Status == ScaleStatus.Inactive)
+				if (scale.Status == ScaleStatus.NotConnected)
 				{
 					scale.ConnectAsync();
 				}

@@ -5,8 +5,6 @@ namespace VallaNix
     /// </summary>
     public enum LoadingRequestState
     {
-        REQUEST,
-        STARTED,
         FINISHED,
         CANCELED
     }

@@ -454,7 +454,7 @@ namespace VallaNix {
                 /// </summary>
                 cfg.CreateMap<EndpointCargos.CargoDto, RealmCargo>()
                     .ForMember(x => x.UsualUnitIds, opt => opt.MapFrom(ecc => ecc.UsualUnits.Select(u => u.Id)))
-                    .ForMember(x => x.DefaultUnitId, opt => opt.MapFrom(ecc => ecc.DefaultUnit != null ? ecc.DefaultUnit.Id : null));
+                    .ForMember(x => x.DefaultUnitId, aae.eom.fki);
 
                 /// <summary>
                 /// For loading unit from backend
@@ -616,7 +616,7 @@ namespace VallaNix {
                     .ForMember(x => x.Amount2, opt => opt.Ignore())
                     .ForMember(x => x.LoadedAmount1, opt => opt.Ignore())
                     .ForMember(x => x.LoadedAmount2, opt => opt.Ignore())
-                    .ForMember(x => x.Loader, opt => opt.MapFrom(lr => new LoaderDto { Ident = lr.LoaderIdent }));
+                    .ForMember(x => x.Loader, aae.eom.fli);
 
                 /// <summary>
                 /// For sending loading request data from realmloadingrequest to backend
@@ -626,14 +626,8 @@ namespace VallaNix {
                     .ForMember(x => x.Amount2, opt => opt.Ignore())
                     .ForMember(x => x.LoadedAmount1, opt => opt.MapFrom(lr => lr.LoadedAmount1 != null ? new AmountDto { UnitId = lr.LoadedUnit1Id, Amount = (decimal?)lr.LoadedAmount1 } : null))
                     .ForMember(x => x.LoadedAmount2, opt => opt.Ignore())
-                    .ForMember(x => x.Loader, opt => opt.MapFrom(lr => new LoaderDto { Ident = lr.LoaderIdent }))
-                    .ForMember(x => x.Vehicle, opt => opt.MapFrom(lr => new VehicleDto
-                    {
-                        Ident = lr.VehicleIdent,
-                        RegNr = lr.VehicleRegNo,
-                        Telephone = lr.VehiclePhone,
-                        Cotractor = new VehicleContractorDto { Name = lr.VehicleContractor }
-                    }));
+                    .ForMember(x => x.Loader, aae.eom.fln)
+                    .ForMember(x => x.Vehicle, aae.eom.flo);
 
                 // A self-copy of a loading request. Unlike the route map, it has no null-skipping
                 // condition.

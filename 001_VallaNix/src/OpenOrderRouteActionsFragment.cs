@@ -8,7 +8,6 @@ using Android.Views;
 using Android.Widget;
 using VallaNix;
 using VallaNix.Utilities;
-using Java.Net;
 using System.IO;
 using Java.IO;
 using Android.Net;

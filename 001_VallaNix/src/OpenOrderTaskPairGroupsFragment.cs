@@ -9,11 +9,8 @@ using System.Text;
 using Java.Util;
 using Android.Content;
 using Android.Runtime;
-using Android.Support.V4.Content.Res;
 using Android.Support.V7.App;
 using Android.Support.V7.Widget;
-using Android.Graphics.Drawables;
-using Android.Telephony;
 using Android.Support.V4.View;
 using System.Collections.Generic;
 

@@ -5,7 +5,6 @@ using Android.Content;
 using Android.Graphics;
 using Android.Runtime;
 using Android.Support.V4.Content;
-using Android.Support.V4.Content.Res;
 using Android.Support.V7.Widget;
 using Android.Util;
 using Android.Views;

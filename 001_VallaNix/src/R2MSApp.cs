@@ -13,7 +13,6 @@ using VallaNix.NLog;
 using Android.Support.V7.App;
 using Android.Widget;
 using Android.OS;
-using Android.Support.Design.Internal;
 using Android.Views;
 using Android.Support.Design.Widget;
 using Android.Graphics;

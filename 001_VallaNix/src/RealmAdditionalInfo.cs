@@ -32,8 +32,5 @@ namespace VallaNix
 
         [Preserve]
         public long? TaskId { get; set; }
-
-        [Preserve]
-        public string ParentId { get; set; }
     }
 }

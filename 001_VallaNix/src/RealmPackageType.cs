@@ -15,9 +15,6 @@ namespace VallaNix
         public string Name { get; set; }
 
         [Preserve]
-        public string Abbr { get; set; }
-
-        [Preserve]
         public bool VisibleAtReverseLogistics { get; set; }
 
         /// <summary>

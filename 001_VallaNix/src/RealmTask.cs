@@ -285,9 +285,9 @@ namespace VallaNix
             // ALL needs every planned code read, COMBINED one code of the waybill; other modes none.
             switch (MandatoryPackageRead)
             {
-                case "ALL":
+                case Constants.MandatoryPackageReadAll:
                     return PackageCodesNeedScanningReadAll();
-                case "COMBINED":
+                case Constants.MandatoryPackageReadCombined:
                     return PackageCodesNeedScanningCombined();
                 default:
                     return false;

@@ -21,12 +21,6 @@ namespace VallaNix
         public long? DeliveryTaskId { get; set; }
 
         [Preserve]
-        public RealmTask PickupTask { get; set; }
-
-        [Preserve]
-        public RealmTask DeliveryTask { get; set; }
-
-        [Preserve]
         public bool SynchronizedWithBackend { get; set; }
     }
 }

@@ -19,11 +19,5 @@ namespace VallaNix
 
         [Preserve]
         public double Lon { get; set; }
-
-        [Preserve]
-        public double? Heading { get; set; }
-
-        [Preserve]
-        public double? Speed { get; set; }
     }
 }

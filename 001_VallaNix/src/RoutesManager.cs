@@ -61,7 +61,7 @@ namespace VallaNix
                     RealmRoute route = await Backend.GetRouteAsync(routeId);
                     if (!R2MSApp.Db.StoreRouteAndMergeWithExisting(route, out bool routeUpdated, out bool routeInserted))
                     {
-                        Log(Level.ERROR, "Storing the polled route {0} failed.", routeId);
+                        Utils.Log(Level.ERROR, "Storing the polled route {0} failed.", routeId);
                         continue;
                     }
                     if (routeInserted)
@@ -106,11 +106,6 @@ namespace VallaNix
                     BackendExceptionHandler.HandleBackendException(ex, Backend.BackendAction.PollRoutes);
                 }
             }
-        }
-
-        private void Log(Level level, string message, params object[] args)
-        {
-            Utils.Log(level, message, args);
         }
     }
 }

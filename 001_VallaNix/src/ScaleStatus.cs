@@ -10,9 +10,8 @@ namespace VallaNix
         Connected,
         Error,
         /// <summary>
-        /// Names for NotConnected used by the scale manager and the loading request screen.
+        /// NotConnected under the name the scale manager uses.
         /// </summary>
-        Disconnected = NotConnected,
-        Inactive = NotConnected
+        Disconnected = NotConnected
     }
 }

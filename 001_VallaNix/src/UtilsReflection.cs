@@ -81,15 +81,7 @@ namespace VallaNix
         /// </summary>
         public static T GetAutoFilledMatchTypes<T>(object src) where T : new()
         {
-            var dst = new T();
-            foreach (var (srcProp, dstProp) in MatchingProperties(src.GetType(), typeof(T)))
-            {
-                if (dstProp.CanWrite && dstProp.PropertyType == srcProp.PropertyType)
-                {
-                    dstProp.SetValue(dst, srcProp.GetValue(src));
-                }
-            }
-            return dst;
+            return GetAutoFilledRec1<T>(src, true);
         }
 
         /// <summary>

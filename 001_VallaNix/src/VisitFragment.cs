@@ -17,7 +17,6 @@ using System.Linq;
 using AlertDialog = Android.Support.V7.App.AlertDialog;
 using ZXing.Mobile;
 using ZXing;
-using Android.Graphics.Drawables;
 using Android.Support.V4.Content;
 using Android.Util;
 using NLog;

@@ -3,8 +3,8 @@
 // usage: dotnet run --project stubs/AndroidHost -- [DATA-FOLDER]   (without one: a fresh temporary folder)
 // commands: tap ID | longtap ID | type ID TEXT | item ID N | menu ID | dialog BUTTON | back | scan CODE |
 //           notification ACTION-OR-TITLE | location LAT LON | photo FILE | wait SECONDS | screen | quit
-// ID is a Resource.Id name ("outer/inner": a view inside another, "list[N]": a list's N-th item); N counts from 0; BUTTON is a button's text, positive/negative/neutral, an item's
-// number or text, or a date (yyyy-MM-dd) or time (HH:mm) for a picker.
+// ID is a Resource.Id name ("outer/inner": a view inside another, "list[N]": a list's N-th item); N counts from 0;
+// BUTTON is a button's text, positive or negative, or a date (yyyy-MM-dd) or time (HH:mm) for a picker.
 using System;
 using System.Globalization;
 using System.IO;

@@ -37,11 +37,11 @@ namespace BackendStub
     /// <summary>
     /// The backend's state. Data is the data file as JSON nodes: "users" (ident, password,
     /// modes "driver"/"loader"), "vehicles", "loaders", "places", the reference lists ("units",
-    /// "cargos", "customers", "packageTypes", "exceptionTypes", "hazMat...", "waste..."),
-    /// "routes" (entries {"vehicleIdent", "acked", "forgotten", "route", "orders"}, the route and
-    /// orders in the shape of GET drv/v8/route), "loadingRequests", "loaderPlaces" (loader ident
-    /// to place id), "dropPlaceIds", and what the app posts: "workingTimes", "vehicleLocations",
-    /// "receipts". Hold Sync while reading or changing it.
+    /// "cargos", "customers", "packageTypes", "hazMat...", "waste..."), "routes" (entries
+    /// {"vehicleIdent", "acked", "forgotten", "route", "orders"}, the route and orders in the
+    /// shape of GET drv/v8/route), "loadingRequests", "dropPlaceIds", and what the app posts:
+    /// "workingTimes", "vehicleLocations", "receipts", "loaderPlaces" (loader ident to place id).
+    /// Hold Sync while reading or changing it.
     /// </summary>
     public class BackendState
     {

@@ -19,7 +19,7 @@ namespace BackendStub
     {
         private static readonly string[] ReferenceLists =
         {
-            "units", "loaders", "customers", "exceptionTypes", "packageTypes",
+            "places", "units", "loaders", "customers", "packageTypes",
             "hazMatHazardClasses", "hazMatPackingGroups", "hazMatPackingTypes", "hazMatSubrisks", "hazMatTransportTypes",
             "wasteIdentifiers", "wasteMatterStates", "wasteQualities"
         };
@@ -77,72 +77,35 @@ namespace BackendStub
             });
 
             app.MapGet("/drv/v8/route/{routeId:long}", (long routeId, HttpContext context) =>
-            {
-                lock (state.Sync)
-                {
-                    var entry = SessionRoute(state, context, routeId, out IResult problem);
-                    return entry == null ? problem : Json(RouteResponse(state, entry));
-                }
-            });
+                OnRoute(state, context, routeId, entry => Json(RouteResponse(state, entry))));
 
-            app.MapPost("/drv/v8/route/{routeId:long}/ack", (long routeId, HttpContext context) =>
+            app.MapPost("/drv/v8/route/{routeId:long}/ack", (long routeId, HttpContext context) => OnRoute(state, context, routeId, entry =>
             {
-                lock (state.Sync)
-                {
-                    var entry = SessionRoute(state, context, routeId, out IResult problem);
-                    if (entry == null)
-                    {
-                        return problem;
-                    }
-                    entry["acked"] = true;
-                    return Results.NoContent();
-                }
-            });
+                entry["acked"] = true;
+                return Results.NoContent();
+            }));
 
             app.MapPost("/drv/v8/pollAck", async (HttpContext context) =>
             {
-                var body = await ReadJsonAsync(context);
-                var session = GetSession(context);
-                lock (state.Sync)
-                {
-                    foreach (var item in (body["ackRoutes"] as JsonArray ?? new JsonArray()).OfType<JsonObject>())
-                    {
-                        var entry = state.FindRoute(Long(item["id"]) ?? 0);
-                        if (entry != null && IsAssigned(entry, session))
-                        {
-                            entry["acked"] = true;
-                        }
-                    }
-                    return Results.NoContent();
-                }
+                return MarkRoutes(state, context, await ReadJsonAsync(context), "ackRoutes", "acked");
             });
 
             app.MapPost("/drv/v8/route/{routeId:long}/status", async (long routeId, HttpContext context) =>
             {
                 var body = await ReadJsonAsync(context);
-                lock (state.Sync)
+                return OnRoute(state, context, routeId, entry =>
                 {
-                    var entry = SessionRoute(state, context, routeId, out IResult problem);
-                    if (entry == null)
-                    {
-                        return problem;
-                    }
                     var posted = body["route"] as JsonObject ?? new JsonObject();
                     Merge(entry["route"].AsObject(), new JsonObject { ["started"] = posted["started"]?.DeepClone(), ["finished"] = posted["finished"]?.DeepClone() });
                     return Results.NoContent();
-                }
+                });
             });
 
             app.MapPost("/drv/v8/route/{routeId:long}/visits", async (long routeId, HttpContext context) =>
             {
                 var body = await ReadJsonAsync(context);
-                lock (state.Sync)
+                return OnRoute(state, context, routeId, entry =>
                 {
-                    var entry = SessionRoute(state, context, routeId, out IResult problem);
-                    if (entry == null)
-                    {
-                        return problem;
-                    }
                     if (entry["route"]["finished"] != null)
                     {
                         return Problem(409, "Reitti on jo päättynyt", RouteAccessSequence);
@@ -150,7 +113,7 @@ namespace BackendStub
                     var idMap = state.AssignPermanentIds(body, GetSession(context).UserIdent);
                     Merge(entry, body);
                     return Json(new JsonObject { ["idMap"] = idMap });
-                }
+                });
             });
 
             app.MapPost("/drv/v8/route/new", async (HttpContext context) =>
@@ -160,14 +123,10 @@ namespace BackendStub
                 lock (state.Sync)
                 {
                     var idMap = state.AssignPermanentIds(body, session.UserIdent);
-                    long? routeId = Long(body["route"]?["Id"]);
-                    if (routeId == null)
-                    {
-                        return Problem(400, "Reitin tunniste puuttuu");
-                    }
+                    long routeId = Long(body["route"]["Id"]).Value;
                     body["route"].AsObject().Remove("Id");
 
-                    var entry = state.FindRoute(routeId.Value);
+                    var entry = state.FindRoute(routeId);
                     if (entry == null)
                     {
                         entry = new JsonObject
@@ -176,14 +135,12 @@ namespace BackendStub
                             ["acked"] = true,
                             ["route"] = new JsonObject
                             {
-                                ["id"] = routeId.Value,
-                                ["ident"] = "R" + routeId.Value,
+                                ["id"] = routeId,
+                                ["ident"] = "R" + routeId,
                                 ["driverIdent"] = session.UserIdent,
                                 ["cancel"] = false,
                                 ["transportMode"] = "FRAME",
                                 ["planStartDT"] = DateTimeOffset.Now.ToString("yyyy-MM-ddTHH:mm:sszzz"),
-                                ["started"] = null,
-                                ["finished"] = null,
                                 ["visits"] = new JsonArray(),
                                 ["taskPairs"] = new JsonArray(),
                                 ["exceptions"] = new JsonArray()
@@ -204,63 +161,29 @@ namespace BackendStub
                 }
             });
 
-            app.MapPost("/drv/v8/route/{routeId:long}/cancel", (long routeId, HttpContext context) =>
+            app.MapPost("/drv/v8/route/{routeId:long}/cancel", (long routeId, HttpContext context) => OnRoute(state, context, routeId, entry =>
             {
-                lock (state.Sync)
-                {
-                    var entry = SessionRoute(state, context, routeId, out IResult problem);
-                    if (entry == null)
-                    {
-                        return problem;
-                    }
-                    entry["route"]["cancel"] = true;
-                    return Results.NoContent();
-                }
-            });
+                entry["route"]["cancel"] = true;
+                return Results.NoContent();
+            }));
 
             app.MapPost("/drv/v8/forgetRoutes", async (HttpContext context) =>
             {
-                var body = await ReadJsonAsync(context);
-                var session = GetSession(context);
-                lock (state.Sync)
-                {
-                    foreach (var item in (body["forgetRoutes"] as JsonArray ?? new JsonArray()).OfType<JsonObject>())
-                    {
-                        var entry = state.FindRoute(Long(item["id"]) ?? 0);
-                        if (entry != null && IsAssigned(entry, session))
-                        {
-                            entry["forgotten"] = true;
-                        }
-                    }
-                    return Results.NoContent();
-                }
+                return MarkRoutes(state, context, await ReadJsonAsync(context), "forgetRoutes", "forgotten");
             });
 
-            app.MapGet("/drv/v8/route/{routeId:long}/suggestedDropPlaces", (long routeId, HttpContext context) =>
+            app.MapGet("/drv/v8/route/{routeId:long}/suggestedDropPlaces", (long routeId, HttpContext context) => OnRoute(state, context, routeId, entry =>
             {
-                lock (state.Sync)
-                {
-                    var entry = SessionRoute(state, context, routeId, out IResult problem);
-                    if (entry == null)
-                    {
-                        return problem;
-                    }
-                    var dropPlaceIds = state.List("dropPlaceIds").Select(Long).ToList();
-                    var places = new JsonArray(state.List("places").Where(p => dropPlaceIds.Contains(Long(p["id"]))).Select(p => p.DeepClone()).ToArray());
-                    return Json(new JsonObject { ["suggestedDropPlaces"] = places });
-                }
-            });
+                var dropPlaceIds = state.List("dropPlaceIds").Select(Long).ToList();
+                var places = new JsonArray(state.List("places").Where(p => dropPlaceIds.Contains(Long(p["id"]))).Select(p => p.DeepClone()).ToArray());
+                return Json(new JsonObject { ["suggestedDropPlaces"] = places });
+            }));
 
             app.MapPost("/drv/v8/route/{routeId:long}/drop", async (long routeId, HttpContext context) =>
             {
                 var body = await ReadJsonAsync(context);
-                lock (state.Sync)
+                return OnRoute(state, context, routeId, entry =>
                 {
-                    var entry = SessionRoute(state, context, routeId, out IResult problem);
-                    if (entry == null)
-                    {
-                        return problem;
-                    }
                     var place = state.Find("places", "id", Long(body["dropPlaceId"]) ?? 0);
                     if (place == null)
                     {
@@ -268,7 +191,7 @@ namespace BackendStub
                     }
                     Drop(state, entry["route"].AsObject(), place, body["dropTaskPairs"] as JsonArray ?? new JsonArray());
                     return Json(RouteResponse(state, entry));
-                }
+                });
             });
 
             app.MapPost("/drv/v8/newFile", async (HttpContext context) =>
@@ -301,17 +224,13 @@ namespace BackendStub
                 string guid = Query(context, "workingTimeGuid");
                 lock (state.Sync)
                 {
-                    if (!(body["workingTime"] is JsonObject workingTime) || string.IsNullOrEmpty(guid))
-                    {
-                        return Problem(400, "Työaika puuttuu");
-                    }
                     var stored = state.Find("workingTimes", "guid", guid);
                     if (stored == null)
                     {
                         stored = new JsonObject();
                         state.List("workingTimes").Add(stored);
                     }
-                    Merge(stored, workingTime);
+                    Merge(stored, body["workingTime"].AsObject());
                     stored["guid"] = guid;
                     return Results.NoContent();
                 }
@@ -376,17 +295,8 @@ namespace BackendStub
             {
                 var body = await ReadJsonAsync(context);
                 string guid = Query(context, "guid");
-                lock (state.Sync)
+                return OnRoute(state, context, routeId, entry =>
                 {
-                    var entry = SessionRoute(state, context, routeId, out IResult problem);
-                    if (entry == null)
-                    {
-                        return problem;
-                    }
-                    if (!(body["loadingRequest"] is JsonObject posted) || string.IsNullOrEmpty(guid))
-                    {
-                        return Problem(400, "Lastauspyyntö puuttuu");
-                    }
                     var request = state.Find("loadingRequests", "guid", guid);
                     bool created = request == null;
                     if (created)
@@ -394,41 +304,19 @@ namespace BackendStub
                         request = new JsonObject { ["guid"] = guid, ["state"] = "REQUEST", ["vehicleIdent"] = GetSession(context).VehicleIdent };
                         state.List("loadingRequests").Add(request);
                     }
-                    Merge(request, posted);
+                    Merge(request, body["loadingRequest"].AsObject());
                     request["routeId"] = routeId;
                     return Json(new JsonObject { ["loadingRequest"] = request.DeepClone() }, created ? StatusCodes.Status201Created : StatusCodes.Status200OK);
-                }
+                });
             });
 
-            app.MapGet("/drv/v8/route/{routeId:long}/loadingRequest", (long routeId, HttpContext context) =>
+            app.MapGet("/drv/v8/route/{routeId:long}/loadingRequest", (long routeId, HttpContext context) => OnRoute(state, context, routeId, entry =>
             {
-                lock (state.Sync)
-                {
-                    var entry = SessionRoute(state, context, routeId, out IResult problem);
-                    if (entry == null)
-                    {
-                        return problem;
-                    }
-                    var request = state.Find("loadingRequests", "guid", Query(context, "guid"));
-                    return request == null
-                        ? Problem(404, "Lastauspyyntöä ei löydy")
-                        : Json(new JsonObject { ["loadingRequest"] = request.DeepClone() });
-                }
-            });
-
-            app.MapGet("/drv/v8/places", (HttpContext context) =>
-            {
-                bool withCargoIds = Query(context, "includeAllowedCargoIds") == "true";
-                lock (state.Sync)
-                {
-                    var places = state.List("places").DeepClone().AsArray();
-                    foreach (var place in places.OfType<JsonObject>().Where(p => !withCargoIds))
-                    {
-                        place.Remove("allowedCargoIds");
-                    }
-                    return Json(new JsonObject { ["places"] = places });
-                }
-            });
+                var request = state.Find("loadingRequests", "guid", Query(context, "guid"));
+                return request == null
+                    ? Problem(404, "Lastauspyyntöä ei löydy")
+                    : Json(new JsonObject { ["loadingRequest"] = request.DeepClone() });
+            }));
 
             app.MapGet("/drv/v8/cargos", () =>
             {
@@ -492,7 +380,39 @@ namespace BackendStub
         }
 
         /// <summary>
-        /// The GET drv/v8/route answer: the route, its orders and the reference lists it uses.
+        /// Answers a request on the session's route under the state's lock, or with the problem
+        /// of SessionRoute.
+        /// </summary>
+        private static IResult OnRoute(BackendState state, HttpContext context, long routeId, Func<JsonObject, IResult> answer)
+        {
+            lock (state.Sync)
+            {
+                var entry = SessionRoute(state, context, routeId, out IResult problem);
+                return entry == null ? problem : answer(entry);
+            }
+        }
+
+        /// <summary>
+        /// Sets the flag on each route of the posted list ({"id"}) that is the session's.
+        /// </summary>
+        private static IResult MarkRoutes(BackendState state, HttpContext context, JsonObject body, string list, string flag)
+        {
+            lock (state.Sync)
+            {
+                foreach (var item in (body[list] as JsonArray ?? new JsonArray()).OfType<JsonObject>())
+                {
+                    var entry = state.FindRoute(Long(item["id"]) ?? 0);
+                    if (entry != null && IsAssigned(entry, GetSession(context)))
+                    {
+                        entry[flag] = true;
+                    }
+                }
+                return Results.NoContent();
+            }
+        }
+
+        /// <summary>
+        /// The GET drv/v8/route answer: the route, its orders and the reference lists it maps.
         /// </summary>
         public static JsonObject RouteResponse(BackendState state, JsonObject entry)
         {
@@ -503,8 +423,7 @@ namespace BackendStub
                 ["cargos"] = state.List("cargos").DeepClone(),
                 ["units"] = state.List("units").DeepClone(),
                 ["loaders"] = state.List("loaders").DeepClone(),
-                ["customers"] = state.List("customers").DeepClone(),
-                ["packageTypes"] = state.List("packageTypes").DeepClone()
+                ["customers"] = state.List("customers").DeepClone()
             };
         }
 

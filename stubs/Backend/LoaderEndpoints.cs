@@ -26,12 +26,12 @@ namespace BackendStub
                 }
             });
 
-            app.MapGet("/ldr/v2/places", (HttpContext context) =>
+            // The app asks for the places that take loading requests (?use=loadingRequest).
+            app.MapGet("/ldr/v2/places", () =>
             {
-                bool forLoadingRequests = Query(context, "use") == "loadingRequest";
                 lock (state.Sync)
                 {
-                    var places = state.List("places").Where(p => !forLoadingRequests || Bool(p["allowLoadingRequest"])).Select(p => p.DeepClone());
+                    var places = state.List("places").Where(p => Bool(p["allowLoadingRequest"])).Select(p => p.DeepClone());
                     return Json(new JsonObject { ["places"] = new JsonArray(places.ToArray()) });
                 }
             });
@@ -39,11 +39,11 @@ namespace BackendStub
             app.MapPut("/ldr/v2/loadingRequestPlace", async (HttpContext context) =>
             {
                 var body = await ReadJsonAsync(context);
-                string loaderIdent = Query(context, "loaderIdent") ?? GetSession(context).LoaderIdent;
+                string loaderIdent = Query(context, "loaderIdent");
                 lock (state.Sync)
                 {
                     var place = state.Find("places", "id", Long(body["place"]?["id"]) ?? 0);
-                    if (place == null || string.IsNullOrEmpty(loaderIdent))
+                    if (place == null)
                     {
                         return Problem(404, "Lastauspaikkaa ei löydy");
                     }

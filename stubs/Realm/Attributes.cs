@@ -12,8 +12,6 @@ namespace Realms
     {
         public bool AllMembers { get; set; }
 
-        public bool Conditional { get; set; }
-
         public PreserveAttribute()
         {
         }
@@ -21,7 +19,6 @@ namespace Realms
         public PreserveAttribute(bool allMembers, bool conditional)
         {
             AllMembers = allMembers;
-            Conditional = conditional;
         }
     }
 

@@ -12,7 +12,7 @@ namespace Realms
 {
     public delegate void NotificationCallbackDelegate<in T>(IRealmCollection<T> sender, ChangeSet changes, Exception error);
 
-    public interface IRealmCollection<out T> : IReadOnlyList<T>
+    public interface IRealmCollection<out T>
     {
         /// <summary>
         /// Calls back after each commit that inserts, deletes or modifies objects of the
@@ -73,10 +73,6 @@ namespace Realms
         public Expression Expression => _query.Expression;
 
         public IQueryProvider Provider => _query.Provider;
-
-        public int Count => Snapshot().Count;
-
-        public T this[int index] => Snapshot()[index];
 
         public IEnumerator<T> GetEnumerator() => Snapshot().GetEnumerator();
 
@@ -186,7 +182,7 @@ namespace Realms
     /// The list of a managed object. Changes need a write transaction; an unmanaged object added
     /// to it is added to the Realm, and a managed one is kept as the stored object it stands for.
     /// </summary>
-    internal sealed class RealmList<T> : IList<T>, IReadOnlyList<T>, IRealmList
+    internal sealed class RealmList<T> : IList<T>, IRealmList
     {
         private readonly List<T> _items = new List<T>();
         private readonly RealmObject _owner;

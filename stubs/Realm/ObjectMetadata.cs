@@ -115,7 +115,7 @@ namespace Realms
         private ObjectMetadata(Type type)
         {
             Type = type;
-            Schema = new ObjectSchema(type.Name);
+            Schema = new ObjectSchema();
             var woven = type.GetCustomAttribute<WovenAttribute>();
             if (woven != null)
             {

@@ -1,6 +1,6 @@
-// Stand-in for Realm .NET's Realm and Transaction (Realms): an instance opened on the in-memory
-// store of a Realm path (Realm.GetInstance), with Add (update by primary key), All, Find, Remove,
-// RemoveAll and write transactions (Write, BeginWrite).
+// Stand-in for Realm .NET's Realm (Realms): an instance opened on the in-memory store of a Realm
+// path (Realm.GetInstance), with Add (update by primary key), All, Find, Remove, RemoveAll and
+// write transactions (Write).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,36 +17,28 @@ namespace Realms
 
         internal RealmStore Store { get; }
 
-        /// <summary>
-        /// True while this thread has a write transaction open on the Realm.
-        /// </summary>
-        public bool IsInTransaction => Store.IsInTransaction;
-
         public static Realm GetInstance(RealmConfiguration config)
         {
             return new Realm(config);
         }
 
         /// <summary>
-        /// Opens a write transaction; another thread's BeginWrite waits until it ends.
-        /// </summary>
-        public Transaction BeginWrite()
-        {
-            Store.BeginWrite(this);
-            return new Transaction(this);
-        }
-
-        /// <summary>
         /// Runs the action in a write transaction and commits it; if the action throws, its
-        /// changes are rolled back.
+        /// changes are rolled back. Another thread's write waits until this one ends.
         /// </summary>
         public void Write(Action action)
         {
-            using (var transaction = BeginWrite())
+            Store.BeginWrite(this);
+            try
             {
                 action();
-                transaction.Commit();
             }
+            catch
+            {
+                Store.Rollback();
+                throw;
+            }
+            Store.Commit();
         }
 
         public bool Refresh()
@@ -242,18 +234,6 @@ namespace Realms
             }
         }
 
-        public void RemoveAll<T>() where T : RealmObject
-        {
-            lock (Store.Sync)
-            {
-                Store.RequireWrite();
-                foreach (var row in Store.Table(typeof(T)).ToList())
-                {
-                    Store.RemoveRow(row);
-                }
-            }
-        }
-
         public void RemoveAll()
         {
             lock (Store.Sync)
@@ -271,46 +251,6 @@ namespace Realms
         /// </summary>
         public void Dispose()
         {
-        }
-    }
-
-    /// <summary>
-    /// A write transaction. Disposing it without Commit rolls its changes back.
-    /// </summary>
-    public class Transaction : IDisposable
-    {
-        private Realm _realm;
-
-        internal Transaction(Realm realm)
-        {
-            _realm = realm;
-        }
-
-        public void Commit()
-        {
-            var realm = End();
-            realm.Store.Commit();
-        }
-
-        public void Rollback()
-        {
-            var realm = End();
-            realm.Store.Rollback();
-        }
-
-        public void Dispose()
-        {
-            if (_realm != null)
-            {
-                Rollback();
-            }
-        }
-
-        private Realm End()
-        {
-            var realm = _realm ?? throw new InvalidOperationException("The transaction has already ended.");
-            _realm = null;
-            return realm;
         }
     }
 }

@@ -11,13 +11,11 @@ namespace Realms
     public class RealmConfiguration
     {
         /// <summary>
-        /// A relative path or file name is taken under the personal folder, as on a device; null
-        /// gives "default.realm" there.
+        /// The Realm is "default.realm" in the personal folder, as on a device.
         /// </summary>
-        public RealmConfiguration(string optionalPath = null)
+        public RealmConfiguration()
         {
-            var folder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            DatabasePath = Path.GetFullPath(Path.Combine(folder, optionalPath ?? "default.realm"));
+            DatabasePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "default.realm");
         }
 
         public string DatabasePath { get; }

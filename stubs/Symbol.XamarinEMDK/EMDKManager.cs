@@ -28,20 +28,12 @@ namespace Symbol.XamarinEMDK
         /// </summary>
         public sealed class FEATURE_TYPE : Java.Lang.Object
         {
-            private readonly string _name;
-
-            private FEATURE_TYPE(string name)
+            private FEATURE_TYPE()
             {
-                _name = name;
             }
 
-            public static FEATURE_TYPE Barcode { get; } = new FEATURE_TYPE("BARCODE");
-            public static FEATURE_TYPE Serialcomm { get; } = new FEATURE_TYPE("SERIALCOMM");
-
-            public override string ToString()
-            {
-                return _name;
-            }
+            public static FEATURE_TYPE Barcode { get; } = new FEATURE_TYPE();
+            public static FEATURE_TYPE Serialcomm { get; } = new FEATURE_TYPE();
         }
 
         private EMDKManager()

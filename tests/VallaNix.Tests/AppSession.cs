@@ -97,6 +97,7 @@ namespace VallaNix.Tests
         public void Dispose()
         {
             Backend.StopAsync().Wait();
+            Backend.DisposeAsync().AsTask().Wait();
             Directory.Delete(DataFolder, true);
         }
     }

@@ -6,30 +6,23 @@ using Android.Locations;
 namespace VallaNix.Tests
 {
     /// <summary>
-    /// Background jobs: the task scheduler's 30-second synchronisation running on its own and the
-    /// foreground location service. The loader's request sync and the reference-data caches are
-    /// seen in LoaderJobTests.J39, the loading-request status polling in OpenOrderJobTests.J30.
+    /// Background jobs: the foreground location service and pausing its recording from its
+    /// notification. The task scheduler's 30-second synchronisation is seen in VisitJobTests.J19,
+    /// the loader's request sync and the reference-data caches in LoaderJobTests.J39, the
+    /// loading-request status polling in OpenOrderJobTests.J30.
     /// </summary>
     public class BackgroundJobTests
     {
         [Fact]
-        public void B0_B1_B5_TheSchedulersSyncSendsWhatWaitsOnItsOwn()
+        public void B5_J47_LocationRecordingIsPausedAndResumedFromTheNotification()
         {
             using var app = new AppSession();
-            // The amount typed at the visit is stored after the arrival was sent; only the 30-second run sends it.
-            var screens = app.Run(AppSession.DriverWithRoutes.Concat(new[]
-            {
-                "tap change_state", "wait 1", "menu home", "menu navigation_activeRoutes", "tap visit_item_action",
-                "type actualAmount 23", "type waybillNum WB-77", "wait 30",
-            }).ToArray());
+            var screens = app.Run(AppSession.DriverLogin.Concat(new[] { "notification Pause", "notification Continue" }).ToArray());
 
-            Assert.Contains("notification: Location recording is on [Pause]", string.Concat(screens));
-            lock (app.State.Sync)
-            {
-                var visit = app.State.List("routes").Select(e => e["route"]).Single(r => r["started"] != null)["visits"][0];
-                Assert.NotNull(visit["arrived"]);
-                Assert.Equal(23, (double)visit["tasks"][0]["amountsOrdered"]["amount"]);
-            }
+            // The service started with the main screen shows its notification, whose action pauses
+            // and resumes the recording.
+            Assert.Contains("notification: Location recording is paused [Continue]", screens[^2]);
+            Assert.Contains("notification: Location recording is on [Pause]", screens[^1]);
         }
     }
 

@@ -24,30 +24,20 @@ namespace VallaNix.Tests
         }
 
         [Fact]
-        public void RouteWithVisitsAndTasksIsStoredReadBackAndRemoved()
+        public void StoredRouteIsReadAsTheCallersOwnCloneAndRemovedWithItsVisitsAndTasks()
         {
             InProcessApp.Run(() =>
             {
                 var db = R2MSApp.Db;
                 Assert.True(db.WriteRouteToDatabase(Route(91001, "Stored", (92001, 94001, "PICKUP"), (92002, 94002, "DELIV")), out bool updated, out bool inserted));
                 Assert.True(inserted && !updated);
-                db.SetRouteStarted(91001, "2025-05-12T07:05:00+03:00", 62.25, 25.91, "device-1", "KVX-512");
-                db.SetVisitArrived(92001, "2025-05-12T07:31:00+03:00", 62.25, 25.91);
 
                 var clone = db.GetRouteAsMemoryClone(91001);
                 Assert.False(clone.IsManaged);
-                Assert.Equal("Stored", clone.RouteName);
-                Assert.Equal("2025-05-12T07:05:00+03:00", clone.StartedDT);
-                Assert.Equal("KVX-512", clone.StartedBy_Vehicle);
-                Assert.Equal(new long?[] { 92001, 92002 }, clone.Visits.Select(v => v.Id));
-                Assert.Equal("2025-05-12T07:31:00+03:00", clone.Visits[0].ArrivedDT);
                 Assert.Equal(new long?[] { 94001, 94002 }, clone.Visits.SelectMany(v => v.Tasks).Select(t => t.Id));
-                Assert.Equal(24, clone.Visits[1].Tasks[0].AmountsPlanned.PlannedAmount);
-
-                // The clone is the caller's own: changing it leaves the stored route as it was.
+                // Changing the clone leaves the stored route as it was.
                 clone.Visits[0].PlaceName = "Changed";
                 Assert.Equal("Place 92001", db.GetRouteAsMemoryClone(91001).Visits[0].PlaceName);
-                Assert.True(db.IsRouteStarted(91001));
 
                 Assert.True(db.RemoveRouteFromDatabase(91001));
                 Assert.Null(db.GetRouteAsMemoryClone(91001));

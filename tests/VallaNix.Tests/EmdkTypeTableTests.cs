@@ -10,21 +10,13 @@ namespace VallaNix.Tests
     /// </summary>
     public class EmdkTypeTableTests
     {
-        static EmdkTypeTableTests()
+        [Fact]
+        public void JavaClassesResolveOnlyThroughTheirRegisteredPackagesTable()
         {
             typeof(Symbol.XamarinEMDK.Barcode.Scanner).Assembly.GetType("Java.Interop.__TypeRegistrations")
                 .GetMethod("RegisterPackages", BindingFlags.Public | BindingFlags.Static).Invoke(null, null);
-        }
 
-        [Fact]
-        public void JavaClassOfAMappedPackageResolvesThroughItsPackage()
-        {
             Assert.Equal(typeof(Symbol.XamarinEMDK.Barcode.Scanner), TypeManager.GetJavaToManagedType("com/symbol/emdk/barcode/Scanner"));
-        }
-
-        [Fact]
-        public void UnlistedOrAbsentClassesResolveToNull()
-        {
             // No entry in the barcode table.
             Assert.Null(TypeManager.GetJavaToManagedType("com/symbol/emdk/barcode/NoSuchClass"));
             // Listed in the simulscan table, but the binding has no such managed type.

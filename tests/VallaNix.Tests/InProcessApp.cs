@@ -24,8 +24,6 @@ namespace VallaNix.Tests
             return server;
         });
 
-        public static BackendState State => BackendServer.GetState(backend.Value);
-
         /// <summary>Runs on the app's UI thread, as the app's own code runs, once the app is started.</summary>
         public static T Run<T>(Func<T> func)
         {

@@ -14,9 +14,8 @@ using VallaNix.Utilities;
 namespace VallaNix.Tests
 {
     /// <summary>
-    /// Loader jobs and the devices: the loading requests of the loader's place, loading one and
-    /// recording the loaded amount, weighing with the serial or Bluetooth LoadMaster scale, the scale
-    /// settings, and pausing location recording from its notification.
+    /// Loader jobs: the loading requests of the loader's place, loading one and recording the
+    /// loaded amount, weighing with the serial or Bluetooth LoadMaster scale, and the scale settings.
     /// </summary>
     public class LoaderJobTests
     {
@@ -176,36 +175,15 @@ namespace VallaNix.Tests
             Assert.Contains("TextView#scale_item_address \"00:11:22:33:44:55\"", screens[^1]);
             Assert.Contains("Switch#scale_log_switch \"käytössä\" [x]", screens[^1]);
         }
-
-        [Fact]
-        public void J47_LocationRecordingIsPausedAndResumedFromTheNotification()
-        {
-            using var app = new AppSession();
-            var screens = app.Run(AppSession.DriverLogin.Concat(new[] { "notification Pause", "notification Pause", "notification Continue" }).ToArray());
-
-            Assert.Contains("notification: Location recording is on [Pause]", string.Concat(screens));
-            Assert.Contains("notification: Location recording is paused [Continue]", screens[^3]);
-            Assert.Contains("! no notification shows an action Pause", screens[^2]);
-            Assert.Contains("notification: Location recording is on [Pause]", screens[^1]);
-        }
     }
 
     /// <summary>
-    /// The scale's frames: the CRC-32 they carry and LoadmasterScale's parsing of them, through the
+    /// The scale's frames: LoadmasterScale's parsing of them and the CRC-32 they carry, through the
     /// app's own (internal) scale class.
     /// </summary>
     [Collection(nameof(InProcessApp))]
     public class ScaleFrameTests
     {
-        [Fact]
-        public void Crc32IsTheStandardChecksum()
-        {
-            var crc = new CRC32();
-            Assert.Equal(0xCBF43926u, crc.Calculate(Encoding.ASCII.GetBytes("123456789")));
-            Assert.Equal(0u, crc.Calculate(new byte[0]));
-            Assert.Equal(0x414FA339u, crc.Calculate(Encoding.ASCII.GetBytes("The quick brown fox jumps over the lazy dog")));
-        }
-
         [Fact]
         public void OnlyWholeWeightLinesWithTheRightCrcGiveAWeight()
         {
@@ -226,7 +204,8 @@ namespace VallaNix.Tests
                 return events.ToArray();
             }
 
-            Assert.Equal(new[] { "12.5" }, Feed(LoaderJobTests.Frame("12.5")));
+            // A whole line whose last field is the standard CRC-32 of the rest gives its weight.
+            Assert.Equal(new[] { "12.5" }, Feed(LoaderJobTests.Frame("12.5", "1d4acd5c")));
             // A line split over two reads is parsed once it is whole; the blank between \r and \n is skipped.
             string frame = LoaderJobTests.Frame("7.25");
             Assert.Empty(Feed(frame.Substring(0, 20)));

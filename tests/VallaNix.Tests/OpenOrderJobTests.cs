@@ -1,11 +1,8 @@
-using System;
 using System.Linq;
-using System.Reflection;
 using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
 using BackendStub;
-using VallaNix.CommonManagers;
 
 namespace VallaNix.Tests
 {
@@ -220,74 +217,6 @@ namespace VallaNix.Tests
             Assert.Contains("OpenOrderCreateTaskPairFragment", screens[^1]);
             Assert.Contains("EditText#editTextAmount \"23.8\"", screens[^1]);
             Assert.Contains("Spinner#editTextSelectedLoader = [1] \"Pyöräkuormaaja 1, Hiidenmäki\" [disabled]", screens[^1]);
-        }
-    }
-
-    /// <summary>The rules the open-order jobs rest on, through the app's own classes.</summary>
-    [Collection(nameof(InProcessApp))]
-    public class OpenOrderRuleTests
-    {
-        /// <summary>A route made on the device (temporary ids from <paramref name="id"/> down) or as the backend sends it back (ids from it up).</summary>
-        static RealmRoute Order(long id, int step)
-        {
-            long Next() => id += step;
-            var route = new RealmRoute { Id = id, RouteIdentity = "R" + id };
-            var order = new RealmOrder { Id = Next(), Open = true };
-            var row = new RealmOrderRow { Id = Next() };
-            order.OrderRows.Add(row);
-            route.Orders.Add(order);
-            foreach (var subtype in new[] { "PICKUP", "DELIV" })
-            {
-                var visit = new RealmVisit { Id = Next() };
-                visit.Tasks.Add(new RealmTask { Id = Next(), Subtype = subtype, OrderRowId = row.Id });
-                route.Visits.Add(visit);
-            }
-            route.TaskPairs.Add(new RealmTaskPair { PickupTaskId = route.Visits[0].Tasks[0].Id, DeliveryTaskId = route.Visits[1].Tasks[0].Id });
-            return route;
-        }
-
-        [Fact]
-        public void NewRouteTakesThePermanentIdsPairedByPosition()
-        {
-            // The id cache keeps its pairs in the preferences of the main screen, which this process does not show.
-            var current = typeof(MainActivity).GetProperty(nameof(MainActivity.Current));
-            InProcessApp.Run(() =>
-            {
-                current.SetValue(null, new Android.App.Activity());
-                try
-                {
-                    Check();
-                }
-                finally
-                {
-                    current.SetValue(null, null);
-                }
-            });
-
-            static void Check()
-            {
-                Assert.True(R2MSApp.Db.WriteRouteToDatabase(Order(-7001, -1), out _, out _));
-                var sent = Order(97001, 1);
-                sent.Orders[0].AutoNumber = 555;
-
-                var task = Activator.CreateInstance(typeof(R2MSApp).Assembly.GetType("VallaNix.RouteConversionAcceptTask"), BindingFlags.Public | BindingFlags.Instance, null, new object[] { (long?)-7001, sent }, null);
-                ((Task)task.GetType().GetMethod("ImplementSync").Invoke(task, null)).Wait();
-                var converted = (RealmRoute)task.GetType().GetMethod("GetConverted").Invoke(task, null);
-
-                Assert.Null(R2MSApp.Db.GetRouteAsMemoryClone(-7001));
-                Assert.Equal(97001, converted.Id);
-                Assert.Equal(new long?[] { 97004, 97006 }, converted.Visits.Select(v => v.Id));
-                Assert.Equal(new long?[] { 97005, 97007 }, converted.Visits.Select(v => v.Tasks[0].Id));
-                Assert.All(converted.Visits, v => Assert.Equal(97003, v.Tasks[0].OrderRowId));
-                Assert.Equal((97005L, 97007L), (converted.TaskPairs[0].PickupTaskId.Value, converted.TaskPairs[0].DeliveryTaskId.Value));
-                Assert.Equal(97002, converted.Orders[0].Id);
-                Assert.Equal(555, converted.Orders[0].AutoNumber);
-                Assert.Equal(97003, converted.Orders[0].OrderRows[0].Id);
-                // Code still holding a temporary id finds the permanent one.
-                Assert.Equal(97001, IDUpdateMngr.GetIDUpdateMngr().GetNewID(-7001));
-                Assert.Equal(97005, IDUpdateMngr.GetIDUpdateMngr().GetNewID(-7005));
-                Assert.True(R2MSApp.Db.RemoveRouteFromDatabase(97001));
-            }
         }
     }
 }

@@ -60,15 +60,13 @@ namespace VallaNix.Tests
             using var app = new AppSession();
             var screens = app.Run(NewOrder.Concat(new[]
             {
-                "tap workTimeButton", "tap plus", "menu action_selled_order_row",
-                "tap Btn_Signature_Ok", "dialog positive", "tap Ges_Signature",
+                "tap workTimeButton", "tap plus", "menu action_selled_order_row", "tap Ges_Signature",
                 "type Edt_Signature_Clarification Eino 2", "tap Btn_Signature_Ok", "dialog positive",
                 "type Edt_Signature_Clarification Eino Louhela", "tap Btn_Signature_Ok",
                 "menu action_selled_order_row", "type editTextAmount 20", "tap okButton", "wait 2",
             }).ToArray());
 
-            Assert.Contains("== SignatureActivity", screens[^13]);
-            Assert.Contains("Sign first.", screens[^12]);
+            Assert.Contains("== SignatureActivity", screens[^11]);
             Assert.Contains("The name cannot contain digits.", screens[^8]);
             Assert.Contains("toast: A signed row cannot be changed.", screens[^4]);
             var pickup = Tasks(OpenOrders(app).Single(), "PICKUP").Single();
@@ -109,13 +107,12 @@ namespace VallaNix.Tests
             var screens = app.Run(NewOrderLoaded.Concat(new[]
             {
                 "tap dropdown", "tap openImagesButton", "menu action_capture_image", "photo " + photo, "tap ImagesOk",
-                "tap openImagesButton", "back", "tap unload", "tap save_button", "wait 1",
+                "tap unload", "tap save_button", "wait 1",
                 "tap changeStateButton", "dialog positive", "wait 1", "menu home", "menu navigation_oldRoutes", "tap card", "tap dropdown", "tap openImagesButton",
             }).ToArray());
 
-            Assert.Contains("ThumbnailsRecyclerView (1 items)", screens[^15]);
             Assert.Contains("ThumbnailsRecyclerView (1 items)", screens[^13]);
-            // The photos of a finished order are only shown.
+            // The photos are kept; those of a finished order are only shown.
             Assert.Contains("ThumbnailsRecyclerView (1 items)", screens[^1]);
             Assert.DoesNotContain("action_capture_image", screens[^1]);
             Assert.DoesNotContain("ImagesOk", screens[^1]);

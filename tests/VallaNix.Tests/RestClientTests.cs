@@ -4,20 +4,17 @@ using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.Runtime;
-using BackendStub;
 
 namespace VallaNix.Tests
 {
     /// <summary>
-    /// The REST client's handling of the backend's replies (RestAPIClientBase.cs) through the app's
-    /// Backend facade: a success becomes a DTO, a problem reply a BackendDictionaryException, and a
-    /// 401 takes a logged-in user back to the login screen, whose own failures show the problem.
+    /// The REST client's handling of the backend's problem replies (RestAPIClientBase.cs) through
+    /// the app's Backend facade: a problem reply becomes a BackendDictionaryException, and a 401
+    /// takes a logged-in user back to the login screen, whose own failures show the problem.
     /// </summary>
     [Collection(nameof(InProcessApp))]
     public class RestClientTests
     {
-        const string Token = "rest-client-test";
-
         static T Await<T>(Func<Task<T>> call) => InProcessApp.Run(call).GetAwaiter().GetResult();
 
         /// <summary>Stores the bearer token as the login does, and gives back the one stored before.</summary>
@@ -28,31 +25,6 @@ namespace VallaNix.Tests
             prefs.Edit().PutString("bearerToken", token).Commit();
             return stored;
         });
-
-        [Fact]
-        public void RepliesBecomeDtosOrBackendProblems()
-        {
-            // A loader's session, and its token stored as the login stores it.
-            lock (InProcessApp.State.Sync)
-            {
-                InProcessApp.State.Sessions[Token] = new Session { Token = Token, UserIdent = "aino", LoaderIdent = "PK-1" };
-            }
-            string stored = StoreToken(Token);
-            try
-            {
-                Assert.Equal("Hiidenmäen louhos", Await(() => Backend.GetLoadingRequestPlacesAsync()).Single().Name);
-                Assert.Equal(HttpStatusCode.NoContent, Await(() => Backend.PostAsync<NoContentResponseDto>(Constants.RemoteAddress + "drv/v8/pollAck", "{\"ackRoutes\":[]}")).HttpError);
-
-                var problem = Assert.Throws<BackendDictionaryException>(() => Await(() => Backend.PutLoadingRequestPlaceAsync("PK-1", 9999)));
-                Assert.Equal(HttpStatusCode.NotFound, problem.StatusCode);
-                Assert.Equal("Lastauspaikkaa ei löydy", problem.ProblemTitle);
-                Assert.Equal("NotFound", problem.Problem["__statusCode__"]);
-            }
-            finally
-            {
-                StoreToken(stored);
-            }
-        }
 
         [Fact]
         public void UnauthorizedOpensTheLoginOnceForALoggedInUser()

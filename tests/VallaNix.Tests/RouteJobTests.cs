@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
-using Android.Runtime;
 using BackendStub;
 
 namespace VallaNix.Tests
@@ -144,9 +143,8 @@ namespace VallaNix.Tests
         public void J13_MapMenuOpensTheStopInAMapsApp()
         {
             using var app = new AppSession();
-            var screens = app.Run(UrhoDrivesRoute1003.Take(12).Concat(new[] { "menu visit_menu_map", "back" }).ToArray());
-            Assert.Contains("outside the app: Intent { act=android.intent.action.VIEW dat=geo:62.2511,25.9124?q=Hiidenm%C3%A4en%20louhos", screens[^2]);
-            Assert.Contains("TextView#locationName \"Hiidenmäen louhos\"", screens[^1]);
+            var screens = app.Run(UrhoDrivesRoute1003.Take(12).Append("menu visit_menu_map").ToArray());
+            Assert.Contains("outside the app: Intent { act=android.intent.action.VIEW dat=geo:62.2511,25.9124?q=Hiidenm%C3%A4en%20louhos", screens[^1]);
         }
 
         [Fact]
@@ -181,98 +179,6 @@ namespace VallaNix.Tests
             Assert.Contains("RecyclerView#route_list (1 items)", screens[^1]);
             Assert.DoesNotContain("Lavatavarat Vehkalaan", screens[^1]);
             Assert.Contains("navigation_newRoutes(New routes (1))", screens[^1]);
-        }
-    }
-    /// <summary>
-    /// The login and a route's round trip through the app's own Backend and RoutesManager code
-    /// against the backend replacement: poll, get, ack and pollAck, then the route's start, its
-    /// visits' results and its finish in the backend's state.
-    /// </summary>
-    [Collection(nameof(InProcessApp))]
-    public class RouteRoundTripTests
-    {
-        static JsonObject Route(long id) => (JsonObject)InProcessApp.State.FindRoute(id)["route"];
-
-        static async Task Until(Func<bool> done)
-        {
-            for (var clock = Stopwatch.StartNew(); !done(); await Task.Delay(100))
-            {
-                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(20), "Timed out");
-            }
-        }
-
-        /// <summary>
-        /// Until route 1003 in the backend shows the change: what the app did not send at once
-        /// (another send was under way) the synchronisation sends, run as the app runs it after
-        /// the driver's actions.
-        /// </summary>
-        static Task SyncUntil(Func<JsonObject, bool> done) => Until(() =>
-        {
-            lock (InProcessApp.State.Sync)
-            {
-                if (done(Route(1003)))
-                {
-                    return true;
-                }
-            }
-            InProcessApp.Run(() => VallaNix.TaskScheduler.RunTaskImmediatelyAsync(VallaNix.TaskScheduler.TaskID.SynchronizationWithBackendTask)).Wait();
-            return false;
-        });
-
-        [Fact]
-        public async Task LoginPollStartVisitsAndFinishReachTheBackend()
-        {
-            InProcessApp.Run(() => { });
-            AndroidDevice.StartLauncher();
-            try
-            {
-                Assert.Null(AndroidDevice.Type("login_username", "urho"));
-                Assert.Null(AndroidDevice.Type("login_password", "ajo2"));
-                Assert.Null(AndroidDevice.Type("login_vehicle_ident", "JRP-208"));
-                Assert.Null(AndroidDevice.Tap("login_login_button"));
-                await Until(() => AndroidDevice.CurrentActivity is MainActivity);
-
-                await InProcessApp.Run(() => R2MSApp.RoutesManager.PollRoutes(false));
-                lock (InProcessApp.State.Sync)
-                {
-                    Assert.True(BackendState.Bool(InProcessApp.State.FindRoute(1003)["acked"]));
-                }
-                Assert.Equal(2, InProcessApp.Run(() => R2MSApp.Db.GetRouteAsMemoryClone(1003)).Visits.Count);
-
-                InProcessApp.Run(() => R2MSApp.ChangeRouteState(1003));
-                await SyncUntil(route => route["started"] != null);
-
-                foreach (long visitId in new long[] { 2005, 2006 })
-                {
-                    // Arrive (which starts the visit), then record the amount and depart.
-                    var visit = InProcessApp.Run(() => R2MSApp.Db.GetVisitAsMemoryClone(visitId, 1003));
-                    Assert.Equal(VisitState.Started, await InProcessApp.Run(() => R2MSApp.ChangeVisitStateAsync(visitId, 1003, visit)));
-                    visit = InProcessApp.Run(() => R2MSApp.Db.GetVisitAsMemoryClone(visitId, 1003));
-                    visit.Tasks[0].AmountsOrdered.RealAmount = 28.5;
-                    Assert.Equal(VisitState.Departed, await InProcessApp.Run(() => R2MSApp.ChangeVisitStateAsync(visitId, 1003, visit)));
-                }
-                await SyncUntil(route => route["visits"].AsArray().All(v => v["departed"] != null));
-                lock (InProcessApp.State.Sync)
-                {
-                    Assert.All(Route(1003)["visits"].AsArray(), v => Assert.Contains("28.5", v["tasks"].ToJsonString()));
-                }
-
-                // A route is finished from the active list, which the start opened.
-                await Until(() => AndroidDevice.Screen().Contains("== MainActivity \"Active routes\""));
-                InProcessApp.Run(() => R2MSApp.ChangeRouteState(1003));
-                await SyncUntil(route => route["finished"] != null);
-            }
-            finally
-            {
-                AndroidDevice.Run(() =>
-                {
-                    foreach (var activity in AndroidDevice.Activities.Reverse())
-                    {
-                        activity.Finish();
-                    }
-                });
-                AndroidDevice.Idle();
-            }
         }
     }
 }

@@ -76,11 +76,11 @@ namespace VallaNix.Tests
                 }
             }, 60_000)) { IsBackground = true };
             expire.Start();
-            var screens = app.Run(AppSession.DriverLogin.Concat(new[] { "wait 1", "tap swipe_to_refresh", "wait 2", "tap login_login_button", "wait 2" }).ToArray());
-            Assert.Contains("== LoginActivity", screens[8]);
-            Assert.Contains("EditText#login_username \"sulo\"", screens[8]);
+            var screens = app.Run(AppSession.DriverLogin.Concat(new[] { "tap swipe_to_refresh", "wait 2", "tap login_login_button", "wait 2" }).ToArray());
+            Assert.Contains("== LoginActivity", screens[^3]);
+            Assert.Contains("EditText#login_username \"sulo\"", screens[^3]);
             // The login closes the login screen: the driver is back on the main screen.
-            Assert.Contains("== MainActivity \"New routes\"", screens[10]);
+            Assert.Contains("== MainActivity \"New routes\"", screens[^1]);
             lock (app.State.Sync)
             {
                 Assert.Contains(app.State.Sessions.Values, s => s.UserIdent == "sulo" && s.VehicleIdent == "KVX-512");

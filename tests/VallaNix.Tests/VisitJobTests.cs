@@ -128,11 +128,12 @@ namespace VallaNix.Tests
         }
 
         [Fact]
-        public void J19_DriverReportsAReclamationWithAPhoto()
+        public void J19_B1_DriverReportsAReclamationWithAPhotoThatTheSyncSends()
         {
             using var app = new AppSession();
             string photo = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../001_VallaNix/Resources/drawable/start_control_24dp.png"));
-            // The report and its photo go with the next sync run (every 30 s).
+            // The report and its photo are stored after the arrival was sent; only the task
+            // scheduler's synchronisation (every 30 s) sends them.
             var screens = app.Run(UrhoRouteStarted.Concat(new[]
             {
                 "tap visit_item_action", "tap reclamationButton", "menu reclamation_menu_image", "photo " + photo,
@@ -208,13 +209,15 @@ namespace VallaNix.Tests
             planned.AmountsOrdered = new RealmAmounts();
             planned.AmountsPlanned = new RealmAmounts { PlannedAmount = 6 };
 
-            var (valid, dialog) = InProcessApp.Run(() =>
+            (bool, Android.App.Dialog) Validate() => InProcessApp.Run(() =>
             {
                 var adapter = new TasksAdapter();
                 new RecyclerView(AndroidDevice.Application).SetAdapter(adapter);
                 adapter.Load(visit);
                 return (adapter.Validate().Result, AndroidDevice.OpenDialog);
             });
+
+            var (valid, dialog) = Validate();
             Assert.True(valid);
             Assert.Null(dialog);
             Assert.Equal(4.0, typed.AmountsOrdered.RealAmount);
@@ -222,13 +225,7 @@ namespace VallaNix.Tests
 
             planned.AmountsOrdered.RealAmount = null;
             planned.AmountsPlanned.PlannedAmount = null;
-            (valid, dialog) = InProcessApp.Run(() =>
-            {
-                var adapter = new TasksAdapter();
-                new RecyclerView(AndroidDevice.Application).SetAdapter(adapter);
-                adapter.Load(visit);
-                return (adapter.Validate().Result, AndroidDevice.OpenDialog);
-            });
+            (valid, dialog) = Validate();
             Assert.False(valid);
             Assert.NotNull(dialog);
             InProcessApp.Run(() => dialog.Dismiss());

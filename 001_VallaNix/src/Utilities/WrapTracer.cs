@@ -6,10 +6,10 @@ using VallaNix.NLog;
 namespace VallaNix.Utilities
 {
     /// <summary>
-    /// Call hooks that write a trace line before and after each call of the target; an exception
-    /// in a call is logged and handed to the error notifier when one is given.
+    /// Base of the call tracers: an exception in a call of the target is traced, logged and
+    /// handed to the error notifier when one is given.
     /// </summary>
-    public class WrapTracer : ICallEventHandler
+    public abstract class WrapTracer : ICallEventHandler
     {
         private readonly IErrorNotify _errorNotify;
 
@@ -21,21 +21,13 @@ namespace VallaNix.Utilities
 
         public object Target { get; set; }
 
+        public abstract object BeforeCall(IMethodCallMessage msg);
+
+        public abstract void AfterCall(IMethodCallMessage msg, object stackObj);
+
         /// <summary>
-        /// Returns the method signature, which AfterCall and ExceptionInCall get back as stackObj.
+        /// stackObj is the method signature.
         /// </summary>
-        public virtual object BeforeCall(IMethodCallMessage msg)
-        {
-            string signature = GetMethodSignature(msg);
-            WriteTrace(msg, CallEventType.StartingToCall, signature);
-            return signature;
-        }
-
-        public virtual void AfterCall(IMethodCallMessage msg, object stackObj)
-        {
-            WriteTrace(msg, CallEventType.FinishedCall, (string)stackObj);
-        }
-
         public virtual void ExceptionInCall(IMethodCallMessage msg, Exception ex, object stackObj)
         {
             WriteTrace(msg, CallEventType.ExceptionInCall, (string)stackObj);

@@ -1,8 +1,8 @@
 // Stand-in for Xamarin.Android's Android.App.Activity and Application, with the activity stack
 // that runs their lifecycles in Android's order: StartActivity creates the target activity by type
-// (OnCreate, OnStart, OnResume, then the caller's OnStop), Finish resumes the one below and hands
-// it the result; intents to other apps (camera, gallery, maps, dialer...) become an outside
-// activity that the host ends (photo FILE, back).
+// (OnCreate, OnResume, then the caller is stopped), Finish resumes the one below and hands the
+// result to the fragment that asked; intents to other apps (camera, gallery, maps, dialer...)
+// become an outside activity that the host ends (photo FILE, back).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,15 +18,6 @@ namespace Android.App
     {
         Canceled = 0,
         Ok = -1,
-        FirstUser = 1,
-    }
-
-    public enum LaunchMode
-    {
-        Multiple = 0,
-        SingleTop = 1,
-        SingleTask = 2,
-        SingleInstance = 3,
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -34,15 +25,8 @@ namespace Android.App
     {
         public string Label { get; set; }
         public bool MainLauncher { get; set; }
-        public string Icon { get; set; }
-        public string Theme { get; set; }
-        public string Name { get; set; }
-        public bool Exported { get; set; }
-        public bool NoHistory { get; set; }
         public ConfigChanges ConfigurationChanges { get; set; }
         public ScreenOrientation ScreenOrientation { get; set; }
-        public LaunchMode LaunchMode { get; set; }
-        public SoftInput WindowSoftInputMode { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -51,38 +35,12 @@ namespace Android.App
         public bool Exported { get; set; }
         public bool Enabled { get; set; }
         public string Label { get; set; }
-        public string Name { get; set; }
-        public string Permission { get; set; }
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ApplicationAttribute : Attribute
-    {
-        public string Label { get; set; }
-        public string Icon { get; set; }
-        public string Theme { get; set; }
     }
 
     /// <summary>The application object; <see cref="Context"/> is the process-wide context.</summary>
     public class Application : ContextWrapper
     {
-        public Application()
-        {
-        }
-
-        protected Application(IntPtr javaReference, JniHandleOwnership transfer)
-        {
-        }
-
         public static Context Context => AndroidDevice.Application;
-
-        public virtual void OnCreate()
-        {
-        }
-
-        public virtual void OnTerminate()
-        {
-        }
     }
 
     public class Activity : ContextThemeWrapper
@@ -101,8 +59,6 @@ namespace Android.App
         internal Activity Caller;
         internal int RequestCode = -1;
         internal FragmentCore RequestingFragment;
-        internal Result ResultCode = Result.Canceled;
-        internal Intent ResultData;
         internal StandInMenu OptionsMenu;
         internal readonly FragmentManagerCore FrameworkFragments;
         string _title;
@@ -113,23 +69,14 @@ namespace Android.App
             FrameworkFragments = new FragmentManagerCore(this, null);
         }
 
-        protected Activity(IntPtr javaReference, JniHandleOwnership transfer) : this()
-        {
-        }
-
         public Window Window { get; }
         public Intent Intent { get; set; }
         public Application Application => AndroidDevice.Application;
         public bool IsFinishing { get; internal set; }
-        public bool IsDestroyed => State == LifeState.Destroyed;
         public ScreenOrientation RequestedOrientation { get; set; }
-        public View CurrentFocus => Window.CurrentFocus;
-        public ComponentName ComponentName => new ComponentName(this, GetType());
-        public ComponentName CallingActivity => Caller == null || RequestCode < 0 ? null : new ComponentName(Caller, Caller.GetType());
         public virtual MenuInflater MenuInflater => new MenuInflater(this);
         public LayoutInflater LayoutInflater => LayoutInflater.From(this);
         public FragmentManager FragmentManager => new FragmentManager(FrameworkFragments);
-        public Activity Parent => null;
 
         public string Title
         {
@@ -145,12 +92,6 @@ namespace Android.App
         {
         }
 
-        public Java.Lang.ICharSequence TitleFormatted
-        {
-            get => Title == null ? null : new Java.Lang.String(Title);
-            set => Title = value?.ToString();
-        }
-
         internal string AttributeLabel => GetType().GetCustomAttributes(typeof(ActivityAttribute), true).OfType<ActivityAttribute>().FirstOrDefault()?.Label;
 
         public void SetTitle(int titleId) => Title = GetString(titleId);
@@ -160,20 +101,6 @@ namespace Android.App
             Window.Decor.Content.RemoveAllViews();
             LayoutInflater.Inflate(layoutResID, Window.Decor.Content, true);
         }
-
-        public virtual void SetContentView(View view)
-        {
-            Window.Decor.Content.RemoveAllViews();
-            Window.Decor.Content.AddView(view);
-        }
-
-        public virtual void SetContentView(View view, ViewGroup.LayoutParams @params)
-        {
-            view.LayoutParameters = @params;
-            SetContentView(view);
-        }
-
-        public void AddContentView(View view, ViewGroup.LayoutParams @params) => Window.Decor.Content.AddView(view, @params);
 
         public View FindViewById(int id) => Window.DecorView.FindViewById(id);
 
@@ -185,111 +112,26 @@ namespace Android.App
             if (Looper.MainLooper.IsCurrentThread)
                 action();
             else
-                Looper.MainLooper.Post(action, 0, this);
+                Looper.MainLooper.Post(action);
         }
-
-        public void RunOnUiThread(Java.Lang.IRunnable action) => RunOnUiThread(action.Run);
 
         public virtual void Finish() => ActivityStack.Finish(this);
 
-        public void FinishAffinity() => ActivityStack.FinishAll();
-
-        public void SetResult(Result resultCode) => SetResult(resultCode, null);
-
-        public void SetResult(Result resultCode, Intent data)
-        {
-            ResultCode = resultCode;
-            ResultData = data;
-        }
-
         public virtual void StartActivityForResult(Intent intent, int requestCode) => ActivityStack.StartActivity(this, intent, requestCode, null);
 
-        public void StartActivityForResult(Type type, int requestCode) => StartActivityForResult(new Intent(this, type), requestCode);
-
-        public void RequestPermissions(string[] permissions, int requestCode)
-        {
-            Looper.MainLooper.Post(() => OnRequestPermissionsResult(requestCode, permissions, permissions.Select(p => Permission.Granted).ToArray()), 0, this);
-        }
-
-        public bool ShouldShowRequestPermissionRationale(string permission) => false;
-
-        public ISharedPreferences GetPreferences(FileCreationMode mode) => GetSharedPreferences(GetType().Name, mode);
-
-        public void InvalidateOptionsMenu() => Looper.MainLooper.Post(() => ActivityStack.RebuildMenu(this), 0, this);
-
-        public void CloseOptionsMenu()
-        {
-        }
+        public void InvalidateOptionsMenu() => Looper.MainLooper.Post(() => ActivityStack.RebuildMenu(this));
 
         public virtual void OnBackPressed() => Finish();
 
-        public virtual void OnUserInteraction()
-        {
-        }
-
-        public virtual bool OnKeyDown(Keycode keyCode, KeyEvent e) => false;
-
         public virtual bool OnCreateOptionsMenu(IMenu menu) => true;
 
-        public virtual bool OnPrepareOptionsMenu(IMenu menu) => true;
-
         public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
-
-        public virtual void OnOptionsMenuClosed(IMenu menu)
-        {
-        }
-
-        public virtual bool OnContextItemSelected(IMenuItem item) => false;
-
-        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)
-        {
-        }
-
-        public virtual void OnConfigurationChanged(Android.Content.Res.Configuration newConfig)
-        {
-        }
-
-        public virtual void OnWindowFocusChanged(bool hasFocus)
-        {
-        }
-
-        public virtual void OnAttachedToWindow()
-        {
-        }
-
-        public virtual void OnLowMemory()
-        {
-        }
 
         protected virtual void OnCreate(Bundle savedInstanceState)
         {
         }
 
-        protected virtual void OnPostCreate(Bundle savedInstanceState)
-        {
-        }
-
-        protected virtual void OnStart()
-        {
-        }
-
-        protected virtual void OnRestart()
-        {
-        }
-
         protected virtual void OnResume()
-        {
-        }
-
-        protected virtual void OnPostResume()
-        {
-        }
-
-        protected virtual void OnPause()
-        {
-        }
-
-        protected virtual void OnStop()
         {
         }
 
@@ -301,39 +143,23 @@ namespace Android.App
         {
         }
 
-        protected virtual void OnSaveInstanceState(Bundle outState)
-        {
-        }
-
-        protected virtual void OnRestoreInstanceState(Bundle savedInstanceState)
-        {
-        }
-
-        protected virtual void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
-        {
-        }
-
         /// <summary>The fragment managers of this activity (the support one too, in FragmentActivity).</summary>
         internal virtual IEnumerable<FragmentManagerCore> FragmentManagers
         {
             get { yield return FrameworkFragments; }
         }
 
-        internal void PerformCreate(Bundle savedInstanceState)
+        internal void PerformCreate()
         {
-            OnCreate(savedInstanceState);
+            OnCreate(null);
             State = LifeState.Created;
             DispatchFragments();
-            OnPostCreate(savedInstanceState);
         }
 
-        internal void PerformStart(bool restart)
+        internal void PerformStart()
         {
-            if (restart)
-                OnRestart();
             foreach (var manager in FragmentManagers)
                 manager.ExecutePendingTransactions();
-            OnStart();
             State = LifeState.Started;
             HasStarted = true;
             Window.Decor.SetWindowAttached(true);
@@ -345,7 +171,6 @@ namespace Android.App
             OnResume();
             State = LifeState.Resumed;
             DispatchFragments();
-            OnPostResume();
             if (OptionsMenu == null)
                 ActivityStack.RebuildMenu(this);
         }
@@ -354,22 +179,18 @@ namespace Android.App
         {
             State = LifeState.Started;
             DispatchFragments();
-            OnPause();
         }
 
         internal void PerformStop()
         {
             if (!IsFinishing)
             {
-                var state = new Bundle();
-                OnSaveInstanceState(state);
                 foreach (var manager in FragmentManagers)
                     manager.SaveState();
             }
             State = LifeState.Created;
             DispatchFragments();
             Window.Decor.SetWindowAttached(false);
-            OnStop();
         }
 
         internal void PerformDestroy()
@@ -380,14 +201,6 @@ namespace Android.App
         }
 
         internal void PerformNewIntent(Intent intent) => OnNewIntent(intent);
-
-        internal void DispatchActivityResult(int requestCode, Result resultCode, Intent data, FragmentCore fragment)
-        {
-            if (fragment != null)
-                fragment.DispatchActivityResult(requestCode, (int)resultCode, data);
-            else
-                OnActivityResult(requestCode, resultCode, data);
-        }
 
         internal void DispatchFragments()
         {
@@ -432,7 +245,7 @@ namespace Android.App
                     OpenOutside(caller, intent, requestCode, fragment);
                 else
                     Launch(type, intent, caller, requestCode, fragment);
-            }, 0, null);
+            });
         }
 
         static Type ResolveByAction(Intent intent)
@@ -449,7 +262,6 @@ namespace Android.App
             if (top != null && top.State == Activity.LifeState.Resumed)
                 top.PerformPause();
             Outside = new OutsideActivity { Intent = intent, Caller = caller, RequestCode = requestCode, Fragment = fragment };
-            AndroidDevice.RecordOutsideIntent(intent);
             if (top != null)
                 top.PerformStop();
         }
@@ -464,11 +276,14 @@ namespace Android.App
             var top = Top;
             if (top == null)
                 return;
-            top.PerformStart(true);
+            top.PerformStart();
             if (outside.RequestCode >= 0 && outside.Caller == top)
-                top.DispatchActivityResult(outside.RequestCode, result, data, outside.Fragment);
+                DeliverResult(outside.Fragment, outside.RequestCode, result, data);
             top.PerformResume();
         }
+
+        /// <summary>Hands a result to the fragment that asked for it; the app's activities take none.</summary>
+        static void DeliverResult(FragmentCore fragment, int requestCode, Result result, Intent data) => (fragment as Android.Support.V4.App.Fragment)?.OnActivityResult(requestCode, (int)result, data);
 
         static void Launch(Type type, Intent intent, Activity caller, int requestCode, FragmentCore fragment)
         {
@@ -487,7 +302,7 @@ namespace Android.App
                         if (existing.State != Activity.LifeState.Resumed)
                         {
                             if (existing.State == Activity.LifeState.Created)
-                                existing.PerformStart(true);
+                                existing.PerformStart();
                             existing.PerformResume();
                         }
                         return;
@@ -507,16 +322,15 @@ namespace Android.App
             if (top != null && top.State == Activity.LifeState.Resumed)
                 top.PerformPause();
             var activity = (Activity)Activator.CreateInstance(type, true);
-            activity.Attach(AndroidDevice.Application);
             activity.Intent = intent;
             activity.Caller = caller;
             activity.RequestCode = requestCode;
             activity.RequestingFragment = fragment;
             Stack.Add(activity);
-            activity.PerformCreate(null);
+            activity.PerformCreate();
             if (!activity.IsFinishing)
             {
-                activity.PerformStart(false);
+                activity.PerformStart();
                 activity.PerformResume();
             }
             if (top != null && top.State >= Activity.LifeState.Started && Stack.Contains(top))
@@ -528,13 +342,7 @@ namespace Android.App
             if (activity.IsFinishing)
                 return;
             activity.IsFinishing = true;
-            Looper.MainLooper.Post(() => FinishNow(activity, resumeNext: true), 0, null);
-        }
-
-        internal static void FinishAll()
-        {
-            foreach (var activity in Stack.ToList())
-                Finish(activity);
+            Looper.MainLooper.Post(() => FinishNow(activity, resumeNext: true));
         }
 
         static void FinishNow(Activity activity, bool resumeNext)
@@ -550,9 +358,9 @@ namespace Android.App
             if (resumeNext && wasTop && next != null && Outside == null)
             {
                 if (next.State == Activity.LifeState.Created)
-                    next.PerformStart(true);
+                    next.PerformStart();
                 if (activity.RequestCode >= 0 && activity.Caller == next)
-                    next.DispatchActivityResult(activity.RequestCode, activity.ResultCode, activity.ResultData, activity.RequestingFragment);
+                    DeliverResult(activity.RequestingFragment, activity.RequestCode, Result.Canceled, null);
                 if (next.State != Activity.LifeState.Resumed)
                     next.PerformResume();
             }
@@ -572,7 +380,6 @@ namespace Android.App
             bool show = activity.OnCreateOptionsMenu(menu);
             foreach (var manager in activity.FragmentManagers)
                 manager.DispatchCreateOptionsMenu(menu, activity.MenuInflater);
-            show &= activity.OnPrepareOptionsMenu(menu);
             activity.OptionsMenu = show ? menu : new StandInMenu(activity);
         }
     }

@@ -12,28 +12,21 @@ namespace Android.Content
 {
     public interface ISharedPreferences : IJavaObject
     {
-        IDictionary<string, object> All { get; }
-        bool Contains(string key);
         bool GetBoolean(string key, bool defValue);
-        float GetFloat(string key, float defValue);
         int GetInt(string key, int defValue);
         long GetLong(string key, long defValue);
         string GetString(string key, string defValue);
-        ICollection<string> GetStringSet(string key, ICollection<string> defValues);
         ISharedPreferencesEditor Edit();
     }
 
     public interface ISharedPreferencesEditor : IJavaObject
     {
-        ISharedPreferencesEditor Clear();
         bool Commit();
         void Apply();
         ISharedPreferencesEditor PutBoolean(string key, bool value);
-        ISharedPreferencesEditor PutFloat(string key, float value);
         ISharedPreferencesEditor PutInt(string key, int value);
         ISharedPreferencesEditor PutLong(string key, long value);
         ISharedPreferencesEditor PutString(string key, string value);
-        ISharedPreferencesEditor PutStringSet(string key, ICollection<string> values);
         ISharedPreferencesEditor Remove(string key);
     }
 
@@ -58,9 +51,7 @@ namespace Android.Content
                     case "string": _values[key] = e.Value; break;
                     case "int": _values[key] = int.Parse(value); break;
                     case "long": _values[key] = long.Parse(value); break;
-                    case "float": _values[key] = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture); break;
                     case "boolean": _values[key] = bool.Parse(value); break;
-                    case "set": _values[key] = e.Elements("string").Select(s => s.Value).ToList(); break;
                 }
             }
         }
@@ -81,35 +72,16 @@ namespace Android.Content
                 return key != null && _values.TryGetValue(key, out var value) && value is T t ? t : defValue;
         }
 
-        public IDictionary<string, object> All
-        {
-            get
-            {
-                lock (_values)
-                    return new Dictionary<string, object>(_values);
-            }
-        }
-
-        public bool Contains(string key)
-        {
-            lock (_values)
-                return _values.ContainsKey(key);
-        }
-
         public bool GetBoolean(string key, bool defValue) => Read(key, defValue);
-        public float GetFloat(string key, float defValue) => Read(key, defValue);
         public int GetInt(string key, int defValue) => Read(key, defValue);
         public long GetLong(string key, long defValue) => Read(key, defValue);
         public string GetString(string key, string defValue) => Read(key, defValue);
-        public ICollection<string> GetStringSet(string key, ICollection<string> defValues) => Read<List<string>>(key, null) ?? defValues;
         public ISharedPreferencesEditor Edit() => new Editor(this);
 
-        void Apply(Dictionary<string, object> changes, bool clear)
+        void Apply(Dictionary<string, object> changes)
         {
             lock (_values)
             {
-                if (clear)
-                    _values.Clear();
                 foreach (var change in changes)
                 {
                     if (change.Value == null)
@@ -129,8 +101,6 @@ namespace Android.Content
             {
                 case string s: return new XElement("string", new XAttribute("name", key), s);
                 case bool b: return new XElement("boolean", new XAttribute("name", key), new XAttribute("value", b ? "true" : "false"));
-                case List<string> set: return new XElement("set", new XAttribute("name", key), set.Select(s => new XElement("string", s)));
-                case float f: return new XElement("float", new XAttribute("name", key), new XAttribute("value", f.ToString(System.Globalization.CultureInfo.InvariantCulture)));
                 default: return new XElement(value is long ? "long" : "int", new XAttribute("name", key), new XAttribute("value", value));
             }
         }
@@ -139,7 +109,6 @@ namespace Android.Content
         {
             readonly SharedPreferences _owner;
             readonly Dictionary<string, object> _changes = new Dictionary<string, object>();
-            bool _clear;
 
             public Editor(SharedPreferences owner)
             {
@@ -152,25 +121,17 @@ namespace Android.Content
                 return this;
             }
 
-            public ISharedPreferencesEditor Clear()
-            {
-                _clear = true;
-                return this;
-            }
-
             public bool Commit()
             {
-                _owner.Apply(_changes, _clear);
+                _owner.Apply(_changes);
                 return true;
             }
 
             public void Apply() => Commit();
             public ISharedPreferencesEditor PutBoolean(string key, bool value) => Put(key, value);
-            public ISharedPreferencesEditor PutFloat(string key, float value) => Put(key, value);
             public ISharedPreferencesEditor PutInt(string key, int value) => Put(key, value);
             public ISharedPreferencesEditor PutLong(string key, long value) => Put(key, value);
             public ISharedPreferencesEditor PutString(string key, string value) => Put(key, value);
-            public ISharedPreferencesEditor PutStringSet(string key, ICollection<string> values) => Put(key, values?.ToList());
             public ISharedPreferencesEditor Remove(string key) => Put(key, null);
         }
     }
@@ -211,8 +172,6 @@ namespace Android.Content
             return File.OpenRead(path);
         }
 
-        public Stream OpenOutputStream(Android.Net.Uri uri) => File.Create(PathOf(uri));
-
         public string GetType(Android.Net.Uri uri) => Android.Webkit.MimeTypeMap.Singleton.GetMimeTypeFromExtension(Path.GetExtension(PathOf(uri)).TrimStart('.').ToLowerInvariant());
 
         /// <summary>One row with the file's display name, size and MIME type (as a document provider gives).</summary>
@@ -228,10 +187,6 @@ namespace Android.Content
                 ["mime_type"] = GetType(uri),
             });
         }
-
-        public void TakePersistableUriPermission(Android.Net.Uri uri, ActivityFlags modeFlags)
-        {
-        }
     }
 }
 
@@ -239,14 +194,9 @@ namespace Android.Database
 {
     public interface ICursor : IJavaObject
     {
-        int Count { get; }
         int GetColumnIndex(string columnName);
-        int GetColumnIndexOrThrow(string columnName);
         string GetString(int columnIndex);
-        long GetLong(int columnIndex);
         bool MoveToFirst();
-        bool MoveToNext();
-        void Close();
     }
 
     /// <summary>A one-row cursor over named values.</summary>
@@ -260,13 +210,8 @@ namespace Android.Database
             _columns = row.ToList();
         }
 
-        public int Count => 1;
         public int GetColumnIndex(string columnName) => _columns.FindIndex(c => c.Key == columnName);
-        public int GetColumnIndexOrThrow(string columnName) => GetColumnIndex(columnName) is int i && i >= 0 ? i : throw new ArgumentException(columnName);
         public string GetString(int columnIndex) => _position == 0 ? _columns[columnIndex].Value : throw new InvalidOperationException("Cursor is not on a row.");
-        public long GetLong(int columnIndex) => long.Parse(GetString(columnIndex));
         public bool MoveToFirst() { _position = 0; return true; }
-        public bool MoveToNext() { _position++; return _position == 0; }
-        public void Close() { }
     }
 }

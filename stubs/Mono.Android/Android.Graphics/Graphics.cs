@@ -19,26 +19,6 @@ namespace Android.Graphics
             B = (byte)argb;
         }
 
-        public Color(int r, int g, int b) : this(r, g, b, 255)
-        {
-        }
-
-        public Color(int r, int g, int b, int a)
-        {
-            R = (byte)r;
-            G = (byte)g;
-            B = (byte)b;
-            A = (byte)a;
-        }
-
-        public Color(byte r, byte g, byte b, byte a)
-        {
-            R = r;
-            G = g;
-            B = b;
-            A = a;
-        }
-
         public byte A { get; set; }
         public byte R { get; set; }
         public byte G { get; set; }
@@ -47,31 +27,11 @@ namespace Android.Graphics
         public int ToArgb() => A << 24 | R << 16 | G << 8 | B;
 
         public static implicit operator int(Color color) => color.ToArgb();
-
-        public static Color Argb(int alpha, int red, int green, int blue) => new Color(red, green, blue, alpha);
-        public static Color Rgb(int red, int green, int blue) => new Color(red, green, blue);
-        public static int GetAlphaComponent(int color) => (color >> 24) & 0xFF;
-        public static int GetRedComponent(int color) => (color >> 16) & 0xFF;
-        public static int GetGreenComponent(int color) => (color >> 8) & 0xFF;
-        public static int GetBlueComponent(int color) => color & 0xFF;
-
-        public static Color ParseColor(string colorString)
-        {
-            return new Color(Android.Runtime.ResourceTable.ParseColor(colorString) ?? throw new ArgumentException("Unknown color"));
-        }
-
-        public static Color Transparent => new Color(0);
         public static Color Black => new Color(unchecked((int)0xFF000000));
         public static Color White => new Color(unchecked((int)0xFFFFFFFF));
-        public static Color Red => new Color(unchecked((int)0xFFFF0000));
-        public static Color Green => new Color(unchecked((int)0xFF008000));
         public static Color Blue => new Color(unchecked((int)0xFF0000FF));
         public static Color LightBlue => new Color(unchecked((int)0xFFADD8E6));
         public static Color Orange => new Color(unchecked((int)0xFFFFA500));
-        public static Color Yellow => new Color(unchecked((int)0xFFFFFF00));
-        public static Color Gray => new Color(unchecked((int)0xFF808080));
-        public static Color DarkGray => new Color(unchecked((int)0xFFA9A9A9));
-        public static Color LightGray => new Color(unchecked((int)0xFFD3D3D3));
 
         public override string ToString() => "#" + ToArgb().ToString("X8");
     }
@@ -80,19 +40,13 @@ namespace Android.Graphics
     {
         Normal = 0,
         Bold = 1,
-        Italic = 2,
         BoldItalic = 3,
     }
 
     public class Typeface : Java.Lang.Object
     {
-        Typeface(TypefaceStyle style) { Style = style; }
-        public TypefaceStyle Style { get; }
-        public bool IsBold => (Style & TypefaceStyle.Bold) != 0;
-        public static Typeface Default { get; } = new Typeface(TypefaceStyle.Normal);
-        public static Typeface DefaultBold { get; } = new Typeface(TypefaceStyle.Bold);
-        public static Typeface Create(Typeface family, TypefaceStyle style) => new Typeface(style);
-        public static Typeface Create(string familyName, TypefaceStyle style) => new Typeface(style);
+        Typeface() { }
+        public static Typeface DefaultBold { get; } = new Typeface();
     }
 
     public class ColorFilter : Java.Lang.Object
@@ -101,19 +55,10 @@ namespace Android.Graphics
 
     public class Rect : Java.Lang.Object
     {
-        public Rect() { }
-        public Rect(int left, int top, int right, int bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
-        public int Left { get; set; }
-        public int Top { get; set; }
-        public int Right { get; set; }
-        public int Bottom { get; set; }
-        public int Width() => Right - Left;
-        public int Height() => Bottom - Top;
     }
 
     public class PointF : Java.Lang.Object
     {
-        public PointF() { }
         public PointF(float x, float y) { X = x; Y = y; }
         public float X { get; set; }
         public float Y { get; set; }
@@ -129,22 +74,6 @@ namespace Android.Graphics
             Value = Value.PostConcat(SKMatrix.CreateRotationDegrees(degrees));
             return true;
         }
-
-        public bool PostScale(float sx, float sy)
-        {
-            Value = Value.PostConcat(SKMatrix.CreateScale(sx, sy));
-            return true;
-        }
-
-        public bool PreRotate(float degrees)
-        {
-            Value = SKMatrix.CreateRotationDegrees(degrees).PostConcat(Value);
-            return true;
-        }
-
-        public void SetRotate(float degrees) => Value = SKMatrix.CreateRotationDegrees(degrees);
-        public void Reset() => Value = SKMatrix.Identity;
-        public bool IsIdentity => Value.IsIdentity;
     }
 
     /// <summary>A real image (SkiaSharp bitmap).</summary>
@@ -157,7 +86,6 @@ namespace Android.Graphics
             internal SKColorType ColorType { get; }
             public static Config Argb8888 { get; } = new Config(SKColorType.Rgba8888);
             public static Config Rgb565 { get; } = new Config(SKColorType.Rgb565);
-            public static Config Alpha8 { get; } = new Config(SKColorType.Alpha8);
         }
 
         /// <summary>Encoded formats (a Java enum bound as a class).</summary>
@@ -167,7 +95,6 @@ namespace Android.Graphics
             internal SKEncodedImageFormat Format { get; }
             public static CompressFormat Jpeg { get; } = new CompressFormat(SKEncodedImageFormat.Jpeg);
             public static CompressFormat Png { get; } = new CompressFormat(SKEncodedImageFormat.Png);
-            public static CompressFormat Webp { get; } = new CompressFormat(SKEncodedImageFormat.Webp);
         }
 
         internal Bitmap(SKBitmap image, bool mutable)
@@ -180,10 +107,6 @@ namespace Android.Graphics
         public int Width => Image.Width;
         public int Height => Image.Height;
         public bool IsMutable { get; }
-        public bool IsRecycled => Image == null;
-        public int ByteCount => Image.ByteCount;
-        public int RowBytes => Image.RowBytes;
-        public Config GetConfig() => Image.ColorType == SKColorType.Rgb565 ? Config.Rgb565 : Config.Argb8888;
 
         public int GetPixel(int x, int y) => (int)(uint)Image.GetPixel(x, y);
 
@@ -193,10 +116,6 @@ namespace Android.Graphics
                 throw new Java.Lang.IllegalStateException("Bitmap is immutable");
             Image.SetPixel(x, y, new SKColor(color.R, color.G, color.B, color.A));
         }
-
-        public void SetPixel(int x, int y, int color) => SetPixel(x, y, new Color(color));
-
-        public void EraseColor(int color) => Image.Erase(new SKColor((uint)color));
 
         public Bitmap Copy(Config config, bool isMutable)
         {
@@ -231,8 +150,6 @@ namespace Android.Graphics
             image.Erase(SKColors.Transparent);
             return new Bitmap(image, true);
         }
-
-        public static Bitmap CreateBitmap(Bitmap source) => new Bitmap(source.Image.Copy(), false);
 
         /// <summary>A part of the source, transformed by the matrix (a rotation turns the picture).</summary>
         public static Bitmap CreateBitmap(Bitmap source, int x, int y, int width, int height, Matrix m, bool filter)
@@ -269,11 +186,8 @@ namespace Android.Graphics
             public bool InJustDecodeBounds { get; set; }
             public int InSampleSize { get; set; }
             public bool InPurgeable { get; set; }
-            public bool InMutable { get; set; }
-            public Bitmap.Config InPreferredConfig { get; set; }
             public int OutWidth { get; set; }
             public int OutHeight { get; set; }
-            public string OutMimeType { get; set; }
         }
 
         static Bitmap Decode(Stream stream, Options opts)
@@ -293,7 +207,6 @@ namespace Android.Graphics
                 {
                     opts.OutWidth = codec.Info.Width;
                     opts.OutHeight = codec.Info.Height;
-                    opts.OutMimeType = "image/" + codec.EncodedFormat.ToString().ToLowerInvariant();
                     if (opts.InJustDecodeBounds)
                         return null;
                 }
@@ -307,15 +220,12 @@ namespace Android.Graphics
                     image.Dispose();
                     image = scaled;
                 }
-                return new Bitmap(image, opts?.InMutable == true);
+                return new Bitmap(image, false);
             }
         }
 
-        public static Bitmap DecodeStream(Stream stream) => Decode(stream, null);
         public static Bitmap DecodeStream(Stream stream, Rect outPadding, Options opts) => Decode(stream, opts);
         public static Task<Bitmap> DecodeStreamAsync(Stream stream, Rect outPadding, Options opts) => Task.Run(() => Decode(stream, opts));
-
-        public static Bitmap DecodeFile(string pathName) => DecodeFile(pathName, null);
 
         public static Bitmap DecodeFile(string pathName, Options opts)
         {
@@ -325,13 +235,8 @@ namespace Android.Graphics
                 return Decode(stream, opts);
         }
 
-        public static Task<Bitmap> DecodeFileAsync(string pathName, Options opts) => Task.Run(() => DecodeFile(pathName, opts));
         public static Bitmap DecodeFileDescriptor(Java.IO.FileDescriptor fd, Rect outPadding, Options opts) => DecodeFile(fd.Path, opts);
-        public static Bitmap DecodeFileDescriptor(Java.IO.FileDescriptor fd) => DecodeFile(fd.Path, null);
         public static Task<Bitmap> DecodeFileDescriptorAsync(Java.IO.FileDescriptor fd, Rect outPadding, Options opts) => Task.Run(() => DecodeFileDescriptor(fd, outPadding, opts));
-        public static Bitmap DecodeByteArray(byte[] data, int offset, int length) => DecodeByteArray(data, offset, length, null);
-        public static Bitmap DecodeByteArray(byte[] data, int offset, int length, Options opts) => Decode(new MemoryStream(data, offset, length), opts);
-        public static Bitmap DecodeResource(Android.Content.Res.Resources res, int id) => null;
     }
 
     public class Paint : Java.Lang.Object
@@ -340,15 +245,12 @@ namespace Android.Graphics
         {
             Fill,
             Stroke,
-            FillAndStroke,
         }
 
-        public Paint() { }
         public Paint(PaintFlags flags) { AntiAlias = (flags & PaintFlags.AntiAlias) != 0; }
         public Color Color { get; set; } = Color.Black;
         public float StrokeWidth { get; set; } = 1;
         public bool AntiAlias { get; set; }
-        public float TextSize { get; set; } = 12;
         public Style PaintStyle { get; private set; } = Style.Fill;
         public void SetStyle(Style style) => PaintStyle = style;
 
@@ -357,7 +259,7 @@ namespace Android.Graphics
             Color = new SKColor(Color.R, Color.G, Color.B, Color.A),
             StrokeWidth = StrokeWidth,
             IsAntialias = AntiAlias,
-            Style = PaintStyle == Style.Stroke ? SKPaintStyle.Stroke : PaintStyle == Style.Fill ? SKPaintStyle.Fill : SKPaintStyle.StrokeAndFill,
+            Style = PaintStyle == Style.Stroke ? SKPaintStyle.Stroke : SKPaintStyle.Fill,
             StrokeCap = SKStrokeCap.Round,
         };
     }
@@ -373,9 +275,6 @@ namespace Android.Graphics
         internal readonly SKPath Value = new SKPath();
         public void MoveTo(float x, float y) => Value.MoveTo(x, y);
         public void LineTo(float x, float y) => Value.LineTo(x, y);
-        public void QuadTo(float x1, float y1, float x2, float y2) => Value.QuadTo(x1, y1, x2, y2);
-        public void Reset() => Value.Reset();
-        public bool IsEmpty => Value.IsEmpty;
     }
 
     /// <summary>Draws on a bitmap.</summary>
@@ -388,54 +287,11 @@ namespace Android.Graphics
             _canvas = new SKCanvas(bitmap.Image);
         }
 
-        public void DrawColor(Color color) => _canvas.Clear(new SKColor(color.R, color.G, color.B, color.A));
-
         public void DrawPath(Path path, Paint paint)
         {
             using (var p = paint.ToSkia())
                 _canvas.DrawPath(path.Value, p);
             _canvas.Flush();
         }
-
-        public void DrawLine(float startX, float startY, float stopX, float stopY, Paint paint)
-        {
-            using (var p = paint.ToSkia())
-                _canvas.DrawLine(startX, startY, stopX, stopY, p);
-            _canvas.Flush();
-        }
-
-        public void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint)
-        {
-            _canvas.DrawBitmap(bitmap.Image, left, top);
-            _canvas.Flush();
-        }
-    }
-}
-
-namespace Android.Graphics.Drawables
-{
-    public class Drawable : Java.Lang.Object
-    {
-        public virtual void SetTint(int tintColor) { }
-    }
-
-    public class BitmapDrawable : Drawable
-    {
-        public BitmapDrawable(Android.Content.Res.Resources res, Bitmap bitmap) { Bitmap = bitmap; }
-        public Bitmap Bitmap { get; }
-    }
-
-    public class ColorDrawable : Drawable
-    {
-        public ColorDrawable(Color color) { Color = color; }
-        public Color Color { get; set; }
-    }
-}
-
-namespace Android.Graphics.Pdf
-{
-    /// <summary>Placeholder: the app imports this namespace and uses no type of it.</summary>
-    public class PdfDocument : Java.Lang.Object
-    {
     }
 }

@@ -16,33 +16,16 @@ using Android.Graphics;
 using Android.OS;
 using Android.Runtime;
 using Android.Util;
-using Android.Views;
 using SkiaSharp;
 
 namespace Android.Bluetooth
 {
-    public enum State
-    {
-        Off = 10,
-        TurningOn = 11,
-        On = 12,
-        TurningOff = 13,
-    }
-
-    public enum Bond
-    {
-        None = 10,
-        Bonding = 11,
-        Bonded = 12,
-    }
-
     public class BluetoothAdapter : Java.Lang.Object
     {
         public const string ActionDiscoveryStarted = "android.bluetooth.adapter.action.DISCOVERY_STARTED";
         public const string ActionDiscoveryFinished = "android.bluetooth.adapter.action.DISCOVERY_FINISHED";
         public const string ActionRequestEnable = "android.bluetooth.adapter.action.REQUEST_ENABLE";
         public const string ActionStateChanged = "android.bluetooth.adapter.action.STATE_CHANGED";
-        public const string ExtraState = "android.bluetooth.adapter.extra.STATE";
 
         static BluetoothAdapter _default;
         readonly List<BluetoothDevice> _devices;
@@ -56,11 +39,8 @@ namespace Android.Bluetooth
         /// <summary>The phone's Bluetooth adapter, on, with the devices the setting names.</summary>
         public static BluetoothAdapter DefaultAdapter => _default ?? (_default = new BluetoothAdapter());
 
-        public bool IsEnabled { get; private set; } = true;
+        public bool IsEnabled => true;
         public bool IsDiscovering { get; private set; }
-        public string Name => "AndroidHost";
-        public string Address => "02:00:00:00:00:00";
-        public State State => IsEnabled ? State.On : State.Off;
         public ICollection<BluetoothDevice> BondedDevices => _devices.ToList();
 
         public static bool CheckBluetoothAddress(string address) => address != null && System.Text.RegularExpressions.Regex.IsMatch(address, "^([0-9A-F]{2}:){5}[0-9A-F]{2}$");
@@ -75,8 +55,6 @@ namespace Android.Bluetooth
         /// <summary>Finds the set devices: ActionFound for each, then ActionDiscoveryFinished, as broadcasts.</summary>
         public bool StartDiscovery()
         {
-            if (!IsEnabled)
-                return false;
             IsDiscovering = true;
             var context = AndroidDevice.Application;
             context.SendBroadcast(new Intent(ActionDiscoveryStarted));
@@ -88,27 +66,13 @@ namespace Android.Bluetooth
                     return;
                 IsDiscovering = false;
                 context.SendBroadcast(new Intent(ActionDiscoveryFinished));
-            }, 0, this);
+            });
             return true;
         }
 
         public bool CancelDiscovery()
         {
             IsDiscovering = false;
-            return true;
-        }
-
-        public bool Enable()
-        {
-            IsEnabled = true;
-            AndroidDevice.Application.SendBroadcast(new Intent(ActionStateChanged).PutExtra(ExtraState, (int)State.On));
-            return true;
-        }
-
-        public bool Disable()
-        {
-            IsEnabled = false;
-            AndroidDevice.Application.SendBroadcast(new Intent(ActionStateChanged).PutExtra(ExtraState, (int)State.Off));
             return true;
         }
     }
@@ -129,12 +93,8 @@ namespace Android.Bluetooth
     {
         public const string ActionFound = "android.bluetooth.device.action.FOUND";
         public const string ActionUuid = "android.bluetooth.device.action.UUID";
-        public const string ActionBondStateChanged = "android.bluetooth.device.action.BOND_STATE_CHANGED";
-        public const string ActionAclConnected = "android.bluetooth.device.action.ACL_CONNECTED";
-        public const string ActionAclDisconnected = "android.bluetooth.device.action.ACL_DISCONNECTED";
         public const string ExtraDevice = "android.bluetooth.device.extra.DEVICE";
         public const string ExtraUuid = "android.bluetooth.device.extra.UUID";
-        public const string ExtraName = "android.bluetooth.device.extra.NAME";
 
         static readonly Java.Util.UUID SerialPortUuid = Java.Util.UUID.FromString("00001101-0000-1000-8000-00805f9b34fb");
 
@@ -154,7 +114,6 @@ namespace Android.Bluetooth
         internal string Endpoint { get; }
         public string Name { get; }
         public string Address { get; }
-        public Bond BondState => Endpoint == null ? Bond.None : Bond.Bonded;
 
         public ParcelUuid[] GetUuids() => Endpoint == null ? null : new[] { new ParcelUuid(SerialPortUuid) };
 
@@ -170,8 +129,6 @@ namespace Android.Bluetooth
         }
 
         public BluetoothSocket CreateRfcommSocketToServiceRecord(Java.Util.UUID uuid) => new BluetoothSocket(this);
-        public BluetoothSocket CreateInsecureRfcommSocketToServiceRecord(Java.Util.UUID uuid) => new BluetoothSocket(this);
-        public bool CreateBond() => true;
         public override string ToString() => Address;
         public override bool Equals(object obj) => obj is BluetoothDevice d && d.Address == Address;
         public override int GetHashCode() => Address.GetHashCode();
@@ -191,9 +148,7 @@ namespace Android.Bluetooth
         public BluetoothDevice RemoteDevice { get; }
         public bool IsConnected => _stream != null && _client.Connected;
         public int MaxReceivePacketSize => 990;
-        public int MaxTransmitPacketSize => 990;
         public Stream InputStream => _stream ?? throw new Java.IO.IOException("socket not connected");
-        public Stream OutputStream => _stream ?? throw new Java.IO.IOException("socket not connected");
 
         public async Task ConnectAsync()
         {
@@ -209,8 +164,6 @@ namespace Android.Bluetooth
             }
             _stream = _client.GetStream();
         }
-
-        public void Connect() => ConnectAsync().GetAwaiter().GetResult();
 
         public void Close()
         {
@@ -246,16 +199,8 @@ namespace Android.Locations
         public string Provider { get; set; }
         public double Latitude { get; set; }
         public double Longitude { get; set; }
-        public double Altitude { get; set; }
         public float Accuracy { get; set; }
-        public float Speed { get; set; }
-        public float Bearing { get; set; }
-        public long Time { get; set; }
-        public long ElapsedRealtimeNanos { get; set; }
         public bool HasAccuracy => true;
-        public bool HasSpeed => false;
-        public bool HasAltitude => false;
-        public bool HasBearing => false;
 
         public float DistanceTo(Location dest)
         {
@@ -280,21 +225,14 @@ namespace Android.Locations
     public interface ILocationListener : IJavaObject
     {
         void OnLocationChanged(Location location);
-        void OnProviderDisabled(string provider);
-        void OnProviderEnabled(string provider);
-        void OnStatusChanged(string provider, [GeneratedEnum] Availability status, Bundle extras);
     }
 
     public class GnssStatus : Java.Lang.Object
     {
-        public int SatelliteCount => 0;
-
         public abstract class Callback : Java.Lang.Object
         {
             public virtual void OnFirstFix(int ttffMillis) { }
             public virtual void OnSatelliteStatusChanged(GnssStatus status) { }
-            public virtual void OnStarted() { }
-            public virtual void OnStopped() { }
         }
     }
 
@@ -302,19 +240,11 @@ namespace Android.Locations
     public class LocationManager : Java.Lang.Object
     {
         public const string GpsProvider = "gps";
-        public const string NetworkProvider = "network";
-        public const string PassiveProvider = "passive";
-        public const string FusedProvider = "fused";
-        public const string ProvidersChangedAction = "android.location.PROVIDERS_CHANGED";
 
         internal static readonly LocationManager Instance = new LocationManager();
         readonly List<(string Provider, ILocationListener Listener)> _listeners = new List<(string, ILocationListener)>();
-        Location _last;
 
-        public IList<string> AllProviders => new List<string> { GpsProvider, NetworkProvider, PassiveProvider };
-        public IList<string> GetProviders(bool enabledOnly) => AllProviders;
         public bool IsProviderEnabled(string provider) => true;
-        public Location GetLastKnownLocation(string provider) => _last;
 
         public void RequestLocationUpdates(string provider, long minTime, float minDistance, ILocationListener listener)
         {
@@ -322,19 +252,11 @@ namespace Android.Locations
                 _listeners.Add((provider, listener));
         }
 
-        public void RequestLocationUpdates(string provider, long minTime, float minDistance, ILocationListener listener, Looper looper) => RequestLocationUpdates(provider, minTime, minDistance, listener);
-
-        public void RequestSingleUpdate(string provider, ILocationListener listener, Looper looper) => RequestLocationUpdates(provider, 0, 0, listener);
-
         public void RemoveUpdates(ILocationListener listener)
         {
             lock (_listeners)
                 _listeners.RemoveAll(l => l.Listener == listener);
         }
-
-        public bool RegisterGnssStatusCallback(GnssStatus.Callback callback) => true;
-        public bool RegisterGnssStatusCallback(GnssStatus.Callback callback, Handler handler) => true;
-        public void UnregisterGnssStatusCallback(GnssStatus.Callback callback) { }
 
         /// <summary>A new position: every registered listener's OnLocationChanged, on the UI thread.</summary>
         internal void Deliver(double latitude, double longitude)
@@ -343,20 +265,7 @@ namespace Android.Locations
             lock (_listeners)
                 listeners = _listeners.ToList();
             foreach (var entry in listeners)
-            {
-                var location = new Location(entry.Provider ?? GpsProvider)
-                {
-                    Latitude = latitude,
-                    Longitude = longitude,
-                    Accuracy = 5,
-                    Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
-                    ElapsedRealtimeNanos = System.Environment.TickCount64 * 1000000,
-                };
-                _last = location;
-                entry.Listener.OnLocationChanged(location);
-            }
-            if (listeners.Count == 0)
-                _last = new Location(GpsProvider) { Latitude = latitude, Longitude = longitude, Accuracy = 5, Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() };
+                entry.Listener.OnLocationChanged(new Location(entry.Provider ?? GpsProvider) { Latitude = latitude, Longitude = longitude, Accuracy = 5 });
         }
     }
 }
@@ -384,37 +293,22 @@ namespace Android.Gestures
 
     /// <summary>
     /// The signature pad. Each tap of the host draws one stroke across it (a zigzag on its own row)
-    /// and raises the gesture events; the strokes are drawn in GestureColor.
+    /// and raises GestureEvent; the strokes are drawn in GestureColor.
     /// </summary>
     public class GestureOverlayView : Android.Widget.FrameLayout
     {
         public class GestureEventArgs : EventArgs
         {
-            public GestureEventArgs(GestureOverlayView overlay, MotionEvent e)
-            {
-                Overlay = overlay;
-                Event = e;
-            }
-
-            public GestureOverlayView Overlay { get; }
-            public MotionEvent Event { get; }
         }
 
         const int PadHeight = 600;
-
-        public GestureOverlayView(Context context) : base(context) { }
         public GestureOverlayView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
-        public event EventHandler<GestureEventArgs> GestureStarted;
         public event EventHandler<GestureEventArgs> GestureEvent;
-        public event EventHandler<GestureEventArgs> GestureEnded;
 
         public Gesture Gesture { get; set; }
         public int GestureColor { get; set; } = unchecked((int)0xFFFFFF00);
         public float GestureStrokeWidth { get; set; } = 12;
-        public bool FadeEnabled { get; set; } = true;
-        public bool GestureVisible { get; set; } = true;
-        public bool IsGesturing { get; private set; }
 
         public void Clear(bool animated)
         {
@@ -422,9 +316,7 @@ namespace Android.Gestures
             DestroyDrawingCache();
         }
 
-        public void CancelGesture() { }
-
-        /// <summary>A tap on the pad: draws the next stroke and raises GestureStarted, GestureEvent, GestureEnded.</summary>
+        /// <summary>A tap on the pad: draws the next stroke and raises GestureEvent, then Click.</summary>
         public override bool PerformClick()
         {
             if (!Enabled)
@@ -438,17 +330,12 @@ namespace Android.Gestures
             gesture.AddStroke(new GestureStroke(points));
             Gesture = gesture;
             DestroyDrawingCache();
-            var e = new MotionEvent(MotionEventActions.Up, width / 2f, top);
-            IsGesturing = true;
-            GestureStarted?.Invoke(this, new GestureEventArgs(this, e));
-            GestureEvent?.Invoke(this, new GestureEventArgs(this, e));
-            IsGesturing = false;
-            GestureEnded?.Invoke(this, new GestureEventArgs(this, e));
+            GestureEvent?.Invoke(this, new GestureEventArgs());
             base.PerformClick();
             return true;
         }
 
-        internal override int MinimumLayoutHeight => Math.Max(PadHeight, MinimumHeight);
+        internal override int MinimumLayoutHeight => PadHeight;
 
         public override void Draw(Canvas canvas)
         {
@@ -474,12 +361,8 @@ namespace Android.Media
     {
         Undefined = 0,
         Normal = 1,
-        FlipHorizontal = 2,
         Rotate180 = 3,
-        FlipVertical = 4,
-        Transpose = 5,
         Rotate90 = 6,
-        Transverse = 7,
         Rotate270 = 8,
     }
 
@@ -487,13 +370,8 @@ namespace Android.Media
     public class ExifInterface : Java.Lang.Object
     {
         public const string TagOrientation = "Orientation";
-        public const string TagDatetime = "DateTime";
 
         readonly int _orientation;
-
-        public ExifInterface(string filename) : this(File.OpenRead(filename), true)
-        {
-        }
 
         public ExifInterface(Java.IO.FileDescriptor fileDescriptor) : this(File.OpenRead(fileDescriptor.Path), true)
         {
@@ -521,8 +399,6 @@ namespace Android.Media
         }
 
         public int GetAttributeInt(string tag, int defaultValue) => tag == TagOrientation && _orientation != 0 ? _orientation : defaultValue;
-
-        public string GetAttribute(string tag) => tag == TagOrientation && _orientation != 0 ? _orientation.ToString() : null;
     }
 }
 
@@ -531,7 +407,6 @@ namespace Android.Provider
     public static class MediaStore
     {
         public const string ActionImageCapture = "android.media.action.IMAGE_CAPTURE";
-        public const string ActionVideoCapture = "android.media.action.VIDEO_CAPTURE";
         public const string ExtraOutput = "output";
     }
 
@@ -577,28 +452,8 @@ namespace Android.Webkit
 
         public static MimeTypeMap Singleton { get; } = new MimeTypeMap();
 
-        public static string GetFileExtensionFromUrl(string url) => System.IO.Path.GetExtension(url ?? "").TrimStart('.');
-
         public string GetMimeTypeFromExtension(string extension) => extension != null && Types.TryGetValue(extension, out var type) ? type : null;
 
         public string GetExtensionFromMimeType(string mimeType) => Types.FirstOrDefault(t => string.Equals(t.Value, mimeType, StringComparison.OrdinalIgnoreCase)).Key;
-
-        public bool HasExtension(string extension) => extension != null && Types.ContainsKey(extension);
-    }
-}
-
-namespace Android.Hardware.Display
-{
-    /// <summary>Placeholder: the app imports this namespace and uses no type of it.</summary>
-    public class DisplayManager : Java.Lang.Object
-    {
-    }
-}
-
-namespace Android.Telephony
-{
-    /// <summary>Placeholder: the app imports this namespace and uses no type of it.</summary>
-    public class TelephonyManager : Java.Lang.Object
-    {
     }
 }

@@ -25,27 +25,7 @@ namespace Android.OS
     {
         readonly Dictionary<string, object> _values = new Dictionary<string, object>();
 
-        public Bundle()
-        {
-        }
-
-        public Bundle(Bundle other)
-        {
-            if (other != null)
-                PutAll(other);
-        }
-
-        public ICollection<string> KeySet() => _values.Keys.ToList();
-        public int Size() => _values.Count;
-        public bool IsEmpty => _values.Count == 0;
         public bool ContainsKey(string key) => key != null && _values.ContainsKey(key);
-        public void Remove(string key) => _values.Remove(key);
-        public void Clear() => _values.Clear();
-        public void PutAll(Bundle other)
-        {
-            foreach (var entry in other._values)
-                _values[entry.Key] = entry.Value;
-        }
 
         public object Get(string key) => key != null && _values.TryGetValue(key, out var value) ? value : null;
 
@@ -56,39 +36,24 @@ namespace Android.OS
         public void PutBoolean(string key, bool value) => Put(key, value);
         public void PutBooleanArray(string key, bool[] value) => Put(key, value);
         public void PutInt(string key, int value) => Put(key, value);
-        public void PutIntArray(string key, int[] value) => Put(key, value);
         public void PutLong(string key, long value) => Put(key, value);
-        public void PutLongArray(string key, long[] value) => Put(key, value);
         public void PutDouble(string key, double value) => Put(key, value);
-        public void PutFloat(string key, float value) => Put(key, value);
         public void PutString(string key, string value) => Put(key, value);
         public void PutStringArray(string key, string[] value) => Put(key, value);
-        public void PutStringArrayList(string key, IList<string> value) => Put(key, value);
         public void PutParcelable(string key, IParcelable value) => Put(key, value);
         public void PutParcelableArray(string key, IParcelable[] value) => Put(key, value);
-        public void PutBundle(string key, Bundle value) => Put(key, value);
-        public void PutSerializable(string key, Java.IO.ISerializable value) => Put(key, value);
 
         public bool GetBoolean(string key) => Get(key, false);
         public bool GetBoolean(string key, bool defaultValue) => Get(key, defaultValue);
         public bool[] GetBooleanArray(string key) => Get<bool[]>(key, null);
         public int GetInt(string key) => Get(key, 0);
         public int GetInt(string key, int defaultValue) => Get(key, defaultValue);
-        public int[] GetIntArray(string key) => Get<int[]>(key, null);
         public long GetLong(string key) => Get(key, 0L);
         public long GetLong(string key, long defaultValue) => Get(key, defaultValue);
-        public long[] GetLongArray(string key) => Get<long[]>(key, null);
-        public double GetDouble(string key) => Get(key, 0d);
         public double GetDouble(string key, double defaultValue) => Get(key, defaultValue);
-        public float GetFloat(string key) => Get(key, 0f);
         public string GetString(string key) => Get<string>(key, null);
-        public string GetString(string key, string defaultValue) => Get(key, defaultValue);
-        public string[] GetStringArray(string key) => Get<string[]>(key, null);
-        public IList<string> GetStringArrayList(string key) => Get<IList<string>>(key, null);
         public Java.Lang.Object GetParcelable(string key) => Java.Lang.Object.FromObject(Get(key));
         public IParcelable[] GetParcelableArray(string key) => Get<IParcelable[]>(key, null);
-        public Bundle GetBundle(string key) => Get<Bundle>(key, null);
-        public Java.IO.ISerializable GetSerializable(string key) => Get<Java.IO.ISerializable>(key, null);
 
         public override string ToString() => "Bundle[" + string.Join(", ", _values.Select(v => v.Key + "=" + v.Value)) + "]";
     }
@@ -106,14 +71,10 @@ namespace Android.OS
         sealed class Message
         {
             public long Due;
-            public long Seq;
             public Action Action;
-            public object Token;
         }
 
         readonly List<Message> _queue = new List<Message>();
-        long _seq;
-        bool _quit;
         bool _busy;
 
         Looper()
@@ -140,27 +101,15 @@ namespace Android.OS
 
         static long Now => System.Environment.TickCount64;
 
-        internal void Post(Action action, long delayMillis, object token)
+        internal void Post(Action action, long delayMillis = 0)
         {
             lock (_queue)
             {
-                var message = new Message { Due = Now + Math.Max(0, delayMillis), Seq = _seq++, Action = action, Token = token };
+                var message = new Message { Due = Now + Math.Max(0, delayMillis), Action = action };
                 int index = _queue.FindIndex(m => m.Due > message.Due);
                 _queue.Insert(index < 0 ? _queue.Count : index, message);
                 Monitor.PulseAll(_queue);
             }
-        }
-
-        internal void RemoveMessages(object token)
-        {
-            lock (_queue)
-                _queue.RemoveAll(m => ReferenceEquals(m.Token, token) || (m.Token is Handler.Tagged t && ReferenceEquals(t.Handler, token)));
-        }
-
-        internal void RemoveMessages(Func<object, bool> match)
-        {
-            lock (_queue)
-                _queue.RemoveAll(m => match(m.Token));
         }
 
         /// <summary>True while a message is due now or one is running.</summary>
@@ -173,26 +122,7 @@ namespace Android.OS
             }
         }
 
-        /// <summary>Milliseconds until the next queued message is due, or -1 with none queued.</summary>
-        internal long NextDueIn
-        {
-            get
-            {
-                lock (_queue)
-                    return _queue.Count == 0 ? -1 : Math.Max(0, _queue[0].Due - Now);
-            }
-        }
-
-        public void Quit()
-        {
-            lock (_queue)
-            {
-                _quit = true;
-                Monitor.PulseAll(_queue);
-            }
-        }
-
-        /// <summary>Runs the queue on the calling thread until <see cref="Quit"/>.</summary>
+        /// <summary>Runs the queue on the calling thread, for the life of the process.</summary>
         public static void Loop()
         {
             var looper = _current ?? throw new InvalidOperationException("No Looper; Looper.Prepare() wasn't called on this thread.");
@@ -201,12 +131,8 @@ namespace Android.OS
                 Message next;
                 lock (looper._queue)
                 {
-                    while (true)
+                    while (looper._queue.Count == 0 || looper._queue[0].Due > Now)
                     {
-                        if (looper._quit)
-                            return;
-                        if (looper._queue.Count > 0 && looper._queue[0].Due <= Now)
-                            break;
                         int wait = looper._queue.Count == 0 ? Timeout.Infinite : (int)Math.Max(1, looper._queue[0].Due - Now);
                         Monitor.Wait(looper._queue, wait);
                     }
@@ -231,15 +157,9 @@ namespace Android.OS
         }
     }
 
-    /// <summary>Posts work to a looper's queue: the UI thread's unless another looper is given.</summary>
+    /// <summary>A handler of a looper's queue: the UI thread's unless another looper is given.</summary>
     public class Handler : Java.Lang.Object
     {
-        internal sealed class Tagged
-        {
-            public Handler Handler;
-            public object Token;
-        }
-
         public Handler() : this(Looper.MyLooper() ?? Looper.MainLooper)
         {
         }
@@ -251,22 +171,10 @@ namespace Android.OS
 
         public Looper Looper { get; }
 
-        public bool Post(Action action) => PostDelayed(action, 0);
-
-        public bool Post(Java.Lang.IRunnable runnable) => PostDelayed(runnable.Run, 0);
-
-        public bool PostDelayed(Action action, long delayMillis)
+        /// <summary>Removes this handler's queued work; the app queues none through a handler.</summary>
+        public void RemoveCallbacksAndMessages(Java.Lang.Object token)
         {
-            Looper.Post(action, delayMillis, new Tagged { Handler = this, Token = action });
-            return true;
         }
-
-        public bool PostDelayed(Java.Lang.IRunnable runnable, long delayMillis) => PostDelayed(runnable.Run, delayMillis);
-
-        public void RemoveCallbacks(Action action) => Looper.RemoveMessages(t => t is Tagged tagged && tagged.Handler == this && Equals(tagged.Token, action));
-
-        /// <summary>Removes this handler's queued work; all of it when <paramref name="token"/> is null.</summary>
-        public void RemoveCallbacksAndMessages(Java.Lang.Object token) => Looper.RemoveMessages(t => t is Tagged tagged && tagged.Handler == this && (token == null || Equals(tagged.Token, token)));
     }
 
     /// <summary>A thread with a looper of its own.</summary>
@@ -294,28 +202,12 @@ namespace Android.OS
             _ready.Set();
             Looper.Loop();
         }
-
-        public bool Quit()
-        {
-            Looper.Quit();
-            return true;
-        }
-
-        public bool QuitSafely() => Quit();
     }
 
     public enum BuildVersionCodes
     {
-        Base = 1,
-        Lollipop = 21,
-        LollipopMr1 = 22,
         M = 23,
-        N = 24,
-        NMr1 = 25,
-        O = 26,
-        OMr1 = 27,
         P = 28,
-        Q = 29,
     }
 
     /// <summary>
@@ -326,16 +218,11 @@ namespace Android.OS
     {
         public static string Manufacturer => "Zebra Technologies";
         public static string Model => "AndroidHost";
-        public static string Device => "host";
-        public static string Brand => "StandIn";
-        public static string Product => "host";
-        public static string Serial => "0";
 
         public static class VERSION
         {
             public static BuildVersionCodes SdkInt => BuildVersionCodes.P;
             public static string Release => "9";
-            public static int Sdk => 28;
         }
     }
 
@@ -344,15 +231,6 @@ namespace Android.OS
     {
         public const string DirectoryPictures = "Pictures";
         public const string DirectoryDownloads = "Download";
-        public const string DirectoryDocuments = "Documents";
-        public const string DirectoryDcim = "DCIM";
-        public const string MediaMounted = "mounted";
-
-        public static Java.IO.File ExternalStorageDirectory => new Java.IO.File(System.IO.Path.Combine(AndroidDevice.DataDir, "external"));
-
-        public static string ExternalStorageState => MediaMounted;
-
-        public static Java.IO.File GetExternalStoragePublicDirectory(string type) => new Java.IO.File(ExternalStorageDirectory, type);
     }
 
     /// <summary>An open file, as the content resolver hands it out.</summary>

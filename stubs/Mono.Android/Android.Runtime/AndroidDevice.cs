@@ -3,13 +3,13 @@
 //
 //   AndroidDevice.Start(appAssembly, dataFolder[, packageName])  starts the UI thread (a looper with
 //       a SynchronizationContext, so awaits in UI code come back on it), reads the app's resources
-//       and makes the Application; Context.FilesDir, shared_prefs and the personal folder
-//       (Environment.SpecialFolder.Personal, via HOME and XDG_DOCUMENTS_DIR) are under dataFolder.
+//       and makes the Application; shared_prefs and the personal folder (files, as
+//       Environment.SpecialFolder.Personal via HOME and XDG_DOCUMENTS_DIR) are under dataFolder.
 //   AndroidDevice.StartLauncher()   starts the [Activity(MainLauncher = true)] activity.
 //   AndroidDevice.Run(action) / Run(func)   runs code on the UI thread and waits for it.
 //   AndroidDevice.Idle()            waits until the UI thread's queue has nothing due and no HTTP
 //       request of the app is in flight.
-//   CurrentActivity, OpenDialog, OpenMenu, OptionsMenu, OutsideIntent: what is on the screen.
+//   CurrentActivity, Activities, OpenDialog: what is on the screen.
 //   TakeToasts(), TakeNotifications(), TakeErrors(): what was shown (or crashed) since last asked.
 //   Tap(id), LongTap(id), Type(id, text), Item(id, n), Menu(id), Dialog(button), Back(): the user's
 //       actions by id name (Resource.Id field name, "outer/inner" for a view inside another, "list[N]"
@@ -43,7 +43,7 @@ namespace Android.Runtime
         static Looper _main;
         static readonly List<string> _toasts = new List<string>();
         static readonly List<string> _notificationLog = new List<string>();
-        static readonly Dictionary<string, Notification> _notifications = new Dictionary<string, Notification>();
+        static readonly Dictionary<int, Notification> _notifications = new Dictionary<int, Notification>();
         static readonly List<Exception> _errors = new List<Exception>();
         static readonly HashSet<View> _layoutRoots = new HashSet<View>();
         static readonly List<(StandInMenu Menu, Android.Support.V7.Widget.PopupMenu Owner)> _menus = new List<(StandInMenu, Android.Support.V7.Widget.PopupMenu)>();
@@ -75,14 +75,12 @@ namespace Android.Runtime
                 _main = Looper.Prepare(true);
                 SynchronizationContext.SetSynchronizationContext(new UiSynchronizationContext(_main));
                 Application = new Application();
-                Application.Attach(null);
                 ready.Set();
                 Looper.Loop();
             })
             { IsBackground = true, Name = "main" };
             thread.Start();
             ready.Wait();
-            Run(() => Application.OnCreate());
         }
 
         /// <summary>Starts the launcher activity, as tapping the app's icon does.</summary>
@@ -125,7 +123,7 @@ namespace Android.Runtime
                     {
                         done.Set();
                     }
-                }, 0, null);
+                });
                 done.Wait();
             }
             if (error != null)
@@ -172,9 +170,6 @@ namespace Android.Runtime
         public static Activity CurrentActivity => Run(() => ActivityStack.Top);
         public static IList<Activity> Activities => Run(() => ActivityStack.Stack.ToList());
         public static Dialog OpenDialog => Run(() => OpenDialogs.LastOrDefault());
-        public static IMenu OpenMenu => Run(() => _menus.LastOrDefault().Menu);
-        public static IMenu OptionsMenu => Run(() => ActivityStack.Top?.OptionsMenu);
-        public static Intent OutsideIntent => Run(() => ActivityStack.Outside?.Intent);
 
         public static IList<string> TakeToasts()
         {
@@ -266,8 +261,6 @@ namespace Android.Runtime
             return Run(() =>
             {
                 int id = ResourceTable.IdOf("id", idName);
-                if (id == 0 && idName.StartsWith("android:", StringComparison.Ordinal))
-                    id = ResourceTable.IdOf("id", idName);
                 if (id == 0)
                     return null;
                 foreach (var dialog in Enumerable.Reverse(OpenDialogs))
@@ -335,7 +328,13 @@ namespace Android.Runtime
             return null;
         });
 
-        public static string LongTap(string idName) => Act(idName, view => view.Enabled ? (view.PerformLongClick() ? null : null) : idName + " is disabled");
+        public static string LongTap(string idName) => Act(idName, view =>
+        {
+            if (!view.Enabled)
+                return idName + " is disabled";
+            view.PerformLongClick();
+            return null;
+        });
 
         public static string Type(string idName, string text) => Act(idName, view =>
         {
@@ -424,7 +423,7 @@ namespace Android.Runtime
                     navigation.PerformItemClick(navItem);
                     return null;
                 }
-                IMenuItem item = id == Android.Resource.Id.Home ? new StandInMenuItem(activity, 0, id, 0, "home") : activity.OptionsMenu?.FindItem(id);
+                IMenuItem item = id == Android.Resource.Id.Home ? new StandInMenuItem(id, 0, "home") : activity.OptionsMenu?.FindItem(id);
                 if (item == null)
                     return "the menu has no item " + idName;
                 if (!item.IsVisible || !item.IsEnabled)
@@ -459,8 +458,8 @@ namespace Android.Runtime
         }
 
         /// <summary>
-        /// Presses a button of the open dialog by its text or as positive/negative/neutral, chooses
-        /// a list item by number or text, or sets a date picker (yyyy-MM-dd) or time picker (HH:mm) and confirms it.
+        /// Presses a button of the open dialog by its text or as positive/negative, or sets a
+        /// date picker (yyyy-MM-dd) or time picker (HH:mm) and confirms it.
         /// </summary>
         public static string Dialog(string button)
         {
@@ -485,20 +484,11 @@ namespace Android.Runtime
                 if (alert != null)
                 {
                     var which = alert.Buttons.Where(b => string.Equals(b.Value.Text, button, StringComparison.OrdinalIgnoreCase)).Select(b => (int?)b.Key).FirstOrDefault()
-                        ?? (string.Equals(button, "positive", StringComparison.OrdinalIgnoreCase) ? -1 : string.Equals(button, "negative", StringComparison.OrdinalIgnoreCase) ? -2 : string.Equals(button, "neutral", StringComparison.OrdinalIgnoreCase) ? -3 : (int?)null);
+                        ?? (string.Equals(button, "positive", StringComparison.OrdinalIgnoreCase) ? -1 : string.Equals(button, "negative", StringComparison.OrdinalIgnoreCase) ? -2 : (int?)null);
                     if (which.HasValue && alert.ButtonViews.TryGetValue(which.Value, out var buttonView))
                     {
                         buttonView.PerformClick();
                         return null;
-                    }
-                    if (alert.Items != null)
-                    {
-                        int index = int.TryParse(button, out var n) ? n : Array.FindIndex(alert.Items, i => string.Equals(i, button, StringComparison.OrdinalIgnoreCase));
-                        if (index >= 0 && index < alert.Items.Length)
-                        {
-                            alert.ListView.PerformItemClick(alert.ListView.GetChildAt(index), index, index);
-                            return null;
-                        }
                     }
                 }
                 var match = FindAll<Button>(dialog.Window.DecorView).FirstOrDefault(b => b.IsShown && string.Equals(b.Text, button, StringComparison.OrdinalIgnoreCase));
@@ -524,8 +514,7 @@ namespace Android.Runtime
                 var dialog = OpenDialogs.LastOrDefault();
                 if (dialog != null)
                 {
-                    if (!dialog.DispatchKey(Keycode.Back))
-                        dialog.OnBackPressed();
+                    dialog.OnBackPressed();
                     return null;
                 }
                 if (ActivityStack.Outside != null)
@@ -536,8 +525,7 @@ namespace Android.Runtime
                 var activity = ActivityStack.Top;
                 if (activity == null)
                     return "no activity is running";
-                if (!activity.OnKeyDown(Keycode.Back, new KeyEvent(KeyEventActions.Down, Keycode.Back)))
-                    activity.OnBackPressed();
+                activity.OnBackPressed();
                 return null;
             });
             Idle();
@@ -571,28 +559,19 @@ namespace Android.Runtime
                 _toasts.Add(text);
         }
 
-        internal static void RecordNotification(string tag, int id, Notification notification)
+        internal static void RecordNotification(int id, Notification notification)
         {
             lock (_notificationLog)
             {
-                _notifications[tag + "/" + id] = notification;
+                _notifications[id] = notification;
                 _notificationLog.Add(notification.ToString());
             }
         }
 
-        internal static void CancelNotification(string tag, int? id)
+        internal static void CancelNotification(int id)
         {
             lock (_notificationLog)
-            {
-                if (id == null)
-                    _notifications.Clear();
-                else
-                    _notifications.Remove(tag + "/" + id);
-            }
-        }
-
-        internal static void RecordOutsideIntent(Intent intent)
-        {
+                _notifications.Remove(id);
         }
 
         internal static Java.Lang.Object GetSystemService(Context context, string name)
@@ -608,7 +587,7 @@ namespace Android.Runtime
             }
         }
 
-        /// <summary>Lays out the window of the view on the UI thread (once for many changes), then raises its draw callbacks.</summary>
+        /// <summary>Lays out the window of the view on the UI thread (once for many changes), then raises its pre-draw callback.</summary>
         internal static void ScheduleLayout(View view)
         {
             var root = view.RootView;
@@ -626,8 +605,8 @@ namespace Android.Runtime
                 if (!root.WindowAttached)
                     return;
                 root.DoLayout(0, 0, 1080);
-                root.ViewTreeObserver.DispatchLayoutAndDraw();
-            }, 0, null);
+                root.ViewTreeObserver.DispatchDraw();
+            });
         }
 
         /// <summary>The screen as text, for the host to print after each command.</summary>
@@ -688,11 +667,11 @@ namespace Android.Runtime
 
         static IEnumerable<string> VisibleFragments(FragmentManagerCore manager)
         {
-            foreach (var fragment in manager.Added.Where(f => !f.Hidden && f.State >= FragmentCore.LifeState.ViewCreated && (f.View == null || f.View.IsAttachedToWindow)))
+            foreach (var fragment in manager.Added.Where(f => f.State >= FragmentCore.LifeState.ViewCreated && (f.View == null || f.View.IsAttachedToWindow)))
             {
                 yield return fragment.GetType().Name + (fragment.Tag == null ? "" : "(" + fragment.Tag + ")");
-                if (fragment.HasChildManager)
-                    foreach (var child in VisibleFragments(fragment.ChildManagerCore))
+                if (fragment.ChildManagerIfAny != null)
+                    foreach (var child in VisibleFragments(fragment.ChildManagerIfAny))
                         yield return child;
             }
         }
@@ -704,25 +683,17 @@ namespace Android.Runtime
                 line.Append('#').Append(IdName(view.Id));
             switch (view)
             {
-                case Android.Support.V7.Widget.Toolbar toolbar:
-                    break;
                 case CompoundButton compound:
                     line.Append(" \"").Append(compound.Text).Append('"').Append(compound.Checked ? " [x]" : " [ ]");
                     break;
                 case AutoCompleteTextView auto:
                     line.Append(" \"").Append(auto.Text).Append('"');
-                    if (!string.IsNullOrEmpty(auto.Hint))
-                        line.Append(" hint=\"").Append(auto.Hint).Append('"');
                     if (auto.IsPopupShowing && auto.Adapter != null)
                         line.Append(" drop-down: ").Append(string.Join(" | ", Enumerable.Range(0, auto.Adapter.Count).Select(i => "[" + i + "] " + auto.Adapter.GetItem(i))));
                     break;
                 case TextView textView:
                     if (textView.Text.Length > 0 || view.Id != View.NoId || prefix != null)
                         line.Append(" \"").Append(textView.Text.Replace("\n", "\\n")).Append('"');
-                    if (view is EditText edit && !string.IsNullOrEmpty(edit.Hint))
-                        line.Append(" hint=\"").Append(edit.Hint).Append('"');
-                    if (!string.IsNullOrEmpty(textView.Error))
-                        line.Append(" error=\"").Append(textView.Error).Append('"');
                     break;
                 case AbsSpinner spinner:
                     line.Append(" = ").Append(spinner.SelectedItemPosition < 0 ? "(none)" : "[" + spinner.SelectedItemPosition + "] \"" + spinner.SelectedItem + "\"");
@@ -779,7 +750,7 @@ namespace Android.Runtime
                 _looper = looper;
             }
 
-            public override void Post(SendOrPostCallback d, object state) => _looper.Post(() => d(state), 0, null);
+            public override void Post(SendOrPostCallback d, object state) => _looper.Post(() => d(state));
 
             public override void Send(SendOrPostCallback d, object state)
             {

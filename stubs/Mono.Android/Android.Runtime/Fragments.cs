@@ -1,8 +1,8 @@
 // Stand-in for the fragment machinery shared by Android.App.Fragment and the support library's
 // Android.Support.V4.App.Fragment: fragment managers that run transactions (add, replace, remove,
-// hide, show, back stack) and move each fragment through its lifecycle in Android's order
-// (OnAttach, OnCreate, OnCreateView, OnViewCreated, OnActivityCreated, OnViewStateRestored,
-// OnStart, OnResume, and back down OnPause, OnStop, OnDestroyView, OnDestroy, OnDetach).
+// detach, attach, back stack) and move each fragment through its lifecycle in Android's order
+// (OnCreate, OnCreateView, OnViewCreated, OnActivityCreated, OnViewStateRestored, OnStart,
+// OnResume, and back down OnPause, OnStop, OnDestroy, OnDetach).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -34,72 +34,24 @@ namespace Android.Runtime
         FragmentManagerCore _childManager;
         internal Activity HostActivity;
         internal ViewGroup Container;
-        internal bool Added;
-        internal bool Removing;
         internal bool Detached;
-        internal bool Hidden;
         internal bool InBackStack;
         internal bool FromLayout;
-        internal FragmentCore TargetCore;
-        bool _hasOptionsMenu;
-        bool _menuVisible = true;
 
-        protected FragmentCore()
-        {
-        }
-
-        protected FragmentCore(IntPtr javaReference, JniHandleOwnership transfer)
-        {
-        }
-
-        public Bundle Arguments { get; set; }
         public string Tag { get; internal set; }
         public int Id { get; internal set; }
         public View View { get; private set; }
-        public bool IsAdded => Added && HostActivity != null;
-        public bool IsDetached => Detached;
-        public bool IsHidden => Hidden;
-        public bool IsRemoving => Removing;
-        public bool IsInLayout => FromLayout;
-        public bool IsResumed => State == LifeState.Resumed;
-        public bool IsVisible => IsAdded && !Hidden && View != null && View.IsAttachedToWindow && View.Visibility == ViewStates.Visible;
-        public bool IsStateSaved => false;
-        public bool RetainInstance { get; set; }
-        public bool UserVisibleHint { get; set; } = true;
-        public int TargetRequestCode { get; internal set; }
         public Context Context => HostActivity;
         public Android.Content.Res.Resources Resources => ((Context)HostActivity ?? AndroidDevice.Application).Resources;
         public LayoutInflater LayoutInflater => LayoutInflater.From(HostActivity);
-
-        public bool HasOptionsMenu
-        {
-            get => _hasOptionsMenu;
-            set
-            {
-                if (_hasOptionsMenu == value)
-                    return;
-                _hasOptionsMenu = value;
-                if (IsAdded && !Hidden)
-                    HostActivity.InvalidateOptionsMenu();
-            }
-        }
-
-        public void SetHasOptionsMenu(bool hasMenu) => HasOptionsMenu = hasMenu;
-
-        public void SetMenuVisibility(bool menuVisible)
-        {
-            _menuVisible = menuVisible;
-            if (_hasOptionsMenu && IsAdded)
-                HostActivity.InvalidateOptionsMenu();
-        }
-
-        internal bool HasChildManager => _childManager != null;
+        public bool HasOptionsMenu { get; set; }
 
         internal FragmentManagerCore ChildManagerCore => _childManager ?? (_childManager = new FragmentManagerCore(HostActivity, this));
 
+        /// <summary>The child manager, when the fragment has used one.</summary>
+        internal FragmentManagerCore ChildManagerIfAny => _childManager;
+
         public string GetString(int resId) => Resources.GetString(resId);
-        public string GetString(int resId, params Java.Lang.Object[] formatArgs) => Resources.GetString(resId, formatArgs);
-        public Java.Lang.ICharSequence GetText(int resId) => Resources.GetText(resId);
 
         public void StartActivity(Intent intent) => HostActivity.StartActivity(intent);
 
@@ -108,13 +60,7 @@ namespace Android.Runtime
         /// <summary>Permissions are granted: the result follows on the UI thread.</summary>
         public void RequestPermissions(string[] permissions, int requestCode)
         {
-            Looper.MainLooper.Post(() => OnRequestPermissionsResult(requestCode, permissions, permissions.Select(p => Android.Content.PM.Permission.Granted).ToArray()), 0, this);
-        }
-
-        public bool ShouldShowRequestPermissionRationale(string permission) => false;
-
-        public virtual void OnAttach(Context context)
-        {
+            Looper.MainLooper.Post(() => OnRequestPermissionsResult(requestCode, permissions, permissions.Select(p => Android.Content.PM.Permission.Granted).ToArray()));
         }
 
         public virtual void OnCreate(Bundle savedInstanceState)
@@ -151,10 +97,6 @@ namespace Android.Runtime
         {
         }
 
-        public virtual void OnDestroyView()
-        {
-        }
-
         public virtual void OnDestroy()
         {
         }
@@ -167,18 +109,6 @@ namespace Android.Runtime
         {
         }
 
-        public virtual void OnHiddenChanged(bool hidden)
-        {
-        }
-
-        public virtual void OnLowMemory()
-        {
-        }
-
-        public virtual void OnConfigurationChanged(Android.Content.Res.Configuration newConfig)
-        {
-        }
-
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Android.Content.PM.Permission[] grantResults)
         {
         }
@@ -187,22 +117,10 @@ namespace Android.Runtime
         {
         }
 
-        public virtual void OnPrepareOptionsMenu(IMenu menu)
-        {
-        }
-
         public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
 
-        public virtual void OnDestroyOptionsMenu()
-        {
-        }
-
-        public virtual bool OnContextItemSelected(IMenuItem item) => false;
-
-        internal abstract void DispatchActivityResult(int requestCode, int resultCode, Intent data);
-
         /// <summary>Hooks for DialogFragment: its dialog is made, filled, shown and hidden with the lifecycle.</summary>
-        internal virtual void AfterCreate(Bundle savedInstanceState)
+        internal virtual void AfterCreate()
         {
         }
 
@@ -224,12 +142,10 @@ namespace Android.Runtime
 
         internal virtual bool HostsViewInDialog => false;
 
-        internal bool ShowsMenu => _hasOptionsMenu && _menuVisible && !Hidden;
-
         internal void SetView(View view) => View = view;
 
         /// <summary>A fragment named by a &lt;fragment&gt; element: added to the manager of the activity (or of the fragment being inflated) and given its view now.</summary>
-        internal static void AddFromLayout(Context context, FragmentCore fragment, ViewGroup container, string tag)
+        internal static void AddFromLayout(Context context, FragmentCore fragment, ViewGroup container)
         {
             var activity = context as Activity ?? Inflating?.HostActivity ?? ActivityStack.Top;
             FragmentManagerCore manager;
@@ -237,7 +153,7 @@ namespace Android.Runtime
                 manager = Inflating.ChildManagerCore;
             else
                 manager = fragment.IsSupport ? activity.FragmentManagers.Last() : activity.FrameworkFragments;
-            manager.AddFromLayout(fragment, container, tag);
+            manager.AddFromLayout(fragment, container);
         }
 
         internal abstract bool IsSupport { get; }
@@ -280,14 +196,12 @@ namespace Android.Runtime
             }
         }
 
-        internal FragmentCore FindById(int id) => _added.LastOrDefault(f => f.Id == id) ?? _active.LastOrDefault(f => f.Id == id);
-
         internal FragmentCore FindByTag(string tag) => tag == null ? null : _added.LastOrDefault(f => f.Tag == tag) ?? _active.LastOrDefault(f => f.Tag == tag);
 
         internal void Enqueue(TransactionCore transaction)
         {
             _pending.Add(transaction);
-            Looper.MainLooper.Post(() => ExecutePendingTransactions(), 0, this);
+            Looper.MainLooper.Post(() => ExecutePendingTransactions());
         }
 
         /// <summary>A posted pop: it runs after the transactions committed before it and before those committed after it.</summary>
@@ -343,12 +257,6 @@ namespace Android.Runtime
                         case TransactionCore.OpKind.Remove:
                             Remove(op.Fragment, transaction.AddToBackStack);
                             break;
-                        case TransactionCore.OpKind.Hide:
-                            SetHidden(op.Fragment, true);
-                            break;
-                        case TransactionCore.OpKind.Show:
-                            SetHidden(op.Fragment, false);
-                            break;
                         case TransactionCore.OpKind.Detach:
                             op.Fragment.Detached = true;
                             _added.Remove(op.Fragment);
@@ -382,7 +290,6 @@ namespace Android.Runtime
             fragment.Id = containerId;
             if (tag != null)
                 fragment.Tag = tag;
-            fragment.Removing = false;
             fragment.InBackStack = false;
             if (!_added.Contains(fragment))
                 _added.Add(fragment);
@@ -393,18 +300,7 @@ namespace Android.Runtime
         void Remove(FragmentCore fragment, bool toBackStack)
         {
             _added.Remove(fragment);
-            fragment.Removing = true;
             fragment.InBackStack = toBackStack;
-        }
-
-        void SetHidden(FragmentCore fragment, bool hidden)
-        {
-            if (fragment.Hidden == hidden)
-                return;
-            fragment.Hidden = hidden;
-            if (fragment.View != null)
-                fragment.View.Visibility = hidden ? ViewStates.Gone : ViewStates.Visible;
-            fragment.OnHiddenChanged(hidden);
         }
 
         /// <summary>Moves the fragments to where they belong: removed ones first (down), then the others.</summary>
@@ -443,7 +339,7 @@ namespace Android.Runtime
             foreach (var fragment in _added.ToList())
             {
                 fragment.OnSaveInstanceState(new Bundle());
-                fragment.ChildManagerIfAny()?.SaveState();
+                fragment.ChildManagerIfAny?.SaveState();
             }
         }
 
@@ -456,10 +352,9 @@ namespace Android.Runtime
                     case FragmentCore.LifeState.Initializing:
                         f.HostActivity = Host;
                         f.Manager = this;
-                        f.OnAttach(Host);
                         f.OnCreate(null);
                         f.State = FragmentCore.LifeState.Created;
-                        f.AfterCreate(null);
+                        f.AfterCreate();
                         break;
                     case FragmentCore.LifeState.Created:
                         CreateView(f);
@@ -481,11 +376,11 @@ namespace Android.Runtime
                         f.State = FragmentCore.LifeState.Resumed;
                         break;
                 }
-                f.ChildManagerIfAny()?.DispatchHostState();
+                f.ChildManagerIfAny?.DispatchHostState();
             }
             while (f.State > target)
             {
-                f.ChildManagerIfAny()?.DispatchHostStateDown(f.State - 1);
+                f.ChildManagerIfAny?.DispatchHostStateDown(f.State - 1);
                 switch (f.State)
                 {
                     case FragmentCore.LifeState.Resumed:
@@ -501,7 +396,6 @@ namespace Android.Runtime
                         f.State = FragmentCore.LifeState.ViewCreated;
                         break;
                     case FragmentCore.LifeState.ViewCreated:
-                        f.OnDestroyView();
                         f.AfterDestroyView();
                         if (f.View?.Parent is ViewGroup parent)
                             parent.RemoveView(f.View);
@@ -555,8 +449,6 @@ namespace Android.Runtime
                 return;
             if (container != null && view != container && view.Parent == null)
                 container.AddView(view);
-            if (f.Hidden)
-                view.Visibility = ViewStates.Gone;
             f.OnViewCreated(view, null);
         }
 
@@ -567,7 +459,7 @@ namespace Android.Runtime
             return Host.FindViewById(id) as ViewGroup;
         }
 
-        internal void AddFromLayout(FragmentCore fragment, ViewGroup container, string tag)
+        internal void AddFromLayout(FragmentCore fragment, ViewGroup container)
         {
             // A layout inflated again (its fragment's screen shown again) gets the fragment it had.
             var existing = _added.FirstOrDefault(f => f.FromLayout && f.Id == container.Id && f.GetType() == fragment.GetType());
@@ -580,7 +472,7 @@ namespace Android.Runtime
             }
             fragment.FromLayout = true;
             fragment.Container = container;
-            Add(fragment, container.Id, tag);
+            Add(fragment, container.Id, null);
             MoveToState(fragment, TargetState(fragment));
         }
 
@@ -621,12 +513,6 @@ namespace Android.Runtime
                     case TransactionCore.OpKind.Remove:
                         Add(op.Fragment, op.Fragment.Id, null);
                         break;
-                    case TransactionCore.OpKind.Hide:
-                        SetHidden(op.Fragment, false);
-                        break;
-                    case TransactionCore.OpKind.Show:
-                        SetHidden(op.Fragment, true);
-                        break;
                 }
                 touched.Add(op.Fragment);
             }
@@ -661,12 +547,9 @@ namespace Android.Runtime
         {
             foreach (var fragment in _added.Where(f => f.State >= FragmentCore.LifeState.Created).ToList())
             {
-                if (fragment.ShowsMenu)
-                {
+                if (fragment.HasOptionsMenu)
                     fragment.OnCreateOptionsMenu(menu, inflater);
-                    fragment.OnPrepareOptionsMenu(menu);
-                }
-                fragment.ChildManagerIfAny()?.DispatchCreateOptionsMenu(menu, inflater);
+                fragment.ChildManagerIfAny?.DispatchCreateOptionsMenu(menu, inflater);
             }
         }
 
@@ -674,29 +557,13 @@ namespace Android.Runtime
         {
             foreach (var fragment in _added.ToList())
             {
-                if (fragment.ShowsMenu && fragment.OnOptionsItemSelected(item))
+                if (fragment.HasOptionsMenu && fragment.OnOptionsItemSelected(item))
                     return true;
-                if (fragment.ChildManagerIfAny()?.DispatchOptionsItemSelected(item) == true)
+                if (fragment.ChildManagerIfAny?.DispatchOptionsItemSelected(item) == true)
                     return true;
             }
             return false;
         }
-
-        /// <summary>Back: pops this manager's back stack, or that of a visible child manager.</summary>
-        internal bool HandleBack()
-        {
-            foreach (var fragment in _added.Where(f => !f.Hidden).Reverse().ToList())
-            {
-                if (fragment.ChildManagerIfAny()?.HandleBack() == true)
-                    return true;
-            }
-            return PopBackStack();
-        }
-    }
-
-    internal static class FragmentCoreExtensions
-    {
-        internal static FragmentManagerCore ChildManagerIfAny(this FragmentCore fragment) => fragment.HasChildManager ? fragment.ChildManagerCore : null;
     }
 
     /// <summary>The operations of one fragment transaction.</summary>
@@ -707,8 +574,6 @@ namespace Android.Runtime
             Add,
             Replace,
             Remove,
-            Hide,
-            Show,
             Detach,
             Attach,
         }

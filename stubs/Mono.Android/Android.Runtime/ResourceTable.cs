@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -44,7 +43,7 @@ namespace Android.Runtime
                             var kind = element.Name.LocalName == "item" ? (string)element.Attribute("type") : element.Name.LocalName;
                             var itemName = (string)element.Attribute("name");
                             if (kind != null && itemName != null)
-                                _values[kind.Replace("string-array", "array").Replace("integer-array", "array") + "/" + itemName] = element;
+                                _values[kind + "/" + itemName] = element;
                         }
                     }
                 }
@@ -71,10 +70,7 @@ namespace Android.Runtime
             switch (className)
             {
                 case "Animation": return "anim";
-                case "Animator": return "animator";
                 case "Attribute": return "attr";
-                case "Dimension": return "dimen";
-                case "Boolean": return "bool";
                 default: return className.ToLowerInvariant();
             }
         }
@@ -84,12 +80,6 @@ namespace Android.Runtime
         {
             lock (_byId)
                 return _byId.TryGetValue(id, out var entry) ? entry.Name : null;
-        }
-
-        internal static string KindOfId(int id)
-        {
-            lock (_byId)
-                return _byId.TryGetValue(id, out var entry) ? entry.Kind : null;
         }
 
         /// <summary>The id of a resource by kind and name ("android:" prefix for the framework's), or 0.</summary>
@@ -124,7 +114,7 @@ namespace Android.Runtime
 
         static (string Kind, string Name) ParseReference(string reference)
         {
-            if (string.IsNullOrEmpty(reference) || reference[0] != '@' && reference[0] != '?')
+            if (string.IsNullOrEmpty(reference) || reference[0] != '@')
                 return (null, null);
             var body = reference.Substring(1).TrimStart('+');
             bool framework = body.StartsWith(FrameworkPrefix, StringComparison.Ordinal);
@@ -174,19 +164,13 @@ namespace Android.Runtime
         {
             ["android:ok"] = "OK",
             ["android:cancel"] = "Cancel",
-            ["android:yes"] = "Yes",
-            ["android:no"] = "No",
         };
 
         static readonly Dictionary<string, int> FrameworkColors = new Dictionary<string, int>
         {
             ["android:transparent"] = 0,
-            ["android:black"] = unchecked((int)0xFF000000),
-            ["android:white"] = unchecked((int)0xFFFFFFFF),
             ["android:backgroundlight"] = unchecked((int)0xFFFFFFFF),
-            ["android:backgrounddark"] = unchecked((int)0xFF000000),
             ["android:primarytextlight"] = unchecked((int)0xDE000000),
-            ["android:primarytextdark"] = unchecked((int)0xFFFFFFFF),
             ["android:secondarytextlight"] = unchecked((int)0x8A000000),
         };
 
@@ -200,37 +184,18 @@ namespace Android.Runtime
             return element == null ? null : ResolveText(Unescape(element.Value));
         }
 
-        internal static string[] GetStringArray(int id)
-        {
-            var element = Value("array", id);
-            return element?.Elements("item").Select(i => ResolveText(Unescape(i.Value))).ToArray();
-        }
-
         /// <summary>The colour of a colour resource as ARGB, or null when there is none.</summary>
         internal static int? GetColor(int id)
         {
             var name = NameOf(id);
             if (name != null && FrameworkColors.TryGetValue(name, out var framework))
                 return framework;
-            var element = Value("color", id);
-            return element == null ? (int?)null : ParseColor(element.Value.Trim());
-        }
-
-        internal static int? ParseColor(string text)
-        {
-            if (text.StartsWith("@", StringComparison.Ordinal))
-            {
-                var (kind, name) = ParseReference(text);
-                return kind == "color" ? GetColor(IdOf(kind, name)) : null;
-            }
-            if (!text.StartsWith("#", StringComparison.Ordinal))
+            var hex = Value("color", id)?.Value.Trim().TrimStart('#');
+            if (hex == null)
                 return null;
-            var hex = text.Substring(1);
-            if (hex.Length == 3 || hex.Length == 4)
-                hex = string.Concat(hex.Select(c => new string(c, 2)));
             if (hex.Length == 6)
                 hex = "FF" + hex;
-            return uint.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var argb) ? unchecked((int)argb) : (int?)null;
+            return unchecked((int)uint.Parse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture));
         }
 
         /// <summary>A literal attribute value, or the string a "@string/name" reference names.</summary>
@@ -260,81 +225,6 @@ namespace Android.Runtime
                 }
                 else
                     result.Append(c);
-            }
-            return result.ToString();
-        }
-
-        /// <summary>Formats a Java format string (%s, %d, %1$s, %.2f, %%) with the given values.</summary>
-        internal static string Format(string format, object[] args)
-        {
-            if (format == null || args == null || args.Length == 0)
-                return format;
-            var result = new StringBuilder();
-            int next = 0;
-            for (int i = 0; i < format.Length; i++)
-            {
-                char c = format[i];
-                if (c != '%' || i + 1 >= format.Length)
-                {
-                    result.Append(c);
-                    continue;
-                }
-                int j = i + 1;
-                int start = j;
-                while (j < format.Length && (char.IsDigit(format[j]) || "$.-+, #0".IndexOf(format[j]) >= 0))
-                    j++;
-                if (j >= format.Length)
-                {
-                    result.Append(format, i, format.Length - i);
-                    break;
-                }
-                var spec = format.Substring(start, j - start);
-                char conversion = format[j];
-                i = j;
-                if (conversion == '%')
-                {
-                    result.Append('%');
-                    continue;
-                }
-                if (conversion == 'n')
-                {
-                    result.Append('\n');
-                    continue;
-                }
-                int index;
-                int dollar = spec.IndexOf('$');
-                if (dollar > 0 && int.TryParse(spec.Substring(0, dollar), out var position))
-                {
-                    index = position - 1;
-                    spec = spec.Substring(dollar + 1);
-                }
-                else
-                    index = next++;
-                object arg = index >= 0 && index < args.Length ? args[index] : null;
-                int dot = spec.IndexOf('.');
-                int? precision = dot >= 0 && int.TryParse(spec.Substring(dot + 1), out var p) ? p : (int?)null;
-                string text;
-                switch (char.ToLowerInvariant(conversion))
-                {
-                    case 'd':
-                        text = Convert.ToInt64(arg, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
-                        break;
-                    case 'f':
-                        text = Convert.ToDouble(arg, CultureInfo.InvariantCulture).ToString("F" + (precision ?? 6), CultureInfo.InvariantCulture);
-                        break;
-                    case 'x':
-                        text = Convert.ToInt64(arg, CultureInfo.InvariantCulture).ToString("x", CultureInfo.InvariantCulture);
-                        break;
-                    default:
-                        text = arg == null ? "null" : Convert.ToString(arg, CultureInfo.InvariantCulture);
-                        if (precision.HasValue && text.Length > precision.Value)
-                            text = text.Substring(0, precision.Value);
-                        break;
-                }
-                var widthText = (dot >= 0 ? spec.Substring(0, dot) : spec).TrimStart('-', '+', ',', ' ', '#', '0');
-                if (int.TryParse(widthText, out var width) && text.Length < width)
-                    text = spec.StartsWith("-", StringComparison.Ordinal) ? text.PadRight(width) : text.PadLeft(width, spec.StartsWith("0", StringComparison.Ordinal) ? '0' : ' ');
-                result.Append(conversion == 'S' ? text.ToUpperInvariant() : text);
             }
             return result.ToString();
         }

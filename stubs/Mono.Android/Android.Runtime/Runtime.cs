@@ -6,7 +6,6 @@ namespace Android.Runtime
 {
     public interface IJavaObject : IDisposable
     {
-        IntPtr Handle { get; }
     }
 
     public enum JniHandleOwnership

@@ -15,46 +15,16 @@ namespace Android.Support.V4.App
 {
     public class Fragment : FragmentCore
     {
-        public Fragment()
-        {
-        }
-
-        protected Fragment(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-        {
-        }
-
         public FragmentActivity Activity => HostActivity as FragmentActivity;
         public FragmentManager FragmentManager => Manager == null ? null : new FragmentManager(Manager);
         public FragmentManager ChildFragmentManager => new FragmentManager(ChildManagerCore);
-        public Fragment ParentFragment => Manager?.Parent as Fragment;
-        public Fragment TargetFragment => TargetCore as Fragment;
+        public Fragment TargetFragment { get; private set; }
 
-        public void SetTargetFragment(Fragment fragment, int requestCode)
-        {
-            TargetCore = fragment;
-            TargetRequestCode = requestCode;
-        }
-
-        public Context RequireContext() => Context ?? throw new Java.Lang.IllegalStateException("Fragment " + this + " not attached to a context.");
-
-        public FragmentActivity RequireActivity() => Activity ?? throw new Java.Lang.IllegalStateException("Fragment " + this + " not attached to an activity.");
-
-        public virtual void OnAttach(Android.App.Activity activity)
-        {
-        }
-
-        public override void OnAttach(Context context)
-        {
-            base.OnAttach(context);
-            if (context is Android.App.Activity activity)
-                OnAttach(activity);
-        }
+        public void SetTargetFragment(Fragment fragment, int requestCode) => TargetFragment = fragment;
 
         public virtual void OnActivityResult(int requestCode, int resultCode, Intent data)
         {
         }
-
-        internal override void DispatchActivityResult(int requestCode, int resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
 
         internal override bool IsSupport => true;
     }
@@ -85,12 +55,6 @@ namespace Android.Support.V4.App
             if (!SupportFragments.PopBackStack())
                 base.OnBackPressed();
         }
-
-        public virtual void OnAttachFragment(Fragment fragment)
-        {
-        }
-
-        public void SupportInvalidateOptionsMenu() => InvalidateOptionsMenu();
     }
 
     public class FragmentManager : Java.Lang.Object
@@ -105,27 +69,15 @@ namespace Android.Support.V4.App
         }
 
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(new TransactionCore(Core));
-        public Fragment FindFragmentById(int id) => Core.FindById(id) as Fragment;
         public Fragment FindFragmentByTag(string tag) => Core.FindByTag(tag) as Fragment;
         public IList<Fragment> Fragments => Core.Added.OfType<Fragment>().ToList();
-        public int BackStackEntryCount => Core.BackStack.Count;
-        public bool IsDestroyed => Core.Host.IsDestroyed;
-        public bool IsStateSaved => false;
-        public bool ExecutePendingTransactions() => Core.ExecutePendingTransactions();
         public void PopBackStack() => Core.EnqueuePop(null, false, false);
         public void PopBackStack(string name, int flags) => Core.EnqueuePop(name, (flags & PopBackStackInclusive) != 0, true);
         public bool PopBackStackImmediate() => Core.PopBackStack();
-        public bool PopBackStackImmediate(string name, int flags) => Core.PopBackStack(name, (flags & PopBackStackInclusive) != 0);
-        public override bool Equals(object obj) => obj is FragmentManager other && other.Core == Core;
-        public override int GetHashCode() => Core.GetHashCode();
     }
 
     public class FragmentTransaction : Java.Lang.Object
     {
-        public const int TransitFragmentOpen = 4097;
-        public const int TransitFragmentClose = 8194;
-        public const int TransitFragmentFade = 4099;
-
         readonly TransactionCore _core;
 
         internal FragmentTransaction(TransactionCore core)
@@ -139,68 +91,28 @@ namespace Android.Support.V4.App
         public FragmentTransaction Replace(int containerViewId, Fragment fragment) => Replace(containerViewId, fragment, null);
         public FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag) { _core.Add(TransactionCore.OpKind.Replace, fragment, containerViewId, tag); return this; }
         public FragmentTransaction Remove(Fragment fragment) { _core.Add(TransactionCore.OpKind.Remove, fragment); return this; }
-        public FragmentTransaction Hide(Fragment fragment) { _core.Add(TransactionCore.OpKind.Hide, fragment); return this; }
-        public FragmentTransaction Show(Fragment fragment) { _core.Add(TransactionCore.OpKind.Show, fragment); return this; }
         public FragmentTransaction Detach(Fragment fragment) { _core.Add(TransactionCore.OpKind.Detach, fragment); return this; }
         public FragmentTransaction Attach(Fragment fragment) { _core.Add(TransactionCore.OpKind.Attach, fragment); return this; }
         public FragmentTransaction AddToBackStack(string name) { _core.AddToBackStack = true; _core.Name = name; return this; }
-        public FragmentTransaction SetCustomAnimations(int enter, int exit) => this;
         public FragmentTransaction SetCustomAnimations(int enter, int exit, int popEnter, int popExit) => this;
-        public FragmentTransaction SetTransition(int transit) => this;
-        public FragmentTransaction SetReorderingAllowed(bool reorderingAllowed) => this;
-        public FragmentTransaction DisallowAddToBackStack() => this;
         public int Commit() => _core.Commit();
         public int CommitAllowingStateLoss() => _core.Commit();
-        public void CommitNow() => _core.CommitNow();
         public void CommitNowAllowingStateLoss() => _core.CommitNow();
-        public bool IsEmpty => _core.Ops.Count == 0;
     }
 
     /// <summary>A fragment shown in a dialog: its view becomes the dialog's content, shown while it is started.</summary>
-    public class DialogFragment : Fragment, IDialogInterfaceOnCancelListener, IDialogInterfaceOnDismissListener
+    public class DialogFragment : Fragment
     {
-        public const int StyleNormal = 0;
-        public const int StyleNoTitle = 1;
-        public const int StyleNoFrame = 2;
-        public const int StyleNoInput = 3;
-
         bool _dismissed;
         bool _viewDestroyed;
 
-        public DialogFragment()
-        {
-        }
-
         public Dialog Dialog { get; private set; }
-        public bool Cancelable { get; set; } = true;
-        public bool ShowsDialog { get; set; } = true;
-        public int Theme { get; private set; }
-
-        public void SetStyle(int style, int theme) => Theme = theme;
-
-        public virtual Dialog OnCreateDialog(Bundle savedInstanceState) => new Dialog(Activity, Theme);
-
-        public void Show(FragmentManager manager, string tag)
-        {
-            _dismissed = false;
-            manager.BeginTransaction().Add(this, tag).Commit();
-        }
 
         public int Show(FragmentTransaction transaction, string tag)
         {
             _dismissed = false;
             return transaction.Add(this, tag).Commit();
         }
-
-        public void ShowNow(FragmentManager manager, string tag)
-        {
-            _dismissed = false;
-            manager.BeginTransaction().Add(this, tag).CommitNow();
-        }
-
-        public void Dismiss() => DismissInternal();
-
-        public void DismissAllowingStateLoss() => DismissInternal();
 
         void DismissInternal()
         {
@@ -212,37 +124,23 @@ namespace Android.Support.V4.App
                 new FragmentTransaction(new TransactionCore(Manager)).Remove(this).CommitAllowingStateLoss();
         }
 
-        public virtual void OnCancel(IDialogInterface dialog)
-        {
-        }
+        internal override bool HostsViewInDialog => true;
 
-        public virtual void OnDismiss(IDialogInterface dialog)
-        {
-            if (!_viewDestroyed)
-                DismissInternal();
-        }
-
-        internal override bool HostsViewInDialog => ShowsDialog;
-
-        internal override void AfterCreate(Bundle savedInstanceState)
+        internal override void AfterCreate()
         {
             _viewDestroyed = false;
-            if (!ShowsDialog)
-                return;
-            Dialog = OnCreateDialog(savedInstanceState);
-            var dialog = Dialog;
-            dialog.DismissEvent += (s, e) => OnDismiss(dialog);
-            dialog.CancelEvent += (s, e) => OnCancel(dialog);
+            Dialog = new Dialog(Activity);
+            Dialog.DismissEvent += (s, e) =>
+            {
+                if (!_viewDestroyed)
+                    DismissInternal();
+            };
         }
 
         internal override void AfterActivityCreated()
         {
-            if (Dialog == null)
-                return;
-            if (View != null)
+            if (Dialog != null && View != null)
                 Dialog.SetContentView(View);
-            Dialog.SetCancelable(Cancelable);
-            Dialog.OwnerActivity = Activity;
         }
 
         internal override void AfterStart() => Dialog?.Show();
@@ -272,12 +170,10 @@ namespace Android.Support.V4.App
 
         public abstract Fragment GetItem(int position);
 
-        public virtual long GetItemId(int position) => position;
-
         public override Java.Lang.Object InstantiateItem(ViewGroup container, int position)
         {
             _current = _current ?? _manager.BeginTransaction();
-            var name = "android:switcher:" + container.Id + ":" + GetItemId(position);
+            var name = "android:switcher:" + container.Id + ":" + position;
             var fragment = _manager.FindFragmentByTag(name);
             if (fragment != null)
                 _current.Attach(fragment);
@@ -354,10 +250,7 @@ namespace Android.Support.V4.Content
     {
         public static int GetColor(Context context, int id) => context.GetColor(id);
         public static Android.Content.Res.ColorStateList GetColorStateList(Context context, int id) => context.GetColorStateList(id);
-        public static Android.Graphics.Drawables.Drawable GetDrawable(Context context, int id) => new Android.Graphics.Drawables.Drawable();
         public static Android.Content.PM.Permission CheckSelfPermission(Context context, string permission) => context.CheckSelfPermission(permission);
-        public static void StartForegroundService(Context context, Intent intent) => context.StartForegroundService(intent);
-        public static Java.IO.File[] GetExternalFilesDirs(Context context, string type) => new[] { context.GetExternalFilesDir(type) };
     }
 
     /// <summary>Hands out content:// uris for the app's files; the content resolver opens them again.</summary>
@@ -376,47 +269,27 @@ namespace Android.Support.V4.Content
     }
 }
 
-namespace Android.Support.V4.Content.Res
-{
-    public static class ResourcesCompat
-    {
-        public static int GetColor(Android.Content.Res.Resources res, int id, Android.Content.Res.Resources.Theme theme) => res.GetColor(id, theme);
-    }
-}
-
 namespace Android.Support.V4.View
 {
     public static class ViewCompat
     {
         public static void SetNestedScrollingEnabled(Android.Views.View view, bool enabled) { }
-        public static void SetElevation(Android.Views.View view, float elevation) => view.Elevation = elevation;
-        public static bool IsAttachedToWindow(Android.Views.View view) => view.IsAttachedToWindow;
     }
 
     public static class GravityCompat
     {
         public const int Start = 8388611;
-        public const int End = 8388613;
     }
 
     public abstract class PagerAdapter : Java.Lang.Object
     {
-        public const int PositionUnchanged = -1;
-        public const int PositionNone = -2;
-
-        internal event EventHandler Changed;
-
         public abstract int Count { get; }
         public abstract bool IsViewFromObject(Android.Views.View view, Java.Lang.Object @object);
         public virtual Java.Lang.Object InstantiateItem(ViewGroup container, int position) => throw new Java.Lang.IllegalStateException("Required method instantiateItem was not overridden");
         public virtual void DestroyItem(ViewGroup container, int position, Java.Lang.Object @object) { }
-        public virtual void StartUpdate(ViewGroup container) { }
         public virtual void FinishUpdate(ViewGroup container) { }
-        public virtual void SetPrimaryItem(ViewGroup container, int position, Java.Lang.Object @object) { }
-        public virtual int GetItemPosition(Java.Lang.Object @object) => PositionUnchanged;
         public virtual Java.Lang.ICharSequence GetPageTitleFormatted(int position) => null;
         public string GetPageTitle(int position) => GetPageTitleFormatted(position)?.ToString();
-        public void NotifyDataSetChanged() => Changed?.Invoke(this, EventArgs.Empty);
     }
 
     /// <summary>Shows one page of its adapter at a time; the pages next to it are made too, as Android does.</summary>
@@ -428,40 +301,14 @@ namespace Android.Support.V4.View
             public int Position { get; }
         }
 
-        public class PageScrolledEventArgs : EventArgs
-        {
-            public PageScrolledEventArgs(int position, float positionOffset, int positionOffsetPixels) { Position = position; }
-            public int Position { get; }
-        }
-
-        public class PageScrollStateChangedEventArgs : EventArgs
-        {
-            public PageScrollStateChangedEventArgs(int state) { State = state; }
-            public int State { get; }
-        }
-
-        public interface IOnPageChangeListener : IJavaObject
-        {
-            void OnPageScrollStateChanged(int state);
-            void OnPageScrolled(int position, float positionOffset, int positionOffsetPixels);
-            void OnPageSelected(int position);
-        }
-
+        const int OffscreenPageLimit = 1;
         readonly Dictionary<int, Java.Lang.Object> _pages = new Dictionary<int, Java.Lang.Object>();
         PagerAdapter _adapter;
         int _current;
         bool _populatePending;
-
-        public ViewPager(Context context) : base(context) { }
         public ViewPager(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public event EventHandler<PageSelectedEventArgs> PageSelected;
-        public event EventHandler<PageScrolledEventArgs> PageScrolled;
-        public event EventHandler<PageScrollStateChangedEventArgs> PageScrollStateChanged;
-
-        public void AddOnPageChangeListener(IOnPageChangeListener listener) => PageSelected += (s, e) => listener.OnPageSelected(e.Position);
-
-        public int OffscreenPageLimit { get; set; } = 1;
 
         public PagerAdapter Adapter
         {
@@ -470,8 +317,6 @@ namespace Android.Support.V4.View
             {
                 if (_adapter != null)
                 {
-                    _adapter.Changed -= AdapterChanged;
-                    _adapter.StartUpdate(this);
                     foreach (var page in _pages)
                         _adapter.DestroyItem(this, page.Key, page.Value);
                     _adapter.FinishUpdate(this);
@@ -481,14 +326,9 @@ namespace Android.Support.V4.View
                 _adapter = value;
                 _current = 0;
                 if (value != null)
-                {
-                    value.Changed += AdapterChanged;
                     SchedulePopulate();
-                }
             }
         }
-
-        void AdapterChanged(object sender, EventArgs e) => SchedulePopulate();
 
         public int CurrentItem
         {
@@ -527,7 +367,7 @@ namespace Android.Support.V4.View
             if (_populatePending)
                 return;
             _populatePending = true;
-            Looper.MainLooper.Post(Populate, 0, this);
+            Looper.MainLooper.Post(Populate);
         }
 
         void Populate()
@@ -536,8 +376,7 @@ namespace Android.Support.V4.View
             if (_adapter == null)
                 return;
             int count = _adapter.Count;
-            _adapter.StartUpdate(this);
-            foreach (var stale in _pages.Where(p => p.Key >= count || _adapter.GetItemPosition(p.Value) == PagerAdapter.PositionNone).ToList())
+            foreach (var stale in _pages.Where(p => p.Key >= count).ToList())
             {
                 _adapter.DestroyItem(this, stale.Key, stale.Value);
                 _pages.Remove(stale.Key);
@@ -547,8 +386,6 @@ namespace Android.Support.V4.View
                 if (!_pages.ContainsKey(i))
                     _pages[i] = _adapter.InstantiateItem(this, i);
             }
-            if (_pages.TryGetValue(_current, out var primary))
-                _adapter.SetPrimaryItem(this, _current, primary);
             _adapter.FinishUpdate(this);
         }
     }
@@ -558,7 +395,6 @@ namespace Android.Support.V4.Widget
 {
     public class SwipeRefreshLayout : ViewGroup
     {
-        public SwipeRefreshLayout(Context context) : base(context) { }
         public SwipeRefreshLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public event EventHandler Refresh;
@@ -566,7 +402,6 @@ namespace Android.Support.V4.Widget
         public bool Refreshing { get; set; }
 
         public void SetColorSchemeColors(params int[] colors) { }
-        public void SetColorSchemeResources(params int[] colorResIds) { }
 
         /// <summary>What a pull-down does: starts refreshing and raises Refresh.</summary>
         internal void PerformRefresh()
@@ -583,73 +418,20 @@ namespace Android.Support.V4.Widget
     {
         public const int LockModeUnlocked = 0;
         public const int LockModeLockedClosed = 1;
-        public const int LockModeLockedOpen = 2;
-
-        public class DrawerOpenedEventArgs : EventArgs
-        {
-            public DrawerOpenedEventArgs(Android.Views.View drawerView) { DrawerView = drawerView; }
-            public Android.Views.View DrawerView { get; }
-        }
-
-        public class DrawerClosedEventArgs : EventArgs
-        {
-            public DrawerClosedEventArgs(Android.Views.View drawerView) { DrawerView = drawerView; }
-            public Android.Views.View DrawerView { get; }
-        }
-
-        public interface IDrawerListener : IJavaObject
-        {
-            void OnDrawerClosed(Android.Views.View drawerView);
-            void OnDrawerOpened(Android.Views.View drawerView);
-            void OnDrawerSlide(Android.Views.View drawerView, float slideOffset);
-            void OnDrawerStateChanged(int newState);
-        }
 
         bool _open;
-
-        public DrawerLayout(Context context) : base(context) { }
         public DrawerLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
-        public event EventHandler<DrawerOpenedEventArgs> DrawerOpened;
-        public event EventHandler<DrawerClosedEventArgs> DrawerClosed;
-
-        public int DrawerLockMode { get; private set; }
-
-        public void AddDrawerListener(IDrawerListener listener)
-        {
-            DrawerOpened += (s, e) => listener.OnDrawerOpened(e.DrawerView);
-            DrawerClosed += (s, e) => listener.OnDrawerClosed(e.DrawerView);
-        }
-
-        public void SetDrawerLockMode(int lockMode) => DrawerLockMode = lockMode;
-
-        Android.Views.View Drawer => ChildCount > 1 ? GetChildAt(ChildCount - 1) : null;
+        /// <summary>The lock mode keeps the user's swipe from moving the drawer; the app opens it in code, as here.</summary>
+        public void SetDrawerLockMode(int lockMode) { }
 
         public bool IsDrawerOpen(int gravity) => _open;
-        public bool IsDrawerOpen(Android.Views.View drawer) => _open;
-        public bool IsDrawerVisible(int gravity) => _open;
 
-        public void OpenDrawer(int gravity) => SetOpen(true);
-        public void OpenDrawer(GravityFlags gravity) => SetOpen(true);
-        public void OpenDrawer(Android.Views.View drawer) => SetOpen(true);
-        public void CloseDrawer(int gravity) => SetOpen(false);
-        public void CloseDrawer(GravityFlags gravity) => SetOpen(false);
-        public void CloseDrawer(Android.Views.View drawer) => SetOpen(false);
-        public void CloseDrawers() => SetOpen(false);
-
-        void SetOpen(bool open)
-        {
-            if (_open == open)
-                return;
-            _open = open;
-            if (open)
-                DrawerOpened?.Invoke(this, new DrawerOpenedEventArgs(Drawer));
-            else
-                DrawerClosed?.Invoke(this, new DrawerClosedEventArgs(Drawer));
-        }
+        public void OpenDrawer(int gravity) => _open = true;
+        public void CloseDrawers() => _open = false;
 
         /// <summary>The drawer (the last child) is shown only while open.</summary>
-        internal bool IsClosedDrawer(Android.Views.View child) => !_open && ChildCount > 1 && child == Drawer;
+        internal bool IsClosedDrawer(Android.Views.View child) => !_open && ChildCount > 1 && child == GetChildAt(ChildCount - 1);
     }
 
 }

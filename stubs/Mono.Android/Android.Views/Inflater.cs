@@ -1,8 +1,7 @@
 // Stand-in for Xamarin.Android's LayoutInflater: builds the view objects a layout XML of the app
-// names (framework simple names from Android.Widget/Views/Webkit, dotted names as the .NET type of
-// the same full name, matched case-insensitively), applies the attributes views keep as state (id,
-// text, hint, visibility, enabled, checked, tag, orientation, choiceMode, entries), expands <include> and
-// <merge>, and hosts <fragment> elements in the activity's fragment manager.
+// names (framework simple names from Android.Widget/Views, dotted names as the .NET type of the same
+// full name, matched case-insensitively), applies the attributes the app's layouts set (id,
+// visibility, text, choiceMode), and hosts <fragment> elements in the activity's fragment manager.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -35,8 +34,6 @@ namespace Android.Views
 
         public static LayoutInflater FromContext(Context context) => From(context);
 
-        public LayoutInflater CloneInContext(Context newContext) => From(newContext);
-
         public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
 
         /// <summary>
@@ -51,16 +48,8 @@ namespace Android.Views
                 view = new TextView(Context) { Id = Android.Resource.Id.Text1 };
             else
             {
-                var document = ResourceTable.LoadXml(resource) ?? throw new InflateException("Resource ID #0x" + resource.ToString("x") + " is not a layout of the app" + (name == null ? "" : " (" + name + ")"));
-                var element = document.Root;
-                if (element.Name.LocalName == "merge")
-                {
-                    if (root == null || !attachToRoot)
-                        throw new InflateException("<merge /> can be used only with a valid ViewGroup root and attachToRoot=true");
-                    InflateChildren(element, root);
-                    return root;
-                }
-                view = CreateView(element, root);
+                var element = (ResourceTable.LoadXml(resource) ?? throw new InflateException("Resource ID #0x" + resource.ToString("x") + " is not a layout of the app" + (name == null ? "" : " (" + name + ")"))).Root;
+                view = CreateView(element);
                 if (view is ViewGroup group)
                     InflateChildren(element, group);
             }
@@ -76,62 +65,41 @@ namespace Android.Views
         {
             foreach (var element in parentElement.Elements())
             {
-                switch (element.Name.LocalName)
+                if (element.Name.LocalName == "fragment")
                 {
-                    case "requestFocus":
-                        parent.RequestFocus();
-                        break;
-                    case "include":
-                        var layout = (string)element.Attribute("layout");
-                        int layoutId = ResourceTable.IdOf("layout", layout?.Substring(layout.IndexOf('/') + 1) ?? "");
-                        int before = parent.ChildCount;
-                        Inflate(layoutId, parent, true);
-                        var includeId = (string)element.Attribute(ResourceTable.AndroidNs + "id");
-                        if (includeId != null && parent.ChildCount > before)
-                            parent.GetChildAt(before).Id = ResourceTable.ResolveIdReference(includeId);
-                        break;
-                    case "fragment":
-                        InflateFragment(element, parent);
-                        break;
-                    default:
-                        var view = CreateView(element, parent);
-                        if (view is ViewGroup group)
-                            InflateChildren(element, group);
-                        parent.AddView(view);
-                        break;
+                    InflateFragment(element, parent);
+                    continue;
                 }
+                var view = CreateView(element);
+                if (view is ViewGroup group)
+                    InflateChildren(element, group);
+                parent.AddView(view);
             }
         }
 
         /// <summary>A fragment named in a layout: hosted in a FrameLayout that carries its id.</summary>
         void InflateFragment(XElement element, ViewGroup parent)
         {
-            var className = (string)element.Attribute(ResourceTable.AndroidNs + "name") ?? (string)element.Attribute("class");
+            var className = (string)element.Attribute(ResourceTable.AndroidNs + "name");
             var type = ResolveType(className) ?? throw new InflateException("Fragment class not found: " + className);
             var container = new FrameLayout(Context);
-            var id = (string)element.Attribute(ResourceTable.AndroidNs + "id");
-            if (id != null)
-                container.Id = ResourceTable.ResolveIdReference(id);
             ApplyAttributes(container, element);
             parent.AddView(container);
-            var tag = (string)element.Attribute(ResourceTable.AndroidNs + "tag");
             var fragment = (FragmentCore)Activator.CreateInstance(type, true);
-            FragmentCore.AddFromLayout(Context, fragment, container, tag);
+            FragmentCore.AddFromLayout(Context, fragment, container);
         }
 
-        View CreateView(XElement element, ViewGroup parent)
+        /// <summary>A view built with its (Context, IAttributeSet) constructor, as Android inflates it.</summary>
+        View CreateView(XElement element)
         {
-            var tagName = element.Name.LocalName == "view" ? (string)element.Attribute("class") : element.Name.LocalName;
+            var tagName = element.Name.LocalName;
             var type = ResolveType(tagName) ?? throw new InflateException("Error inflating class " + tagName);
-            var attrs = new XmlAttributeSet(element);
+            var constructor = type.GetConstructor(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(Context), typeof(IAttributeSet) }, null)
+                ?? throw new InflateException("Error inflating class " + tagName + ": no (Context, IAttributeSet) constructor");
             View view;
-            var withAttrs = type.GetConstructor(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(Context), typeof(IAttributeSet) }, null);
             try
             {
-                if (withAttrs != null)
-                    view = (View)withAttrs.Invoke(new object[] { Context, attrs });
-                else
-                    view = (View)Activator.CreateInstance(type, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { Context }, null);
+                view = (View)constructor.Invoke(new object[] { Context, new XmlAttributeSet(element) });
             }
             catch (TargetInvocationException ex)
             {
@@ -154,7 +122,7 @@ namespace Android.Views
                 if (name.IndexOf('.') < 0)
                 {
                     var own = typeof(View).Assembly;
-                    type = own.GetType("Android.Widget." + name) ?? own.GetType("Android.Views." + name) ?? own.GetType("Android.Webkit." + name);
+                    type = own.GetType("Android.Widget." + name) ?? own.GetType("Android.Views." + name);
                 }
                 else
                 {
@@ -169,8 +137,7 @@ namespace Android.Views
                         {
                             types = ex.Types.Where(t => t != null).ToArray();
                         }
-                        type = types.FirstOrDefault(t => string.Equals(t.FullName, name, StringComparison.OrdinalIgnoreCase)
-                            || string.Equals(t.FullName?.Replace('+', '.'), name, StringComparison.OrdinalIgnoreCase));
+                        type = types.FirstOrDefault(t => string.Equals(t.FullName, name, StringComparison.OrdinalIgnoreCase));
                         if (type != null)
                             break;
                     }
@@ -192,50 +159,13 @@ namespace Android.Views
                     case "visibility":
                         view.Visibility = value == "gone" ? ViewStates.Gone : value == "invisible" ? ViewStates.Invisible : ViewStates.Visible;
                         break;
-                    case "enabled":
-                        view.Enabled = value == "true";
-                        break;
-                    case "tag":
-                        view.Tag = new Java.Lang.String(ResourceTable.ResolveText(value));
-                        break;
                     case "text":
                         if (view is TextView text)
                             text.Text = ResourceTable.ResolveText(value);
                         break;
-                    case "hint":
-                        if (view is TextView hinted)
-                            hinted.Hint = ResourceTable.ResolveText(value);
-                        else if (view is Android.Support.Design.Widget.TextInputLayout layout)
-                            layout.Hint = ResourceTable.ResolveText(value);
-                        break;
-                    case "checked":
-                        if (view is CompoundButton compound)
-                            compound.Checked = value == "true";
-                        break;
-                    case "orientation":
-                        if (view is LinearLayout linear)
-                            linear.Orientation = value == "horizontal" ? Orientation.Horizontal : Orientation.Vertical;
-                        break;
-                    case "focusable":
-                        view.Focusable = value == "true";
-                        break;
-                    case "focusableInTouchMode":
-                        view.FocusableInTouchMode = value == "true";
-                        break;
-                    case "minHeight":
-                        if (int.TryParse(new string(value.TakeWhile(char.IsDigit).ToArray()), out var minHeight))
-                            view.MinimumHeight = minHeight;
-                        break;
                     case "choiceMode":
                         if (view is AbsListView choices)
                             choices.ChoiceMode = value == "singleChoice" ? ChoiceMode.Single : value == "multipleChoice" ? ChoiceMode.Multiple : ChoiceMode.None;
-                        break;
-                    case "entries":
-                        var entries = ResourceTable.GetStringArray(ResourceTable.IdOf("array", value.Substring(value.IndexOf('/') + 1)));
-                        if (entries != null && view is AbsSpinner spinner)
-                            spinner.Adapter = new ArrayAdapter<string>(view.Context, Android.Resource.Layout.SimpleSpinnerItem, entries);
-                        else if (entries != null && view is ListView list)
-                            list.Adapter = new ArrayAdapter<string>(view.Context, Android.Resource.Layout.SimpleListItem1, entries);
                         break;
                 }
             }
@@ -252,26 +182,10 @@ namespace Android.Views
             _attributes = element.Attributes().Where(a => !a.IsNamespaceDeclaration).ToList();
         }
 
-        public int AttributeCount => _attributes.Count;
-        public string GetAttributeName(int index) => _attributes[index].Name.LocalName;
-        public string GetAttributeValue(int index) => _attributes[index].Value;
-
         public string GetAttributeValue(string namespaceUri, string name)
         {
             return _attributes.FirstOrDefault(a => a.Name.LocalName == name && (namespaceUri == null || a.Name.NamespaceName == namespaceUri))?.Value;
         }
-
-        public bool GetAttributeBooleanValue(string namespaceUri, string attribute, bool defaultValue) => GetAttributeValue(namespaceUri, attribute) is string v ? v == "true" : defaultValue;
-
-        public int GetAttributeIntValue(string namespaceUri, string attribute, int defaultValue) => int.TryParse(GetAttributeValue(namespaceUri, attribute), out var v) ? v : defaultValue;
-
-        public int GetAttributeResourceValue(string namespaceUri, string attribute, int defaultValue)
-        {
-            var value = GetAttributeValue(namespaceUri, attribute);
-            return value == null ? defaultValue : ResourceTable.ResolveIdReference(value);
-        }
-
-        public int IdAttributeResourceValue(int defaultValue) => GetAttributeResourceValue(ResourceTable.AndroidNs.NamespaceName, "id", defaultValue);
     }
 
     public class ContextThemeWrapper : ContextWrapper
@@ -280,7 +194,7 @@ namespace Android.Views
         {
         }
 
-        public ContextThemeWrapper(Context @base, int themeResId) : base(@base)
+        public ContextThemeWrapper(Context @base, int themeResId)
         {
         }
     }

@@ -2,7 +2,6 @@
 // visibility, enabled, tag, focus, bounds) and raises the events the app subscribes to when the
 // host acts on it (PerformClick, PerformLongClick, RequestFocus...).
 using System;
-using System.Collections.Generic;
 using Android.Content;
 using Android.Graphics;
 using Android.OS;
@@ -26,54 +25,19 @@ namespace Android.Views
         Top = 48,
         Right = 5,
         Bottom = 80,
-        CenterVertical = 16,
-        CenterHorizontal = 1,
-        Center = 17,
-        FillVertical = 112,
-        FillHorizontal = 7,
         Fill = 119,
-        Start = 8388611,
-        End = 8388613,
     }
 
     [Flags]
     public enum SoftInput
     {
-        StateUnspecified = 0,
-        StateHidden = 2,
-        StateAlwaysHidden = 3,
-        StateVisible = 4,
         AdjustResize = 16,
-        AdjustPan = 32,
     }
 
     [Flags]
     public enum WindowManagerFlags
     {
         KeepScreenOn = 128,
-        Fullscreen = 1024,
-        Secure = 8192,
-    }
-
-    public enum Keycode
-    {
-        Back = 4,
-        Enter = 66,
-        Del = 67,
-    }
-
-    public enum KeyEventActions
-    {
-        Down = 0,
-        Up = 1,
-    }
-
-    public enum MotionEventActions
-    {
-        Down = 0,
-        Up = 1,
-        Move = 2,
-        Cancel = 3,
     }
 
     public interface IViewParent : IJavaObject
@@ -81,82 +45,22 @@ namespace Android.Views
         IViewParent Parent { get; }
     }
 
-    public class KeyEvent : Java.Lang.Object
-    {
-        public KeyEvent(KeyEventActions action, Keycode code)
-        {
-            Action = action;
-            KeyCode = code;
-        }
-
-        public KeyEventActions Action { get; }
-        public Keycode KeyCode { get; }
-    }
-
-    public class MotionEvent : Java.Lang.Object
-    {
-        public MotionEvent(MotionEventActions action, float x, float y)
-        {
-            Action = action;
-            ActionMasked = action;
-            RawX = x;
-            RawY = y;
-        }
-
-        public MotionEventActions Action { get; }
-        public MotionEventActions ActionMasked { get; }
-        public float RawX { get; }
-        public float RawY { get; }
-        public float GetX() => RawX;
-        public float GetY() => RawY;
-    }
-
-    /// <summary>Raises the pre-draw and global-layout callbacks once after each layout of the window.</summary>
+    /// <summary>Raises the pre-draw callback once after each layout of the window.</summary>
     public sealed class ViewTreeObserver : Java.Lang.Object
     {
         public class PreDrawEventArgs : EventArgs
         {
-            public PreDrawEventArgs(bool handled) { Handled = handled; }
-            public bool Handled { get; set; }
         }
-
-        public bool IsAlive => true;
 
         public event EventHandler<PreDrawEventArgs> PreDraw;
-        public event EventHandler GlobalLayout;
-        public event EventHandler<PreDrawEventArgs> Draw;
 
-        internal void DispatchLayoutAndDraw()
-        {
-            GlobalLayout?.Invoke(this, EventArgs.Empty);
-            PreDraw?.Invoke(this, new PreDrawEventArgs(true));
-        }
+        internal void DispatchDraw() => PreDraw?.Invoke(this, new PreDrawEventArgs());
     }
 
-    public partial class View : Java.Lang.Object, IViewParent
+    public class View : Java.Lang.Object, IViewParent
     {
         public const int NoId = -1;
         internal const int DefaultLeafHeight = 120;
-
-        public interface IOnClickListener : IJavaObject
-        {
-            void OnClick(View v);
-        }
-
-        public interface IOnLongClickListener : IJavaObject
-        {
-            bool OnLongClick(View v);
-        }
-
-        public interface IOnTouchListener : IJavaObject
-        {
-            bool OnTouch(View v, MotionEvent e);
-        }
-
-        public interface IOnFocusChangeListener : IJavaObject
-        {
-            void OnFocusChange(View v, bool hasFocus);
-        }
 
         public class FocusChangeEventArgs : EventArgs
         {
@@ -170,26 +74,10 @@ namespace Android.Views
             public bool Handled { get; set; }
         }
 
-        public class TouchEventArgs : EventArgs
-        {
-            public TouchEventArgs(bool handled, MotionEvent e) { Handled = handled; Event = e; }
-            public bool Handled { get; set; }
-            public MotionEvent Event { get; }
-        }
-
-        public class KeyEventArgs : EventArgs
-        {
-            public KeyEventArgs(bool handled, Keycode keyCode, KeyEvent e) { Handled = handled; KeyCode = keyCode; Event = e; }
-            public bool Handled { get; set; }
-            public Keycode KeyCode { get; }
-            public KeyEvent Event { get; }
-        }
-
         public class LayoutChangeEventArgs : EventArgs
         {
-            public LayoutChangeEventArgs(View v, int left, int top, int right, int bottom, int oldLeft, int oldTop, int oldRight, int oldBottom)
+            public LayoutChangeEventArgs(int left, int top, int right, int bottom, int oldLeft, int oldTop, int oldRight, int oldBottom)
             {
-                V = v;
                 Left = left;
                 Top = top;
                 Right = right;
@@ -200,7 +88,6 @@ namespace Android.Views
                 OldBottom = oldBottom;
             }
 
-            public View V { get; }
             public int Left { get; }
             public int Top { get; }
             public int Right { get; }
@@ -211,20 +98,10 @@ namespace Android.Views
             public int OldBottom { get; }
         }
 
-        public static class MeasureSpec
-        {
-            public const int Unspecified = 0;
-            public const int Exactly = 1073741824;
-            public const int AtMost = -2147483648;
-            public static int MakeMeasureSpec(int size, int mode) => size | mode;
-        }
-
         ViewStates _visibility = ViewStates.Visible;
         bool _enabled = true;
-        Dictionary<int, Java.Lang.Object> _keyedTags;
         ViewTreeObserver _observer;
         bool _focused;
-        IOnClickListener _clickListener;
         internal bool WindowAttached;
         internal object StandInHolder;
 
@@ -241,10 +118,6 @@ namespace Android.Views
         {
         }
 
-        public View(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : this(context)
-        {
-        }
-
         protected View(IntPtr javaReference, JniHandleOwnership transfer) : this(AndroidDevice.Application)
         {
         }
@@ -253,8 +126,6 @@ namespace Android.Views
         public virtual int Id { get; set; } = NoId;
         public Java.Lang.Object Tag { get; set; }
         public IViewParent Parent { get; internal set; }
-        public Android.Content.Res.Resources Resources => Context.Resources;
-        public Handler Handler => new Handler(Looper.MainLooper);
 
         public virtual ViewStates Visibility
         {
@@ -277,35 +148,12 @@ namespace Android.Views
         }
 
         public bool Clickable { get; set; }
-        public bool LongClickable { get; set; }
-        public bool Focusable { get; set; }
         public bool FocusableInTouchMode { get; set; }
-        public bool Selected { get; set; }
-        public bool Activated { get; set; }
-        public float Alpha { get; set; } = 1;
-        public float Elevation { get; set; }
-        public float TranslationX { get; set; }
-        public float TranslationY { get; set; }
         public bool SaveEnabled { get; set; } = true;
         public bool SaveFromParentEnabled { get; set; } = true;
-        public bool KeepScreenOn { get; set; }
-        public bool HapticFeedbackEnabled { get; set; }
         public bool DrawingCacheEnabled { get; set; }
-        public bool SoundEffectsEnabled { get; set; }
-        public string ContentDescription { get; set; }
-        public int ScrollX { get; set; }
         public int ScrollY { get; set; }
-        public int PaddingLeft { get; private set; }
-        public int PaddingTop { get; private set; }
-        public int PaddingRight { get; private set; }
-        public int PaddingBottom { get; private set; }
-        public int MinimumHeight { get; set; }
-        public int MinimumWidth { get; set; }
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
-        public Android.Graphics.Drawables.Drawable Background { get; set; }
-
-        /// <summary>The background colour last set, as ARGB (0 when none).</summary>
-        internal int BackgroundColor { get; private set; }
 
         public int Left { get; private set; }
         public int Top { get; private set; }
@@ -313,8 +161,6 @@ namespace Android.Views
         public int Bottom { get; private set; }
         public int Width => Right - Left;
         public int Height => Bottom - Top;
-        public int MeasuredWidth => Width;
-        public int MeasuredHeight => Height;
 
         public View RootView
         {
@@ -353,47 +199,20 @@ namespace Android.Views
         public ViewTreeObserver ViewTreeObserver => RootView._observer ?? (RootView._observer = new ViewTreeObserver());
 
         public bool IsFocused => _focused;
-        public virtual bool HasFocus => _focused;
-        public bool IsInTouchMode => true;
 
         public event EventHandler Click;
         public event EventHandler<LongClickEventArgs> LongClick;
         public event EventHandler<FocusChangeEventArgs> FocusChange;
         public event EventHandler<LayoutChangeEventArgs> LayoutChange;
-        public event EventHandler<TouchEventArgs> Touch;
-        public event EventHandler<KeyEventArgs> KeyPress;
-        public event EventHandler ViewAttachedToWindow;
-        public event EventHandler ViewDetachedFromWindow;
-
-        public void SetOnClickListener(IOnClickListener listener) => _clickListener = listener;
-
-        public void SetOnLongClickListener(IOnLongClickListener listener)
-        {
-            LongClick += (s, e) => e.Handled = listener.OnLongClick(this);
-        }
-
-        public void SetOnFocusChangeListener(IOnFocusChangeListener listener)
-        {
-            FocusChange += (s, e) => listener.OnFocusChange(this, e.HasFocus);
-        }
 
         /// <summary>What a tap does: raises Click (a disabled view ignores taps).</summary>
         public virtual bool PerformClick()
         {
-            if (!Enabled)
+            if (!Enabled || Click == null)
                 return false;
-            // Subscribing to Click sets the view's click listener in Xamarin, so the event replaces
-            // a listener set before (as a dialog's default button behaviour).
-            if (Click != null)
-                Click(this, EventArgs.Empty);
-            else if (_clickListener != null)
-                _clickListener.OnClick(this);
-            else
-                return false;
+            Click(this, EventArgs.Empty);
             return true;
         }
-
-        public bool CallOnClick() => PerformClick();
 
         public virtual bool PerformLongClick()
         {
@@ -401,15 +220,6 @@ namespace Android.Views
                 return false;
             var args = new LongClickEventArgs(true);
             LongClick(this, args);
-            return args.Handled;
-        }
-
-        internal bool DispatchKey(Keycode code)
-        {
-            if (KeyPress == null)
-                return false;
-            var args = new KeyEventArgs(true, code, new KeyEvent(KeyEventActions.Down, code));
-            KeyPress(this, args);
             return args.Handled;
         }
 
@@ -424,7 +234,6 @@ namespace Android.Views
             (RootView.FindFocus())?.ClearFocus();
             _focused = true;
             FocusChange?.Invoke(this, new FocusChangeEventArgs(true));
-            OnFocusChanged(true);
             return true;
         }
 
@@ -434,89 +243,44 @@ namespace Android.Views
                 return;
             _focused = false;
             FocusChange?.Invoke(this, new FocusChangeEventArgs(false));
-            OnFocusChanged(false);
         }
 
-        internal virtual void OnFocusChanged(bool gainFocus)
-        {
-        }
+        public View FindFocus() => Find(v => v._focused);
 
-        public virtual View FindFocus() => _focused ? this : null;
+        public View FindViewById(int id) => Find(v => v.Id == id && id != NoId);
 
-        public View FindViewById(int id) => FindViewTraversal(id);
+        public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
 
-        public T FindViewById<T>(int id) where T : View => (T)FindViewTraversal(id);
+        public View FindViewWithTag(Java.Lang.Object tag) => Find(v => tag != null && tag.Equals(v.Tag));
 
-        internal virtual View FindViewTraversal(int id) => id == Id && id != NoId ? this : null;
-
-        public View FindViewWithTag(Java.Lang.Object tag) => FindViewWithTagTraversal(tag);
-
-        internal virtual View FindViewWithTagTraversal(Java.Lang.Object tag) => tag != null && tag.Equals(Tag) ? this : null;
-
-        public Java.Lang.Object GetTag(int key) => _keyedTags != null && _keyedTags.TryGetValue(key, out var value) ? value : null;
-
-        public void SetTag(int key, Java.Lang.Object tag) => (_keyedTags ?? (_keyedTags = new Dictionary<int, Java.Lang.Object>()))[key] = tag;
+        /// <summary>The first view of this subtree (this view first) that matches.</summary>
+        internal virtual View Find(Predicate<View> match) => match(this) ? this : null;
 
         public bool Post(Action action)
         {
-            Looper.MainLooper.Post(action, 0, this);
+            Looper.MainLooper.Post(action);
             return true;
         }
-
-        public bool Post(Java.Lang.IRunnable action) => Post(action.Run);
 
         public bool PostDelayed(Action action, long delayMillis)
         {
-            Looper.MainLooper.Post(action, delayMillis, this);
+            Looper.MainLooper.Post(action, delayMillis);
             return true;
-        }
-
-        public bool PostDelayed(Java.Lang.IRunnable action, long delayMillis) => PostDelayed(action.Run, delayMillis);
-
-        public bool RemoveCallbacks(Action action)
-        {
-            Looper.MainLooper.RemoveMessages(t => ReferenceEquals(t, this));
-            return true;
-        }
-
-        public void Invalidate()
-        {
-        }
-
-        public void PostInvalidate()
-        {
         }
 
         public void RequestLayout() => AndroidDevice.ScheduleLayout(this);
 
-        public void ForceLayout() => RequestLayout();
-
-        public void Measure(int widthMeasureSpec, int heightMeasureSpec)
+        public void SetBackgroundColor(Color color)
         {
         }
-
-        public void SetBackgroundColor(Color color) => BackgroundColor = color.ToArgb();
 
         public void SetBackgroundResource(int resid)
         {
-            var color = ResourceTable.GetColor(resid);
-            if (color.HasValue)
-                BackgroundColor = color.Value;
         }
-
-        public void SetBackgroundDrawable(Android.Graphics.Drawables.Drawable d) => Background = d;
 
         public void SetPadding(int left, int top, int right, int bottom)
         {
-            PaddingLeft = left;
-            PaddingTop = top;
-            PaddingRight = right;
-            PaddingBottom = bottom;
         }
-
-        public void SetMinimumHeight(int minHeight) => MinimumHeight = minHeight;
-
-        public void SetMinimumWidth(int minWidth) => MinimumWidth = minWidth;
 
         public void GetLocationOnScreen(int[] location)
         {
@@ -530,28 +294,13 @@ namespace Android.Views
             location[1] = y;
         }
 
-        public void GetLocationInWindow(int[] location) => GetLocationOnScreen(location);
-
         public void ClearAnimation()
         {
         }
 
-        public void BringToFront()
-        {
-        }
-
-        public void PerformHapticFeedback(FeedbackConstants feedbackConstant)
-        {
-        }
-
-        public void SetOnTouchListener(IOnTouchListener listener)
-        {
-            Touch += (s, e) => e.Handled = listener.OnTouch(this, e.Event);
-        }
-
         Bitmap _drawingCache;
 
-        /// <summary>A picture of the view: its size, white where nothing is drawn (see <see cref="Draw"/>).</summary>
+        /// <summary>A picture of the view: its size, transparent where nothing is drawn (see <see cref="Draw"/>).</summary>
         public Bitmap DrawingCache
         {
             get
@@ -584,53 +333,18 @@ namespace Android.Views
         {
         }
 
-        protected virtual void OnAttachedToWindow()
-        {
-        }
-
-        protected virtual void OnDetachedFromWindow()
-        {
-        }
-
-        protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom)
-        {
-        }
-
-        protected virtual void OnSizeChanged(int w, int h, int oldw, int oldh)
-        {
-        }
-
-        internal void DispatchAttached(bool attached)
-        {
-            if (attached)
-            {
-                OnAttachedToWindow();
-                ViewAttachedToWindow?.Invoke(this, EventArgs.Empty);
-            }
-            else
-            {
-                OnDetachedFromWindow();
-                ViewDetachedFromWindow?.Invoke(this, EventArgs.Empty);
-            }
-            if (this is ViewGroup group)
-                for (int i = 0; i < group.ChildCount; i++)
-                    group.GetChildAt(i).DispatchAttached(attached);
-        }
-
         /// <summary>
         /// Lays the view out at the given width: every view as wide as its parent, stacked from the
         /// top; raises LayoutChange where the bounds changed.
         /// </summary>
         internal virtual int DoLayout(int left, int top, int width)
         {
-            int height = Visibility == ViewStates.Gone ? 0 : MeasureHeight(width);
+            int height = Visibility == ViewStates.Gone ? 0 : Math.Max(DefaultLeafHeight, MinimumLayoutHeight);
             SetBounds(left, top, left + width, top + height);
             return height;
         }
 
-        internal virtual int MeasureHeight(int width) => Math.Max(DefaultLeafHeight, MinimumLayoutHeight);
-
-        internal virtual int MinimumLayoutHeight => MinimumHeight;
+        internal virtual int MinimumLayoutHeight => 0;
 
         internal void SetBounds(int left, int top, int right, int bottom)
         {
@@ -642,23 +356,13 @@ namespace Android.Views
             Right = right;
             Bottom = bottom;
             _drawingCache = null;
-            if (right - left != oldRight - oldLeft || bottom - top != oldBottom - oldTop)
-                OnSizeChanged(right - left, bottom - top, oldRight - oldLeft, oldBottom - oldTop);
-            OnLayout(true, left, top, right, bottom);
-            LayoutChange?.Invoke(this, new LayoutChangeEventArgs(this, left, top, right, bottom, oldLeft, oldTop, oldRight, oldBottom));
+            LayoutChange?.Invoke(this, new LayoutChangeEventArgs(left, top, right, bottom, oldLeft, oldTop, oldRight, oldBottom));
         }
 
         /// <summary>Inflates a layout resource with <paramref name="root"/> as its parent, attached to it when given.</summary>
         public static View Inflate(Context context, int resource, ViewGroup root) => LayoutInflater.From(context).Inflate(resource, root);
 
         public override string ToString() => GetType().Name + "{" + (ResourceTable.NameOf(Id) ?? Id.ToString()) + "}";
-    }
-
-    public enum FeedbackConstants
-    {
-        LongPress = 0,
-        VirtualKey = 1,
-        KeyboardTap = 3,
     }
 }
 

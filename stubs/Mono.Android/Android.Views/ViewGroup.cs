@@ -10,8 +10,6 @@ namespace Android.Views
 {
     public interface IViewManager : IJavaObject
     {
-        void AddView(View view, ViewGroup.LayoutParams @params);
-        void RemoveView(View view);
     }
 
     public abstract class ViewGroup : View, IViewManager
@@ -19,25 +17,11 @@ namespace Android.Views
         public class LayoutParams : Java.Lang.Object
         {
             public const int MatchParent = -1;
-            public const int FillParent = -1;
             public const int WrapContent = -2;
 
             public LayoutParams(int width, int height)
             {
-                Width = width;
-                Height = height;
             }
-
-            public LayoutParams(Context c, IAttributeSet attrs) : this(MatchParent, WrapContent)
-            {
-            }
-
-            public LayoutParams(LayoutParams source) : this(source.Width, source.Height)
-            {
-            }
-
-            public int Width { get; set; }
-            public int Height { get; set; }
         }
 
         public class MarginLayoutParams : LayoutParams
@@ -46,22 +30,8 @@ namespace Android.Views
             {
             }
 
-            public MarginLayoutParams(LayoutParams source) : base(source)
-            {
-            }
-
-            public int LeftMargin { get; set; }
             public int TopMargin { get; set; }
-            public int RightMargin { get; set; }
             public int BottomMargin { get; set; }
-
-            public void SetMargins(int left, int top, int right, int bottom)
-            {
-                LeftMargin = left;
-                TopMargin = top;
-                RightMargin = right;
-                BottomMargin = bottom;
-            }
         }
 
         readonly List<View> _children = new List<View>();
@@ -84,19 +54,9 @@ namespace Android.Views
 
         public int ChildCount => _children.Count;
 
-        public bool DescendantFocusability { get; set; }
-
         public View GetChildAt(int index) => index >= 0 && index < _children.Count ? _children[index] : null;
 
-        public int IndexOfChild(View child) => _children.IndexOf(child);
-
         public virtual void AddView(View child) => AddView(child, -1, null);
-
-        public virtual void AddView(View child, int index) => AddView(child, index, null);
-
-        public virtual void AddView(View child, LayoutParams @params) => AddView(child, -1, @params);
-
-        public virtual void AddView(View child, int width, int height) => AddView(child, -1, new LayoutParams(width, height));
 
         public virtual void AddView(View child, int index, LayoutParams @params)
         {
@@ -111,8 +71,6 @@ namespace Android.Views
             else
                 _children.Insert(index, child);
             child.Parent = this;
-            if (IsAttachedToWindow)
-                child.DispatchAttached(true);
             RequestLayout();
         }
 
@@ -126,13 +84,10 @@ namespace Android.Views
         public virtual void RemoveViewAt(int index)
         {
             var child = _children[index];
-            bool attached = child.IsAttachedToWindow;
             if (child.FindFocus() is View focused)
                 focused.ClearFocus();
             _children.RemoveAt(index);
             child.Parent = null;
-            if (attached)
-                child.DispatchAttached(false);
             RequestLayout();
         }
 
@@ -142,49 +97,18 @@ namespace Android.Views
                 RemoveViewAt(_children.Count - 1);
         }
 
-        public void RemoveAllViewsInLayout() => RemoveAllViews();
-
-        internal override View FindViewTraversal(int id)
+        internal override View Find(Predicate<View> match)
         {
-            if (id == Id && id != NoId)
+            if (match(this))
                 return this;
             foreach (var child in _children.ToArray())
             {
-                var found = child.FindViewTraversal(id);
+                var found = child.Find(match);
                 if (found != null)
                     return found;
             }
             return null;
         }
-
-        internal override View FindViewWithTagTraversal(Java.Lang.Object tag)
-        {
-            var self = base.FindViewWithTagTraversal(tag);
-            if (self != null)
-                return self;
-            foreach (var child in _children.ToArray())
-            {
-                var found = child.FindViewWithTagTraversal(tag);
-                if (found != null)
-                    return found;
-            }
-            return null;
-        }
-
-        public override View FindFocus()
-        {
-            if (IsFocused)
-                return this;
-            foreach (var child in _children.ToArray())
-            {
-                var found = child.FindFocus();
-                if (found != null)
-                    return found;
-            }
-            return null;
-        }
-
-        public override bool HasFocus => FindFocus() != null;
 
         internal override int DoLayout(int left, int top, int width)
         {

@@ -18,7 +18,6 @@ namespace Android.Database
     public abstract class DataSetObserver : Java.Lang.Object
     {
         public virtual void OnChanged() { }
-        public virtual void OnInvalidated() { }
     }
 }
 
@@ -27,12 +26,8 @@ namespace Android.Widget
     public interface IAdapter : IJavaObject
     {
         int Count { get; }
-        bool HasStableIds { get; }
-        bool IsEmpty { get; }
-        int ViewTypeCount { get; }
         Java.Lang.Object GetItem(int position);
         long GetItemId(int position);
-        int GetItemViewType(int position);
         View GetView(int position, View convertView, ViewGroup parent);
         void RegisterDataSetObserver(DataSetObserver observer);
         void UnregisterDataSetObserver(DataSetObserver observer);
@@ -40,13 +35,10 @@ namespace Android.Widget
 
     public interface IListAdapter : IAdapter
     {
-        bool AreAllItemsEnabled();
-        bool IsEnabled(int position);
     }
 
     public interface ISpinnerAdapter : IAdapter
     {
-        View GetDropDownView(int position, View convertView, ViewGroup parent);
     }
 
     public interface IFilterable : IJavaObject
@@ -59,16 +51,9 @@ namespace Android.Widget
         readonly List<DataSetObserver> _observers = new List<DataSetObserver>();
 
         public abstract int Count { get; }
-        public virtual bool HasStableIds => false;
-        public virtual bool IsEmpty => Count == 0;
-        public virtual int ViewTypeCount => 1;
         public abstract Java.Lang.Object GetItem(int position);
         public abstract long GetItemId(int position);
-        public virtual int GetItemViewType(int position) => 0;
         public abstract View GetView(int position, View convertView, ViewGroup parent);
-        public virtual View GetDropDownView(int position, View convertView, ViewGroup parent) => GetView(position, convertView, parent);
-        public virtual bool AreAllItemsEnabled() => true;
-        public virtual bool IsEnabled(int position) => true;
         public virtual void RegisterDataSetObserver(DataSetObserver observer) => _observers.Add(observer);
         public virtual void UnregisterDataSetObserver(DataSetObserver observer) => _observers.Remove(observer);
 
@@ -76,12 +61,6 @@ namespace Android.Widget
         {
             foreach (var observer in _observers.ToArray())
                 observer.OnChanged();
-        }
-
-        public virtual void NotifyDataSetInvalidated()
-        {
-            foreach (var observer in _observers.ToArray())
-                observer.OnInvalidated();
         }
     }
 
@@ -96,19 +75,16 @@ namespace Android.Widget
         public class FilterResults : Java.Lang.Object
         {
             public Java.Lang.Object Values { get; set; }
-            public int Count { get; set; }
         }
 
         protected abstract FilterResults PerformFiltering(Java.Lang.ICharSequence constraint);
 
         protected abstract void PublishResults(Java.Lang.ICharSequence constraint, FilterResults results);
 
-        public virtual Java.Lang.ICharSequence ConvertResultToStringFormatted(Java.Lang.Object resultValue) => resultValue == null ? new Java.Lang.String("") : new Java.Lang.String(resultValue.ToString());
-
         public void InvokeFilter(Java.Lang.ICharSequence constraint)
         {
             var results = PerformFiltering(constraint);
-            Looper.MainLooper.Post(() => PublishResults(constraint, results), 0, this);
+            Looper.MainLooper.Post(() => PublishResults(constraint, results));
         }
 
         public void InvokeFilter(string constraint) => InvokeFilter(constraint == null ? null : new Java.Lang.String(constraint));
@@ -125,14 +101,9 @@ namespace Android.Widget
         List<object> _original;
         readonly int _resource;
         readonly int _fieldId;
-        int _dropDownResource;
         Filter _filter;
 
         public ArrayAdapter(Context context, int resource) : this(context, resource, 0, (IList)new List<object>())
-        {
-        }
-
-        public ArrayAdapter(Context context, int resource, int textViewResourceId) : this(context, resource, textViewResourceId, (IList)new List<object>())
         {
         }
 
@@ -140,36 +111,22 @@ namespace Android.Widget
         {
         }
 
-        public ArrayAdapter(Context context, int resource, Java.Lang.Object[] objects) : this(context, resource, 0, (IList)objects)
-        {
-        }
-
         public ArrayAdapter(Context context, int resource, int textViewResourceId, IList objects)
         {
             Context = context;
-            _resource = _dropDownResource = resource;
+            _resource = resource;
             _fieldId = textViewResourceId;
             Objects = objects == null ? new List<object>() : objects.Cast<object>().ToList();
         }
 
         public Context Context { get; }
-        public bool NotifyOnChange { get; set; } = true;
         public override int Count => Objects.Count;
         public override Java.Lang.Object GetItem(int position) => Java.Lang.Object.FromObject(Objects[position]);
         public override long GetItemId(int position) => position;
         public virtual Filter Filter => _filter ?? (_filter = new ArrayFilter(this));
-        public void SetDropDownViewResource(int resource) => _dropDownResource = resource;
-        public int GetPosition(Java.Lang.Object item) => Objects.IndexOf(Java.Lang.Object.ToObject(item));
+        public void SetDropDownViewResource(int resource) { }
 
         internal void AddObject(object item) => Change(list => list.Add(item));
-        internal void InsertObject(object item, int index) => Change(list => list.Insert(index, item));
-        internal void RemoveObject(object item) => Change(list => list.Remove(item));
-
-        public void Add(Java.Lang.Object @object) => AddObject(Java.Lang.Object.ToObject(@object));
-        public void AddAll(ICollection collection) => Change(list => list.AddRange(collection.Cast<object>()));
-        public void Insert(Java.Lang.Object @object, int index) => InsertObject(Java.Lang.Object.ToObject(@object), index);
-        public void Remove(Java.Lang.Object @object) => RemoveObject(Java.Lang.Object.ToObject(@object));
-        public void Clear() => Change(list => list.Clear());
 
         void Change(Action<List<object>> change)
         {
@@ -179,17 +136,12 @@ namespace Android.Widget
                 if (_original != null)
                     change(Objects);
             }
-            if (NotifyOnChange)
-                NotifyDataSetChanged();
+            NotifyDataSetChanged();
         }
 
-        public override View GetView(int position, View convertView, ViewGroup parent) => CreateView(position, convertView, parent, _resource);
-
-        public override View GetDropDownView(int position, View convertView, ViewGroup parent) => CreateView(position, convertView, parent, _dropDownResource);
-
-        View CreateView(int position, View convertView, ViewGroup parent, int resource)
+        public override View GetView(int position, View convertView, ViewGroup parent)
         {
-            var view = convertView ?? LayoutInflater.From(Context).Inflate(resource, parent, false);
+            var view = convertView ?? LayoutInflater.From(Context).Inflate(_resource, parent, false);
             var text = _fieldId == 0 ? view as TextView : view.FindViewById<TextView>(_fieldId);
             if (text == null)
                 throw new Java.Lang.IllegalStateException("ArrayAdapter requires the resource ID to be a TextView");
@@ -218,7 +170,7 @@ namespace Android.Widget
                     var text = (o?.ToString() ?? "").ToLowerInvariant();
                     return text.StartsWith(prefix, StringComparison.Ordinal) || text.Split(' ').Any(w => w.StartsWith(prefix, StringComparison.Ordinal));
                 }).ToList();
-                return new FilterResults { Values = new JavaObject(values), Count = values.Count };
+                return new FilterResults { Values = new JavaObject(values) };
             }
 
             protected override void PublishResults(Java.Lang.ICharSequence constraint, FilterResults results)
@@ -240,10 +192,6 @@ namespace Android.Widget
         {
         }
 
-        public ArrayAdapter(Context context, int resource, int textViewResourceId) : base(context, resource, textViewResourceId)
-        {
-        }
-
         public ArrayAdapter(Context context, int resource, IList<T> objects) : base(context, resource, 0, (IList)objects?.ToList())
         {
         }
@@ -252,16 +200,8 @@ namespace Android.Widget
         {
         }
 
-        public ArrayAdapter(Context context, int resource, int textViewResourceId, IList<T> objects) : base(context, resource, textViewResourceId, (IList)objects?.ToList())
-        {
-        }
-
         public new T GetItem(int position) => (T)Objects[position];
         public void Add(T @object) => AddObject(@object);
-        public void AddAll(ICollection<T> collection) => base.AddAll((ICollection)collection.ToList());
-        public void Insert(T @object, int index) => InsertObject(@object, index);
-        public void Remove(T @object) => RemoveObject(@object);
-        public int GetPosition(T item) => Objects.IndexOf(item);
     }
 
     /// <summary>
@@ -275,69 +215,18 @@ namespace Android.Widget
 
         public class ItemClickEventArgs : EventArgs
         {
-            public ItemClickEventArgs(AdapterView parent, View view, int position, long id)
-            {
-                Parent = parent;
-                View = view;
-                Position = position;
-                Id = id;
-            }
-
-            public AdapterView Parent { get; }
-            public View View { get; }
+            public ItemClickEventArgs(int position) { Position = position; }
             public int Position { get; }
-            public long Id { get; }
         }
 
         public class ItemLongClickEventArgs : EventArgs
         {
-            public ItemLongClickEventArgs(bool handled, AdapterView parent, View view, int position, long id)
-            {
-                Handled = handled;
-                Parent = parent;
-                View = view;
-                Position = position;
-                Id = id;
-            }
-
-            public bool Handled { get; set; }
-            public AdapterView Parent { get; }
-            public View View { get; }
-            public int Position { get; }
-            public long Id { get; }
         }
 
         public class ItemSelectedEventArgs : EventArgs
         {
-            public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id)
-            {
-                Parent = parent;
-                View = view;
-                Position = position;
-                Id = id;
-            }
-
-            public AdapterView Parent { get; }
-            public View View { get; }
+            public ItemSelectedEventArgs(int position) { Position = position; }
             public int Position { get; }
-            public long Id { get; }
-        }
-
-        public class NothingSelectedEventArgs : EventArgs
-        {
-            public NothingSelectedEventArgs(AdapterView parent) { Parent = parent; }
-            public AdapterView Parent { get; }
-        }
-
-        public interface IOnItemClickListener : IJavaObject
-        {
-            void OnItemClick(AdapterView parent, View view, int position, long id);
-        }
-
-        public interface IOnItemSelectedListener : IJavaObject
-        {
-            void OnItemSelected(AdapterView parent, View view, int position, long id);
-            void OnNothingSelected(AdapterView parent);
         }
 
         sealed class Observer : DataSetObserver
@@ -345,7 +234,6 @@ namespace Android.Widget
             readonly AdapterView _owner;
             public Observer(AdapterView owner) { _owner = owner; }
             public override void OnChanged() => _owner.DataChanged();
-            public override void OnInvalidated() => _owner.DataChanged();
         }
 
         IAdapter _adapter;
@@ -354,22 +242,10 @@ namespace Android.Widget
         int _selectedPosition = InvalidPosition;
         int _notifiedPosition = InvalidPosition;
 
-        protected AdapterView(Context context) : base(context) { }
         protected AdapterView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        protected AdapterView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 
         public event EventHandler<ItemClickEventArgs> ItemClick;
-        public event EventHandler<ItemLongClickEventArgs> ItemLongClick;
         public event EventHandler<ItemSelectedEventArgs> ItemSelected;
-        public event EventHandler<NothingSelectedEventArgs> NothingSelected;
-
-        public void SetOnItemClickListener(IOnItemClickListener listener) => ItemClick += (s, e) => listener.OnItemClick(e.Parent, e.View, e.Position, e.Id);
-
-        public void SetOnItemSelectedListener(IOnItemSelectedListener listener)
-        {
-            ItemSelected += (s, e) => listener.OnItemSelected(e.Parent, e.View, e.Position, e.Id);
-            NothingSelected += (s, e) => listener.OnNothingSelected(e.Parent);
-        }
 
         protected IAdapter RawAdapter
         {
@@ -391,11 +267,8 @@ namespace Android.Widget
         internal virtual bool SelectsItems => false;
 
         public int Count => _adapter?.Count ?? 0;
-        public View EmptyView { get; set; }
         public int SelectedItemPosition => _selectedPosition;
-        public long SelectedItemId => _selectedPosition < 0 ? InvalidRowId : _adapter.GetItemId(_selectedPosition);
         public Java.Lang.Object SelectedItem => _selectedPosition < 0 || _selectedPosition >= Count ? null : _adapter.GetItem(_selectedPosition);
-        public View SelectedView => GetChildAt(_selectedPosition);
         public Java.Lang.Object GetItemAtPosition(int position) => position < 0 || position >= Count ? null : _adapter.GetItem(position);
         public long GetItemIdAtPosition(int position) => position < 0 || position >= Count ? InvalidRowId : _adapter.GetItemId(position);
 
@@ -410,17 +283,8 @@ namespace Android.Widget
         {
             if (ItemClick == null)
                 return false;
-            ItemClick(this, new ItemClickEventArgs(this, view, position, id));
+            ItemClick(this, new ItemClickEventArgs(position));
             return true;
-        }
-
-        internal bool PerformItemLongClick(int position)
-        {
-            if (ItemLongClick == null || position < 0 || position >= Count)
-                return false;
-            var args = new ItemLongClickEventArgs(true, this, GetChildAt(position), position, GetItemIdAtPosition(position));
-            ItemLongClick(this, args);
-            return args.Handled;
         }
 
         void DataChanged()
@@ -428,7 +292,7 @@ namespace Android.Widget
             if (_populatePending)
                 return;
             _populatePending = true;
-            Looper.MainLooper.Post(Populate, 0, this);
+            Looper.MainLooper.Post(Populate);
         }
 
         /// <summary>Builds the item views, then reports a changed selection.</summary>
@@ -443,24 +307,18 @@ namespace Android.Widget
                 _selectedPosition = 0;
             for (int i = 0; i < count; i++)
                 base.AddView(_adapter.GetView(i, null, this), -1, null);
-            if (EmptyView != null)
-                EmptyView.Visibility = count == 0 ? ViewStates.Visible : ViewStates.Gone;
             if (SelectsItems && _selectedPosition != _notifiedPosition)
             {
                 _notifiedPosition = _selectedPosition;
                 if (_selectedPosition >= 0)
-                    ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, GetChildAt(_selectedPosition), _selectedPosition, GetItemIdAtPosition(_selectedPosition)));
-                else
-                    NothingSelected?.Invoke(this, new NothingSelectedEventArgs(this));
+                    ItemSelected?.Invoke(this, new ItemSelectedEventArgs(_selectedPosition));
             }
         }
     }
 
     public abstract class AdapterView<T> : AdapterView where T : class, IAdapter
     {
-        protected AdapterView(Context context) : base(context) { }
         protected AdapterView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        protected AdapterView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 
         public virtual T Adapter
         {
@@ -473,16 +331,10 @@ namespace Android.Widget
     {
         readonly HashSet<int> _checked = new HashSet<int>();
 
-        protected AbsListView(Context context) : base(context) { }
         protected AbsListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        protected AbsListView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 
         public ChoiceMode ChoiceMode { get; set; }
-        public bool TextFilterEnabled { get; set; }
-        public bool FastScrollEnabled { get; set; }
-        public bool SmoothScrollbarEnabled { get; set; }
         public int CheckedItemPosition => ChoiceMode == ChoiceMode.Single && _checked.Count == 1 ? _checked.First() : InvalidPosition;
-        public int CheckedItemCount => _checked.Count;
         public bool IsItemChecked(int position) => _checked.Contains(position);
 
         public void SetItemChecked(int position, bool value)
@@ -497,8 +349,6 @@ namespace Android.Widget
                 _checked.Remove(position);
         }
 
-        public void ClearChoices() => _checked.Clear();
-
         /// <summary>A tap on an item in a choice mode also checks it (Multiple: toggles it), as Android does.</summary>
         public override bool PerformItemClick(View view, int position, long id)
         {
@@ -506,42 +356,23 @@ namespace Android.Widget
                 SetItemChecked(position, ChoiceMode == ChoiceMode.Single || !IsItemChecked(position));
             return base.PerformItemClick(view, position, id) || ChoiceMode != ChoiceMode.None;
         }
-
-        public void SmoothScrollToPosition(int position) { }
-        public void SetSelectionFromTop(int position, int y) { }
     }
 
     public class ListView : AbsListView
     {
-        public ListView(Context context) : base(context) { }
         public ListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public ListView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-
-        public int DividerHeight { get; set; }
-        public void AddHeaderView(View v) { }
-        public void AddFooterView(View v) { }
     }
 
     public abstract class AbsSpinner : AdapterView<ISpinnerAdapter>
     {
-        protected AbsSpinner(Context context) : base(context) { }
         protected AbsSpinner(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        protected AbsSpinner(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 
         internal override bool SelectsItems => true;
-
-        public void SetSelection(int position, bool animate) => SetSelection(position);
     }
 
     public class Spinner : AbsSpinner
     {
-        public Spinner(Context context) : base(context) { }
         public Spinner(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public Spinner(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-
-        public string Prompt { get; set; }
-        public int DropDownWidth { get; set; }
-        public void SetPromptId(int promptId) => Prompt = Context.GetString(promptId);
     }
 
     /// <summary>
@@ -550,48 +381,29 @@ namespace Android.Widget
     /// </summary>
     public class AutoCompleteTextView : EditText
     {
-        IListAdapter _adapter;
+        const int Threshold = 2;
         bool _completing;
-
-        public AutoCompleteTextView(Context context) : base(context) { }
         public AutoCompleteTextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public AutoCompleteTextView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 
         public event EventHandler<AdapterView.ItemClickEventArgs> ItemClick;
-        public event EventHandler<AdapterView.ItemSelectedEventArgs> ItemSelected;
-        public event EventHandler DismissEvent;
 
-        public IListAdapter Adapter
-        {
-            get => _adapter;
-            set => _adapter = value;
-        }
-
-        public int Threshold { get; set; } = 2;
+        public IListAdapter Adapter { get; set; }
         public bool IsPopupShowing { get; private set; }
-        public int ListSelection { get; set; } = AdapterView.InvalidPosition;
-        public View DropDownAnchorView { get; set; }
 
-        public void ShowDropDown() => IsPopupShowing = _adapter != null;
+        public void ShowDropDown() => IsPopupShowing = Adapter != null;
 
-        public void DismissDropDown()
-        {
-            if (!IsPopupShowing)
-                return;
-            IsPopupShowing = false;
-            DismissEvent?.Invoke(this, EventArgs.Empty);
-        }
+        public void DismissDropDown() => IsPopupShowing = false;
 
         public bool EnoughToFilter() => Length() >= Threshold;
 
-        internal override void OnTextChangedInternal(string oldText, string newText)
+        internal override void OnTextChangedInternal(string newText)
         {
-            base.OnTextChangedInternal(oldText, newText);
-            if (_completing || !IsFocused || _adapter == null)
+            base.OnTextChangedInternal(newText);
+            if (_completing || !IsFocused || Adapter == null)
                 return;
             if (EnoughToFilter())
             {
-                (_adapter as IFilterable)?.Filter?.InvokeFilter(newText);
+                (Adapter as IFilterable)?.Filter?.InvokeFilter(newText);
                 IsPopupShowing = true;
             }
             else
@@ -601,27 +413,20 @@ namespace Android.Widget
         /// <summary>What choosing item <paramref name="position"/> of the drop-down does.</summary>
         public void PerformCompletion(int position)
         {
-            if (_adapter == null || position < 0 || position >= _adapter.Count)
+            if (Adapter == null || position < 0 || position >= Adapter.Count)
                 return;
-            var item = _adapter.GetItem(position);
+            var item = Adapter.GetItem(position);
             _completing = true;
             try
             {
-                var filter = (_adapter as IFilterable)?.Filter;
-                Text = filter != null ? filter.ConvertResultToStringFormatted(item)?.ToString() : item?.ToString();
+                Text = item?.ToString();
             }
             finally
             {
                 _completing = false;
             }
             DismissDropDown();
-            ItemClick?.Invoke(this, new AdapterView.ItemClickEventArgs(null, null, position, _adapter.GetItemId(position)));
-        }
-
-        public void PerformCompletion()
-        {
-            if (ListSelection >= 0)
-                PerformCompletion(ListSelection);
+            ItemClick?.Invoke(this, new AdapterView.ItemClickEventArgs(position));
         }
     }
 

@@ -13,13 +13,11 @@ namespace Java.IO
 
     public class IOException : Java.Lang.Exception
     {
-        public IOException() { }
         public IOException(string message) : base(message) { }
     }
 
     public class FileNotFoundException : IOException
     {
-        public FileNotFoundException() { }
         public FileNotFoundException(string message) : base(message) { }
     }
 
@@ -32,15 +30,11 @@ namespace Java.IO
         }
 
         internal string Path { get; }
-
-        public bool Valid() => System.IO.File.Exists(Path);
     }
 
     /// <summary>A path on the host's file system.</summary>
     public class File : Java.Lang.Object, ISerializable, Java.Lang.IComparable
     {
-        public static readonly string Separator = "/";
-
         public File(string pathname)
         {
             Path = pathname ?? throw new ArgumentNullException(nameof(pathname));
@@ -56,28 +50,12 @@ namespace Java.IO
 
         public string Path { get; }
         public string AbsolutePath => System.IO.Path.GetFullPath(Path);
-        public File AbsoluteFile => new File(AbsolutePath);
-        public string CanonicalPath => AbsolutePath;
         public string Name => System.IO.Path.GetFileName(Path.TrimEnd('/'));
         public string Parent => System.IO.Path.GetDirectoryName(AbsolutePath.TrimEnd('/'));
-        public File ParentFile => Parent == null ? null : new File(Parent);
         public bool IsDirectory => Directory.Exists(Path);
         public bool IsFile => System.IO.File.Exists(Path);
 
         public bool Exists() => IsFile || IsDirectory;
-        public bool CanRead() => Exists();
-        public long Length() => IsFile ? new FileInfo(Path).Length : 0;
-        public long LastModified() => Exists() ? new DateTimeOffset(System.IO.File.GetLastWriteTimeUtc(Path)).ToUnixTimeMilliseconds() : 0;
-
-        public bool Mkdir()
-        {
-            if (Exists())
-                return false;
-            Directory.CreateDirectory(Path);
-            return true;
-        }
-
-        public bool Mkdirs() => Mkdir();
 
         public bool CreateNewFile()
         {
@@ -111,11 +89,6 @@ namespace Java.IO
         }
 
         public bool SetReadable(bool readable, bool ownerOnly) => Exists();
-        public bool SetReadable(bool readable) => Exists();
-        public bool SetWritable(bool writable, bool ownerOnly) => Exists();
-
-        public File[] ListFiles() => IsDirectory ? Directory.EnumerateFileSystemEntries(Path).OrderBy(p => p).Select(p => new File(p)).ToArray() : null;
-        public string[] List() => ListFiles()?.Select(f => f.Name).ToArray();
 
         public static File CreateTempFile(string prefix, string suffix, File directory)
         {
@@ -129,10 +102,6 @@ namespace Java.IO
                     return file;
             }
         }
-
-        public static File CreateTempFile(string prefix, string suffix) => CreateTempFile(prefix, suffix, null);
-
-        public int CompareTo(Java.Lang.Object another) => string.CompareOrdinal(Path, (another as File)?.Path);
 
         public override string ToString() => Path;
         public override bool Equals(object obj) => obj is File f && f.Path == Path;
@@ -152,7 +121,6 @@ namespace Java.Util
         }
 
         public static UUID FromString(string name) => new UUID(Guid.Parse(name));
-        public static UUID RandomUUID() => new UUID(Guid.NewGuid());
         public override string ToString() => _value.ToString("D");
         public override bool Equals(object obj) => obj is UUID u && u._value == _value;
         public override int GetHashCode() => _value.GetHashCode();
@@ -162,22 +130,13 @@ namespace Java.Util
     {
         readonly CultureInfo _culture;
 
-        public Locale(string language) : this(CultureInfo.GetCultureInfo(language))
-        {
-        }
-
-        public Locale(string language, string country) : this(CultureInfo.GetCultureInfo(language + "-" + country))
-        {
-        }
-
         internal Locale(CultureInfo culture)
         {
             _culture = culture;
         }
 
         public static Locale Default => new Locale(CultureInfo.CurrentCulture);
-        public static Locale Us => new Locale("en", "US");
-        public string Language => _culture.TwoLetterISOLanguageName;
+
         public string Country
         {
             get
@@ -187,15 +146,7 @@ namespace Java.Util
                 return dash < 0 ? "" : name.Substring(dash + 1);
             }
         }
-        public string DisplayName => _culture.DisplayName;
-        public override string ToString() => _culture.Name.Replace('-', '_');
-    }
-}
 
-namespace Java.Net
-{
-    public class URLEncoder
-    {
-        public static string Encode(string s, string enc) => Uri.EscapeDataString(s);
+        public override string ToString() => _culture.Name.Replace('-', '_');
     }
 }

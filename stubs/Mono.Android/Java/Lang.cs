@@ -12,16 +12,6 @@ namespace Java.Lang
     /// </summary>
     public class Object : IJavaObject, IDisposable
     {
-        public Object()
-        {
-        }
-
-        public Object(IntPtr handle, JniHandleOwnership transfer)
-        {
-        }
-
-        public IntPtr Handle => IntPtr.Zero;
-
         public void Dispose()
         {
             Dispose(true);
@@ -66,37 +56,16 @@ namespace Java.Lang
             }
         }
 
-        public static implicit operator Object(string value) => value == null ? null : new String(value);
         public static implicit operator Object(int value) => new Integer(value);
         public static implicit operator Object(long value) => new Long(value);
-        public static implicit operator Object(bool value) => new Boolean(value);
-        public static implicit operator Object(double value) => new Double(value);
-        public static implicit operator Object(float value) => new Float(value);
-        public static explicit operator string(Object value) => value?.ToString();
-        public static explicit operator int(Object value) => ((Integer)value).IntValue();
-        public static explicit operator long(Object value) => ((Long)value).LongValue();
-        public static explicit operator bool(Object value) => ((Boolean)value).BooleanValue();
-        public static explicit operator double(Object value) => ((Double)value).DoubleValue();
     }
 
     public interface ICharSequence : IJavaObject, IEnumerable<char>
     {
-        char CharAt(int index);
-        int Length();
         string ToString();
     }
 
-    public interface IRunnable : IJavaObject
-    {
-        void Run();
-    }
-
     public interface IComparable : IJavaObject
-    {
-        int CompareTo(Object another);
-    }
-
-    public interface ICloneable : IJavaObject
     {
     }
 
@@ -109,10 +78,6 @@ namespace Java.Lang
         {
             _value = value ?? "";
         }
-
-        public char CharAt(int index) => _value[index];
-
-        public int Length() => _value.Length;
 
         public override string ToString() => _value;
 
@@ -142,7 +107,6 @@ namespace Java.Lang
         public Integer(int value) { _value = value; }
         public override double DoubleValue() => _value;
         public override int IntValue() => _value;
-        public static Integer ValueOf(int value) => new Integer(value);
     }
 
     public sealed class Long : Number
@@ -151,7 +115,6 @@ namespace Java.Lang
         public Long(long value) { _value = value; }
         public override double DoubleValue() => _value;
         public override long LongValue() => _value;
-        public static Long ValueOf(long value) => new Long(value);
     }
 
     public sealed class Double : Number
@@ -181,93 +144,45 @@ namespace Java.Lang
 
     public class Throwable : System.Exception, IJavaObject
     {
-        public Throwable() { }
         public Throwable(string message) : base(message) { }
-        public Throwable(string message, System.Exception cause) : base(message, cause) { }
-        public IntPtr Handle => IntPtr.Zero;
         public void Dispose() { }
-        public virtual string LocalizedMessage => Message;
     }
 
     public class Exception : Throwable
     {
-        public Exception() { }
         public Exception(string message) : base(message) { }
-        public Exception(string message, System.Exception cause) : base(message, cause) { }
     }
 
     public class RuntimeException : Exception
     {
-        public RuntimeException() { }
         public RuntimeException(string message) : base(message) { }
     }
 
     public class IllegalStateException : RuntimeException
     {
-        public IllegalStateException() { }
         public IllegalStateException(string message) : base(message) { }
     }
 
     public class IllegalArgumentException : RuntimeException
     {
-        public IllegalArgumentException() { }
         public IllegalArgumentException(string message) : base(message) { }
     }
 
-    public class SecurityException : RuntimeException
-    {
-        public SecurityException() { }
-        public SecurityException(string message) : base(message) { }
-    }
-
-    public class InterruptedException : Exception
-    {
-        public InterruptedException() { }
-        public InterruptedException(string message) : base(message) { }
-    }
-
     /// <summary>A Java thread, run on a .NET thread.</summary>
-    public class Thread : Object, IRunnable
+    public class Thread : Object
     {
         readonly System.Threading.Thread _thread;
-        readonly IRunnable _target;
-
-        public Thread() : this((string)null)
-        {
-        }
 
         public Thread(string name)
         {
-            Name = name;
             _thread = new System.Threading.Thread(Run) { IsBackground = true, Name = name };
         }
 
-        public Thread(IRunnable target) : this((string)null)
+        public virtual void Run()
         {
-            _target = target;
         }
 
-        public string Name { get; set; }
-
-        public virtual void Run() => _target?.Run();
-
         public void Start() => _thread.Start();
-
-        public void Join() => _thread.Join();
-
-        public void Interrupt() => _thread.Interrupt();
-
-        public bool IsAlive => _thread.IsAlive;
-
-        public static void Sleep(long millis) => System.Threading.Thread.Sleep((int)millis);
     }
 
-}
-
-namespace Java.Interop
-{
-    /// <summary>Placeholder: the namespace the binding's type table lives in (002_JavaInterop).</summary>
-    public static class JavaInteropPlaceholder
-    {
-    }
 }

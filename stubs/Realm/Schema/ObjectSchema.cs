@@ -3,14 +3,8 @@ namespace Realms.Schema
 {
     public class ObjectSchema
     {
-        internal ObjectSchema(string name)
+        internal ObjectSchema()
         {
-            Name = name;
         }
-
-        /// <summary>
-        /// The class name.
-        /// </summary>
-        public string Name { get; }
     }
 }

@@ -10,19 +10,11 @@ namespace Symbol.XamarinEMDK.Barcode
         /// </summary>
         public sealed class DeviceIdentifier : Java.Lang.Object
         {
-            private readonly string _name;
-
-            private DeviceIdentifier(string name)
+            private DeviceIdentifier()
             {
-                _name = name;
             }
 
-            public static DeviceIdentifier Default { get; } = new DeviceIdentifier("DEFAULT");
-
-            public override string ToString()
-            {
-                return _name;
-            }
+            public static DeviceIdentifier Default { get; } = new DeviceIdentifier();
         }
 
         internal BarcodeManager()

@@ -22,20 +22,12 @@ namespace Symbol.XamarinEMDK.Barcode
         /// </summary>
         public sealed class TriggerTypes : Java.Lang.Object
         {
-            private readonly string _name;
-
-            private TriggerTypes(string name)
+            private TriggerTypes()
             {
-                _name = name;
             }
 
-            public static TriggerTypes Hard { get; } = new TriggerTypes("HARD");
-            public static TriggerTypes SoftAlways { get; } = new TriggerTypes("SOFT_ALWAYS");
-
-            public override string ToString()
-            {
-                return _name;
-            }
+            public static TriggerTypes Hard { get; } = new TriggerTypes();
+            public static TriggerTypes SoftAlways { get; } = new TriggerTypes();
         }
 
         public class DataEventArgs : EventArgs

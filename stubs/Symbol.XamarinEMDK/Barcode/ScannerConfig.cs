@@ -8,19 +8,11 @@ namespace Symbol.XamarinEMDK.Barcode
         /// </summary>
         public sealed class DecodeAudioFeedbackMode : Java.Lang.Object
         {
-            private readonly string _name;
-
-            private DecodeAudioFeedbackMode(string name)
+            private DecodeAudioFeedbackMode()
             {
-                _name = name;
             }
 
-            public static DecodeAudioFeedbackMode Both { get; } = new DecodeAudioFeedbackMode("BOTH");
-
-            public override string ToString()
-            {
-                return _name;
-            }
+            public static DecodeAudioFeedbackMode Both { get; } = new DecodeAudioFeedbackMode();
         }
 
         /// <summary>

@@ -8,19 +8,11 @@ namespace Symbol.XamarinEMDK.Barcode
         /// </summary>
         public sealed class DeviceType : Java.Lang.Object
         {
-            private readonly string _name;
-
-            private DeviceType(string name)
+            private DeviceType()
             {
-                _name = name;
             }
 
-            public static DeviceType Imager { get; } = new DeviceType("IMAGER");
-
-            public override string ToString()
-            {
-                return _name;
-            }
+            public static DeviceType Imager { get; } = new DeviceType();
         }
 
         internal ScannerInfo()

@@ -8,19 +8,11 @@ namespace Symbol.XamarinEMDK.Barcode
         /// </summary>
         public sealed class ScannerStates : Java.Lang.Object
         {
-            private readonly string _name;
-
-            private ScannerStates(string name)
+            private ScannerStates()
             {
-                _name = name;
             }
 
-            public static ScannerStates Idle { get; } = new ScannerStates("IDLE");
-
-            public override string ToString()
-            {
-                return _name;
-            }
+            public static ScannerStates Idle { get; } = new ScannerStates();
         }
 
         internal StatusData(ScannerStates state)

@@ -1,7 +1,6 @@
 using Android.App;
 using Android.Content;
 using Android.Graphics;
-using Android.Graphics.Drawables;
 using Android.OS;
 using Android.Runtime;
 using Android.Support.Design.Widget;
@@ -20,7 +19,6 @@ using System.Timers;
 using Realms;
 using VallaNix.CommonManagers;
 using Android.Support.V4.View;
-using Android.Graphics.Pdf;
 using Android.Support.V4.App;
 using VallaNix.Database;
 using VallaNix;
