@@ -34,8 +34,8 @@ namespace VallaNix
         }
 
         /// <summary>
-        /// Saves a new pickup and delivery for a route: two visits with their tasks, the tasks'
-        /// pair and an order row, which joins the route's first order. It returns false and sets
+        /// Saves a new pickup and delivery for a route in one write: two visits, two tasks, their
+        /// pair, an order row and the order that owns the row. It returns false and sets
         /// updatedRoute to null on any exception.
         /// </summary>
         public bool StoreNewTasks(long routeId, out RealmRoute updatedRoute,
@@ -51,10 +51,87 @@ namespace VallaNix
                 // the order row links to existing records.
                 cargo = ReloadIfUnManaged(cargo, cargo?.Id);
                 unit = ReloadIfUnManaged(unit, unit?.Id);
-                // The visits carry their tasks; the pair, the order row, the cargo and the unit join
-                // the stored route with them.
-                HandleVisitWithDepartureAndDestination(routeFromDb, departureVisit, destinationVisit, taskPair,
-                    orderRow, cargo, unit);
+                // The callers hand the tasks inside their visits; they are taken out, so the write
+                // below stores and links each task once.
+                pickupTask = pickupTask ?? departureVisit.Tasks.Single();
+                deliveryTask = deliveryTask ?? destinationVisit.Tasks.Single();
+                departureVisit.Tasks.Remove(pickupTask);
+                destinationVisit.Tasks.Remove(deliveryTask);
+                _realm.Write(() =>
+                {
+                    // Add dummy parent to avoid illegal state exception with orphaned tasks.
+                    departureVisit.Unknown = 1L;
+                    destinationVisit.Unknown = 2L;
+                    departureVisit.RouteId = routeId;
+                    destinationVisit.RouteId = routeId;
+                    // The visits are added first because the tasks take their VisitId from the ids
+                    // the visits have once they are stored.
+                    departureVisit = _realm.Add(departureVisit);
+                    destinationVisit = _realm.Add(destinationVisit);
+                    routeFromDb.Visits.Add(departureVisit);
+                    routeFromDb.Visits.Add(destinationVisit);
+
+                    pickupTask.VisitId = departureVisit.Id;
+                    deliveryTask.VisitId = destinationVisit.Id;
+
+                    // Set ids after visits ids are set
+                    taskPair.PickupTaskId = pickupTask.Id;
+                    taskPair.DeliveryTaskId = deliveryTask.Id;
+
+                    var newTaskPair = _realm.Add(taskPair);
+
+                    pickupTask.TaskPairId = newTaskPair.Id;
+                    deliveryTask.TaskPairId = newTaskPair.Id;
+
+                    var dbPickupTask = _realm.Add(pickupTask);
+                    var dbDeliveryTask = _realm.Add(deliveryTask);
+
+                    departureVisit.Tasks.Add(dbPickupTask);
+                    destinationVisit.Tasks.Add(dbDeliveryTask);
+
+                    // The markers are cleared once each visit has its task.
+                    departureVisit.Unknown = 0L;
+                    destinationVisit.Unknown = 0L;
+
+                    routeFromDb.TaskPairs.Add(newTaskPair);
+
+                    // A new task pair for an existing row comes without an order row.
+                    if (orderRow != null)
+                    {
+                        // The location is matched by comparing its string id with the row's numeric
+                        // LocationId turned into a string; if none matches, Location is null.
+                        orderRow.Location = routeFromDb.Locations.FirstOrDefault(l => l.Id == orderRow.LocationId.ToString());
+                        if (cargo != null) orderRow.CargoId = cargo.Id;
+                        if (unit != null) orderRow.UnitId = unit.Id;
+                        var dbOrderRow = _realm.Add(orderRow);
+                        dbOrderRow.SyncOnServer = 1;
+
+                        // The row joins the existing route order with its OrderId; if there is none, a
+                        // new order with a random negative id from -1 to -999999998 is made, so it
+                        // counts as temporary.
+                        var orders = routeFromDb.Orders.Where(o => o.Id == orderRow.OrderId);
+                        RealmOrder order = orders.FirstOrDefault();
+                        if (order == null)
+                        {
+                            order = new RealmOrder
+                            {
+                                Id = new Random().Next(1, 999999999) * -1,
+                                OrderNumber = "New Loose Unit Order",
+                                OrderRows = new List<RealmOrderRow>()
+                            };
+                            _realm.Add(order);
+                            routeFromDb.Orders.Add(order);
+                        }
+
+                        order.OrderRows.Add(dbOrderRow);
+                    }
+                    
+                    taskPair.PickupTask = dbPickupTask;
+                    taskPair.DeliveryTask = dbDeliveryTask;
+
+                    routeFromDb.DownloadedTimestamp = DateTime.Now;
+                    routeFromDb.SyncTimestamp = DateTime.UtcNow.Ticks;
+                });
                 // The route is cloned after the write so the caller receives a copy of the updated
                 // route.
                 updatedRoute = ObjectMapper.RouteToCloneRoute(routeFromDb);
@@ -160,14 +237,13 @@ namespace VallaNix
 
                         if (pickupPair != null)
                         {
-                            // A pair that matches on its pickup id gets its delivery id set, and
-                            // one that matches on its delivery id gets its pickup id set.
-                            pickupPair.DeliveryTaskId = t.NewId;
+                            // Each pair takes the new id on the end that matched.
+                            pickupPair.PickupTaskId = t.NewId;
                         }
 
                         if (deliveryPair != null)
                         {
-                            deliveryPair.PickupTaskId = t.NewId;
+                            deliveryPair.DeliveryTaskId = t.NewId;
                         }
                     }
 

@@ -80,11 +80,13 @@ namespace VallaNix {
                 .ForMember(x => x.ObjectSchema, opt => opt.Ignore())
                 .ForMember(x => x.Realm, opt => opt.Ignore());
 
+                // The rows are not copied; the callers copy or move them themselves.
                 cfg.CreateMap<RealmOrder, RealmOrder>()
                 .ForMember(x => x.IsValid, opt => opt.Ignore())
                 .ForMember(x => x.IsManaged, opt => opt.Ignore())
                 .ForMember(x => x.ObjectSchema, opt => opt.Ignore())
-                .ForMember(x => x.Realm, opt => opt.Ignore());
+                .ForMember(x => x.Realm, opt => opt.Ignore())
+                .ForMember(x => x.OrderRows, opt => opt.Ignore());
 
                 cfg.CreateMap<RealmOrderRow, RealmOrderRow>()
                 .ForMember(x => x.IsValid, opt => opt.Ignore())

@@ -1918,6 +1918,7 @@ namespace VallaNix
             var orderRow = new RealmOrderRow
             {
                 Id = newOrderRowId,
+                OrderId = route.Orders.First().Id,
                 CargoId = createParams.Cargo.Id,
                 BillingName = createParams.BillingName,
                 HazardousMaterial = createParams.HazardousMaterial
@@ -2706,6 +2707,7 @@ namespace VallaNix
             RealmOrderRow orderRow = new RealmOrderRow
             {
                 Id = orderRowId,
+                OrderId = route.Orders.FirstOrDefault()?.Id,
                 CargoId = createParams.Cargo.Id,
                 BillingName = createParams.BillingName,
                 HazardousMaterial = createParams.HazardousMaterial

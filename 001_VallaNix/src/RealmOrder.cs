@@ -43,7 +43,7 @@ namespace VallaNix
         public RealmParty Consignee { get; set; }
 
         [Preserve]
-        public IList<RealmOrderRow> OrderRows { get; }
+        public IList<RealmOrderRow> OrderRows { get; set; }
 
         [Preserve]
         public IList<RealmAdditionalInfo> AdditionalInfos { get; }

@@ -49,6 +49,12 @@ namespace VallaNix
         [Ignored]
         public RealmCargo Cargo { get; set; }
 
+        /// <summary>
+        /// Not stored. LocationId is the persisted link to the route's location.
+        /// </summary>
+        [Ignored]
+        public RealmLocation Location { get; set; }
+
 
 
         private long? _id;
@@ -72,6 +78,45 @@ namespace VallaNix
         {
             get { return IsManaged ? (long?)GetNullableRealmIntegerValue<long>("CargoId") : _cargoId; }
             set { if (!IsManaged) { _cargoId = value; RaisePropertyChanged("CargoId"); } else { SetNullableRealmIntegerValue<long>("CargoId", value); } }
+        }
+
+        private long? _orderId;
+        [WovenProperty]
+        [Preserve]
+        public long? OrderId
+        {
+            get { return IsManaged ? (long?)GetNullableRealmIntegerValue<long>("OrderId") : _orderId; }
+            set { if (!IsManaged) { _orderId = value; RaisePropertyChanged("OrderId"); } else { SetNullableRealmIntegerValue<long>("OrderId", value); } }
+        }
+
+        private long? _locationId;
+        [WovenProperty]
+        [Preserve]
+        public long? LocationId
+        {
+            get { return IsManaged ? (long?)GetNullableRealmIntegerValue<long>("LocationId") : _locationId; }
+            set { if (!IsManaged) { _locationId = value; RaisePropertyChanged("LocationId"); } else { SetNullableRealmIntegerValue<long>("LocationId", value); } }
+        }
+
+        private long? _unitId;
+        [WovenProperty]
+        [Preserve]
+        public long? UnitId
+        {
+            get { return IsManaged ? (long?)GetNullableRealmIntegerValue<long>("UnitId") : _unitId; }
+            set { if (!IsManaged) { _unitId = value; RaisePropertyChanged("UnitId"); } else { SetNullableRealmIntegerValue<long>("UnitId", value); } }
+        }
+
+        /// <summary>
+        /// 1 for a row made on the device that the server is to store.
+        /// </summary>
+        private int _syncOnServer;
+        [WovenProperty]
+        [Preserve]
+        public int SyncOnServer
+        {
+            get { return IsManaged ? (int)GetRealmIntegerValue<int>("SyncOnServer") : _syncOnServer; }
+            set { if (!IsManaged) { _syncOnServer = value; RaisePropertyChanged("SyncOnServer"); } else { SetRealmIntegerValue<int>("SyncOnServer", value); } }
         }
 
         private string _billingName;
@@ -307,6 +352,10 @@ namespace VallaNix
                 // written even when null, so with skipDefaults a stored CargoId is still replaced
                 // by null.
                 obj.CargoId = obj._cargoId;
+                obj.OrderId = obj._orderId;
+                obj.LocationId = obj._locationId;
+                obj.UnitId = obj._unitId;
+                obj.SyncOnServer = obj._syncOnServer;
 
                 // With skipDefaults, a null string counts as "not set" and is skipped, so an
                 // update keeps the stored value. Without skipDefaults, null overwrites it.

@@ -47,6 +47,9 @@ namespace VallaNix
         private string _CheckedForRemovingDT;
         private string _StartedBy_VehicleToken;
         private string _StartedBy_Vehicle;
+        private IList<RealmLocation> _Locations;
+        private DateTimeOffset _DownloadedTimestamp;
+        private long _SyncTimestamp;
 
         [Preserve]
         public RealmRoute()
@@ -726,6 +729,35 @@ namespace VallaNix
                 }
             }
         }
+        /// <summary>
+        /// The places of the route that its order rows refer to by LocationId.
+        /// </summary>
+        [Preserve]
+        [WovenProperty]
+        public IList<RealmLocation> Locations
+        {
+            get { return _Locations ?? (_Locations = IsManaged ? GetListValue<RealmLocation>("Locations") : new List<RealmLocation>()); }
+        }
+        /// <summary>
+        /// When the route last took in changes made on the device.
+        /// </summary>
+        [Preserve]
+        [WovenProperty]
+        public DateTimeOffset DownloadedTimestamp
+        {
+            get { return IsManaged ? GetDateTimeOffsetValue("DownloadedTimestamp") : _DownloadedTimestamp; }
+            set { if (!IsManaged) { _DownloadedTimestamp = value; RaisePropertyChanged("DownloadedTimestamp"); } else { SetDateTimeOffsetValue("DownloadedTimestamp", value); } }
+        }
+        /// <summary>
+        /// The same moment as DownloadedTimestamp, in UTC ticks.
+        /// </summary>
+        [Preserve]
+        [WovenProperty]
+        public long SyncTimestamp
+        {
+            get { return IsManaged ? (long)GetRealmIntegerValue<long>("SyncTimestamp") : _SyncTimestamp; }
+            set { if (!IsManaged) { _SyncTimestamp = value; RaisePropertyChanged("SyncTimestamp"); } else { SetRealmIntegerValue<long>("SyncTimestamp", value); } }
+        }
 
 
 
@@ -1053,6 +1085,20 @@ namespace VallaNix
                     route.StartedBy_VehicleToken = route._StartedBy_VehicleToken;
                 if (!skipDefaults || route._StartedBy_Vehicle != null)
                     route.StartedBy_Vehicle = route._StartedBy_Vehicle;
+                if (!skipDefaults || route._Locations != null)
+                {
+                    var locations = route._Locations;
+                    route._Locations = null;
+                    if (!skipDefaults)
+                        route.Locations.Clear();
+                    foreach (var location in locations ?? new List<RealmLocation>())
+                    {
+                        route.Realm.Add(location, update);
+                        route.Locations.Add(location);
+                    }
+                }
+                route.DownloadedTimestamp = route._DownloadedTimestamp;
+                route.SyncTimestamp = route._SyncTimestamp;
             }
 
             [Preserve]

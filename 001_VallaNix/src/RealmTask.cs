@@ -169,6 +169,12 @@ namespace VallaNix
         public long? OrderRowId { get; set; }
 
         [Preserve]
+        public long? VisitId { get; set; }
+
+        [Preserve]
+        public string TaskPairId { get; set; }
+
+        [Preserve]
         public RealmAmounts AmountsOrdered { get; set; }
 
         [Preserve]

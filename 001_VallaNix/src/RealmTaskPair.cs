@@ -14,6 +14,12 @@ namespace VallaNix
         [PrimaryKey, Preserve]
         public string ID { get; set; } = System.Guid.NewGuid().ToString();
 
+        /// <summary>
+        /// ID, under the name the tasks' TaskPairId takes it from.
+        /// </summary>
+        [Ignored]
+        public string Id => ID;
+
         [Preserve]
         public long? PickupTaskId { get; set; }
 
@@ -22,5 +28,14 @@ namespace VallaNix
 
         [Preserve]
         public bool SynchronizedWithBackend { get; set; }
+
+        /// <summary>
+        /// Not stored: the paired tasks, set in memory when a new pair is stored.
+        /// </summary>
+        [Ignored]
+        public RealmTask PickupTask { get; set; }
+
+        [Ignored]
+        public RealmTask DeliveryTask { get; set; }
     }
 }

@@ -287,6 +287,13 @@ namespace VallaNix
 
         public bool SyncCancelledBecauseOfError { get; internal set; }
 
+        /// <summary>
+        /// A marker set while a new visit is stored before its task is linked.
+        /// </summary>
+        public long Unknown { get; set; }
+
+        public long RouteId { get; set; }
+
         public IList<RealmTask> Tasks { get; }
 
         public IList<RealmCustomerAcknowledgement> CustomerAcknowledgements { get; }

@@ -123,6 +123,10 @@ namespace Realms
 
         protected void SetNullableDoubleValue(string propertyName, double? value) => SetValue(propertyName, value);
 
+        protected DateTimeOffset GetDateTimeOffsetValue(string propertyName) => (DateTimeOffset?)GetValue(propertyName) ?? default;
+
+        protected void SetDateTimeOffsetValue(string propertyName, DateTimeOffset value) => SetValue(propertyName, value);
+
         protected RealmInteger<T> GetRealmIntegerValue<T>(string propertyName) where T : struct
         {
             return new RealmInteger<T>((T?)GetValue(propertyName) ?? default(T));

@@ -55,7 +55,8 @@ namespace VallaNix.Tests
             var destination = new RealmVisit { Id = firstTemporaryId - 2, PlaceName = "Offline B" };
             destination.Tasks.Add(new RealmTask { Id = delivery, Subtype = "DELIV", OrderRowId = firstTemporaryId - 4 });
             Assert.True(R2MSApp.Db.StoreNewTasks(routeId, out _, departure, destination, null, null,
-                new RealmTaskPair { PickupTaskId = pickup, DeliveryTaskId = delivery }, new RealmOrderRow { Id = firstTemporaryId - 4 }));
+                new RealmTaskPair { PickupTaskId = pickup, DeliveryTaskId = delivery },
+                new RealmOrderRow { Id = firstTemporaryId - 4, OrderId = R2MSApp.Db.GetRouteAsMemoryClone(routeId).Orders.First().Id }));
         }
 
         [Fact]
@@ -125,6 +126,51 @@ namespace VallaNix.Tests
                 Assert.False(SynchronizationWithBackendTask.CheckUnsendRealizations(sent));
                 db.RemoveRouteFromDatabase(91201);
             });
+        }
+
+        [Fact]
+        public void NewOrderOnStoredVisitsIsSentAndItsTaskPairTakesThePermanentIds()
+        {
+            // The driver's session and the route as the backend has them.
+            lock (InProcessApp.Backend.Sync)
+            {
+                InProcessApp.Backend.Sessions["new-order-token"] = new BackendStub.Session { Token = "new-order-token", UserIdent = "sulo", VehicleIdent = "KVX-512" };
+                InProcessApp.Backend.List("routes").Add(System.Text.Json.Nodes.JsonNode.Parse(
+                    "{\"vehicleIdent\": \"KVX-512\", \"route\": {\"id\": 91401, \"visits\": []}, \"orders\": []}"));
+            }
+            var prefs = InProcessApp.Run(() => Android.App.Application.Context.GetSharedPreferences("R2MS", Android.Content.FileCreationMode.Private));
+            string token = prefs.GetString("bearerToken", null);
+            prefs.Edit().PutString("bearerToken", "new-order-token").Commit();
+            try
+            {
+                var db = R2MSApp.Db;
+                var route = Route(91401, "New order", (92401, 94401, "PICKUP"), (92402, 94402, "DELIV"));
+                foreach (var (visit, id, subtype) in new[] { (route.Visits[0], -91401L, "PICKUP"), (route.Visits[1], -91402L, "DELIV") })
+                {
+                    visit.Tasks.Add(new RealmTask { Id = id, Subtype = subtype, OrderRowId = -91403, AmountsOrdered = new RealmAmounts { UnitId = 1, PlannedAmount = 12 },
+                        AmountsPlanned = new RealmAmounts { UnitId = 1, PlannedAmount = 12 }, DeliveryPlace = new RealmDeliveryPlace() });
+                }
+                route.TaskPairs.Add(new RealmTaskPair { PickupTaskId = -91401, DeliveryTaskId = -91402 });
+                var order = new RealmOrder { Id = -91404 };
+                order.OrderRows.Add(new RealmOrderRow { Id = -91403, CargoId = 8001 });
+                route.Orders.Add(order);
+                InProcessApp.Run(() => db.WriteRouteToDatabase(route, out _, out _));
+                Assert.True(SynchronizationWithBackendTask.IsRouteNewOrderDataOutOfSynch(db.GetRouteAsMemoryClone(91401)));
+
+                // The sync's send of the new order, and the backend's ids stored as it stores them.
+                var answer = InProcessApp.Run(() => Backend.PostVisitsNewOrderAsync(91401, db.GetRouteAsMemoryClone(91401))).GetAwaiter().GetResult();
+                Assert.True(InProcessApp.Run(() => db.StorePermanentIdsNewOrder(answer.ResponseIdMap, 91401)));
+
+                var sent = db.GetRouteAsMemoryClone(91401);
+                var tasks = sent.Visits.Select(v => v.Tasks.Last()).ToList();
+                Assert.All(tasks, t => Assert.True(t.Id > 0));
+                Assert.Equal((tasks[0].Id, tasks[1].Id), (sent.TaskPairs.Single().PickupTaskId, sent.TaskPairs.Single().DeliveryTaskId));
+                InProcessApp.Run(() => db.RemoveRouteFromDatabase(91401));
+            }
+            finally
+            {
+                prefs.Edit().PutString("bearerToken", token).Commit();
+            }
         }
 
         [Fact]

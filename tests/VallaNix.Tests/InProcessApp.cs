@@ -24,6 +24,9 @@ namespace VallaNix.Tests
             return server;
         });
 
+        /// <summary>The backend replacement's state, once the app is started.</summary>
+        public static BackendState Backend => BackendServer.GetState(backend.Value);
+
         /// <summary>Runs on the app's UI thread, as the app's own code runs, once the app is started.</summary>
         public static T Run<T>(Func<T> func)
         {

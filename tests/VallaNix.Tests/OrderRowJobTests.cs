@@ -55,6 +55,29 @@ namespace VallaNix.Tests
         }
 
         [Fact]
+        public void J26_LoadingsAfterTheUnloadingAreStoredAsNewTaskPairsOfTheOrder()
+        {
+            using var app = new AppSession();
+            var screens = app.Run(NewOrderLoaded.Concat(new[]
+            {
+                "tap unload", "tap save_button", "wait 1",
+                // Another destination makes a new row; the same places again a new pair of the row.
+                "tap plus", "tap destinationPlaceSelector/buttonSearch", "item list_select_items 2", "type editTextAmount 5", "tap okButton", "wait 2",
+                "tap taskPairTableLayout[0]/plus", "type editTextAmount 7", "tap okButton", "wait 2",
+            }).ToArray());
+
+            Assert.Contains("TextView#amount_string \"27/20 t\"", screens[^1]);
+            Assert.Contains("TextView#unload_place_name \"Kuusirannan työmaa\"", screens[^1]);
+            var entry = OpenOrders(app).Single();
+            var rows = entry["orders"].AsArray().Single()["orderRows"].AsArray().Select(r => (long)r["id"]).ToArray();
+            Assert.Equal(2, rows.Length);
+            var pickups = Tasks(entry, "PICKUP").Select(p => p.Task).ToArray();
+            Assert.Equal(new[] { rows[0], rows[1], rows[0] }, pickups.Select(t => (long)t["orderRowId"]));
+            Assert.Equal(pickups.Select(t => (long)t["id"]), entry["route"]["taskPairs"].AsArray().Select(p => (long)p["pickupTaskId"]));
+            Assert.Equal(Tasks(entry, "DELIV").Select(d => (long)d.Task["id"]), entry["route"]["taskPairs"].AsArray().Select(p => (long)p["deliveryTaskId"]));
+        }
+
+        [Fact]
         public void J32_CustomerSignsTheLoading()
         {
             using var app = new AppSession();
