@@ -755,9 +755,11 @@ namespace VallaNix
         {
             try
             {
-                // The result is not checked, so a cancelled signature does not stop the route from
-                // finishing.
-                await MaybeAskDriverSignature(route);
+                // A cancelled signature (or one that could not be stored) leaves the route unfinished.
+                if (!await MaybeAskDriverSignature(route))
+                {
+                    return;
+                }
                 if (Instance.IsWorkingForRoute((long)route.Id))
                 {
                     await Instance.EndWorkForRouteAsync((long)route.Id);

@@ -118,8 +118,10 @@ namespace VallaNix.Tests
                 data["routes"][2]["orders"][0]["orderRows"][0]["hazardousMaterial"] = new JsonObject { ["unNumber"] = 1202, ["officialName"] = "DIESELÖLJY", ["hazardClass"] = "3" }));
             var screens = app.Run(UrhoDrivesRoute1003.Concat(new[]
             {
-                "tap change_state", "tap Ges_Signature", "type Edt_Signature_Clarification Urho K", "tap Btn_Signature_Ok", "wait 2", "menu home",
+                "tap change_state", "back", "menu home", "menu navigation_activeRoutes", "tap change_state", "tap Ges_Signature", "type Edt_Signature_Clarification Urho K", "tap Btn_Signature_Ok", "wait 2", "menu home",
             }).ToArray());
+            // The signature cancelled: the route stays active until it is signed.
+            Assert.Contains("== SignatureActivity", screens[^10]);
             Assert.Contains("Button#change_state \"Finish the route\"", screens[^7]);
             Assert.Contains("== SignatureActivity", screens[^6]);
             Assert.Contains("navigation_activeRoutes(Active routes (0))[x], navigation_oldRoutes(Finished routes (1))", screens[^1]);
