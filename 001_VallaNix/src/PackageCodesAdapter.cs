@@ -136,10 +136,10 @@ namespace VallaNix
                 return;
             }
 
-            // The planned row with this barcode supplies the task and the package type; the type
-            // falls back to defaultPackageType.
+            // The planned row with this barcode supplies the task and the package type; a code no
+            // row plans goes to the first task, and the type falls back to defaultPackageType.
             var deletedItem = items.FirstOrDefault(c => c.Barcode == code);
-            deletedItem.Task.ReadPackages.Add(new RealmPackage
+            (deletedItem?.Task ?? tasks.First()).ReadPackages.Add(new RealmPackage
             {
                 IdentificationCode = code,
                 PackageTypeIdent = deletedItem?.PackageTypeIdent ?? defaultPackageType

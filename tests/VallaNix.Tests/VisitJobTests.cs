@@ -70,18 +70,19 @@ namespace VallaNix.Tests
             var screens = app.Run(AppSession.DriverWithRoutes.Concat(new[]
             {
                 "tap change_state", "wait 2", "tap visit_item_action", "tap packageCodeButton",
-                "tap readCodeButton", "scan JK0015502001", "scan JK0015502002", "back", "menu visit_menu_end", "dialog positive",
+                "tap readCodeButton", "scan JK0015502001", "scan JK0015502002", "scan JK0015502999", "back", "menu visit_menu_end", "dialog positive",
             }).ToArray());
             int opened = AppSession.DriverWithRoutes.Length + 4;
             Assert.Contains("TextView#packageReadStatus \"Kuittaa kaikki kuljetusyksiköt\"", screens[opened]);
             Assert.Contains("TextView#packageReadStatus \"Kuittaa kaikki kuljetusyksiköt\"", screens[opened + 2]);
             Assert.Contains("TextView#packageReadStatus \"Kuljetusyksiköt kuitattu.\"", screens[opened + 3]);
             Assert.Contains("toast: Kaikki koodit luettu", screens[opened + 3]);
+            Assert.Contains("\"JK0015502999\"", screens[opened + 4]);
             Assert.Contains("\"End the visit?\"", screens[^2]);
             lock (app.State.Sync)
             {
                 var codes = Task(Visit(app, 1002, 2003))["readPackages"].AsArray().Select(p => BackendState.Str(p["identificationCode"]));
-                Assert.Equal(new[] { "JK0015502001", "JK0015502002" }, codes);
+                Assert.Equal(new[] { "JK0015502001", "JK0015502002", "JK0015502999" }, codes);
                 Assert.NotNull(Visit(app, 1002, 2003)["departed"]);
             }
         }
