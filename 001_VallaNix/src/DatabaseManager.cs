@@ -985,6 +985,18 @@ namespace VallaNix
                         visitToStore.AdditionalInfos.Add(info);
                     }
                 }
+                // An attachment already uploaded keeps the backend's file reference, though the
+                // visit to store may be a copy made before the upload.
+                foreach (var attachment in visitToStore.GetAllAttachments())
+                {
+                    var stored = _realm.Find<RealmAttachment>(attachment.ID);
+                    if (stored?.PreStoredToBackend == true)
+                    {
+                        attachment.PreStoredToBackend = true;
+                        attachment.PrestoredAttachmentUriFromBackend = stored.PrestoredAttachmentUriFromBackend;
+                        attachment.SynchronizedWithBackend = stored.SynchronizedWithBackend;
+                    }
+                }
                 _realm.Add(visitToStore, update: true);
             }));
         }

@@ -106,21 +106,24 @@ namespace VallaNix.Tests
             File.WriteAllBytes(photo, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAAC0lEQVR4nGNgAAIAAAUAAXpeqz8AAAAASUVORK5CYII="));
             var screens = app.Run(NewOrderLoaded.Concat(new[]
             {
-                "tap dropdown", "tap openImagesButton", "menu action_capture_image", "photo " + photo, "tap ImagesOk",
-                "tap unload", "tap save_button", "wait 1",
+                "tap dropdown", "tap openImagesButton", "menu action_capture_image", "photo " + photo, "tap ImagesOk", "wait 35",
+                "tap openImagesButton", "menu action_attach_image", "photo " + photo, "tap ImagesOk", "tap unload", "tap save_button", "wait 1",
                 "tap changeStateButton", "dialog positive", "wait 1", "menu home", "menu navigation_oldRoutes", "tap card", "tap dropdown", "tap openImagesButton",
             }).ToArray());
 
-            Assert.Contains("ThumbnailsRecyclerView (1 items)", screens[^13]);
+            Assert.Contains("ThumbnailsRecyclerView (1 items)", screens[^18]);
             // The photos are kept; those of a finished order are only shown.
-            Assert.Contains("ThumbnailsRecyclerView (1 items)", screens[^1]);
+            Assert.Contains("ThumbnailsRecyclerView (2 items)", screens[^1]);
             Assert.DoesNotContain("action_capture_image", screens[^1]);
             Assert.DoesNotContain("ImagesOk", screens[^1]);
             var delivery = Tasks(OpenOrders(app).Single(), "DELIV").Single();
-            var uri = (string)delivery.Task["taskAdditionalInfos"].AsArray().SelectMany(i => i["preStoredAttachments"].AsArray()).Single()["fileUri"];
+            var uris = delivery.Task["taskAdditionalInfos"].AsArray().SelectMany(i => i["preStoredAttachments"].AsArray()).Select(a => (string)a["fileUri"]);
             lock (app.State.Sync)
             {
-                Assert.Equal("image/jpeg", app.State.Files[uri.Substring(uri.LastIndexOf('/') + 1)].ContentType);
+                // Each photo is uploaded once, the first before the second is added.
+                Assert.Equal(2, app.State.Files.Count);
+                Assert.Equal(2, uris.Count());
+                Assert.All(uris, uri => Assert.Equal("image/jpeg", app.State.Files[uri.Substring(uri.LastIndexOf('/') + 1)].ContentType));
             }
         }
 
