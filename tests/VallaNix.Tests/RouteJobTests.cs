@@ -96,14 +96,31 @@ namespace VallaNix.Tests
         }
 
         [Fact]
-        public void J9_StartingARouteSendsTheStartAndMovesItToTheActiveList()
+        public async Task J9_StartingARouteSendsTheStartAndMovesItToTheActiveList()
         {
             using var app = new AppSession();
-            var screens = app.Run(AppSession.DriverWithRoutes.Concat(new[] { "location 62.24 25.72", "tap change_state", "wait 2", "menu home" }).ToArray());
+            // Once route 1002 is started, the backend assigns route 1003 to the vehicle too: the pull on
+            // the active routes brings it.
+            var assign = Task.Run(() =>
+            {
+                for (var clock = Stopwatch.StartNew(); clock.Elapsed < TimeSpan.FromSeconds(90); Thread.Sleep(20))
+                {
+                    lock (app.State.Sync)
+                    {
+                        if (Route(app, 1002)["started"] != null)
+                        {
+                            app.State.FindRoute(1003)["vehicleIdent"] = "KVX-512";
+                            return;
+                        }
+                    }
+                }
+            });
+            var screens = app.Run(AppSession.DriverWithRoutes.Concat(new[] { "location 62.24 25.72", "tap change_state", "wait 2", "tap swipe_to_refresh", "wait 2", "menu home" }).ToArray());
+            await assign;
             Assert.Contains("== MainActivity \"Active routes\"", screens[^1]);
             Assert.Contains("Lavatavarat Vehkalaan", screens[^1]);
             Assert.Contains("Button#visit_item_action \"Arrive\"", screens[^1]);
-            Assert.Contains("navigation_newRoutes(New routes (1)), navigation_activeRoutes(Active routes (1))[x]", screens[^1]);
+            Assert.Contains("navigation_newRoutes(New routes (2)), navigation_activeRoutes(Active routes (1))[x]", screens[^1]);
             lock (app.State.Sync)
             {
                 Assert.Contains("62.24", Route(app, 1002)["started"].ToJsonString());

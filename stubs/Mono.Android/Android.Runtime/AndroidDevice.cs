@@ -316,13 +316,10 @@ namespace Android.Runtime
 
         public static string Tap(string idName) => Act(idName, view =>
         {
+            if (view is Android.Support.V4.Widget.SwipeRefreshLayout refresh)
+                return refresh.PerformRefresh() ? null : idName + " is disabled";
             if (!view.Enabled)
                 return idName + " is disabled";
-            if (view is Android.Support.V4.Widget.SwipeRefreshLayout refresh)
-            {
-                refresh.PerformRefresh();
-                return null;
-            }
             view.RequestFocus();
             view.PerformClick();
             return null;

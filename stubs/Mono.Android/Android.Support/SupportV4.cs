@@ -403,13 +403,15 @@ namespace Android.Support.V4.Widget
 
         public void SetColorSchemeColors(params int[] colors) { }
 
-        /// <summary>What a pull-down does: starts refreshing and raises Refresh.</summary>
-        internal void PerformRefresh()
+        /// <summary>What a pull-down does: drags the list inside first, then, if enabled, starts refreshing and raises Refresh.</summary>
+        internal bool PerformRefresh()
         {
+            (GetChildAt(0) as Android.Support.V7.Widget.RecyclerView)?.DragAtTop();
             if (!Enabled)
-                return;
+                return false;
             Refreshing = true;
             Refresh?.Invoke(this, EventArgs.Empty);
+            return true;
         }
     }
 

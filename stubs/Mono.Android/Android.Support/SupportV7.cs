@@ -85,6 +85,8 @@ namespace Android.Support.V7.Widget
     public class RecyclerView : ViewGroup
     {
         public const int NoPosition = -1;
+        const int ScrollStateIdle = 0;
+        const int ScrollStateDragging = 1;
 
         public abstract class AdapterDataObserver : Java.Lang.Object
         {
@@ -151,6 +153,7 @@ namespace Android.Support.V7.Widget
         Observer _observer;
         LayoutManager _layout;
         bool _populatePending;
+        readonly List<OnScrollListener> _scrollListeners = new List<OnScrollListener>();
 
         public RecyclerView(Context context) : base(context) { }
         public RecyclerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
@@ -185,9 +188,21 @@ namespace Android.Support.V7.Widget
             SchedulePopulate();
         }
 
-        public void AddOnScrollListener(OnScrollListener listener) { }
+        public void AddOnScrollListener(OnScrollListener listener) => _scrollListeners.Add(listener);
         public void ScrollToPosition(int position) { }
+
+        /// <summary>The list shows all its items, so it stays at its top.</summary>
         public int ComputeVerticalScrollOffset() => 0;
+
+        /// <summary>A finger's drag at the top of the list: the listeners see it dragging, then idle.</summary>
+        internal void DragAtTop()
+        {
+            foreach (var state in new[] { ScrollStateDragging, ScrollStateIdle })
+            {
+                foreach (var listener in _scrollListeners.ToArray())
+                    listener.OnScrollStateChanged(this, state);
+            }
+        }
 
         public ViewHolder GetChildViewHolder(View child) => child?.StandInHolder as ViewHolder;
 
