@@ -14,16 +14,16 @@ namespace VallaNix.Tests
     public class OpenOrderJobTests
     {
         /// <summary>
-        /// The new-order form: customer Peltolan Tukku Oy, departure place item N of the list, to
-        /// Kelloniemen halli, 24 of Murske 0/16 in unit item U; OK.
+        /// The new-order form: the amount 24 typed first, customer Peltolan Tukku Oy, departure place
+        /// item N of the list, to Kelloniemen halli, Murske 0/16 in unit item U; OK.
         /// </summary>
         static string[] OrderForm(int departure, int unit) => new[]
         {
-            "tap customerSelector/buttonSearch", "item list_select_items 0",
+            "type editTextOrderAmount 24", "tap customerSelector/buttonSearch", "item list_select_items 0",
             "tap departureLocationSelector/buttonSearch", $"item list_select_items {departure}",
             "tap destinationLocationSelector/buttonSearch", "item list_select_items 1",
             "tap cargoSelector/buttonSearch", "item list_select_items 0",
-            $"item editTextSelectedUnit {unit}", "type editTextOrderAmount 24", "tap okButton", "wait 2",
+            $"item editTextSelectedUnit {unit}", "tap okButton", "wait 2",
         };
 
         /// <summary>A new order from the route list's menu (from Hiidenmäen louhos, in t unless said), then opened from the active routes.</summary>
@@ -57,22 +57,27 @@ namespace VallaNix.Tests
         public void J24_DriverCreatesAnOrderThatTheBackendStoresUnderPermanentIds()
         {
             using var app = new AppSession();
-            var screens = app.Run(AppSession.DriverLogin.Concat(new[] { "menu home", "menu creationsNavigationFragment" }).Concat(OrderForm(0, 0)).ToArray());
+            // The reference and the amount typed first, and the tick "job at departure place", outlast
+            // the search lists opened after them.
+            var form = OrderForm(0, 0).Prepend("type editTextCustomerReference PO-77").ToList();
+            form.Insert(form.IndexOf("tap cargoSelector/buttonSearch"), "tap jobExecPlace");
+            var screens = app.Run(AppSession.DriverLogin.Concat(new[] { "menu home", "menu creationsNavigationFragment" }).Concat(form).ToArray());
 
             Assert.Contains("Murske 0/16 (Kalliomurske 0/16)", screens[^2]);
             Assert.Contains("\"0/24 t\"", screens[^2]);
             Assert.Contains("== MainActivity \"Active routes\"", screens[^1]);
-            Assert.Contains("Louhostie 4  ➔  Hallikatu 7", screens[^1]);
+            Assert.Contains("Louhostie 4  ➔  Louhostie 4", screens[^1]);
             lock (app.State.Sync)
             {
                 var entry = NewRoute(app);
                 var route = entry["route"];
                 Assert.Equal("KVX-512", (string)entry["vehicleIdent"]);
                 Assert.NotNull(route["started"]);
-                Assert.Equal(new long?[] { 3001, 3005 }, route["visits"].AsArray().Select(v => BackendState.Long(v["placeId"])));
+                Assert.Equal(new long?[] { 3001, 3001 }, route["visits"].AsArray().Select(v => BackendState.Long(v["placeId"])));
                 Assert.All(route["visits"].AsArray(), v => Assert.True((long)v["visitId"] > 0 && (long)v["tasks"][0]["id"] > 0));
                 var order = entry["orders"][0];
                 Assert.Equal(7002, (long)order["customerId"]);
+                Assert.Equal("PO-77", (string)order["customerReference"]);
                 Assert.Equal(8001, (long)order["orderRows"][0]["cargoId"]);
                 Assert.Equal(24, (double)route["visits"][0]["tasks"][0]["amountsOrdered"]["planAmount"]);
                 // The order card shows the order under its permanent id.

@@ -2,7 +2,8 @@
 // Android.Support.V4.App.Fragment: fragment managers that run transactions (add, replace, remove,
 // detach, attach, back stack) and move each fragment through its lifecycle in Android's order
 // (OnCreate, OnCreateView, OnViewCreated, OnActivityCreated, OnViewStateRestored, OnStart,
-// OnResume, and back down OnPause, OnStop, OnDestroy, OnDetach).
+// OnResume, and back down OnPause, OnStop, OnDestroy, OnDetach); a fragment whose view is destroyed
+// keeps its views' state and gets it back when its view is made again.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -37,6 +38,9 @@ namespace Android.Runtime
         internal bool Detached;
         internal bool InBackStack;
         internal bool FromLayout;
+
+        /// <summary>The state of the views, kept by id while the view is destroyed (on the back stack, say) and given back when it is made again.</summary>
+        internal Dictionary<int, IParcelable> SavedViewState;
 
         public string Tag { get; internal set; }
         public int Id { get; internal set; }
@@ -363,6 +367,9 @@ namespace Android.Runtime
                     case FragmentCore.LifeState.ViewCreated:
                         f.OnActivityCreated(null);
                         f.AfterActivityCreated();
+                        if (f.SavedViewState != null)
+                            f.View?.DispatchRestoreInstanceState(f.SavedViewState);
+                        f.SavedViewState = null;
                         f.OnViewStateRestored(null);
                         f.State = FragmentCore.LifeState.ActivityCreated;
                         break;
@@ -393,6 +400,7 @@ namespace Android.Runtime
                         f.State = FragmentCore.LifeState.ActivityCreated;
                         break;
                     case FragmentCore.LifeState.ActivityCreated:
+                        f.View?.DispatchSaveInstanceState(f.SavedViewState = new Dictionary<int, IParcelable>());
                         f.State = FragmentCore.LifeState.ViewCreated;
                         break;
                     case FragmentCore.LifeState.ViewCreated:

@@ -204,6 +204,8 @@ namespace Android.Support.V7.Widget
             }
         }
 
+        internal override bool FreezesSelfOnly => true;
+
         public ViewHolder GetChildViewHolder(View child) => child?.StandInHolder as ViewHolder;
 
         internal void SchedulePopulate()

@@ -1,7 +1,9 @@
 // Stand-in for Xamarin.Android's Android.Views.View: a view object that keeps its state (id,
 // visibility, enabled, tag, focus, bounds) and raises the events the app subscribes to when the
-// host acts on it (PerformClick, PerformLongClick, RequestFocus...).
+// host acts on it (PerformClick, PerformLongClick, RequestFocus...); its state is saved and restored
+// by id, as a fragment's view is over the back stack.
 using System;
+using System.Collections.Generic;
 using Android.Content;
 using Android.Graphics;
 using Android.OS;
@@ -331,6 +333,20 @@ namespace Android.Views
 
         protected virtual void OnRestoreInstanceState(IParcelable state)
         {
+        }
+
+        /// <summary>Android's saveHierarchyState: a view with an id and saving enabled puts its state under its id.</summary>
+        internal virtual void DispatchSaveInstanceState(IDictionary<int, IParcelable> container)
+        {
+            if (Id != NoId && SaveEnabled && OnSaveInstanceState() is IParcelable state)
+                container[Id] = state;
+        }
+
+        /// <summary>Android's restoreHierarchyState: a view gets back the state saved under its id.</summary>
+        internal virtual void DispatchRestoreInstanceState(IDictionary<int, IParcelable> container)
+        {
+            if (Id != NoId && container.TryGetValue(Id, out var state))
+                OnRestoreInstanceState(state);
         }
 
         /// <summary>

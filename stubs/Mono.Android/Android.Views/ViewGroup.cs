@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using Android.Content;
+using Android.OS;
 using Android.Runtime;
 using Android.Util;
 
@@ -108,6 +109,25 @@ namespace Android.Views
                     return found;
             }
             return null;
+        }
+
+        /// <summary>A list keeps its own state only, not its items' (Android's dispatchFreezeSelfOnly).</summary>
+        internal virtual bool FreezesSelfOnly => false;
+
+        IEnumerable<View> SavedChildren => FreezesSelfOnly ? new View[0] : _children.FindAll(c => c.SaveFromParentEnabled);
+
+        internal override void DispatchSaveInstanceState(IDictionary<int, IParcelable> container)
+        {
+            base.DispatchSaveInstanceState(container);
+            foreach (var child in SavedChildren)
+                child.DispatchSaveInstanceState(container);
+        }
+
+        internal override void DispatchRestoreInstanceState(IDictionary<int, IParcelable> container)
+        {
+            base.DispatchRestoreInstanceState(container);
+            foreach (var child in SavedChildren)
+                child.DispatchRestoreInstanceState(container);
         }
 
         internal override int DoLayout(int left, int top, int width)

@@ -263,6 +263,8 @@ namespace Android.Widget
             }
         }
 
+        internal override bool FreezesSelfOnly => true;
+
         /// <summary>Spinners keep a selected item; lists don't.</summary>
         internal virtual bool SelectsItems => false;
 

@@ -7,6 +7,7 @@ using System.Linq;
 using Android.Content;
 using Android.Content.Res;
 using Android.Graphics;
+using Android.OS;
 using Android.Runtime;
 using Android.Text;
 using Android.Util;
@@ -119,6 +120,16 @@ namespace Android.Widget
         {
             SelectionStart = SelectionEnd = newText.Length;
         }
+
+        /// <summary>An edit text keeps its text over a view rebuild (Android's freezesText).</summary>
+        protected override IParcelable OnSaveInstanceState()
+        {
+            var state = new Bundle();
+            state.PutString("text", Text);
+            return state;
+        }
+
+        protected override void OnRestoreInstanceState(IParcelable state) => Text = ((Bundle)state).GetString("text");
     }
 
     public class Button : TextView
@@ -155,6 +166,15 @@ namespace Android.Widget
         }
 
         public virtual void Toggle() => Checked = !Checked;
+
+        protected override IParcelable OnSaveInstanceState()
+        {
+            var state = new Bundle();
+            state.PutBoolean("checked", Checked);
+            return state;
+        }
+
+        protected override void OnRestoreInstanceState(IParcelable state) => Checked = ((Bundle)state).GetBoolean("checked");
 
         /// <summary>A tap toggles the button, then raises Click.</summary>
         public override bool PerformClick()
