@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Android's Android.Net: uris (file://, content://, http(s)://, tel:...) and
-// the connectivity service, which reports this machine's network as connected.
+// the connectivity service, which reports this machine's network state.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -47,10 +47,11 @@ namespace Android.Net
 
     public class NetworkInfo : Java.Lang.Object
     {
-        public bool IsConnected => true;
+        /// <summary>Whether a network interface of this machine other than loopback is up.</summary>
+        public bool IsConnected => System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable();
     }
 
-    /// <summary>This machine's network, always connected.</summary>
+    /// <summary>This machine's network.</summary>
     public class ConnectivityManager : Java.Lang.Object
     {
         public NetworkInfo ActiveNetworkInfo => new NetworkInfo();
