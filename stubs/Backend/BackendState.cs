@@ -25,7 +25,7 @@ namespace BackendStub
     }
 
     /// <summary>
-    /// A file posted to drv/v8/newFile.
+    /// A file posted to drv/v8/newFile, or the update's package.
     /// </summary>
     public class StoredFile
     {
@@ -81,9 +81,20 @@ namespace BackendStub
         /// </summary>
         public Dictionary<string, StoredFile> Files { get; } = new Dictionary<string, StoredFile>();
 
+        /// <summary>
+        /// The state of the data file. The update's package, "swUpdate" "file" drv/v8/files/NAME,
+        /// is the file NAME beside the data file, when there is one.
+        /// </summary>
         public static BackendState Load(string dataFile)
         {
-            return new BackendState(JsonNode.Parse(File.ReadAllText(dataFile)).AsObject());
+            var state = new BackendState(JsonNode.Parse(File.ReadAllText(dataFile)).AsObject());
+            string name = Path.GetFileName(Str(state.Data["swUpdate"]?["file"]) ?? "");
+            string package = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(dataFile)), name);
+            if (name != "" && File.Exists(package))
+            {
+                state.Files[name] = new StoredFile { ContentType = "application/vnd.android.package-archive", Content = File.ReadAllBytes(package) };
+            }
+            return state;
         }
 
         /// <summary>

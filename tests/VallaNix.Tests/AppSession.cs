@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using BackendStub;
 using Microsoft.AspNetCore.Builder;
 
@@ -26,6 +27,16 @@ namespace VallaNix.Tests
         public WebApplication Backend { get; }
         public BackendState State => BackendServer.GetState(Backend);
         public string DataFolder { get; } = Directory.CreateTempSubdirectory("vallanix-test-").FullName;
+
+        /// <summary>The sample data with a change, in a file of its own (in a folder of its own).</summary>
+        public static string SampleDataWith(Action<JsonObject> change)
+        {
+            var data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "sample-data.json"))).AsObject();
+            change(data);
+            string file = Path.Combine(Directory.CreateTempSubdirectory("vallanix-data-").FullName, "data.json");
+            File.WriteAllText(file, data.ToJsonString());
+            return file;
+        }
 
         /// <summary>Device settings for the host beside the base address (a scale's address, say).</summary>
         public Dictionary<string, string> Settings { get; } = new Dictionary<string, string>();

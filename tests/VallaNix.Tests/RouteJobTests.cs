@@ -24,16 +24,6 @@ namespace VallaNix.Tests
             "tap route_list[0]/visits[1]/visit_item_action", "wait 1", "menu visit_menu_end", "dialog Yes", "wait 1",
         };
 
-        /// <summary>The sample data with a change, in a file of its own.</summary>
-        static string SampleDataWith(Action<JsonObject> change)
-        {
-            var data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "sample-data.json"))).AsObject();
-            change(data);
-            string file = Path.Combine(Directory.CreateTempSubdirectory("vallanix-data-").FullName, "data.json");
-            File.WriteAllText(file, data.ToJsonString());
-            return file;
-        }
-
         static JsonObject Route(AppSession app, long id) => (JsonObject)app.State.FindRoute(id)["route"];
 
         [Fact]
@@ -75,7 +65,7 @@ namespace VallaNix.Tests
         public void J8_SortMenuReordersTheListByUnloadingDay()
         {
             // Route 1002 unloads a day after route 1001.
-            using var app = new AppSession(SampleDataWith(data =>
+            using var app = new AppSession(AppSession.SampleDataWith(data =>
             {
                 foreach (var visit in data["routes"][1]["route"]["visits"].AsArray())
                 {
@@ -131,7 +121,7 @@ namespace VallaNix.Tests
         [Fact]
         public void J10_FinishingAHazmatRouteTakesTheDriversSignatureAndSendsTheFinish()
         {
-            using var app = new AppSession(SampleDataWith(data =>
+            using var app = new AppSession(AppSession.SampleDataWith(data =>
                 data["routes"][2]["orders"][0]["orderRows"][0]["hazardousMaterial"] = new JsonObject { ["unNumber"] = 1202, ["officialName"] = "DIESELÖLJY", ["hazardClass"] = "3" }));
             var screens = app.Run(UrhoDrivesRoute1003.Concat(new[]
             {

@@ -124,13 +124,11 @@ namespace VallaNix.Tests
         [Fact]
         public void J46_NewerVersionIsDownloadedAndOfferedForInstall()
         {
-            using var app = new AppSession();
+            // The README's way: the update in the data file, its package beside the data file.
             var package = new byte[] { 0x50, 0x4B, 0x03, 0x04, 0x14 };
-            lock (app.State.Sync)
-            {
-                app.State.Data["swUpdate"] = new JsonObject { ["version"] = "9.0.0", ["file"] = "drv/v8/files/VallaNix-9.0.0.apk" };
-                app.State.Files["VallaNix-9.0.0.apk"] = new StoredFile { ContentType = "application/vnd.android.package-archive", Content = package };
-            }
+            string dataFile = AppSession.SampleDataWith(data => data["swUpdate"] = new JsonObject { ["version"] = "9.0.0", ["file"] = "drv/v8/files/VallaNix-9.0.0.apk" });
+            File.WriteAllBytes(Path.Combine(Path.GetDirectoryName(dataFile), "VallaNix-9.0.0.apk"), package);
+            using var app = new AppSession(dataFile);
             var screens = app.Run(AppSession.DriverLogin.Concat(new[] { "wait 1", "tap update_status_txt", "dialog Yes" }).ToArray());
             Assert.Contains("TextView#update_status_txt \"A new version of the app is available: tap to install.\"", screens[6]);
             Assert.Contains("-- dialog \"Päivitys\" [Yes] [No]", screens[7]);
