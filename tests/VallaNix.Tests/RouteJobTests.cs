@@ -24,16 +24,6 @@ namespace VallaNix.Tests
             "tap route_list[0]/visits[1]/visit_item_action", "wait 1", "menu visit_menu_end", "dialog Yes", "wait 1",
         };
 
-        /// <summary>The sample data with a change, in a file of its own.</summary>
-        static string SampleDataWith(Action<JsonObject> change)
-        {
-            var data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "sample-data.json"))).AsObject();
-            change(data);
-            string file = Path.Combine(Directory.CreateTempSubdirectory("vallanix-data-").FullName, "data.json");
-            File.WriteAllText(file, data.ToJsonString());
-            return file;
-        }
-
         static JsonObject Route(AppSession app, long id) => (JsonObject)app.State.FindRoute(id)["route"];
 
         [Fact]
@@ -75,7 +65,7 @@ namespace VallaNix.Tests
         public void J8_SortMenuReordersTheListByUnloadingDay()
         {
             // Route 1002 unloads a day after route 1001.
-            using var app = new AppSession(SampleDataWith(data =>
+            using var app = new AppSession(AppSession.SampleDataWith(data =>
             {
                 foreach (var visit in data["routes"][1]["route"]["visits"].AsArray())
                 {
@@ -96,14 +86,31 @@ namespace VallaNix.Tests
         }
 
         [Fact]
-        public void J9_StartingARouteSendsTheStartAndMovesItToTheActiveList()
+        public async Task J9_StartingARouteSendsTheStartAndMovesItToTheActiveList()
         {
             using var app = new AppSession();
-            var screens = app.Run(AppSession.DriverWithRoutes.Concat(new[] { "location 62.24 25.72", "tap change_state", "wait 2", "menu home" }).ToArray());
+            // Once route 1002 is started, the backend assigns route 1003 to the vehicle too: the pull on
+            // the active routes brings it.
+            var assign = Task.Run(() =>
+            {
+                for (var clock = Stopwatch.StartNew(); clock.Elapsed < TimeSpan.FromSeconds(90); Thread.Sleep(20))
+                {
+                    lock (app.State.Sync)
+                    {
+                        if (Route(app, 1002)["started"] != null)
+                        {
+                            app.State.FindRoute(1003)["vehicleIdent"] = "KVX-512";
+                            return;
+                        }
+                    }
+                }
+            });
+            var screens = app.Run(AppSession.DriverWithRoutes.Concat(new[] { "location 62.24 25.72", "tap change_state", "wait 2", "tap swipe_to_refresh", "wait 2", "menu home" }).ToArray());
+            await assign;
             Assert.Contains("== MainActivity \"Active routes\"", screens[^1]);
             Assert.Contains("Lavatavarat Vehkalaan", screens[^1]);
             Assert.Contains("Button#visit_item_action \"Arrive\"", screens[^1]);
-            Assert.Contains("navigation_newRoutes(New routes (1)), navigation_activeRoutes(Active routes (1))[x]", screens[^1]);
+            Assert.Contains("navigation_newRoutes(New routes (2)), navigation_activeRoutes(Active routes (1))[x]", screens[^1]);
             lock (app.State.Sync)
             {
                 Assert.Contains("62.24", Route(app, 1002)["started"].ToJsonString());
@@ -114,7 +121,7 @@ namespace VallaNix.Tests
         [Fact]
         public void J10_FinishingAHazmatRouteTakesTheDriversSignatureAndSendsTheFinish()
         {
-            using var app = new AppSession(SampleDataWith(data =>
+            using var app = new AppSession(AppSession.SampleDataWith(data =>
                 data["routes"][2]["orders"][0]["orderRows"][0]["hazardousMaterial"] = new JsonObject { ["unNumber"] = 1202, ["officialName"] = "DIESELÖLJY", ["hazardClass"] = "3" }));
             var screens = app.Run(UrhoDrivesRoute1003.Concat(new[]
             {
