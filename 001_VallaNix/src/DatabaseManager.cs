@@ -94,6 +94,8 @@ namespace VallaNix
                     destinationVisit.Unknown = 0L;
 
                     routeFromDb.TaskPairs.Add(newTaskPair);
+                    // The route's units give the names of the new amounts' unit.
+                    if (unit != null && !routeFromDb.Units.Any(u => u.Id == unit.Id)) routeFromDb.Units.Add(unit);
 
                     // A new task pair for an existing row comes without an order row.
                     if (orderRow != null)

@@ -61,13 +61,13 @@ namespace VallaNix.Tests
             var screens = app.Run(NewOrderLoaded.Concat(new[]
             {
                 "tap unload", "tap save_button", "wait 1",
-                // Another destination makes a new row; the same places again a new pair of the row.
-                "tap plus", "tap destinationPlaceSelector/buttonSearch", "item list_select_items 2", "type editTextAmount 5", "tap okButton", "wait 2",
+                // Another unit makes a new row; the same row again a new pair of the row.
+                "tap plus", "item editTextSelectedUnit 1", "type editTextAmount 5", "tap okButton", "wait 2",
                 "tap taskPairTableLayout[0]/plus", "type editTextAmount 7", "tap okButton", "wait 2",
             }).ToArray());
 
             Assert.Contains("TextView#amount_string \"27/20 t\"", screens[^1]);
-            Assert.Contains("TextView#unload_place_name \"Kuusirannan työmaa\"", screens[^1]);
+            Assert.Contains("TextView#amount_string \"5 m3\"", screens[^1]);
             var entry = OpenOrders(app).Single();
             var rows = entry["orders"].AsArray().Single()["orderRows"].AsArray().Select(r => (long)r["id"]).ToArray();
             Assert.Equal(2, rows.Length);
