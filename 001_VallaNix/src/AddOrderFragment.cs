@@ -321,6 +321,10 @@ namespace VallaNix
         private void SetUnits()
         {
             var unitList = this._unitList;
+            if (unitList == null)
+            {
+                return;
+            }
             var adapter = new ArrayAdapter<RealmUnit>(this.Activity, Android.Resource.Layout.SimpleSpinnerItem, unitList);
             adapter.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
             this._editTextSelectedUnit.Adapter = adapter;
@@ -395,9 +399,14 @@ namespace VallaNix
                     OrderRowDetails = _additionalDetails.Text
                 };
                 string errorMessage = null;
-                // errorMessage is not checked after the call. The method returns true as long as
-                // no exception was thrown.
+                // errorMessage is checked after the call. The method returns true only when no
+                // exception was thrown and no error message was set.
                 R2MSApp.AddOrderToRoute(createNewOrderToRouteParams, ref errorMessage);
+                if (!string.IsNullOrEmpty(errorMessage))
+                {
+                    ErrorDialog.Show(errorMessage, Resource.String.error_title);
+                    return false;
+                }
                 
                 return true;
             }
