@@ -68,8 +68,8 @@ namespace VallaNix
             List<AttachmentImage> images = new List<AttachmentImage>();
             foreach (var attachment in attachments)
             {
-                // Attachments without a Uri are skipped, as are those whose Guid is already in the
-                // list, so repeated population adds no duplicates.
+                // Attachments without a Uri are skipped, and those whose Guid is already in the
+                // list keep their existing image, so repeated population adds no duplicates.
                 if (!string.IsNullOrEmpty(attachment.Uri) && !items.Any(i => i.Guid == attachment.Guid))
                 {
                     var image = new AttachmentImage
@@ -84,17 +84,24 @@ namespace VallaNix
                     await image.LoadThumbnailAsync(thumbnailImageWidth);
                     images.Add(image);
                 }
+                else if (!string.IsNullOrEmpty(attachment.Uri))
+                {
+                    images.Add(items.First(i => i.Guid == attachment.Guid));
+                }
             }
 
             VallaNix.R2MSApp.CurrentActivity.RunOnUiThread(() =>
             {
-                // The list is cleared even when nothing new was found, but the data-changed
-                // notification and AdapterPopulated fire only when at least one image was built.
+                // The list is replaced and the grid notified every time, but AdapterPopulated
+                // fires only when at least one image is present.
                 items.Clear();
                 if (images.Count > 0)
                 {
                     items.AddRange(images);
-                    NotifyDataSetChanged();
+                }
+                NotifyDataSetChanged();
+                if (images.Count > 0)
+                {
                     AdapterPopulated?.Invoke(this, null);
                 }
             });
@@ -243,7 +250,7 @@ namespace VallaNix
                     Intent intent = new Intent(Intent.ActionView);
                     intent.SetData(image.Uri);
                     // Read permission lets the external viewer open the content Uri.
-                    intent.SetFlags(ActivityFlags.GrantReadUriPermission);
+                    intent.SetFlags(ActivityFlags.GrantReadUriPermission | ActivityFlags.NewTask);
                     Android.App.Application.Context.StartActivity(intent);
                 }
             }
