@@ -1052,14 +1052,18 @@ namespace VallaNix
             {
                 var uri = EndpointWorkingTime.Uri(workingTime);
                 EndpointWorkingTime.RequestDto requestDto = EndpointWorkingTime.CreatePutRequestDto(workingTime);
-                await Backend.PutAsync<EndpointWorkingTime.RequestDto>(uri, requestDto);
+                var hsc = await Backend.PutAsync<EndpointWorkingTime.RequestDto>(uri, requestDto);
+                if (hsc != HttpStatusCode.OK && hsc != HttpStatusCode.NoContent && hsc != HttpStatusCode.Created)
+                {
+                    return;
+                }
             }
             else
             {
                 Utils.Log(VallaNix.NLog.Level.WARN, $"Not sending WorkingTime because start is after end. StartDt: {s}, EndDT: {e}, RouteId: {workingTime.RouteId}");
             }
 
-            // The flag is cleared after a send and also after a skip for start-after-end, so an
+            // The flag is cleared after a successful send and also after a skip for start-after-end, so an
             // invalid interval is not retried.
             R2MSApp.Db.SetNeedToSynchronizeWorkingTime(workingTime.Guid, false);
         }
@@ -1184,7 +1188,7 @@ namespace VallaNix
                         // the same name from different attachments never overwrite each other.
                         var path = System.IO.Path.Combine(directory.Path, "attachments", attachment.ID.ToString());
                         System.IO.Directory.CreateDirectory(path);
-                        var filename = response.Content.Headers.ContentDisposition.FileName;
+                        var filename = response.Content.Headers.ContentDisposition?.FileName;
 
                         if (filename != null)
                         {
