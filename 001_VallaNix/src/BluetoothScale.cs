@@ -215,6 +215,12 @@ namespace VallaNix
             {
                 // Any read error or cancellation ends the loop; it is logged and not rethrown.
                 Utils.AutoLog(ex);
+                if (readCancellTokenSource?.IsCancellationRequested != true)
+                {
+                    Disconnect();
+                    errorMsgId = Resource.String.scaleErr;
+                    Status = ScaleStatus.Error;
+                }
             }
         }
     }
