@@ -30,7 +30,7 @@ namespace VallaNix
 
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{
-			var view = inflater.Inflate(Resource.Layout.fragment_choose_scale, container);
+			var view = inflater.Inflate(Resource.Layout.fragment_choose_scale, container, false);
 
 			return view;
 		}
