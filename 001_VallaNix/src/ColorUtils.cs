@@ -17,7 +17,9 @@ namespace VallaNix
             {
                 context.Theme.ResolveAttribute(attribute, value, true);
                 // A theme attribute may point to a resource or hold the colour inline; when no
-                // resource id is set, Data is passed on as the id.
+                // resource id is set, Data holds the colour itself.
+                if (value.ResourceId == 0)
+                    return ColorStateList.ValueOf(new Color(value.Data));
                 var resourceId = value.ResourceId != 0 ? value.ResourceId : value.Data;
                 return ContextCompat.GetColorStateList(context, resourceId);
             }
@@ -34,6 +36,8 @@ namespace VallaNix
             using (var value = new TypedValue())
             {
                 context.Theme.ResolveAttribute(attribute, value, true);
+                if (value.ResourceId == 0)
+                    return new Color(value.Data);
                 var resourceId = value.ResourceId != 0 ? value.ResourceId : value.Data;
 
                 return ColorFromResource(context, resourceId);

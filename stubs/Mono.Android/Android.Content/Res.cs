@@ -19,6 +19,7 @@ namespace Android.Content.Res
 
     public class ColorStateList : Java.Lang.Object
     {
+        public static ColorStateList ValueOf(Android.Graphics.Color color) => new ColorStateList();
     }
 
     /// <summary>The app's resources, read from its Resource class and embedded values XML.</summary>
