@@ -49,6 +49,7 @@ namespace VallaNix
             if (routeFromDb != null && routeFromDb.Count() == 0)
             {
                 // Database is empty or the route wasn't found. Adding the route to database.
+                bool alreadyStored = false;
                 _realm.Write(() =>
                 {
                     // We still check if route wasn't inserted in database - async access to database.
@@ -59,13 +60,17 @@ namespace VallaNix
                     if (_routeFromDb != null)
                     {
                         // The route was already added
-                        MergeRoute(routeFromRestApi);
+                        alreadyStored = true;
                         return;
                     }
 
                     // Standard insertion
                     _realm.Add(routeFromRestApi, update: true);
                 });
+                if (alreadyStored)
+                {
+                    MergeRoute(routeFromRestApi);
+                }
             }
             else
             {
@@ -508,12 +513,12 @@ namespace VallaNix
             RealmRoute routeFromDb = _realm.All<RealmRoute>().FirstOrDefault(r => r.Id == routeToStore.Id);
             if (routeFromDb == null)
             {
+                // Runs the temporary-item merge, which stores the whole route when none is stored yet.
+                MergeRouteTemporaryAdded(routeToStore);
                 _realm.Write(() =>
                 {
                     _realm.Add(routeToStore, update: true);
                 });
-                // Runs the temporary-item merge on the route that was just stored.
-                MergeRouteTemporaryAdded(routeToStore);
             }
             else
             {
@@ -670,7 +675,7 @@ namespace VallaNix
                             // handling additional info which are intended to be added to be related to newly created task and they are added before the task was saved
                             if (realmRouteObjFromDb.GetType().Equals(typeof(RealmAdditionalInfo)))
                             {
-                                if (epMapping.ClassTypeParent.GetType().Name.Equals(nameof(RealmTask)))
+                                if (epMapping.ClassTypeParent.Equals(nameof(RealmTask)))
                                 {
                                     HandleAdditionalInfos(realmRouteObjFromDb, fromDbParent, epMapping, null);
                                 }
@@ -690,7 +695,7 @@ namespace VallaNix
                             IQueryable<EndPointIdMap> existingTaskMapping = _realm.All<EndPointIdMap>().Where(
                                 ep =>
                                     ep.ClassTypeNameAffected.Equals(nameof(RealmTask)) &&
-                                    ep.TemporaryId.Equals(epIdPair.TemporaryId)
+                                    ep.TemporaryId.Equals(temporaryIdTask.TemporaryId)
                             );
 
                             HandleAdditionalInfos(realmRouteObjFromDb, fromDbPair.Item2 , temporaryIdTask, existingTaskMapping.FirstOrDefault());
