@@ -187,7 +187,7 @@ namespace VallaNix
             try
             {
                 _realm.Write(() => RefreshRouteTasks(response));
-                return response.IdMap.FirstOrDefault(item => item.TemporaryId == routeId)?.PermanentId;
+                return response.IdMap.FirstOrDefault(item => item.TemporaryId == routeId)?.PermanentId ?? routeId;
             }
             catch (Exception e)
             {
@@ -217,9 +217,8 @@ namespace VallaNix
                 clonedRoute.RouteIdentity = response.Route?.RouteIdentity;
 
                 // and merged ids
-                var newRouteId = response.IdMap.FirstOrDefault(item => item.TemporaryId == routeFromDb.Id)?.PermanentId;
-                // This is null when the map has no entry for the route id, and newRouteId.Value
-                // further down then throws.
+                long? newRouteId = response.IdMap.FirstOrDefault(item => item.TemporaryId == routeFromDb.Id)?.PermanentId ?? routeFromDb.Id;
+                // When the map has no entry for the route id, the current route id is kept.
                 clonedRoute.Id = newRouteId;
 
                 long? GetPermanentId(long? temporaryId)
