@@ -69,7 +69,7 @@ namespace VallaNix
             string orderAdditionalInfosText = "";
             // Each info text ends with a newline, so three infos give "a\nb\nc\n". With no infos
             // the text stays empty, yet the view is still added.
-            task.OrderRow.Order.AdditionalInfos.ToList().ForEach(ai =>
+            task.OrderRow.Order?.AdditionalInfos.ToList().ForEach(ai =>
             {
                 orderAdditionalInfosText += ai.InfoText + "\n";
 
@@ -216,7 +216,7 @@ namespace VallaNix
 
 
             // FirstOrDefault gives null when no cargo or unit matches. The unit is read with ?.
-            // below, but cargo.Name in the summary is read directly.
+            // below, and so is cargo.Name in the summary.
             var cargo = route.Cargos.FirstOrDefault(c => c.Id == pairGroup.OrderRow.CargoId);
             // One unit, looked up from the group's pickup task, labels every sub-delivery amount
             // below.
@@ -224,7 +224,7 @@ namespace VallaNix
 
             //for summary view
             string pickuPointName = pairGroup.DestinationVisit.PlaceName;
-            string summaryText = string.Format(System.Globalization.CultureInfo.CurrentCulture, "{0} -> {1}", cargo.Name, pickuPointName);
+            string summaryText = string.Format(System.Globalization.CultureInfo.CurrentCulture, "{0} -> {1}", cargo?.Name, pickuPointName);
             ll.AddView(CreateHeader(context, summaryText));
 
             int deliveriesDone = 0;
