@@ -22,6 +22,7 @@ namespace VallaNix
         private List<KeyValuePair<string, string>> list;
 
         private Func<string, bool> hasExceptionCodeFunc;
+        private Android.Content.Res.ColorStateList defaultTitleColors;
         public ExceptionsAdapter(Context context, Dictionary<string, string> excs, Func<string, bool> hasCodeException) : base()
         {
             this.context = context;
@@ -60,6 +61,10 @@ namespace VallaNix
                 var inflater = context.GetSystemService(Context.LayoutInflaterService).JavaCast<LayoutInflater>();
                 rowView = inflater.Inflate(Resource.Layout.drivin_exceptions_adapter_item, null);
                 holder.Title = rowView.FindViewById<TextView>(Resource.Id.title);
+                if (defaultTitleColors == null)
+                {
+                    defaultTitleColors = holder.Title.TextColors;
+                }
                 rowView.Tag = holder;
             }
             var item = list[position];
@@ -69,6 +74,10 @@ namespace VallaNix
             if (hasExceptionCodeFunc(item.Key))
             {
                 holder.Title.SetTextColor(Color.Orange);
+            }
+            else if (defaultTitleColors != null)
+            {
+                holder.Title.SetTextColor(defaultTitleColors);
             }
             return rowView;
         }

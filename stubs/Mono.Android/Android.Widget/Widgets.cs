@@ -85,6 +85,7 @@ namespace Android.Widget
         public float TextSize { get; set; } = 14;
         public void SetTextColor(Color color) { }
         public void SetTextColor(ColorStateList colors) { }
+        public ColorStateList TextColors { get; } = new ColorStateList();
         public void SetTypeface(Typeface tf, TypefaceStyle style) { }
         public GravityFlags Gravity { get; set; }
         public InputTypes InputType { get; set; } = InputTypes.ClassText;
