@@ -92,7 +92,11 @@ namespace VallaNix
 		{
 			base.OnSaveInstanceState(outState);
 			// Both pages save into the same bundle, so their keys must not collide.
-			outState.PutInt(INDEX_KEY, viewPager.CurrentItem);
+			outState.PutInt(INDEX_KEY, viewPager?.CurrentItem ?? selectedPage ?? 0);
+			if (adapter == null)
+			{
+				return;
+			}
 			(MainPage as IHazMatPageFragment)?.SaveInstanceState(outState);
 			HazMatPage?.OnSaveInstanceState(outState);
 		}
