@@ -109,9 +109,9 @@ namespace VallaNix
 		public static void Init(RealmHazardousMaterial hazardousMaterial = null, bool editable = true)
 		{
 			// Here the parameter shadows the static field, so this null check and mapping act on
-			// the argument, which is null inside the branch; the mapped result is what gets stored
+			// the argument, which is non-null inside the branch; the mapped copy is what gets stored
 			// below.
-			if (hazardousMaterial == null)
+			if (hazardousMaterial != null)
 			{
 				hazardousMaterial = R2MSApp.AutoObjectMapper.Map<RealmHazardousMaterial>(hazardousMaterial);
 			}
