@@ -69,8 +69,7 @@ namespace VallaNix
 				var guid = savedInstanceState.GetString("Guid");
 				loadingRequest = LoadingRequestManager.Instance.GetRequest(guid);
 			}
-			// Subscribed on every OnCreate and not removed here, so the manager keeps a reference
-			// to this fragment.
+			// Subscribed on every OnCreate and removed in OnDestroy.
 			ScaleManager.Current.CurrentScaleChanged += CurrentScaleChanged;
 			SetScale();
 		}
@@ -155,6 +154,18 @@ namespace VallaNix
 			{
 				Ok();
 			};
+		}
+
+		public override void OnStart()
+		{
+			base.OnStart();
+			SetScale();
+		}
+
+		public override void OnDestroy()
+		{
+			ScaleManager.Current.CurrentScaleChanged -= CurrentScaleChanged;
+			base.OnDestroy();
 		}
 
 		public override void OnStop()
