@@ -60,6 +60,8 @@ namespace VallaNix
             // The handler is attached only while the fragment is started and detached in OnStop,
             // so the singleton manager keeps no reference to a stopped fragment.
             LoadingRequestManager.Instance.RequestsUpdated += Instance_RequestsUpdated;
+            // Pick up any changes raised while the fragment was stopped.
+            adapter?.Reload();
         }
 
         /// <summary>
