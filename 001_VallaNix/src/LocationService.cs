@@ -61,7 +61,8 @@ namespace VallaNix
 		{
 			// Does nothing useful if StartService skipped setting serviceIntent, because no user
 			// was logged in.
-			StopService(serviceIntent);
+			if (serviceIntent != null)
+				StopService(serviceIntent);
 			IsStarted = false;
 		}
 
