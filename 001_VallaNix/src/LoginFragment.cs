@@ -374,8 +374,8 @@ namespace VallaNix
         }
         
         /// <summary>
-        /// Returns true only for status 200 or 204; other statuses return false without any dialog
-        /// or loading reset.
+        /// Returns true only for status 200 or 204; other statuses show an error dialog, reset
+        /// loading and return false.
         /// </summary>
         async Task<bool> SendVehicle(LoginManager loginManager, Credentials credentials)
         {
@@ -389,6 +389,8 @@ namespace VallaNix
                         return true;
 
                     default:
+                        ErrorDialogClass.ShowErrorDialog(Activity, GetString(Resource.String.message_vehicle_ident_not_found) + " " + (int)response);
+                        StartLoading(false);
                         break;
                 }
             }
