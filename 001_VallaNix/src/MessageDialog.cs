@@ -61,7 +61,8 @@ namespace VallaNix
         }
 
         /// <summary>
-        /// Both buttons are always present, so the task completes only through one of them.
+        /// Both buttons are always present; Back or a tap outside the dialog counts as the
+        /// negative button.
         /// </summary>
         public static async Task<bool> ShowYesNoAsync(
             Context context,
@@ -83,6 +84,7 @@ namespace VallaNix
             alertEditBuilder.SetNegativeButton(negativeButtonId, dialog.NegativeButtonHandler);
 
             dialog.alert = alertEditBuilder.Show();
+            dialog.alert.CancelEvent += (sender, args) => dialog.NegativeButtonHandler(null, null);
 
             return await dialog.WaitForResultAsync();
         }
@@ -111,6 +113,7 @@ namespace VallaNix
             alertEditBuilder.SetNegativeButton(negativeButtonId, dialog.NegativeButtonHandler);
 
             dialog.alert = alertEditBuilder.Show();
+            dialog.alert.CancelEvent += (sender, args) => dialog.NegativeButtonHandler(null, null);
 
             return await dialog.WaitForResultAsync();
         }
@@ -166,6 +169,7 @@ namespace VallaNix
             alertEditBuilder.SetView(dialogLayout);
 
             dialog.alert = alertEditBuilder.Show();
+            dialog.alert.CancelEvent += (sender, args) => dialog.NegativeButtonHandler(null, null);
 
             // The delay lets the dialog finish showing before focus is requested, so the soft
             // keyboard can open; the cursor is then placed at the end of the text.
