@@ -33,9 +33,13 @@ namespace VallaNix
 
         public void Bind(Odometer odometer)
         {
+            if (this.odometer != null)
+            {
+                this.odometer.Change -= Odometer_Change;
+            }
             this.odometer = odometer;
-            // Bind subscribes to Change on each call and never unsubscribes, so a recycled holder
-            // keeps receiving events from counters it showed earlier.
+            // Bind subscribes to Change on each call after unsubscribing from the counter shown
+            // before, so a recycled holder only receives events from its current counter.
             odometer.Change += Odometer_Change;
 
             odometerName.Text = odometer.Name;
