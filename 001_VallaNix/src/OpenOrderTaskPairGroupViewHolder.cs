@@ -258,6 +258,7 @@ namespace VallaNix
                 if (taskPair.HasActiveLoadingRequest())
                 {
                     CancelLoadingRequestButton.Visibility = ViewStates.Visible;
+                    CancelLoadingRequestButton.Enabled = true;
                     UnloadButton.Visibility = ViewStates.Gone;
                     PlusButton.Visibility = ViewStates.Gone;
                     FinnishLoadingButton.Visibility = ViewStates.Gone;
