@@ -867,7 +867,7 @@ namespace VallaNix
         {
             (Activity as AppCompatActivity).SupportActionBar.Subtitle = null;
             SaveExpandedStates();
-            base.OnDetach();
+            base.OnPause();
         }
 
         /// <summary>
