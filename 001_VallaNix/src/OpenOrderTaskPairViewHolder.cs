@@ -104,10 +104,11 @@ namespace VallaNix
             else
             {
                 loadingTimeTitle.Text = "Lastaus:";
+                loadingTime.Text = string.Empty;
             }
 
             // The loading range is shown only when both times parse; otherwise loadingTime keeps
-            // its earlier text, which may come from a recycled row.
+            // the text set above, which is empty without an active loading request.
             if (DateTime.TryParse(taskPair.DepartureVisit.ArrivedDT, out var loadingStartTime)
                 && DateTime.TryParse(taskPair.DepartureVisit.DepartedDT, out var loadingEndTime))
             {
@@ -157,7 +158,7 @@ namespace VallaNix
             var info = taskPair.DeliveryTask?.TaskAdditionalInfos?.Select(ai => (ai.TargetOffice == true) ? "Toimistolle: " + ai.InfoText : "Lisätieto: " + ai.InfoText);
             // Without a delivery task the text is null and the details view is hidden; an empty
             // info list also hides it.
-            var infoString = taskPair.DeliveryTask == null ? null : string.Join('\n', info);
+            var infoString = taskPair.DeliveryTask == null ? null : string.Join('\n', info ?? Enumerable.Empty<string>());
             if (string.IsNullOrEmpty(infoString))
             {
                 details.Visibility = ViewStates.Gone;
