@@ -924,7 +924,7 @@ namespace VallaNix
             }
 
             // If _endTime is null, this comparison is false and the check passes.
-            if (_endTime < _beginTime)
+            if (_endTime.HasValue && DateTimeUtil.DateTimeFrom(_endTime.Value, _endDate ?? _beginDate) < _beginTime)
             {
                 ShowError(_endTimeTv, Resource.String.EndTimeBeforeBeginningTime);
                 return false;
