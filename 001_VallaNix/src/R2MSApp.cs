@@ -1591,12 +1591,11 @@ namespace VallaNix
                 }
                 var createResult = CreateVisitAndTaskPairs(true, null, orderRowId, createParams);
 
-                // The cargo must be set on every copied row, since its id is read without a null
-                // check.
+                // A copied row without cargo gets no cargo id.
                 newRoute.Orders.First().OrderRows.Add(new RealmOrderRow
                 {
                     Id = orderRowId,
-                    CargoId = createParams.Cargo.Id,
+                    CargoId = createParams.Cargo?.Id,
                     BillingName = createParams.BillingName,
                 });
 
