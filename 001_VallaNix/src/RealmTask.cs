@@ -98,7 +98,7 @@ namespace VallaNix
         {
             get
             {
-                return Pickup?.Visit.PlaceName;
+                return Pickup?.Visit?.PlaceName;
             }
         }
 
