@@ -769,10 +769,11 @@ namespace VallaNix
 			        tmpFile = newFile;
 			    }
 			}
-			if (!tmpFile.Exists())
+			if (!tmpFile.Exists() && ImageStream != null)
 			{
-				// The stream is copied only when no file exists yet. Seeking first makes the copy
-				// start at byte 0 even after earlier reads.
+				// The stream is copied only when no file exists yet and a stream is held; without
+				// one no empty file is made. Seeking first makes the copy start at byte 0 even
+				// after earlier reads.
 				using (var fs = System.IO.File.Create(tmpFile.AbsolutePath))
 				{
 					ImageStream.Seek(0, System.IO.SeekOrigin.Begin);
