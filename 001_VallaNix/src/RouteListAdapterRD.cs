@@ -153,7 +153,9 @@ namespace VallaNix
 
             if (Routes.Count() > 0)
             {
-                Selected = Routes.FirstOrDefault(r => r.Id == routeID);
+                RealmRoute route = Routes.FirstOrDefault(r => r.Id == routeID);
+                if (route != null)
+                    Selected = route;
             }
         }
 
