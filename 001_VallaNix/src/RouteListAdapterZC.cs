@@ -138,10 +138,14 @@ namespace VallaNix
             {
                 return;
             }
-            // A route id that is not in the list yields null here.
+            // A route id that is not in the list leaves the selection unchanged.
             if (Routes.Count() > 0)
             {
-                Selected = Routes.FirstOrDefault(r => r.Id == routeID);
+                var route = Routes.FirstOrDefault(r => r.Id == routeID);
+                if (route != null)
+                {
+                    Selected = route;
+                }
             }
         }
 
