@@ -167,6 +167,7 @@ namespace VallaNix
 
             // The row and the owning route card are refreshed after every action, even when the
             // state did not change.
+            Route = DatabaseManager.GetDatabaseManager().GetRouteAsMemoryClone(RouteId.Value);
             NotifyItemChanged(position);
 
             if (visitChangeListener != null)
