@@ -236,6 +236,11 @@ namespace VallaNix
         {
             // Restores the saved Bluetooth scale; with none saved, discovery starts, otherwise
             // only the Bluetooth adapter is enabled.
+            if (!(CurrentScale is LoadMasterBluetoothScale))
+            {
+                CurrentScale?.Disconnect();
+                _currentScale = null;
+            }
             LoadBluetoothScale(Android.App.Application.Context.GetSharedPreferences("R2MS", FileCreationMode.Private));
             if (CurrentScale == null)
                 StartDiscovery(R2MSApp.MainActivity);
