@@ -390,6 +390,10 @@ namespace VallaNix
                 var baseState = bundle.GetParcelable("{Id}.BaseState") as IParcelable;
                 base.OnRestoreInstanceState(baseState);
             }
+            else
+            {
+                base.OnRestoreInstanceState(state);
+            }
         }
 
         protected void RaiseSelectedItemChanged()
