@@ -56,7 +56,7 @@ namespace VallaNix
             // saved by hand in OnSaveInstanceState.
             viewPager.SaveEnabled = false;
             viewPager.SaveFromParentEnabled = false;
-            viewPager.Adapter = new SelectCustomerAdapter(FragmentManager, route);
+            viewPager.Adapter = new SelectCustomerAdapter(ChildFragmentManager, route);
             TabLayout tabLayout = view.FindViewById<TabLayout>(Resource.Id.selectCustomerTabLayout);
             tabLayout.SetupWithViewPager(viewPager);
 
