@@ -118,7 +118,7 @@ namespace VallaNix
         /// </summary>
         private void SetTaskPairListVisibility()
         {
-            var subTaskitems = taskPairGroup.SubTaskPairInfos.Count(tp => !String.IsNullOrEmpty(tp.DepartureVisit.ArrivedDT));
+            var subTaskitems = taskPairGroup.SubTaskPairInfos.Count(tp => !String.IsNullOrEmpty(tp.DepartureVisit?.ArrivedDT));
             if (taskPairGroup.IsExpanded && subTaskitems > 0)
             {
                 TaskPairList.Visibility = ViewStates.Visible;
@@ -134,7 +134,7 @@ namespace VallaNix
             // The dropdown arrow appears once any sub pair has departed or has an active loading
             // request, even if no sub pair has arrived yet, so it can show without anything to
             // expand.
-            if(taskPairGroup.SubTaskPairInfos.Any(tp => tp.DepartureVisit.DepartedDT != null || tp.PickupTask.HasActiveLoadingRequest()))
+            if(taskPairGroup.SubTaskPairInfos.Any(tp => tp.DepartureVisit?.DepartedDT != null || tp.PickupTask?.HasActiveLoadingRequest() == true))
             {
                 DropdownButton.Visibility = ViewStates.Visible;
             }
@@ -148,7 +148,7 @@ namespace VallaNix
         {
             var view = sender as View;
             var popup = new Android.Support.V7.Widget.PopupMenu(view.Context, view);
-            if (this.taskPairGroup.DepartureVisit.CanBeNavigatedTo())
+            if (this.taskPairGroup.DepartureVisit?.CanBeNavigatedTo() == true)
                 popup.Menu.Add(0, LoadingItemID, 0, Resource.String.loading);
             if (this.taskPairGroup.DestinationVisit.CanBeNavigatedTo())
                 popup.Menu.Add(0, UnloadingItemID, 0, Resource.String.unloading);
@@ -270,7 +270,7 @@ namespace VallaNix
                     PlusButton.Visibility = ViewStates.Gone;
                     FinnishLoadingButton.Visibility = ViewStates.Visible;
                 }
-                else if (taskPair.SubTaskPairInfos.Where(tp => tp.DestinationVisit != null).Any(tp => tp.DepartureVisit.DepartedDT != null && tp.DestinationVisit.ArrivedDT == null))
+                else if (taskPair.SubTaskPairInfos.Where(tp => tp.DestinationVisit != null).Any(tp => tp.DepartureVisit?.DepartedDT != null && tp.DestinationVisit.ArrivedDT == null))
                 {
                     UnloadButton.Visibility = ViewStates.Visible;
                     PlusButton.Visibility = ViewStates.Gone;
@@ -296,7 +296,7 @@ namespace VallaNix
             // arrivals sort first, so a sub pair with one wins over them. Last throws if
             // SubTaskPairInfos is empty.
             var lastSubTaskPairs = taskPair.SubTaskPairInfos.OrderBy(tp => tp.DepartureVisit?.RealArrival).Last();
-            if (lastSubTaskPairs.PickupTask.HasActiveLoadingRequest()) {
+            if (lastSubTaskPairs.PickupTask?.HasActiveLoadingRequest() == true) {
                 var loadingRequest = lastSubTaskPairs.PickupTask.LoadingRequest;
                 // A request with a null state has not reached the server yet; other unknown states
                 // leave the previous text, which a recycled holder may still show.
@@ -386,7 +386,7 @@ namespace VallaNix
             }
             if (DepartureMapButton != null)
             {
-                var canBeShown = taskPair.DepartureVisit.CanBeNavigatedTo();
+                var canBeShown = taskPair.DepartureVisit?.CanBeNavigatedTo() == true;
                 this.DepartureMapButton.Visibility = canBeShown ? ViewStates.Visible : ViewStates.Gone;
             }
 
@@ -402,11 +402,12 @@ namespace VallaNix
 
         /// <summary>
         /// A visit counts as missing only when it has no place id and every text field is empty;
-        /// any one of them is enough to show it.
+        /// any one of them is enough to show it. A delivery-only group has no departure visit to miss.
         /// </summary>
         private bool PlaceMissing(RealmVisit visit)
         {
             return (
+                visit != null &&
                 visit.PlaceId == null &&
                 string.IsNullOrEmpty(visit.PlaceName) &&
                 string.IsNullOrEmpty(visit.Address) &&

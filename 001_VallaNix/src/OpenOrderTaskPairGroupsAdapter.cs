@@ -93,7 +93,7 @@ namespace VallaNix
             TaskPairGroup group = taskPairGroups[position];
             // Picks the first member that has left its departure (arrived) but not yet reached its
             // destination. If none match, visit is null and is passed on as null.
-            TaskPairGroup unloadPair = group.SubTaskPairInfos.FirstOrDefault(tp => tp.DepartureVisit.ArrivedDT != null && tp.DestinationVisit.ArrivedDT == null);
+            TaskPairGroup unloadPair = group.SubTaskPairInfos.FirstOrDefault(tp => tp.DepartureVisit?.ArrivedDT != null && tp.DestinationVisit.ArrivedDT == null);
             RealmVisit visit = unloadPair?.DestinationVisit;
 
             OpenOrderUnloadFragment.Show(Route, visit);

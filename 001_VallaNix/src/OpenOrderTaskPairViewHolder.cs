@@ -94,7 +94,7 @@ namespace VallaNix
 
             // Loading / Lastaus
 
-            if (taskPair.PickupTask.HasActiveLoadingRequest())
+            if (taskPair.PickupTask?.HasActiveLoadingRequest() == true)
             {
                 loadingTimeTitle.Text = "Lastauspyyntö:";
                 // With an active loading request the real arrival is shown; the range set below
@@ -109,8 +109,8 @@ namespace VallaNix
 
             // The loading range is shown only when both times parse; otherwise loadingTime keeps
             // the text set above, which is empty without an active loading request.
-            if (DateTime.TryParse(taskPair.DepartureVisit.ArrivedDT, out var loadingStartTime)
-                && DateTime.TryParse(taskPair.DepartureVisit.DepartedDT, out var loadingEndTime))
+            if (DateTime.TryParse(taskPair.DepartureVisit?.ArrivedDT, out var loadingStartTime)
+                && DateTime.TryParse(taskPair.DepartureVisit?.DepartedDT, out var loadingEndTime))
             {
                 loadingTime.Text = $"{loadingStartTime:d.M. H:mm}  -  {loadingEndTime:d.M. H:mm}";
             }
@@ -133,9 +133,9 @@ namespace VallaNix
             // An active loading request shows the planned amount; otherwise the delivery's real
             // amount is shown, falling back to the pickup's real amount, and both being null gives
             // empty text.
-            amount.Text = (taskPair.PickupTask.HasActiveLoadingRequest()) ? taskPair.PickupTask.AmountsOrdered?.PlannedAmount.ToString()
-                : (taskPair.DeliveryTask?.AmountsOrdered?.RealAmount ?? taskPair.PickupTask.AmountsOrdered?.RealAmount).ToString();
-            unit.Text = taskPair.PickupTask.AmountsOrdered?.Unit?.Name;
+            amount.Text = (taskPair.PickupTask?.HasActiveLoadingRequest() == true) ? taskPair.PickupTask.AmountsOrdered?.PlannedAmount.ToString()
+                : (taskPair.DeliveryTask?.AmountsOrdered?.RealAmount ?? taskPair.PickupTask?.AmountsOrdered?.RealAmount).ToString();
+            unit.Text = taskPair.PickupTask?.AmountsOrdered?.Unit?.Name;
 
             if (taskPair.DeliveryTask?.Km != null)
             {
@@ -150,8 +150,8 @@ namespace VallaNix
             }
 
 
-            SetTextAndVisibility(litteraTitle, littera, taskPair.PickupTask.CustomerReference);
-            SetTextAndVisibility(weighingNumberTitle, weighingNumber, taskPair.PickupTask.WeighingIdentifier);
+            SetTextAndVisibility(litteraTitle, littera, taskPair.PickupTask?.CustomerReference);
+            SetTextAndVisibility(weighingNumberTitle, weighingNumber, taskPair.PickupTask?.WeighingIdentifier);
 
             // Office-targeted notes get the "Toimistolle" prefix and all others get "Lisätieto";
             // the lines are joined with newlines.

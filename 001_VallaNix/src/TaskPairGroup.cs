@@ -27,17 +27,17 @@ namespace VallaNix
         public bool Checked { get; set; }
 
         /// <summary>
-        /// Only pickups are checked, so a delivery-only member with a null PickupTask would throw
+        /// Only pickups are checked, so a delivery-only member with a null PickupTask is skipped
         /// here.
         /// </summary>
         public bool HasActiveLoadingRequest()
         {
-            if (PickupTask.HasActiveLoadingRequest())
+            if (PickupTask != null && PickupTask.HasActiveLoadingRequest())
             {
                 return true;
             }
 
-            return SubTaskPairInfos.Any(tp => tp.PickupTask.HasActiveLoadingRequest());
+            return SubTaskPairInfos.Any(tp => tp.PickupTask != null && tp.PickupTask.HasActiveLoadingRequest());
         }
 
         public bool HasUnfinishedLoading()
@@ -187,12 +187,14 @@ namespace VallaNix
         }
 
         /// <summary>
-        /// Assumes DepartureVisit and PickupTask are set. A delivery-only member without a pickup
-        /// would throw.
+        /// Needs DepartureVisit and PickupTask. A delivery-only member without a pickup
+        /// is skipped.
         /// </summary>
         private static bool UnfinishedLoadingPredicate(TaskPairGroup tp)
         {
-            return tp.DepartureVisit.ArrivedDT != null
+            return tp.DepartureVisit != null
+                && tp.PickupTask != null
+                && tp.DepartureVisit.ArrivedDT != null
                 && tp.DepartureVisit.DepartedDT == null
                 && (tp.PickupTask.LoadingRequest == null
                     || tp.PickupTask.LoadingRequest.State == "FINISHED"
