@@ -239,9 +239,8 @@ namespace VallaNix
                 this.reclamationHandler = reclamationHandler;
                 this.additionalInfoHandler = additionalInfoHandler;
 
-                // The orderer and telephone views are hidden only when both values are blank. This
-                // branch never sets them back to Visible, so a recycled holder keeps Gone from an
-                // earlier row.
+                // The orderer and telephone views are hidden only when both values are blank. The
+                // other branch sets them back to Visible for a recycled holder.
                 if (string.IsNullOrWhiteSpace(task.OrderRow?.Order?.OriginalFreeFormTelephone) && string.IsNullOrWhiteSpace(task.OrderRow?.Order?.Orderer))
                 {
                     OrdererTitle.Visibility = ViewStates.Gone;
@@ -251,6 +250,10 @@ namespace VallaNix
                 }
                 else
                 {
+                    OrdererTitle.Visibility = ViewStates.Visible;
+                    Orderer.Visibility = ViewStates.Visible;
+                    OriginalFreeFormTelephoneTitle.Visibility = ViewStates.Visible;
+                    OriginalFreeFormTelephone.Visibility = ViewStates.Visible;
                     Orderer.Text = task.OrderRow?.Order?.Orderer;
                     OriginalFreeFormTelephone.Text = task.OrderRow?.Order?.OriginalFreeFormTelephone ?? "";
                     // The dial handler is removed before it is added so a recycled holder never
@@ -348,7 +351,7 @@ namespace VallaNix
                 UnloadingLocationName.Text = pickupPlaceName;
                 CustomerName.Text = task.OrderRow?.Order?.Customer?.Name ?? task.OrderRow?.Order?.ProvisionalCustomer?.Name;
 
-                var place = task.OrderRow.DeliveryPlace;
+                var place = task.OrderRow?.DeliveryPlace;
                 var destPlace = string.Empty;
                 // The delivery place is shown only when it differs from the unloading place name,
                 // ignoring case, so the same place is not listed twice.
@@ -382,6 +385,7 @@ namespace VallaNix
                 {
                     UnitName.Visibility = ViewStates.Gone;
                     UnitSpinner.Visibility = ViewStates.Visible;
+                    UnitSpinner.SetSelection(0);
                 }
                 InfoButton.Visibility = task.HasDetails ? ViewStates.Visible : ViewStates.Gone;
 
