@@ -126,12 +126,12 @@ namespace VallaNix
 
         public void FocusView(int position, int viewId)
         {
-            // GetChildAt uses child index, which matches the adapter position only when the list
-            // starts at the first row; the delay gives the scroll time to lay out the row.
+            // The row is looked up by adapter position; the delay gives the scroll time to lay
+            // out the row.
             recyclerView.ScrollToPosition(position);
             recyclerView.PostDelayed(() =>
             {
-                recyclerView.GetChildAt(position)?.FindViewById(viewId)?.RequestFocus();
+                recyclerView.FindViewHolderForAdapterPosition(position)?.ItemView?.FindViewById(viewId)?.RequestFocus();
             }, 200);
         }
 

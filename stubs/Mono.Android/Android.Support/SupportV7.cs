@@ -208,6 +208,9 @@ namespace Android.Support.V7.Widget
 
         public ViewHolder GetChildViewHolder(View child) => child?.StandInHolder as ViewHolder;
 
+        /// <summary>Each item has its view, so the holder at a position is that of the child at the same index.</summary>
+        public ViewHolder FindViewHolderForAdapterPosition(int position) => GetChildViewHolder(GetChildAt(position));
+
         internal void SchedulePopulate()
         {
             if (_populatePending)

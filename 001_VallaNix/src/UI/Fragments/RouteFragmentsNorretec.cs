@@ -297,7 +297,7 @@ namespace VallaNix.UI.Fragments
                 try
                 {
                     //Tarkka sijainti haluttu tarkasteluun
-                    var view = recyclerView.GetChildAt(position);
+                    var view = recyclerView.FindViewHolderForAdapterPosition(position)?.ItemView;
 
                     if (view != null)
                     {
