@@ -141,11 +141,11 @@ namespace VallaNix.UI.Fragments
 			if (!e.HasFocus)
 			{
 				var text = Amount.Text;
-				Cargo.Amount = Amount.Text;
 				var task = Cargo.Task;
 
 				if (string.IsNullOrWhiteSpace(Amount.Text))
 				{
+					Cargo.Amount = text;
 					task.AmountsOrdered.RealAmount = null;
 					var IDMngr = IDUpdateMngr.GetIDUpdateMngr();
 					var success = IDMngr.SaveVisit(task.Visit);
@@ -163,6 +163,7 @@ namespace VallaNix.UI.Fragments
 						return;
 					}
 
+					Cargo.Amount = text;
 					// For example, entering 12 sets the real and planned values of both the
 					// ordered and planned amounts to 12.0.
 					task.AmountsOrdered.RealAmount = (double)res;
