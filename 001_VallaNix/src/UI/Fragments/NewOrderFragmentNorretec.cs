@@ -191,6 +191,12 @@ namespace VallaNix.UI.Fragments
                 });
             };
 
+            // Nothing can be added until both spinners hold a selectable item.
+            if (spnCargos.SelectedItem == null || spnUnits.SelectedItem == null)
+            {
+                return;
+            }
+
             //Ulos jos tuote on jo listattu käynnillä
             if (AlreadyIncluded())
             {
