@@ -216,7 +216,8 @@ namespace VallaNix.UI.Fragments
 
         private void OnShowDetails(int position)
         {
-            var task = tasks[position];
+            var group = taskGroups.ElementAt(position);
+            var task = group.FirstOrDefault(t => t.HasDetails) ?? group.First();
             DetailsDialog.Show(recyclerView.Context, task);
         }
 
