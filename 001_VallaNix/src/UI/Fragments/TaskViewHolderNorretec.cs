@@ -101,12 +101,12 @@ namespace VallaNix.UI.Fragments
 
         /// <summary>
         /// Shows the info button only when the order or its order row has additional infos;
-        /// realmTask, OrderRow and Order must all be non-null here.
+        /// a missing OrderRow or Order counts as having none.
         /// </summary>
         private void HandleInfos()
         {
-            var hasOrderInfos = realmTask.OrderRow.Order.AdditionalInfos.Count > 0;
-            var hasProductInfos = realmTask.OrderRow.AdditionalInfos.Count > 0;
+            var hasOrderInfos = realmTask.OrderRow?.Order?.AdditionalInfos.Count > 0;
+            var hasProductInfos = realmTask.OrderRow?.AdditionalInfos.Count > 0;
 
             if (hasOrderInfos || hasProductInfos)
             {
