@@ -632,7 +632,10 @@ namespace VallaNix
                 if ((Android.Views.View)reverseLogisticsView != null && reverseLogisticsView.Visibility == ViewStates.Visible)
                     reverseLogisticsView.SavePackageCounts(visit);
 
-                db.StoreVisitAndMergeWithExisting(visit);
+                if (!db.StoreVisitAndMergeWithExisting(visit))
+                {
+                    return false;
+                }
 
                 // The visit is stored before its state changes, so the state change works on the
                 // data that was just saved.

@@ -2,7 +2,7 @@
 // Android.Support.V4.App.Fragment: fragment managers that run transactions (add, replace, remove,
 // detach, attach, back stack) and move each fragment through its lifecycle in Android's order
 // (OnCreate, OnCreateView, OnViewCreated, OnActivityCreated, OnViewStateRestored, OnStart,
-// OnResume, and back down OnPause, OnStop, OnDestroy, OnDetach); a fragment whose view is destroyed
+// OnResume, and back down OnPause, OnStop, OnDestroyView, OnDestroy, OnDetach); a fragment whose view is destroyed
 // keeps its views' state and gets it back when its view is made again.
 using System;
 using System.Collections.Generic;
@@ -98,6 +98,10 @@ namespace Android.Runtime
         }
 
         public virtual void OnStop()
+        {
+        }
+
+        public virtual void OnDestroyView()
         {
         }
 
@@ -404,6 +408,7 @@ namespace Android.Runtime
                         f.State = FragmentCore.LifeState.ViewCreated;
                         break;
                     case FragmentCore.LifeState.ViewCreated:
+                        f.OnDestroyView();
                         f.AfterDestroyView();
                         if (f.View?.Parent is ViewGroup parent)
                             parent.RemoveView(f.View);

@@ -205,6 +205,21 @@ namespace VallaNix.UI.Fragments
         {
             base.OnCreate(savedInstanceState);
             HasOptionsMenu = true;
+            if (savedInstanceState != null && savedInstanceState.ContainsKey("VisitId") && savedInstanceState.ContainsKey("RouteId"))
+            {
+                VisitId = savedInstanceState.GetLong("VisitId");
+                RouteId = savedInstanceState.GetLong("RouteId");
+            }
+        }
+
+        public override void OnSaveInstanceState(Bundle outState)
+        {
+            base.OnSaveInstanceState(outState);
+            if (VisitId != null && RouteId != null)
+            {
+                outState.PutLong("VisitId", (long)VisitId);
+                outState.PutLong("RouteId", (long)RouteId);
+            }
         }
 
         public override void OnCreateOptionsMenu(IMenu menu, MenuInflater inflater)
@@ -316,6 +331,12 @@ namespace VallaNix.UI.Fragments
             base.OnViewStateRestored(savedInstanceState);
         }
 
+        public override void OnDestroyView()
+        {
+            UnsubscribeEvents();
+            base.OnDestroyView();
+        }
+
         protected async Task EndAsync()
         {
             // Ending needs the user to confirm first; declining leaves the visit untouched.
@@ -377,6 +398,10 @@ namespace VallaNix.UI.Fragments
             {
                 VallaNix.CommonManagers.IDUpdateMngr updateMngr = VallaNix.CommonManagers.IDUpdateMngr.GetIDUpdateMngr();
                 bool result = updateMngr.SaveVisit(Visit);
+                if (!result)
+                {
+                    return false;
+                }
                 if (endVisit)
                 {
                     // The visit state changes only when ending, and only after the visit has been
