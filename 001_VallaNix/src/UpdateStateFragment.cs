@@ -104,16 +104,15 @@ namespace VallaNix
             try
             {
                 Android.Net.Uri fileUri;
-                Intent updateIntent = GetUpdateIntent(filePath, Intent.ActionChooser, out fileUri);
+                Intent updateIntent = GetUpdateIntent(filePath, Intent.ActionView, out fileUri);
 
-                // The whole path is passed as the extension, so a null MIME type is possible and
-                // the intent then carries only the Uri.
-                string mime = MimeTypeMap.Singleton.GetMimeTypeFromExtension(filePath);
+                // The MIME type is looked up from the file extension; an unknown extension gives a
+                // null MIME type and the intent then carries only the Uri.
+                string mime = MimeTypeMap.Singleton.GetMimeTypeFromExtension(Path.GetExtension(filePath).TrimStart('.').ToLowerInvariant());
 
                 updateIntent.SetDataAndType(fileUri, mime);
-                // SetFlags replaces the grant flags added in GetUpdateIntent rather than adding to
-                // them.
-                updateIntent.SetFlags(ActivityFlags.NewDocument | ActivityFlags.NewTask);
+                // AddFlags keeps the grant flags added in GetUpdateIntent.
+                updateIntent.AddFlags(ActivityFlags.NewDocument | ActivityFlags.NewTask);
                 StartActivity(Intent.CreateChooser(updateIntent, "Select App"));
             }
             catch (System.Exception ex)
