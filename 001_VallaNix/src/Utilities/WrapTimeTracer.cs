@@ -26,6 +26,7 @@ namespace VallaNix.Utilities
             string signature = pars.Item1;
             long started = pars.Item2;
             WriteTrace(msg, CallEventType.FinishedCall, signature);
+            WriteTimeTaken(signature, started);
         }
 
         public override void ExceptionInCall(IMethodCallMessage msg, Exception ex, object stackObj)
