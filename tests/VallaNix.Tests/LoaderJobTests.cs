@@ -158,7 +158,8 @@ namespace VallaNix.Tests
             using var scale = new Scale(app, "VALLANIX_BLUETOOTH_DEVICES", "LoadMaster 7|00:11:22:33:44:55|{0}", "27.40");
             var screens = app.Run(LoaderLogin.Concat(new[]
             {
-                "menu settings", "tap scale_log_switch", "tap scale_interface_bluetooth", "item scaleList 0", "wait 1",
+                // Coming from the serial scale, the Bluetooth scales are searched too.
+                "menu settings", "tap scale_log_switch", "tap scale_interface_serial", "tap scale_interface_bluetooth", "item scaleList 0", "wait 1",
             }).ToArray());
 
             Assert.Contains("RadioButton#scale_interface_serial", screens[LoaderLogin.Length + 1]);
