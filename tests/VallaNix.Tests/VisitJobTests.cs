@@ -132,7 +132,7 @@ namespace VallaNix.Tests
         public void J19_B1_DriverReportsAReclamationWithAPhotoThatTheSyncSends()
         {
             using var app = new AppSession();
-            string photo = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../001_VallaNix/Resources/drawable/start_control_24dp.png"));
+            string photo = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../VallaNix/Resources/drawable/start_control_24dp.png"));
             // The report and its photo are stored after the arrival was sent; only the task
             // scheduler's synchronisation (every 30 s) sends them.
             var screens = app.Run(UrhoRouteStarted.Concat(new[]
