@@ -7,15 +7,15 @@ namespace VallaNix
 	public static partial class ObjectMapper
 	{
 
-        private sealed partial class aae
+        private sealed partial class MappingCallbacks
         {
             /// <summary>
             /// Single shared instance whose methods are passed as member-mapping callbacks, so one
             /// object serves every mapping configuration.
             /// </summary>
-            public static readonly ObjectMapper.aae eom = new ObjectMapper.aae();
+            public static readonly ObjectMapper.MappingCallbacks Instance = new ObjectMapper.MappingCallbacks();
 
-            public aae()
+            public MappingCallbacks()
             {
             }
 
@@ -23,7 +23,7 @@ namespace VallaNix
             /// Maps the cargo's default unit to its Id, or to null when the DTO carries no
             /// DefaultUnit, so a missing unit never throws during mapping.
             /// </summary>
-            internal void fki(AutoMapper.IMemberConfigurationExpression<EndpointCargos.CargoDto, RealmCargo, System.Nullable<long>> opt)
+            internal void MapCargoDefaultUnitId(AutoMapper.IMemberConfigurationExpression<EndpointCargos.CargoDto, RealmCargo, System.Nullable<long>> opt)
             {
                 opt.MapFrom<System.Nullable<long>>((System.Linq.Expressions.Expression<System.Func<EndpointCargos.CargoDto, System.Nullable<long>>>)(c => c.DefaultUnit != null ? c.DefaultUnit.Id : null));
             }
@@ -33,7 +33,7 @@ namespace VallaNix
             /// taken from the request's LoaderIdent; other LoaderDto members stay at their
             /// defaults.
             /// </summary>
-            internal void fli(AutoMapper.IMemberConfigurationExpression<RealmLoadingRequest, DriverLoadingRequestDto, LoaderDto> opt)
+            internal void MapDriverRequestLoader(AutoMapper.IMemberConfigurationExpression<RealmLoadingRequest, DriverLoadingRequestDto, LoaderDto> opt)
             {
                 AutoMapper.IMemberConfigurationExpression<RealmLoadingRequest, DriverLoadingRequestDto, LoaderDto> b = opt;
                 System.Linq.Expressions.ParameterExpression a = System.Linq.Expressions.Expression.Parameter(typeof(RealmLoadingRequest), "lr");
@@ -46,7 +46,7 @@ namespace VallaNix
             /// <summary>
             /// Same loader projection as for the driver request, applied to the loader-side DTO.
             /// </summary>
-            internal void fln(AutoMapper.IMemberConfigurationExpression<RealmLoadingRequest, LoaderLoadingRequestDto, LoaderDto> opt)
+            internal void MapLoaderRequestLoader(AutoMapper.IMemberConfigurationExpression<RealmLoadingRequest, LoaderLoadingRequestDto, LoaderDto> opt)
             {
                 AutoMapper.IMemberConfigurationExpression<RealmLoadingRequest, LoaderLoadingRequestDto, LoaderDto> b = opt;
                 System.Linq.Expressions.ParameterExpression a = System.Linq.Expressions.Expression.Parameter(typeof(RealmLoadingRequest), "lr");
@@ -57,7 +57,7 @@ namespace VallaNix
             /// Flattened vehicle columns on the request are regrouped into a nested VehicleDto with
             /// a nested contractor holding only its Name.
             /// </summary>
-            internal void flo(AutoMapper.IMemberConfigurationExpression<RealmLoadingRequest, LoaderLoadingRequestDto, VehicleDto> opt)
+            internal void MapLoaderRequestVehicle(AutoMapper.IMemberConfigurationExpression<RealmLoadingRequest, LoaderLoadingRequestDto, VehicleDto> opt)
             {
                 AutoMapper.IMemberConfigurationExpression<RealmLoadingRequest, LoaderLoadingRequestDto, VehicleDto> b = opt;
                 System.Linq.Expressions.ParameterExpression a = System.Linq.Expressions.Expression.Parameter(typeof(RealmLoadingRequest), "lr");
@@ -70,7 +70,7 @@ namespace VallaNix
             /// <summary>
             /// Filter that selects acknowledgements not yet synchronized with the backend.
             /// </summary>
-            internal bool fpq(RealmCustomerAcknowledgement a)
+            internal bool IsNotSynchronizedWithBackend(RealmCustomerAcknowledgement a)
             {
                 return !a.SynchronizedWithBackend;
             }
@@ -79,7 +79,7 @@ namespace VallaNix
         /// <summary>
         /// Holder for a loading-request response value.
         /// </summary>
-        private struct aax
+        private struct LoadingRequestsResponseHolder
         {
             public EndpointLoadingRequests.ReponseDto response;
         }

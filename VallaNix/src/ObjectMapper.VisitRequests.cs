@@ -431,7 +431,7 @@ namespace VallaNix
                 foreach (var orderRow in order.OrderRows)
                 {
                     var orderRowDto = new EndpointRouteVisitForOrderRowAcknowledgements.OrderRowDto { Id = orderRow.Id };
-                    foreach (var acknowledgement in orderRow.Acknowledgements.Where(aae.eom.fpq))
+                    foreach (var acknowledgement in orderRow.Acknowledgements.Where(MappingCallbacks.Instance.IsNotSynchronizedWithBackend))
                     {
                         var acknowledgementDto = R2MSApp.AutoObjectMapper.Map<RealmCustomerAcknowledgement, CustomerAcknowledgementDto>(acknowledgement);
                         acknowledgementDto.Signature = R2MSApp.AutoObjectMapper.Map<RealmAttachment, AttachmentDto>(acknowledgement.Signature);

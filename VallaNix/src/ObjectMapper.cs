@@ -456,7 +456,7 @@ namespace VallaNix {
                 /// </summary>
                 cfg.CreateMap<EndpointCargos.CargoDto, RealmCargo>()
                     .ForMember(x => x.UsualUnitIds, opt => opt.MapFrom(ecc => ecc.UsualUnits.Select(u => u.Id)))
-                    .ForMember(x => x.DefaultUnitId, aae.eom.fki);
+                    .ForMember(x => x.DefaultUnitId, MappingCallbacks.Instance.MapCargoDefaultUnitId);
 
                 /// <summary>
                 /// For loading unit from backend
@@ -618,7 +618,7 @@ namespace VallaNix {
                     .ForMember(x => x.Amount2, opt => opt.Ignore())
                     .ForMember(x => x.LoadedAmount1, opt => opt.Ignore())
                     .ForMember(x => x.LoadedAmount2, opt => opt.Ignore())
-                    .ForMember(x => x.Loader, aae.eom.fli);
+                    .ForMember(x => x.Loader, MappingCallbacks.Instance.MapDriverRequestLoader);
 
                 /// <summary>
                 /// For sending loading request data from realmloadingrequest to backend
@@ -628,8 +628,8 @@ namespace VallaNix {
                     .ForMember(x => x.Amount2, opt => opt.Ignore())
                     .ForMember(x => x.LoadedAmount1, opt => opt.MapFrom(lr => lr.LoadedAmount1 != null ? new AmountDto { UnitId = lr.LoadedUnit1Id, Amount = (decimal?)lr.LoadedAmount1 } : null))
                     .ForMember(x => x.LoadedAmount2, opt => opt.Ignore())
-                    .ForMember(x => x.Loader, aae.eom.fln)
-                    .ForMember(x => x.Vehicle, aae.eom.flo);
+                    .ForMember(x => x.Loader, MappingCallbacks.Instance.MapLoaderRequestLoader)
+                    .ForMember(x => x.Vehicle, MappingCallbacks.Instance.MapLoaderRequestVehicle);
 
                 // A self-copy of a loading request. Unlike the route map, it has no null-skipping
                 // condition.
