@@ -1010,7 +1010,7 @@ namespace VallaNix
 
 
 
-        public static async Task<bool> SendWorkingTimeAsync2(RealmWorkingTime workingTime)
+        public static async Task<bool> TrySendWorkingTimeAsync(RealmWorkingTime workingTime)
         {
             // A negative RouteId makes the method return false without any request.
             if (workingTime.RouteId < 0)

@@ -353,7 +353,7 @@ namespace VallaNix
                 var unsynchonized = R2MSApp.Db.GetUnsyncedWorkingTimesAsMemoryClones(R2MSApp.User.UserIdentification).Where(wt => wt.RouteId == r.Id);
                 foreach (var workingTime in unsynchonized)
                 {
-                    syncResult.Success = await Backend.SendWorkingTimeAsync2(workingTime);
+                    syncResult.Success = await Backend.TrySendWorkingTimeAsync(workingTime);
                 }
             }
             catch (Exception ex)
