@@ -1686,7 +1686,7 @@ namespace VallaNix
         /// <summary>
         /// The route as DebugPrintRoute gives it, with its orders, order rows and task pairs.
         /// </summary>
-        public void DebugPrintRoute2(long? routeId)
+        public void DebugPrintRouteWithOrders(long? routeId)
         {
             DebugPrintRoute(routeId);
             var route = _realm.Find<RealmRoute>(routeId);

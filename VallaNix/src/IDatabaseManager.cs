@@ -175,7 +175,7 @@ namespace VallaNix
         void DebugOrphanUnsaveds();
         void DebugShowUnsaveds();
         void DebugPrintRoute(long? routeId);
-        void DebugPrintRoute2(long? routeId);
+        void DebugPrintRouteWithOrders(long? routeId);
         void DebugRemoveTask(long? taskId);
         void DebugRemoveOrder(long? routeId, long? orderId);
         void DebugDiagnose();

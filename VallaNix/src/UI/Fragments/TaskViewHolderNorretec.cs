@@ -65,7 +65,7 @@ namespace VallaNix.UI.Fragments
         private void InfoBtn_LongClick(object sender, View.LongClickEventArgs e)
         {
             IDatabaseManager dbManager = DatabaseManager.GetDatabaseManager();
-            dbManager.DebugPrintRoute2(realmTask.Visit.Route.Id);
+            dbManager.DebugPrintRouteWithOrders(realmTask.Visit.Route.Id);
             dbManager.DebugOrphanUnsaveds();
         }
 
