@@ -272,7 +272,7 @@ namespace VallaNix
                 // the visit's full task list.
                 foreach (var task in visit.Tasks)
                 {
-                    var task2 = UtilsReflection.GetAutoFilledRec1<TaskDto>(task, false);
+                    var task2 = UtilsReflection.GetAutoFilledOneLevelDeep<TaskDto>(task, false);
                     // Existing tasks drop Subtype and OrderRowId, leaving them out of the JSON.
                     if (task.Id >= 0)
                     {
@@ -295,7 +295,7 @@ namespace VallaNix
             var newTaskPairs = route.TaskPairs.Where(tp => tp.PickupTaskId < 0);
             foreach (var tpair in newTaskPairs)
             {
-                var tpair2 = UtilsReflection.GetAutoFilledRec1<TaskPairDto>(tpair, true);
+                var tpair2 = UtilsReflection.GetAutoFilledOneLevelDeep<TaskPairDto>(tpair, true);
                 route2.TaskPairs.Add(tpair2);
             }
 
@@ -304,10 +304,10 @@ namespace VallaNix
             var newOrders = route.Orders.Where(o => o.Id < 0);
             foreach (var order in newOrders)
             {
-                var order2 = UtilsReflection.GetAutoFilledRec1<OrderDto>(order, true);
+                var order2 = UtilsReflection.GetAutoFilledOneLevelDeep<OrderDto>(order, true);
                 foreach (var orow in order.OrderRows)
                 {
-                    var orow2 = UtilsReflection.GetAutoFilledRec1<OrderRowDto>(orow, true);
+                    var orow2 = UtilsReflection.GetAutoFilledOneLevelDeep<OrderRowDto>(orow, true);
                     order2.OrderRows.Add(orow2);
                 }
                 orders.Add(order2);

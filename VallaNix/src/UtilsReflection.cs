@@ -81,7 +81,7 @@ namespace VallaNix
         /// </summary>
         public static T GetAutoFilledMatchTypes<T>(object src) where T : new()
         {
-            return GetAutoFilledRec1<T>(src, true);
+            return GetAutoFilledOneLevelDeep<T>(src, true);
         }
 
         /// <summary>
@@ -90,7 +90,7 @@ namespace VallaNix
         /// amount to a decimal one) and a related object of another type is filled the same way,
         /// one level deep, e.g. a task's amounts into an amounts DTO.
         /// </summary>
-        public static T GetAutoFilledRec1<T>(object src, bool matchTypes) where T : new()
+        public static T GetAutoFilledOneLevelDeep<T>(object src, bool matchTypes) where T : new()
         {
             return (T)FillConverted(src, typeof(T), matchTypes ? 0 : 1, matchTypes);
         }
