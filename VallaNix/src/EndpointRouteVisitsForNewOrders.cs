@@ -201,20 +201,20 @@ namespace VallaNix
             Console.WriteLine("POST END");
             // The ID checks rely on lifted comparison: a null ID is never below zero, so it gets
             // no mapping.
-            var idmap1 = req.Orders.SelectMany(o => o.OrderRows).Where(or => or.Id < 0)
+            var orderRowIdMaps = req.Orders.SelectMany(o => o.OrderRows).Where(or => or.Id < 0)
                                 .Select(orow => new EndPointIdMap() { TemporaryId = orow.Id, PermanentId = R2MSApp.DebugAutoIncrementId }).ToList();
-            var idmap2 = req.Route.Visits.Where(v => v.Id < 0)
+            var visitIdMaps = req.Route.Visits.Where(v => v.Id < 0)
                         .Select(v => new EndPointIdMap() { TemporaryId = v.Id, PermanentId = R2MSApp.DebugAutoIncrementId }).ToList();
-            var idmap3 = req.Route.Visits.SelectMany(v => v.Tasks).Where(t => t.Id < 0)
+            var taskIdMaps = req.Route.Visits.SelectMany(v => v.Tasks).Where(t => t.Id < 0)
                         .Select(t => new EndPointIdMap() { TemporaryId = t.Id, PermanentId = R2MSApp.DebugAutoIncrementId }).ToList();
-            var idmap4 = req.Orders.Where(o => o.Id < 0)
+            var orderIdMaps = req.Orders.Where(o => o.Id < 0)
                         .Select(o => new EndPointIdMap() { TemporaryId = o.Id, PermanentId = R2MSApp.DebugAutoIncrementId }).ToList();
             // The map is ordered order rows, visits, tasks, then orders, each group in request
             // order.
-            var idmaps = new List<EndPointIdMap>(idmap1);
-            idmaps.AddRange(idmap2);
-            idmaps.AddRange(idmap3);
-            idmaps.AddRange(idmap4);
+            var idmaps = new List<EndPointIdMap>(orderRowIdMaps);
+            idmaps.AddRange(visitIdMaps);
+            idmaps.AddRange(taskIdMaps);
+            idmaps.AddRange(orderIdMaps);
 
             var response = new ResponseDto()
             {
@@ -228,7 +228,7 @@ namespace VallaNix
         {
             // The route DTO starts from fields copied by matching names and types from the stored
             // route.
-            var route2 = UtilsReflection.GetAutoFilledMatchTypes<RouteDto>(route);
+            var routeDto = UtilsReflection.GetAutoFilledMatchTypes<RouteDto>(route);
             var orders = new List<OrderDto>();
 
             // This list of new tasks is not used later in the method.
@@ -240,31 +240,31 @@ namespace VallaNix
                 if (!visit.Tasks.Any(t => t.Id < 0))
                     continue;
 
-                VisitDto visit2 = UtilsReflection.GetAutoFilledMatchTypes<VisitDto>(visit);
+                VisitDto visitDto = UtilsReflection.GetAutoFilledMatchTypes<VisitDto>(visit);
 
                 // Arrival is sent only with a non-blank timestamp; coordinates only when both
                 // latitude and longitude are present.
                 if (!string.IsNullOrWhiteSpace(visit.ArrivedDT))
                 {
-                    visit2.Arrived = new JsonTimedEvent();
-                    visit2.Arrived.DT = visit.ArrivedDT;
+                    visitDto.Arrived = new JsonTimedEvent();
+                    visitDto.Arrived.DT = visit.ArrivedDT;
                     if (visit.ArrivedWgs84Latitude != null && visit.ArrivedWgs84Longitude != null)
                     {
-                        visit2.Arrived.Wgs84 = new JsonWgs84();
-                        visit2.Arrived.Wgs84.Latitude = visit.ArrivedWgs84Latitude;
-                        visit2.Arrived.Wgs84.Longitude = visit.ArrivedWgs84Longitude;
+                        visitDto.Arrived.Wgs84 = new JsonWgs84();
+                        visitDto.Arrived.Wgs84.Latitude = visit.ArrivedWgs84Latitude;
+                        visitDto.Arrived.Wgs84.Longitude = visit.ArrivedWgs84Longitude;
                     }
                 }
                 // Departure follows the same rule as arrival.
                 if (!string.IsNullOrWhiteSpace(visit.DepartedDT))
                 {
-                    visit2.Departed = new JsonTimedEvent();
-                    visit2.Departed.DT = visit.DepartedDT;
+                    visitDto.Departed = new JsonTimedEvent();
+                    visitDto.Departed.DT = visit.DepartedDT;
                     if (visit.DepartedWgs84Latitude != null && visit.DepartedWgs84Longitude != null)
                     {
-                        visit2.Departed.Wgs84 = new JsonWgs84();
-                        visit2.Departed.Wgs84.Latitude = visit.DepartedWgs84Latitude;
-                        visit2.Departed.Wgs84.Longitude = visit.DepartedWgs84Longitude;
+                        visitDto.Departed.Wgs84 = new JsonWgs84();
+                        visitDto.Departed.Wgs84.Latitude = visit.DepartedWgs84Latitude;
+                        visitDto.Departed.Wgs84.Longitude = visit.DepartedWgs84Longitude;
                     }
                 }
 
@@ -272,22 +272,22 @@ namespace VallaNix
                 // the visit's full task list.
                 foreach (var task in visit.Tasks)
                 {
-                    var task2 = UtilsReflection.GetAutoFilledOneLevelDeep<TaskDto>(task, false);
+                    var taskDto = UtilsReflection.GetAutoFilledOneLevelDeep<TaskDto>(task, false);
                     // Existing tasks drop Subtype and OrderRowId, leaving them out of the JSON.
                     if (task.Id >= 0)
                     {
-                        task2.Subtype = null;
-                        task2.OrderRowId = null;
+                        taskDto.Subtype = null;
+                        taskDto.OrderRowId = null;
                     }
-                    visit2.Tasks.Add(task2);
+                    visitDto.Tasks.Add(taskDto);
                 }
                 // Existing visits send no place name; a new visit, with a negative ID, keeps it. A
                 // null ID fails this check and keeps its name.
-                if (visit2.Id >= 0)
+                if (visitDto.Id >= 0)
                 {
-                    visit2.PlaceName = null;
+                    visitDto.PlaceName = null;
                 }
-                route2.Visits.Add(visit2);
+                routeDto.Visits.Add(visitDto);
             }
             
             // A pair counts as new only by its pickup task ID; a null or non-negative pickup ID
@@ -295,8 +295,8 @@ namespace VallaNix
             var newTaskPairs = route.TaskPairs.Where(tp => tp.PickupTaskId < 0);
             foreach (var tpair in newTaskPairs)
             {
-                var tpair2 = UtilsReflection.GetAutoFilledOneLevelDeep<TaskPairDto>(tpair, true);
-                route2.TaskPairs.Add(tpair2);
+                var taskPairDto = UtilsReflection.GetAutoFilledOneLevelDeep<TaskPairDto>(tpair, true);
+                routeDto.TaskPairs.Add(taskPairDto);
             }
 
             // Only orders with negative IDs are sent, each with all its rows, whatever the row
@@ -304,16 +304,16 @@ namespace VallaNix
             var newOrders = route.Orders.Where(o => o.Id < 0);
             foreach (var order in newOrders)
             {
-                var order2 = UtilsReflection.GetAutoFilledOneLevelDeep<OrderDto>(order, true);
+                var orderDto = UtilsReflection.GetAutoFilledOneLevelDeep<OrderDto>(order, true);
                 foreach (var orow in order.OrderRows)
                 {
-                    var orow2 = UtilsReflection.GetAutoFilledOneLevelDeep<OrderRowDto>(orow, true);
-                    order2.OrderRows.Add(orow2);
+                    var orderRowDto = UtilsReflection.GetAutoFilledOneLevelDeep<OrderRowDto>(orow, true);
+                    orderDto.OrderRows.Add(orderRowDto);
                 }
-                orders.Add(order2);
+                orders.Add(orderDto);
             }
 
-            return (route2, orders);
+            return (routeDto, orders);
         }
     }
 }
