@@ -81,10 +81,10 @@ namespace VallaNix
 		public static readonly string EndpointRouteVisits = "/route/{0}/visits";
 		/// <summary>
 		/// Same visits path with different prefixes: "drv/route/{0}/visits" is unversioned, while
-		/// EndpointRouteVisits3 gives "drv/v8/route/{0}/visits".
+		/// EndpointDriverRouteVisits gives "drv/v8/route/{0}/visits".
 		/// </summary>
-		public static readonly string EndpointRouteVisits2 = "drv/route/{0}/visits";
-		public static readonly string EndpointRouteVisits3 = DriverAPIUri + "/route/{0}/visits";
+		public static readonly string EndpointDriverRouteVisitsUnversioned = "drv/route/{0}/visits";
+		public static readonly string EndpointDriverRouteVisits = DriverAPIUri + "/route/{0}/visits";
 		public static readonly string EndpointRouteStatus = "/route/{0}/status";
 		public static readonly string EndpointRouteCancel = "/route/{0}/cancel";
 		public static readonly string EndpointPackageTypes = DriverAPIUri + "/packageTypes";
@@ -93,7 +93,6 @@ namespace VallaNix
 		/// Endpoints with a leading slash and those without resolve differently against
 		/// RemoteAddress, so keep each form as the backend expects it.
 		/// </summary>
-		public static readonly string EndpointCargos2 = "/" + DriverAPIUri + "/cargos";
 		public static readonly string EndpointRouteNew = "/route/new";
 		public static readonly string EndpointNewRoute = DriverAPIUri + EndpointRouteNew;
 		/// <summary>

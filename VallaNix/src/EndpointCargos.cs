@@ -14,7 +14,7 @@ namespace VallaNix
         public static string Uri => (
                 Constants.RemoteAddress
                 .Remove(Constants.RemoteAddress.Length - 1)) 
-                + VallaNix.Constants.EndpointCargos2;
+                + VallaNix.Constants.EndpointCargos;
 
         [Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.OptIn)]
         public class ResponseDto : ResponseDtoBase

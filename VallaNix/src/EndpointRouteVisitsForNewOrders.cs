@@ -17,7 +17,7 @@ namespace VallaNix
         /// </summary>
         public static string Uri(long routeId) => Constants.RemoteAddress + string.Format(
                 System.Globalization.CultureInfo.InvariantCulture,
-                VallaNix.Constants.EndpointRouteVisits3,
+                VallaNix.Constants.EndpointDriverRouteVisits,
                 routeId);
 
         /// <summary>
