@@ -416,7 +416,7 @@ namespace VallaNix
 
         public static async Task<(List<RealmCargo> RealmCargos, List<RealmUnit> RealmUnits)> GetCargosAndUnitsAsync()
         {
-            var cargosAndUnits = await Backend.GetAsync<EndpointCargos.Response2Dto>(EndpointCargos.Uri);
+            var cargosAndUnits = await Backend.GetAsync<EndpointCargos.CargosAndUnitsResponseDto>(EndpointCargos.Uri);
             var mapper = R2MSApp.AutoObjectMapper;
             var realmCargos = new List<RealmCargo>();
             var realmUnits = new List<RealmUnit>();

@@ -27,7 +27,7 @@ namespace VallaNix
         /// Variant of ResponseDto that also carries the unit list alongside the cargo types.
         /// </summary>
         [Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.OptIn)]
-        public class Response2Dto : ResponseDtoBase
+        public class CargosAndUnitsResponseDto : ResponseDtoBase
         {
             [Newtonsoft.Json.JsonProperty("cargos")]
             public List<CargoDto> Cargos { get; set; }
