@@ -21,7 +21,7 @@ namespace VallaNix
 
 		static RoutesChangedHandler Instance;
 		public IDisposable mSubscription { get; private set; }
-		bool waiting1 = false;
+		bool waitingToNotify = false;
 		List<ISubscriber> Subscribers = new List<ISubscriber>();
 
 
@@ -130,13 +130,13 @@ namespace VallaNix
 		/// </summary>
 		private async void Notify()
 		{
-			if (waiting1)
+			if (waitingToNotify)
 			{
 				return;
 			}
-			waiting1 = true;
+			waitingToNotify = true;
 			await Task.Delay(1000);
-			waiting1 = false;
+			waitingToNotify = false;
 
 			foreach (var subscriber in Subscribers)
 			{
