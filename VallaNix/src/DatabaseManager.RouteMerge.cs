@@ -43,21 +43,21 @@ namespace VallaNix
         public void MergeRoute(RealmRoute routeFromRestApi)
         {
             // Checking if the route is in database
-            IQueryable<RealmRoute> routeFromDb = _realm.All<RealmRoute>().Where(route => route.Id == routeFromRestApi.Id);
+            IQueryable<RealmRoute> routesFromDb = _realm.All<RealmRoute>().Where(route => route.Id == routeFromRestApi.Id);
             // The Where query itself is never null, so only the count decides. A route with no
             // stored copy is inserted unchanged.
-            if (routeFromDb != null && routeFromDb.Count() == 0)
+            if (routesFromDb != null && routesFromDb.Count() == 0)
             {
                 // Database is empty or the route wasn't found. Adding the route to database.
                 bool alreadyStored = false;
                 _realm.Write(() =>
                 {
                     // We still check if route wasn't inserted in database - async access to database.
-                    RealmRoute _routeFromDb = _realm.All<RealmRoute>().SingleOrDefault(r => r.Id == routeFromRestApi.Id);
+                    RealmRoute routeFromDb = _realm.All<RealmRoute>().SingleOrDefault(r => r.Id == routeFromRestApi.Id);
                     // Checked again inside the write transaction: if another writer stored this
                     // route after the count above, the route is merged rather than inserted a
                     // second time.
-                    if (_routeFromDb != null)
+                    if (routeFromDb != null)
                     {
                         // The route was already added
                         alreadyStored = true;
@@ -79,37 +79,37 @@ namespace VallaNix
                 {
                     // Single expects exactly one stored route with this id. That holds here
                     // because the count above was non-zero and the id is the route key.
-                    var routeFromDb2 = _realm.All<RealmRoute>().Single(route => route.Id == routeFromRestApi.Id);
-                    if (routeFromDb2 != null)
+                    var routeFromDb = _realm.All<RealmRoute>().Single(route => route.Id == routeFromRestApi.Id);
+                    if (routeFromDb != null)
                     {
                         // Some properties of route from rest api is readonly - merging route is needed
-                        routeFromRestApi.NeedToSendRouteStarted = routeFromDb2.NeedToSendRouteStarted;
-                        routeFromRestApi.NeedToSendRouteEnd = routeFromDb2.NeedToSendRouteEnd;
-                        routeFromRestApi.NeedToRouteForget = routeFromDb2.NeedToRouteForget;
-                        routeFromRestApi.StartedBy_VehicleToken = routeFromDb2.StartedBy_VehicleToken;
+                        routeFromRestApi.NeedToSendRouteStarted = routeFromDb.NeedToSendRouteStarted;
+                        routeFromRestApi.NeedToSendRouteEnd = routeFromDb.NeedToSendRouteEnd;
+                        routeFromRestApi.NeedToRouteForget = routeFromDb.NeedToRouteForget;
+                        routeFromRestApi.StartedBy_VehicleToken = routeFromDb.StartedBy_VehicleToken;
                         // Start time and start position are copied together, and only when the
                         // device recorded a start. A null on the device leaves the server's values
                         // in place.
-                        if (routeFromDb2.StartedDT != null)
+                        if (routeFromDb.StartedDT != null)
                         {
-                            routeFromRestApi.StartedDT = routeFromDb2.StartedDT;
-                            routeFromRestApi.StartedWgs84Latitude = routeFromDb2.StartedWgs84Latitude;
-                            routeFromRestApi.StartedWgs84Longitude = routeFromDb2.StartedWgs84Longitude;
+                            routeFromRestApi.StartedDT = routeFromDb.StartedDT;
+                            routeFromRestApi.StartedWgs84Latitude = routeFromDb.StartedWgs84Latitude;
+                            routeFromRestApi.StartedWgs84Longitude = routeFromDb.StartedWgs84Longitude;
                         }
                         // Finish time and position follow the same rule as the start: the set is
                         // taken from the device only when it holds a finish time.
-                        if (routeFromDb2.FinishedDT != null)
+                        if (routeFromDb.FinishedDT != null)
                         {
-                            routeFromRestApi.FinishedDT = routeFromDb2.FinishedDT;
-                            routeFromRestApi.FinishedWgs84Latitude = routeFromDb2.FinishedWgs84Latitude;
-                            routeFromRestApi.FinishedWgs84Longitude = routeFromDb2.FinishedWgs84Longitude;
+                            routeFromRestApi.FinishedDT = routeFromDb.FinishedDT;
+                            routeFromRestApi.FinishedWgs84Latitude = routeFromDb.FinishedWgs84Latitude;
+                            routeFromRestApi.FinishedWgs84Longitude = routeFromDb.FinishedWgs84Longitude;
                         }
 
                         // we modify the routeFromDb, so we can remove saved visits & tasks, which are not in the latest API result
-                        RemoveSavedVisitsAndTasksNotInApi(routeFromDb2, routeFromRestApi);
+                        RemoveSavedVisitsAndTasksNotInApi(routeFromDb, routeFromRestApi);
 
                         // The visits are readonly. We need to merge it, not to lose changes made by user offline.
-                        foreach (var visitInDb in routeFromDb2.Visits)
+                        foreach (var visitInDb in routeFromDb.Visits)
                         {
                             // Visits are matched by Id. A stored visit missing from the server
                             // result is appended, so visits created offline survive the refresh.
@@ -235,7 +235,7 @@ namespace VallaNix
                             }
                         }
                         // Marging task pairs
-                        foreach (var tpDb in routeFromDb2.TaskPairs)
+                        foreach (var tpDb in routeFromDb.TaskPairs)
                         {
                             // A task pair is identified by both its pickup and delivery task ids.
                             // A pair differing in either id counts as new and is appended.
@@ -247,9 +247,9 @@ namespace VallaNix
                         }
 
                         // Merging of orders (new orders, new order rows, new additional infos, new attachments)
-                        if (routeFromDb2.Orders != null && routeFromDb2.Orders.Count > 0)
+                        if (routeFromDb.Orders != null && routeFromDb.Orders.Count > 0)
                         {
-                            foreach (var dbOrder in routeFromDb2.Orders)
+                            foreach (var dbOrder in routeFromDb.Orders)
                             {
                                 // Standard situation - order added by API => needs to be merged.
                                 RealmOrder restApiOrder = routeFromRestApi.Orders.FirstOrDefault(o => o.Id == dbOrder.Id);
@@ -323,7 +323,7 @@ namespace VallaNix
                         }
 
                         // Merging of cargo
-                        foreach (var c in routeFromDb2.Cargos)
+                        foreach (var c in routeFromDb.Cargos)
                         {
                             // Cargo is add-only, matched by Id. Server cargo entries are never
                             // changed by stored ones.
@@ -335,7 +335,7 @@ namespace VallaNix
                         }
 
                         // Merging of units
-                        foreach (var u in routeFromDb2.Units)
+                        foreach (var u in routeFromDb.Units)
                         {
                             // Units follow the same add-only rule as cargo.
                             var restApiUnit = routeFromRestApi.Units.Any(ru => ru.Id == u.Id);
