@@ -1225,10 +1225,10 @@ namespace VallaNix
                 orderRowId = tasksWithMatchingUnits.Where(t => t.Id == matchingPairs.FirstOrDefault()?.PickupTaskId)
                     .FirstOrDefault()?.OrderRowId;
                 var orid = orderRowId;
-                var illui = route.Orders.SelectMany(o => o.OrderRows).FirstOrDefault(or => or.Id == orid);
+                var orderRow = route.Orders.SelectMany(o => o.OrderRows).FirstOrDefault(or => or.Id == orid);
                 // A match is accepted only when the billing names agree; two empty or null names
                 // count as equal. Otherwise the found row id is still returned, but with false.
-                return (string.IsNullOrEmpty(illui?.BillingName) && string.IsNullOrEmpty(BillingName) ? true : illui?.BillingName == BillingName);
+                return (string.IsNullOrEmpty(orderRow?.BillingName) && string.IsNullOrEmpty(BillingName) ? true : orderRow?.BillingName == BillingName);
             }
             else
             {

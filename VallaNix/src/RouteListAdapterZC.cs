@@ -444,9 +444,9 @@ namespace VallaNix
                     }
                 }
             }
-            catch (Exception hjh)
+            catch (Exception ex)
             {
-                Log(Level.ERROR, "Change Route state " + hjh.Message + hjh.StackTrace);
+                Log(Level.ERROR, "Change Route state " + ex.Message + ex.StackTrace);
             }
 
         }

@@ -123,7 +123,7 @@ namespace VallaNix.UI.Fragments
             System.Func<bool?, bool> isTrue = b => b.HasValue && b.Value;
 
             // False when the group is empty or the visit is not unloading.
-            bool visitIsUnload = realmTaskGrouping.FirstOrDefault()?.Visit.IsUnloading() is bool ifu && ifu;
+            bool visitIsUnload = realmTaskGrouping.FirstOrDefault()?.Visit.IsUnloading() is bool isUnloading && isUnloading;
 
             //Työmaareitti
             TransportName.Visibility = Android.Views.ViewStates.Gone;
@@ -143,9 +143,9 @@ namespace VallaNix.UI.Fragments
             }).OrderBy(t => t.Task.HandlingOrder).ToList();
 
             //Jos ryhmässä on lisätietoja sisältäviä tehtäviä, näytetään infokuvake
-            bool taskJalko = realmTaskGrouping.Any(t => t.HasDetails);
+            bool anyTaskHasDetails = realmTaskGrouping.Any(t => t.HasDetails);
             // Invisible rather than Gone keeps the button's space, so rows stay aligned.
-            InfoBtn.Visibility = taskJalko ? Android.Views.ViewStates.Visible : Android.Views.ViewStates.Invisible;
+            InfoBtn.Visibility = anyTaskHasDetails ? Android.Views.ViewStates.Visible : Android.Views.ViewStates.Invisible;
 
             CargoAdapter.Load(cargos);
 
