@@ -64,11 +64,11 @@ namespace VallaNix
                     Utils.Log(Level.ERROR, $"Failed to Get loading request {response.LoadingRequest.Guid}, for route: {route.Id}, with error: {response.HttpError}");
                 }
             }
-            catch (BackendDictionaryException ex1)
+            catch (BackendDictionaryException ex)
             {
                 // Only this problem type turns into a local cancellation; any other backend
                 // problem is just logged and the stored request is left unchanged.
-                if (ex1.ProblemType == "tag:zaldazo.fi,2019:r2ms/problem/route-access-sequence")
+                if (ex.ProblemType == "tag:zaldazo.fi,2019:r2ms/problem/route-access-sequence")
                 {
                     Utils.Log(Level.WARN, $"Got route-access-sequence error when updating loading request {originalRequest.Guid}, for route: {route.Id}. Set loading request as cancelled");
                     
@@ -80,13 +80,13 @@ namespace VallaNix
                 }
                 else
                 {
-                    ex1.AutoLog();
+                    ex.AutoLog();
                 }
             }
 
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                ex2.AutoLog();
+                ex.AutoLog();
             }
         }
 

@@ -314,12 +314,12 @@ namespace VallaNix
                     // on the route. The SetObjectReferences call at the end then fills it from the
                     // data source.
                     cloneOrderRow.Cargo = cloneRoute.Cargos?.FirstOrDefault(c => c.Id == cloneOrderRow.CargoId);
-                    foreach (var orderRowInfo2 in orderRow.AdditionalInfos)
+                    foreach (var orderRowInfo in orderRow.AdditionalInfos)
                     {
-                        var cloneOrderRowInfo = R2MSApp.AutoObjectMapper.Map<RealmAdditionalInfo, RealmAdditionalInfo>(orderRowInfo2);
+                        var cloneOrderRowInfo = R2MSApp.AutoObjectMapper.Map<RealmAdditionalInfo, RealmAdditionalInfo>(orderRowInfo);
                         // Attachments are mapped one by one so the clone gets its own attachment
                         // objects.
-                        foreach (var attachment in orderRowInfo2.Attachments)
+                        foreach (var attachment in orderRowInfo.Attachments)
                         {
                             cloneOrderRowInfo.Attachments.Add(R2MSApp.AutoObjectMapper.Map<RealmAttachment>(attachment));
                         }

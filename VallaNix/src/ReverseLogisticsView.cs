@@ -97,28 +97,28 @@ namespace VallaNix
 
             foreach (var packageCount in allCounts)
             {
-                var packageCount2 = visit.ReverseLogistics.FirstOrDefault(pc => IsSamePackageCount(packageCount, pc));
+                var storedPackageCount = visit.ReverseLogistics.FirstOrDefault(pc => IsSamePackageCount(packageCount, pc));
                 var sameCounts = allCounts.Where(pc => IsSamePackageCount(packageCount, pc)).ToList();
 
                 // Rows that hold the same pair are summed into a record that is no row's own count,
                 // so the rows keep their counts and a later save does not add them again.
-                if (sameCounts.Count > 1 && (packageCount2 == null || sameCounts.Contains(packageCount2)))
+                if (sameCounts.Count > 1 && (storedPackageCount == null || sameCounts.Contains(storedPackageCount)))
                 {
-                    if (packageCount2 != null)
-                        visit.ReverseLogistics.Remove(packageCount2);
-                    packageCount2 = new RealmPackageCount { PackageTypeIdent = packageCount.PackageTypeIdent, CustomerId = packageCount.CustomerId };
-                    visit.ReverseLogistics.Add(packageCount2);
+                    if (storedPackageCount != null)
+                        visit.ReverseLogistics.Remove(storedPackageCount);
+                    storedPackageCount = new RealmPackageCount { PackageTypeIdent = packageCount.PackageTypeIdent, CustomerId = packageCount.CustomerId };
+                    visit.ReverseLogistics.Add(storedPackageCount);
                 }
 
                 // A new pair is added as is; an existing record keeps its identity and only its
                 // count is overwritten.
-                if (packageCount2 == null)
+                if (storedPackageCount == null)
                 {
                     visit.ReverseLogistics.Add(packageCount);
                 }
                 else
                 {
-                    packageCount2.Count = sameCounts.Count > 1 ? sameCounts.Sum(pc => pc.Count) : packageCount.Count;
+                    storedPackageCount.Count = sameCounts.Count > 1 ? sameCounts.Sum(pc => pc.Count) : packageCount.Count;
                 }
             }
         }
