@@ -32,12 +32,11 @@ namespace VallaNix
         private static bool noNetworkAlreadyShown;
 
         /// <summary>
-        /// Uses the current activity as host; the cast fails if that activity is not an Android
-        /// Activity.
+        /// Uses the current activity as host.
         /// </summary>
         public static void ShowErrorDialog(Error error, string debugError = null, bool bypassAllreadyShown = false)
         {
-            ShowErrorDialog((Activity)R2MSApp.CurrentActivity, error, debugError, bypassAllreadyShown);
+            ShowErrorDialog(R2MSApp.CurrentActivity, error, debugError, bypassAllreadyShown);
         }
 
         /// <summary>
@@ -123,7 +122,7 @@ namespace VallaNix
 
         public static void ShowErrorDialog(string errorMsg, string debugError = null)
         {
-            ShowErrorDialog((Android.App.Activity)R2MSApp.CurrentActivity, errorMsg, debugError);
+            ShowErrorDialog(R2MSApp.CurrentActivity, errorMsg, debugError);
         }
 
         /// <summary>

@@ -219,7 +219,7 @@ namespace VallaNix
             {
                 if (!IsManaged)
                 {
-                    _deliveryPlace = (RealmDeliveryPlace)value;
+                    _deliveryPlace = value;
                     RaisePropertyChanged("DeliveryPlace");
                 }
                 else

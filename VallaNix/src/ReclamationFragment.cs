@@ -819,7 +819,7 @@ namespace VallaNix
 				{
 					// Integer sampling; for example, 4000x3000 at width 200 gives max(20, 15) =
 					// 20, so the result is about 200x150. Results of 0 or 1 keep full size.
-					o.InSampleSize = System.Math.Max((int)(o.OutWidth / width), (int)(o.OutHeight / height));
+					o.InSampleSize = System.Math.Max(o.OutWidth / width, o.OutHeight / height);
 				}
 
 				o.InJustDecodeBounds = false;
@@ -882,7 +882,7 @@ namespace VallaNix
 				{
 					// This is the same sampling as in LoadThumbnailAsync, with a larger target
 					// width.
-					o.InSampleSize = System.Math.Max((int)(o.OutWidth / width), (int)(o.OutHeight / height));
+					o.InSampleSize = System.Math.Max(o.OutWidth / width, o.OutHeight / height);
 				}
 
 				o.InJustDecodeBounds = false;

@@ -181,7 +181,7 @@ namespace VallaNix
         {
             var taskIds = visit.Tasks.Select(t => t.Id).ToList();
             // The pairs are those whose delivery task belongs to this stop.
-            List<RealmTaskPair> pairs = visit.Route.TaskPairs.Where(tp => taskIds.Contains(tp.DeliveryTaskId)).ToList() as List<RealmTaskPair>;
+            List<RealmTaskPair> pairs = visit.Route.TaskPairs.Where(tp => taskIds.Contains(tp.DeliveryTaskId)).ToList();
             RouteDropManager.Drop(visit.Route, pairs);
         }
 
@@ -629,7 +629,7 @@ namespace VallaNix
 
                 // Package counts are copied into the visit only when the reverse logistics view is
                 // shown, so hidden counts never overwrite the stored ones.
-                if ((Android.Views.View)reverseLogisticsView != null && reverseLogisticsView.Visibility == ViewStates.Visible)
+                if (reverseLogisticsView != null && reverseLogisticsView.Visibility == ViewStates.Visible)
                     reverseLogisticsView.SavePackageCounts(visit);
 
                 if (!db.StoreVisitAndMergeWithExisting(visit))
