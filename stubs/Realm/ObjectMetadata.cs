@@ -208,7 +208,7 @@ namespace Realms
             foreach (var backlink in Backlinks)
             {
                 var empty = Array.CreateInstance(backlink.SourceType, 0);
-                backlink.BackingField.SetValue(obj, Queryable.AsQueryable((IEnumerable)empty));
+                backlink.BackingField.SetValue(obj, Queryable.AsQueryable(empty));
             }
         }
 

@@ -103,7 +103,7 @@ namespace Android.Widget
         readonly int _fieldId;
         Filter _filter;
 
-        public ArrayAdapter(Context context, int resource) : this(context, resource, 0, (IList)new List<object>())
+        public ArrayAdapter(Context context, int resource) : this(context, resource, 0, new List<object>())
         {
         }
 
@@ -192,11 +192,11 @@ namespace Android.Widget
         {
         }
 
-        public ArrayAdapter(Context context, int resource, IList<T> objects) : base(context, resource, 0, (IList)objects?.ToList())
+        public ArrayAdapter(Context context, int resource, IList<T> objects) : base(context, resource, 0, objects?.ToList())
         {
         }
 
-        public ArrayAdapter(Context context, int resource, T[] objects) : base(context, resource, 0, (IList)objects)
+        public ArrayAdapter(Context context, int resource, T[] objects) : base(context, resource, 0, objects)
         {
         }
 
