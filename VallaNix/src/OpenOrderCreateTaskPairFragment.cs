@@ -687,8 +687,7 @@ namespace VallaNix
         {
             try
             {
-                LayoutInflater layoutInflater = LayoutInflater;
-                global::Android.Views.View view = layoutInflater.Inflate(Resource.Layout.CalculateWeightLayout, null);
+                global::Android.Views.View view = LayoutInflater.Inflate(Resource.Layout.CalculateWeightLayout, null);
                 CalculateWeightDialog.Show(this, SelectedUnit?.Name);
             }
             catch (System.Exception ex)
@@ -1138,8 +1137,7 @@ namespace VallaNix
                         allowedCargos = allCargos;
                     }
 
-                    var result = allowedCargos;
-                    if (result is null || !result.Any())
+                    if (allowedCargos is null || !allowedCargos.Any())
                     {
                         Activity.RunOnUiThread(
                             () => ErrorDialog.Show(Activity, Resource.String.time_reservation_product_fetch_error,

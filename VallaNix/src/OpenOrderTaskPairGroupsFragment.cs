@@ -576,8 +576,7 @@ namespace VallaNix
 
             ImageView detailsButtonIcon = view.FindViewById<ImageView>(Resource.Id.detailsButtonIcon);
 
-            var detailsButtonVisibility = ViewStates.Visible;
-            detailsButton.Visibility = detailsButtonVisibility;
+            detailsButton.Visibility = ViewStates.Visible;
             SetActionButtonEnabled(detailsButton, detailsButtonIcon, detailsButtonText, Utils.OpenOrderHasDetails(route));
 
             if (menuButton != null)

@@ -1518,8 +1518,7 @@ namespace VallaNix
         /// </summary>
         public static async Task CopyOpenOrderAsync(RealmRoute oldRoute, IEnumerable<TaskPairGroup> rowsToCopy)
         {
-            long temporaryId = (long)R2MSApp.NextTemporaryId;
-            var routeId = temporaryId;
+            var routeId = (long)R2MSApp.NextTemporaryId;
             var orderId = (long)R2MSApp.NextTemporaryId;
             var orderRowId = (long)R2MSApp.NextTemporaryId;
             var firstOrder = oldRoute.Orders.FirstOrDefault();

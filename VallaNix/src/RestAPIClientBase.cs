@@ -253,9 +253,8 @@ namespace VallaNix
         public async Task<RestApiClientResult<O>> PostAsync<O>(string url, string postBody) where O : ResponseDtoBase, new()
         {
             O responseModel = null;
-            string bodyData = postBody;
 
-            StringContent stringContent = new StringContent(bodyData, UnicodeEncoding.UTF8, @"application/json");
+            StringContent stringContent = new StringContent(postBody, UnicodeEncoding.UTF8, @"application/json");
             HttpStatusCode statusCode;
             Uri requestUri;
 

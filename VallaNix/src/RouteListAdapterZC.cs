@@ -230,8 +230,7 @@ namespace VallaNix
 
         private void BindNormalRoute(RouteViewHolder routeViewHolder, int position, RealmRoute route)
         {           
-            string driver = route.RouteName;
-            routeViewHolder.CargoName.Text = driver;
+            routeViewHolder.CargoName.Text = route.RouteName;
 
             // Earliest planned arrival to latest planned departure, shown as for example "3.5.
             // 8:00 - 3.5. 16:30"; the duration text is left as it is if either is missing.

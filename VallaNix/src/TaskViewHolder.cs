@@ -456,8 +456,7 @@ namespace VallaNix
         /// </summary>
         private double? GetSuggestedAmount(RealmTask task)
         {
-            var default_amount = ConstantDefaults.DefaultAmountOrdered;
-            if (default_amount != null)
+            if (ConstantDefaults.DefaultAmountOrdered != null)
                 return ConstantDefaults.DefaultAmountOrdered;
 
             if (task.TaskType == TaskType.Unloading)

@@ -174,8 +174,7 @@ namespace VallaNix.UI.Fragments
         {
             TextView periodicLabelTextView = view.FindViewById<TextView>(Resource.Id.periodic_label);
             TextView periodicTimeTextView = view.FindViewById<TextView>(Resource.Id.periodic_time);
-            var t = Visit.Tasks;
-            var distinct = (from task in t
+            var distinct = (from task in Visit.Tasks
                             let min = task.OrderRow?.PeriodicInfo?.MinWeeksBetween
                             from mwb in new[] { min }
                             where mwb.HasValue
