@@ -28,8 +28,8 @@ namespace VallaNix.Configuration
         {
             // These assignments overwrite the field initialisers below, so a setup that skips them
             // keeps the previous values.
-            VisitItemId = 2130968718;
-            GigEventViewId = 2130968635;
+            VisitItemId = Resource.Layout.route_list_visit_item;
+            GigEventViewId = Resource.Layout.gig_event_item;
 
             mBuilder.RegisterType<RouteListVisitViewHolder>().As<IRouteListVisitViewHolder>();
             mBuilder.RegisterType<TaskViewHolder>().As<ITaskViewHolder>();
@@ -47,8 +47,8 @@ namespace VallaNix.Configuration
         /// </summary>
         private static void SetupValbefenConfig()
         {
-            VisitItemId = 2130968718;
-            GigEventViewId = 2130968635;
+            VisitItemId = Resource.Layout.route_list_visit_item;
+            GigEventViewId = Resource.Layout.gig_event_item;
 
             mBuilder.RegisterType<RouteListVisitViewHolder>().As<IRouteListVisitViewHolder>();
             mBuilder.RegisterType<TaskViewHolder>().As<ITaskViewHolder>();
@@ -89,8 +89,8 @@ namespace VallaNix.Configuration
         /// </summary>
         private static void SetupNorretecConfig()
         {
-            VisitItemId = 2130968719;
-            GigEventViewId = 2130968637;
+            VisitItemId = Resource.Layout.route_list_visit_item_norretec;
+            GigEventViewId = Resource.Layout.gig_event_item_norretec;
 
             mBuilder.RegisterType<RouteListVisitViewHolderNorretec>().As<IRouteListVisitViewHolder>();
             mBuilder.RegisterType<TaskViewHolderNorretec>().As<ITaskViewHolder>();
@@ -108,8 +108,8 @@ namespace VallaNix.Configuration
         /// </summary>
         private static void SetupNorretecZCRealmConfig()
         {
-            VisitItemId = 2130968719;
-            GigEventViewId = 2130968637;
+            VisitItemId = Resource.Layout.route_list_visit_item_norretec;
+            GigEventViewId = Resource.Layout.gig_event_item_norretec;
 
             mBuilder.RegisterType<TaskViewHolderNorretec>().As<ITaskViewHolder>();
             mBuilder.RegisterType<VisitFragmentNorretec>().As<IVisitFragment>();
@@ -125,10 +125,10 @@ namespace VallaNix.Configuration
         /// Defaults that apply when no setup has assigned a value; they match the default setup's
         /// ids.
         /// </summary>
-        public static int VisitItemId = 2130968718;
-        public static int GigEventViewId = 2130968635;
-        public static int NotificationResourceIdBlue = 2130837611;
-        public static int NotificationResourceIdWhite = 2130837718;
-        public static int VehicleIdentTitle = 2131493096;
+        public static int VisitItemId = Resource.Layout.route_list_visit_item;
+        public static int GigEventViewId = Resource.Layout.gig_event_item;
+        public static int NotificationResourceIdBlue = Resource.Drawable.notification_icon_blue;
+        public static int NotificationResourceIdWhite = Resource.Drawable.notification_icon_white;
+        public static int VehicleIdentTitle = Resource.String.vehicle_ident_title;
     }
 }
