@@ -110,18 +110,18 @@ namespace VallaNix
 			if (R2MSApp.User.Mode == UserMode.Driver)
 			{
 				_tasks = new Dictionary<TaskID, ITask>();
-				_tasks[TaskID.SynchronizationWithBackendTask] = new SynchronizationWithBackendTask(this, 30);
-				_tasks[TaskID.PollRestApiTask] = new PollRestApiTask(this, 60);
+				_tasks[TaskID.SynchronizationWithBackendTask] = new SynchronizationWithBackendTask(this, Constants.TaskSchedulerSetting_SynchronizationWithBackendTaskIntervalInSeconds);
+				_tasks[TaskID.PollRestApiTask] = new PollRestApiTask(this, Constants.TaskSchedulerSetting_RestApiPollIntervalInSeconds);
 				_tasks[TaskID.ClearDatabaseTask] = new ClearDatabaseTask(this, 7200);
-				_tasks[TaskID.LocationRecorderTask] = new LocationRecorderTask(this, 60);
-                _tasks[TaskID.RefreshDatasourceCachesTask] = new RefreshDataSourceCachesTask(this, 120);
+				_tasks[TaskID.LocationRecorderTask] = new LocationRecorderTask(this, Constants.TaskSchedulerSetting_LocationRecorderTaskIntervalInSeconds);
+                _tasks[TaskID.RefreshDatasourceCachesTask] = new RefreshDataSourceCachesTask(this, Constants.TaskSchedulerSetting_RefreshDatasourceCachesTaskIntervalInSeconds);
             }
 			else if (R2MSApp.User.Mode == UserMode.Loader)
 			{
 				_tasks = new Dictionary<TaskID, ITask>
 						 {
-							 { TaskID.LoadingRequestSyncTask,new LoadingRequestSyncTask(this,30) },
-                             { TaskID.RefreshDatasourceCachesTask,new RefreshDataSourceCachesTask(this, 120)}
+							 { TaskID.LoadingRequestSyncTask,new LoadingRequestSyncTask(this,Constants.TaskSchedulerSetting_LoadingRequestSyncTaskIntervalInSeconds) },
+                             { TaskID.RefreshDatasourceCachesTask,new RefreshDataSourceCachesTask(this, Constants.TaskSchedulerSetting_RefreshDatasourceCachesTaskIntervalInSeconds)}
                          };
 			}
 		}
