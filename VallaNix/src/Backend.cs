@@ -1105,7 +1105,7 @@ namespace VallaNix
                     {
                         // The image is read at most 1600 wide or high with JPEG quality 90 and
                         // sent as base64.
-                        b64pic = await ImageUtils.ReadImageAsBase64Async(attachment.Uri, 1600, 90);
+                        b64pic = await ImageUtils.ReadImageAsBase64Async(attachment.Uri, Constants.MaxScaledImageWidthOrHeightForSendingToBackend, Constants.ImageQualityForSendingToBackend);
                     }
                     catch (Exception e)
                     {

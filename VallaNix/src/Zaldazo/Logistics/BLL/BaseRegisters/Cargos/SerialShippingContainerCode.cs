@@ -23,7 +23,7 @@ namespace Zaldazo.Logistics.BLL.BaseRegisters.Cargos
                 && code.Length == LengthOfApplicationIdentifierAndSscc18
                 && code[0] == '0'
                 && code[1] == '0'
-                && BaseRegisters.Cargos.GS1CheckDigit.HasCorrectCheckDigit(code, 2, LengthOfSscc18);
+                && BaseRegisters.Cargos.GS1CheckDigit.HasCorrectCheckDigit(code, LengthOfApplicationIdentifier, LengthOfSscc18);
         }
 
         /// <summary>
