@@ -115,7 +115,7 @@ namespace Android.App
             foreach (var button in Buttons)
             {
                 int which = button.Key;
-                var view = new Button(context) { Id = which == -1 ? Android.Resource.Id.Button1 : Android.Resource.Id.Button2, Text = button.Value.Text };
+                var view = new Button(context) { Id = which == (int)DialogButtonType.Positive ? Android.Resource.Id.Button1 : Android.Resource.Id.Button2, Text = button.Value.Text };
                 view.Click += (s, e) => Press(which);
                 ButtonViews[which] = view;
                 root.AddView(view);
@@ -277,9 +277,9 @@ namespace Android.Runtime
         public TBuilder SetMessage(string message) { _parts.Message = message; return (TBuilder)this; }
         public TBuilder SetMessage(int messageId) => SetMessage(Context.GetString(messageId));
         public TBuilder SetView(View view) { _parts.CustomView = view; return (TBuilder)this; }
-        public TBuilder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { _parts.Buttons[-1] = (text, handler); return (TBuilder)this; }
+        public TBuilder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { _parts.Buttons[(int)DialogButtonType.Positive] = (text, handler); return (TBuilder)this; }
         public TBuilder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetPositiveButton(Context.GetString(textId), handler);
-        public TBuilder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { _parts.Buttons[-2] = (text, handler); return (TBuilder)this; }
+        public TBuilder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { _parts.Buttons[(int)DialogButtonType.Negative] = (text, handler); return (TBuilder)this; }
         public TBuilder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetNegativeButton(Context.GetString(textId), handler);
 
         internal abstract TDialog NewDialog();

@@ -469,19 +469,19 @@ namespace Android.Runtime
                 if (dialog is DatePickerDialog datePicker && DateTime.TryParseExact(button, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var date))
                 {
                     datePicker.DatePicker.UpdateDate(date.Year, date.Month - 1, date.Day);
-                    alert.Press(-1);
+                    alert.Press((int)DialogButtonType.Positive);
                     return null;
                 }
                 if (dialog is TimePickerDialog timePicker && TimeSpan.TryParseExact(button, "h\\:mm", CultureInfo.InvariantCulture, out var time))
                 {
                     timePicker.UpdateTime(time.Hours, time.Minutes);
-                    alert.Press(-1);
+                    alert.Press((int)DialogButtonType.Positive);
                     return null;
                 }
                 if (alert != null)
                 {
                     var which = alert.Buttons.Where(b => string.Equals(b.Value.Text, button, StringComparison.OrdinalIgnoreCase)).Select(b => (int?)b.Key).FirstOrDefault()
-                        ?? (string.Equals(button, "positive", StringComparison.OrdinalIgnoreCase) ? -1 : string.Equals(button, "negative", StringComparison.OrdinalIgnoreCase) ? -2 : (int?)null);
+                        ?? (string.Equals(button, "positive", StringComparison.OrdinalIgnoreCase) ? (int)DialogButtonType.Positive : string.Equals(button, "negative", StringComparison.OrdinalIgnoreCase) ? (int)DialogButtonType.Negative : (int?)null);
                     if (which.HasValue && alert.ButtonViews.TryGetValue(which.Value, out var buttonView))
                     {
                         buttonView.PerformClick();
