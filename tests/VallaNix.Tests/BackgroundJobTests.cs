@@ -7,9 +7,10 @@ namespace VallaNix.Tests
 {
     /// <summary>
     /// Background jobs: the foreground location service and pausing its recording from its
-    /// notification. The task scheduler's 30-second synchronisation is seen in VisitJobTests.J19,
-    /// the loader's request sync and the reference-data caches in LoaderJobTests.J39, the
-    /// loading-request status polling in OpenOrderJobTests.J30.
+    /// notification. The task scheduler's 30-second synchronisation is seen in VisitJobTests (the
+    /// reclamation that the sync sends), the loader's request sync and the reference-data caches
+    /// in LoaderJobTests (the place's open requests), the loading-request status polling in
+    /// OpenOrderJobTests (the loader having finished).
     /// </summary>
     public class BackgroundJobTests
     {

@@ -175,7 +175,7 @@ namespace VallaNix.Tests
 
     /// <summary>
     /// The rules the visit jobs rest on: the task validation before a visit ends, and the package
-    /// code reading of J16.
+    /// code reading.
     /// </summary>
     [Collection(nameof(InProcessApp))]
     public class VisitRuleTests
