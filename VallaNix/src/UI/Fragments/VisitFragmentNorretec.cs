@@ -490,14 +490,11 @@ namespace VallaNix.UI.Fragments
         {
             if (menu != null)
             {
-                // The name reads backwards: this is true when the visit has unloading tasks, and
-                // only then are the signature items shown.
-                bool empty = HasUnloadings;
-
+                // The signature items are shown only when the visit has unloading tasks.
                 var signingItem = menu.FindItem(Resource.Id.visit_signing);
                 var signedItem = menu.FindItem(Resource.Id.visit_signed);
 
-                if (!empty)
+                if (!HasUnloadings)
                 {
                     signingItem.SetVisible(false);
                     signedItem.SetVisible(false);
