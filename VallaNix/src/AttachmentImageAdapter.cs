@@ -95,10 +95,7 @@ namespace VallaNix
                 // The list is replaced and the grid notified every time, but AdapterPopulated
                 // fires only when at least one image is present.
                 items.Clear();
-                if (images.Count > 0)
-                {
-                    items.AddRange(images);
-                }
+                items.AddRange(images);
                 NotifyDataSetChanged();
                 if (images.Count > 0)
                 {
