@@ -20,7 +20,7 @@ namespace VallaNix
                 // resource id is set, Data holds the colour itself.
                 if (value.ResourceId == 0)
                     return ColorStateList.ValueOf(new Color(value.Data));
-                var resourceId = value.ResourceId != 0 ? value.ResourceId : value.Data;
+                var resourceId = value.ResourceId;
                 return ContextCompat.GetColorStateList(context, resourceId);
             }
         }
@@ -38,7 +38,7 @@ namespace VallaNix
                 context.Theme.ResolveAttribute(attribute, value, true);
                 if (value.ResourceId == 0)
                     return new Color(value.Data);
-                var resourceId = value.ResourceId != 0 ? value.ResourceId : value.Data;
+                var resourceId = value.ResourceId;
 
                 return ColorFromResource(context, resourceId);
             }
