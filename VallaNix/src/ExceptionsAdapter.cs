@@ -84,9 +84,8 @@ namespace VallaNix
 
         public override int Count
         {
-            // Above Android M (API 23) one entry fewer is reported, so the last entry of the list
-            // is not shown. On M and below every entry is listed.
-            get { return Build.VERSION.SdkInt > BuildVersionCodes.M ? exceptions.Count - 1 : exceptions.Count; }
+            // Every entry is listed, on every system version.
+            get { return exceptions.Count; }
         }
 
         public override KeyValuePair<string, string> this[int position]
