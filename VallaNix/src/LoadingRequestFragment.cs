@@ -95,7 +95,7 @@ namespace VallaNix
 			return base.OnOptionsItemSelected(item);
 		}
 
-		private void Ok()
+		private async void Ok()
 		{
 			try
 			{
@@ -109,9 +109,10 @@ namespace VallaNix
 				}
 
 				// Decimal is parsed first and then cast to double for the manager.
-				LoadingRequestManager.Instance.RequestLoaded(loadingRequest.Guid, (double)parsedAmount, weighingNumber.Text, endDt);
-				// Returns to the previous screen only after a successful save.
-				Activity.OnBackPressed();
+				await LoadingRequestManager.Instance.RequestLoaded(loadingRequest.Guid, (double)parsedAmount, weighingNumber.Text, endDt);
+				// Returns to the previous screen only after a successful save, unless the user has
+				// already left it while the save ran.
+				Activity?.OnBackPressed();
 			}
 			catch (Exception ex)
 			{

@@ -110,16 +110,33 @@ namespace VallaNix.Tests
         public void J40_LoaderLoadsARequestAndRecordsTheAmount()
         {
             using var app = new AppSession();
+            // Once the first request is loaded, the office takes the other one away on the backend.
+            var cancel = new Thread(() => SpinWait.SpinUntil(() =>
+            {
+                lock (app.State.Sync)
+                {
+                    if ((string)app.State.Find("loadingRequests", "guid", "0c7d2a44-5b1e-4f3a-8e2d-6a9f10015503")["state"] != "FINISHED")
+                    {
+                        return false;
+                    }
+                    return app.State.List("loadingRequests").Remove(app.State.Find("loadingRequests", "guid", "5e81b0f9-2c47-4d0b-b3a6-7f4e20015504"));
+                }
+            }, 120_000)) { IsBackground = true };
+            cancel.Start();
             var screens = app.Run(LoaderLogin.Concat(new[]
             {
                 Sync, "tap wte_vehicle_loaded", "type amount 28.5", "type weighingNumber W-77", "tap okButton", "wait 1",
+                "tap wte_vehicle_loaded", "type amount 12", "tap okButton", "wait 1",
             }).ToArray());
 
-            Assert.Contains("== MainActivity \"Lastauspyyntö\"", screens[^5]);
-            Assert.Contains("TextView#product \"Sepeli 6/16\"", screens[^5]);
-            Assert.Contains("TextView#phone \"040 555 0208\"", screens[^5]);
-            Assert.Contains("RecyclerView#recycler_view (1 items)", screens[^1]);
-            Assert.DoesNotContain("Sepeli 6/16", screens[^1]);
+            Assert.Contains("== MainActivity \"Lastauspyyntö\"", screens[^9]);
+            Assert.Contains("TextView#product \"Sepeli 6/16\"", screens[^9]);
+            Assert.Contains("TextView#phone \"040 555 0208\"", screens[^9]);
+            Assert.Contains("RecyclerView#recycler_view (1 items)", screens[^5]);
+            Assert.DoesNotContain("Sepeli 6/16", screens[^5]);
+            // The backend refuses the other one: the screen stays, with the error.
+            Assert.Contains("TextView#product \"Murske 0/16\"", screens[^1]);
+            Assert.Contains("-- dialog", screens[^1]);
             var request = Request(app, "0c7d2a44-5b1e-4f3a-8e2d-6a9f10015503");
             Assert.Equal("FINISHED", (string)request["state"]);
             Assert.Equal("PK-1", (string)request["loader"]["ident"]);
