@@ -23,13 +23,20 @@ namespace VallaNix
 {
     /// <summary>
     /// Confirmation screen for starting a pause, a wait or the end of work; the chosen mode is
-    /// fixed at construction and passed back unchanged in OnStartAction.
+    /// fixed at construction, kept in the saved state, and passed back unchanged in OnStartAction.
     /// </summary>
     public class OpenOrderRouteActionsFragment : V4AppFragmentBase
     {
         private Mode mode;
 
         public event EventHandler<StartActionEventArgs> OnStartAction;
+
+        /// <summary>
+        /// Used when Android recreates the fragment; the mode then comes from the saved state.
+        /// </summary>
+        public OpenOrderRouteActionsFragment()
+        {
+        }
 
         public OpenOrderRouteActionsFragment(Mode mode)
         {
@@ -39,6 +46,10 @@ namespace VallaNix
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            if (savedInstanceState != null)
+            {
+                LoadInstanceState(savedInstanceState);
+            }
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -93,10 +104,12 @@ namespace VallaNix
         public override void OnSaveInstanceState(Bundle outState)
         {
             base.OnSaveInstanceState(outState);
+            outState.PutInt("mode", (int)mode);
         }
 
         private void LoadInstanceState(Bundle savedInstanceState)
         {
+            mode = (Mode)savedInstanceState.GetInt("mode");
         }
 
         protected override void Dispose(bool disposing)
