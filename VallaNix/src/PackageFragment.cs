@@ -56,6 +56,25 @@ namespace VallaNix
             R2MSApp.MainActivity.ShowFragment(new PackageFragment(), animate: true);
         }
 
+        public override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            // After the process has restarted, the static fields are empty, so the visit or the
+            // task is read back by the ids that were saved.
+            if (savedInstanceState != null && visit == null && task == null)
+            {
+                visit = Utils.LoadVisitInstanceState(savedInstanceState);
+                task = Utils.LoadTaskInstanceState(savedInstanceState);
+            }
+        }
+
+        public override void OnSaveInstanceState(Bundle outState)
+        {
+            base.OnSaveInstanceState(outState);
+            Utils.SaveInstanceState(outState, visit, true);
+            Utils.SaveInstanceState(outState, task);
+        }
+
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             try
