@@ -76,11 +76,8 @@ namespace VallaNix
 					else
 					{
                         ScaleManager.Current.Log("Opening EMDK...");
+						Status = ScaleStatus.Connecting;
 					}
-
-					// Runs even after the failure branch, so a failed EMDK open ends in Connecting
-					// rather than Error.
-					Status = ScaleStatus.Connecting;
 				}
 				else
 				{
@@ -175,11 +172,11 @@ namespace VallaNix
 		/// </summary>
 		void Read()
 		{
+			// The thread keeps its own reference: Disconnect sets the field to null while a Read
+			// may be waiting, and the disabled port then ends the loop.
+			var serial = serialManager;
 			try
 			{
-				// The thread keeps its own reference: Disconnect sets the field to null while a Read
-				// may be waiting, and the disabled port then ends the loop.
-				var serial = serialManager;
 				while (serial.IsEnabled)
 				{
 					byte[] buffer = serial.Read(readTimeOut);
@@ -198,7 +195,12 @@ namespace VallaNix
 			}
 			catch (Exception e)
 			{
-				HandleException(e);
+				// A port that Disconnect has disposed under the loop ends the reading; only a
+				// failure of the port still in use is an error.
+				if (serial == serialManager)
+				{
+					HandleException(e);
+				}
 			}
 		}
 
