@@ -440,6 +440,12 @@ namespace VallaNix
         /// </summary>
         private static async Task HandleErrorAsync(HttpStatusCode statusCode, HttpResponseMessage response)
         {
+            // A 401 triggers HandleUnauthorized before the exception is thrown, whatever the body,
+            // so that reaction runs even though the caller then sees the failure.
+            if (statusCode == HttpStatusCode.Unauthorized)
+            {
+                await HandleUnauthorized();
+            }
             string rawResponse = await response.Content.ReadAsStringAsync();
             if (rawResponse != null)
             {
@@ -454,12 +460,6 @@ namespace VallaNix
                     // nested objects or arrays make this deserialization throw instead of
                     // producing a BackendDictionaryException.
                     Dictionary<string, string> bodyValues = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(rawResponse);
-                    // A 401 triggers HandleUnauthorized before the exception is thrown, so that
-                    // reaction runs even though the caller then sees the failure.
-                    if (statusCode == HttpStatusCode.Unauthorized)
-                    {
-                        await HandleUnauthorized();
-                    }
                     throw new BackendDictionaryException(bodyValues, statusCode);
                 }
                 else

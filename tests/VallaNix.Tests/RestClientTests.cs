@@ -1,9 +1,13 @@
 using System;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.Runtime;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
 
 namespace VallaNix.Tests
 {
@@ -44,6 +48,15 @@ namespace VallaNix.Tests
                 Assert.Equal(logins, AndroidDevice.Activities.OfType<LoginActivity>());
 
                 LoginFragment.LoggedInToDriverSide = true;
+                // A 401 with no body at all (no problem, no content type) opens it as well.
+                using var bare = WebApplication.Create();
+                bare.Urls.Add("http://127.0.0.1:0");
+                bare.MapGet("/", () => Results.StatusCode(401));
+                bare.Start();
+                var getFile = typeof(R2MSApp).Assembly.GetType("VallaNix.GenericRestAPIClient").GetMethod("GetFileAsync");
+                Assert.Throws<BackendDictionaryException>(() => Await(() => (Task<HttpResponseMessage>)getFile.Invoke(null, new object[] { new Uri(bare.Urls.First()) })));
+                AndroidDevice.Idle();
+                Assert.Single(AndroidDevice.Activities.OfType<LoginActivity>().Except(logins));
                 Assert.Throws<BackendDictionaryException>(() => Await(() => Backend.SendPollRequestAsync()));
                 Assert.Throws<BackendDictionaryException>(() => Await(() => Backend.SendPollRequestAsync()));
                 AndroidDevice.Idle();
