@@ -154,9 +154,10 @@ namespace VallaNix
 			if (swipeToRefreshAllRoutes != null)
 			{
 				this.swipeToRefreshAllRoutes.Refresh += SwipeToRefreshAllRoutes_Refresh;
-				// Pull-to-refresh starts disabled. The scroll listener enables it when a
-				// scroll-state change reports an offset of 0.
-				swipeToRefreshAllRoutes.Enabled = false;
+				// Pull-to-refresh starts enabled, as the list starts at offset 0; the scroll listener
+				// then enables or disables it on each scroll-state change, so a list too short to
+				// scroll can still be refreshed.
+				swipeToRefreshAllRoutes.Enabled = true;
 			}
 			adapter.Load();
 			// The selection is restored by id from the saved state, after Load has filled the
@@ -392,7 +393,7 @@ namespace VallaNix
 			{
 				try
 				{
-					SetProgressBarVisibility(true);
+					Activity?.RunOnUiThread(() => SetProgressBarVisibility(true));
 					await R2MSApp.RoutesManager.PollRoutes(false);
 				}
 				catch (Exception ex)
@@ -412,7 +413,7 @@ namespace VallaNix
 							this.adapter.Refreshing = false;
 						});
 					}
-					SetProgressBarVisibility(false);
+					Activity?.RunOnUiThread(() => SetProgressBarVisibility(false));
 				}
 			});
 		}
