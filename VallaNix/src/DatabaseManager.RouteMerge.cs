@@ -803,11 +803,11 @@ namespace VallaNix
         {
             foreach (var propInfo in t.GetProperties())
             {
-                // With no traversed types given, every property value of this manager is read as
-                // the type to scan.
+                // With no traversed types given, every property of this manager is scanned with its
+                // own type.
                 if (dictTreeTraversedTypes == null || dictTreeTraversedTypes.Count == 0)
                 {
-                    foreach (var id in ObjectPropertyIterator(propInfo.GetValue(this) as Type, propInfo.GetValue(this) as RealmObject))
+                    foreach (var id in ObjectPropertyIterator(propInfo.PropertyType, propInfo.GetValue(this) as RealmObject))
                     {
                         yield return new Tuple<RealmObject, long?>(id?.Item1 as RealmObject, id?.Item2);
                     }

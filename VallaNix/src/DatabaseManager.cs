@@ -381,8 +381,10 @@ namespace VallaNix
                     return false;
                 }
 
-                // Orders handled first since their Ids can be copied to orderrows
-                foreach (var order in routeFromDb.Orders.Where(o => o.OrderRows.Any(or => or.Id < 0)))
+                // Orders handled first since their Ids can be copied to orderrows. The list is
+                // materialized because an order with a temporary id is replaced in the route's
+                // orders while they are being read.
+                foreach (var order in routeFromDb.Orders.Where(o => o.OrderRows.Any(or => or.Id < 0)).ToList())
                 {
                     StorePermanentIdsForOrder(idDict, routeFromDb, order);
                 }
