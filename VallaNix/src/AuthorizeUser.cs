@@ -12,6 +12,7 @@ using System.Net.Http.Headers;
 
 using VallaNix.NLog;
 using Android.Widget;
+using Android.Security.Keystore;
 
 namespace VallaNix
 {
@@ -31,6 +32,8 @@ namespace VallaNix
     internal class LoginManager : LoggerClass
     {
         const string UserModeKey = "userMode";
+        const string PasswordKeyAlias = "userPassword";
+        const string PasswordTransformation = "AES/GCM/NoPadding";
 
         /// <summary>
         /// Use user and password to send authorization request to the portals.
@@ -92,7 +95,7 @@ namespace VallaNix
             Credentials credentials = new Credentials
             {
                 UserName = prefs.GetString("userIdent", null),
-                Password = prefs.GetString("userPassword", null),
+                Password = DecryptPassword(prefs.GetString("userPassword", null)),
                 VehicleIdent = prefs.GetString("vehicleIdent", null),
                 Mode = (UserMode) prefs.GetInt(UserModeKey, (int) UserMode.Driver)
             };
@@ -125,7 +128,7 @@ namespace VallaNix
             var prefs = Application.Context.GetSharedPreferences("R2MS", FileCreationMode.Private);
             var editor = prefs.Edit();
             editor.PutString("userIdent", ident);
-            editor.PutString("userPassword", password);
+            editor.PutString("userPassword", EncryptPassword(password));
             editor.PutString("vehicleIdent", vehicleIdent);
             editor.Commit();
         }
@@ -135,10 +138,57 @@ namespace VallaNix
             var prefs = Application.Context.GetSharedPreferences("R2MS", FileCreationMode.Private);
             var editor = prefs.Edit();
             editor.PutString("userIdent", credentials.UserName);
-            editor.PutString("userPassword", credentials.Password);
+            editor.PutString("userPassword", EncryptPassword(credentials.Password));
             editor.PutString("vehicleIdent", credentials.VehicleIdent);
             editor.PutInt(UserModeKey, (int) credentials.Mode);
             editor.Commit();
+        }
+
+        /// <summary>
+        /// The password is kept encrypted with an AES key that stays in the Android Keystore, so
+        /// the preferences hold no plain text: the IV and the cipher text in Base64, joined by a
+        /// colon.
+        /// </summary>
+        static string EncryptPassword(string password)
+        {
+            var cipher = Javax.Crypto.Cipher.GetInstance(PasswordTransformation);
+            cipher.Init(Javax.Crypto.CipherMode.EncryptMode, GetPasswordKey());
+            byte[] encrypted = cipher.DoFinal(Encoding.UTF8.GetBytes(password));
+            return Convert.ToBase64String(cipher.GetIV()) + ":" + Convert.ToBase64String(encrypted);
+        }
+
+        /// <summary>
+        /// A forgotten user's empty password, or none at all, is returned as it is.
+        /// </summary>
+        static string DecryptPassword(string stored)
+        {
+            if (string.IsNullOrEmpty(stored))
+            {
+                return stored;
+            }
+            string[] parts = stored.Split(':');
+            var cipher = Javax.Crypto.Cipher.GetInstance(PasswordTransformation);
+            cipher.Init(Javax.Crypto.CipherMode.DecryptMode, GetPasswordKey(), new Javax.Crypto.Spec.GCMParameterSpec(128, Convert.FromBase64String(parts[0])));
+            return Encoding.UTF8.GetString(cipher.DoFinal(Convert.FromBase64String(parts[1])));
+        }
+
+        /// <summary>
+        /// The password's key, made in the Android Keystore the first time it is needed.
+        /// </summary>
+        static Java.Security.IKey GetPasswordKey()
+        {
+            var keyStore = Java.Security.KeyStore.GetInstance("AndroidKeyStore");
+            keyStore.Load(null);
+            if (!keyStore.ContainsAlias(PasswordKeyAlias))
+            {
+                var keyGenerator = Javax.Crypto.KeyGenerator.GetInstance(KeyProperties.KeyAlgorithmAes, "AndroidKeyStore");
+                keyGenerator.Init(new KeyGenParameterSpec.Builder(PasswordKeyAlias, KeyStorePurpose.Encrypt | KeyStorePurpose.Decrypt)
+                    .SetBlockModes(KeyProperties.BlockModeGcm)
+                    .SetEncryptionPaddings(KeyProperties.EncryptionPaddingNone)
+                    .Build());
+                keyGenerator.GenerateKey();
+            }
+            return keyStore.GetKey(PasswordKeyAlias, null);
         }
 
         public static string GetVehicleIdent()

@@ -24,6 +24,8 @@ namespace VallaNix.Tests
             {
                 Assert.Contains(app.State.Sessions.Values, s => s.UserIdent == "sulo" && s.VehicleIdent == "KVX-512");
             }
+            // The user is kept for the next start, the password not in plain text.
+            Assert.DoesNotContain("kuorma1", File.ReadAllText(Path.Combine(app.DataFolder, "shared_prefs", "R2MS.xml")));
         }
 
         [Fact]
