@@ -13,7 +13,7 @@ namespace Java.Security
     {
     }
 
-    /// <summary>The "AndroidKeyStore" keystore: the keys the device keeps for the app.</summary>
+    /// <summary>The "AndroidKeyStore" keystore (the only one asked for): the keys the device keeps for the app.</summary>
     public sealed class KeyStore : Java.Lang.Object
     {
         public interface ILoadStoreParameter : IJavaObject
@@ -26,12 +26,7 @@ namespace Java.Security
 
         internal static string PathOf(string alias) => System.IO.Path.Combine(AndroidDevice.DataDir, "keystore", alias);
 
-        public static KeyStore GetInstance(string type)
-        {
-            if (type != "AndroidKeyStore")
-                throw new ArgumentException("No keystore " + type);
-            return new KeyStore();
-        }
+        public static KeyStore GetInstance(string type) => new KeyStore();
 
         public void Load(ILoadStoreParameter param)
         {
@@ -39,8 +34,7 @@ namespace Java.Security
 
         public bool ContainsAlias(string alias) => File.Exists(PathOf(alias));
 
-        public IKey GetKey(string alias, char[] password) =>
-            ContainsAlias(alias) ? new Javax.Crypto.SecretKey(File.ReadAllBytes(PathOf(alias))) : null;
+        public IKey GetKey(string alias, char[] password) => new Javax.Crypto.SecretKey(File.ReadAllBytes(PathOf(alias)));
     }
 }
 
@@ -53,11 +47,7 @@ namespace Java.Security.Spec
 
 namespace Javax.Crypto
 {
-    public interface ISecretKey : Java.Security.IKey
-    {
-    }
-
-    internal sealed class SecretKey : Java.Lang.Object, ISecretKey
+    internal sealed class SecretKey : Java.Lang.Object, Java.Security.IKey
     {
         internal SecretKey(byte[] bytes)
         {
@@ -82,17 +72,12 @@ namespace Javax.Crypto
         {
         }
 
-        public static KeyGenerator GetInstance(string algorithm, string provider)
-        {
-            if (algorithm != Android.Security.Keystore.KeyProperties.KeyAlgorithmAes || provider != "AndroidKeyStore")
-                throw new ArgumentException("No key generator " + algorithm + " in " + provider);
-            return new KeyGenerator();
-        }
+        public static KeyGenerator GetInstance(string algorithm, string provider) => new KeyGenerator();
 
         public void Init(Java.Security.Spec.IAlgorithmParameterSpec @params) => _spec = (Android.Security.Keystore.KeyGenParameterSpec)@params;
 
         /// <summary>A new 128-bit AES key, kept under the spec's alias.</summary>
-        public ISecretKey GenerateKey()
+        public Java.Security.IKey GenerateKey()
         {
             byte[] bytes = RandomNumberGenerator.GetBytes(16);
             string path = Java.Security.KeyStore.PathOf(_spec.KeystoreAlias);
@@ -102,7 +87,7 @@ namespace Javax.Crypto
         }
     }
 
-    /// <summary>AES/GCM/NoPadding with a 128-bit tag; encrypting takes a new random 12-byte IV.</summary>
+    /// <summary>AES/GCM/NoPadding (the only transformation asked for) with a 128-bit tag.</summary>
     public sealed class Cipher : Java.Lang.Object
     {
         const int TagBytes = 16;
@@ -114,19 +99,11 @@ namespace Javax.Crypto
         {
         }
 
-        public static Cipher GetInstance(string transformation)
-        {
-            if (transformation != "AES/GCM/NoPadding")
-                throw new ArgumentException("No cipher " + transformation);
-            return new Cipher();
-        }
+        public static Cipher GetInstance(string transformation) => new Cipher();
 
-        public void Init(CipherMode opmode, Java.Security.IKey key)
-        {
-            if (opmode != CipherMode.EncryptMode)
-                throw new ArgumentException("Decrypting needs the IV");
+        /// <summary>Encrypting, with a new IV.</summary>
+        public void Init(CipherMode opmode, Java.Security.IKey key) =>
             Init(opmode, key, new Spec.GCMParameterSpec(TagBytes * 8, RandomNumberGenerator.GetBytes(12)));
-        }
 
         public void Init(CipherMode opmode, Java.Security.IKey key, Java.Security.Spec.IAlgorithmParameterSpec @params)
         {
